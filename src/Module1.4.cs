@@ -1,0 +1,772 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+	private static unsafe int FFTDataLength(CDSPFFTData* data)
+	{
+		CDSPData* info = *(CDSPData**)((byte*)data + 4);
+		return info != null ? *(int*)((byte*)info + 8) : 0;
+	}
+
+	private static unsafe double* FFTDataSamples(CDSPFFTData* data, int offset)
+	{
+		return *(double**)((byte*)data + offset);
+	}
+
+	private static unsafe double* AllocDoubles(int count)
+	{
+		// Casting to uint sends negative counts into the clamp as well. Above 536870911 (2^29 - 1)
+		// the byte count would overflow 32 bits, so it is pinned to uint.MaxValue instead of
+		// wrapping to a small size.
+		uint bytes = (uint)count > 536870911u ? uint.MaxValue : (uint)(count << 3);
+		return (double*)efr(bytes);
+	}
+
+	private static unsafe CDSPFFTData* NewFFTData()
+	{
+		// If the constructor throws, the finally block frees the raw block. If the allocation
+		// returns null, the method returns null without constructing anything.
+		CDSPFFTData* memory = (CDSPFFTData*)@new(72u);
+		CDSPFFTData* item = null;
+		bool constructed = false;
+		try
+		{
+			if (memory != null)
+			{
+				item = cxl(memory);
+			}
+			constructed = true;
+		}
+		finally
+		{
+			if (!constructed)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), (void*)memory);
+			}
+		}
+		return item;
+	}
+
+	private static unsafe CObList* ChannelList(CDSPFFTDataList* list)
+	{
+		return (CObList*)((byte*)list + 32);
+	}
+
+	private static unsafe __POSITION* FirstPosition(CDSPFFTDataList* list)
+	{
+		return *(__POSITION**)((byte*)list + 36);
+	}
+
+	private static unsafe __POSITION* NextPosition(__POSITION* position)
+	{
+		return *(__POSITION**)position;
+	}
+
+	private static unsafe CDSPFFTData* NodeData(__POSITION* position)
+	{
+		return *(CDSPFFTData**)((byte*)position + 8);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool GenerateMlsTables(CDSPFFTData* a, int* pInTable, int* pOutTable, CDSPFFTData* pSrcCDSPFFTData)
+	{
+		for (int index = 0; index < cyb(a); index++)
+		{
+			pInTable[index] = 0;
+			pOutTable[index] = 0;
+		}
+
+		int length = 262144;
+		int order = 18;
+		int mask = 1;
+		int size = cyb(a);
+		// Picks the largest power of two not above the size, starting from 2^18. For example, size
+		// 1024 gives order 10 and size 1000 gives order 9.
+		while (length > size)
+		{
+			length = length / 2;
+			order = order - 1;
+		}
+
+		double* sequence = FFTDataSamples(pSrcCDSPFFTData, 16);
+		// Each in-table entry packs the signs of `order` consecutive earlier samples into one
+		// integer. Bit `shift` is set when the sample `shift` places back is zero or negative.
+		for (int shift = 0; shift < order; shift++)
+		{
+			for (int index = 0; index < cyb(a); index++)
+			{
+				int source = index - shift;
+				if (source < 0)
+				{
+					// Negative indices wrap by cyb(a) - 1, so the last slot is never used as a
+					// source.
+					source = source + cyb(a) - 1;
+				}
+				if (sequence[source] <= 0d)
+				{
+					pInTable[index] = pInTable[index] | mask;
+				}
+			}
+			mask = mask * 2;
+		}
+
+		// For each single-bit value, this finds the first position whose packed state equals it.
+		// It then ORs that bit into the out-table from the sequence read backwards from there.
+		for (int bit = 0; bit <= order - 1; bit++)
+		{
+			int bitValue = (int)cvn(2d, bit);
+			int found = 0;
+			// The search starts at 1 so that `found == 0` can mean "not found". A bit with no
+			// match adds nothing to the out-table.
+			for (int position = 1; position <= cyb(a) - 1; position++)
+			{
+				if (pInTable[position - 1] == bitValue)
+				{
+					found = position;
+					break;
+				}
+			}
+			if (found != 0)
+			{
+				for (int index = 0; index < cyb(a) - 1; index++)
+				{
+					int source = found - 1 - index;
+					if (source < 0)
+					{
+						source = source + cyb(a) - 1;
+					}
+					if (sequence[source] <= 0d)
+					{
+						pOutTable[index] = pOutTable[index] | bitValue;
+					}
+				}
+			}
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool MlsTransform(CDSPFFTData* a, int* pInTable, int* pOutTable)
+	{
+		int length = 262144;
+		int order = 18;
+		int size = cyb(a);
+		while (length > size)
+		{
+			length = length / 2;
+			order = order - 1;
+		}
+
+		double* data = FFTDataSamples(a, 16);
+		double* work = AllocDoubles(FFTDataLength(a));
+		for (int index = 0; index < cyb(a) - 1; index++)
+		{
+			// The samples are scattered by the in-table, so work is indexed by packed state rather
+			// than by time.
+			work[pInTable[index]] = data[index];
+		}
+		// Slot 0 is cleared so that whatever landed there does not feed the butterflies.
+		work[0] = 0d;
+
+		double* temp = AllocDoubles(FFTDataLength(a));
+		int half = FFTDataLength(a) / 2;
+		// Each stage writes pair sums to the lower half and pair differences to the upper half.
+		// Repeated `order` times, this is a Walsh–Hadamard transform.
+		for (int stage = order; stage >= 1; stage--)
+		{
+			for (int index = 0; index < cyb(a); index++)
+			{
+				if (index < half)
+				{
+					temp[index] = work[2 * index + 1] + work[2 * index];
+				}
+				else
+				{
+					int pair = index - half;
+					temp[index] = work[2 * pair] - work[2 * pair + 1];
+				}
+			}
+			for (int index = 0; index < cyb(a); index++)
+			{
+				work[index] = temp[index];
+			}
+		}
+
+		// Drops element 0 by shifting everything down one place, which is why the out-table index
+		// below is reduced by one.
+		for (int index = 0; index < cyb(a) - 1; index++)
+		{
+			work[index] = work[index + 1];
+		}
+
+		// This divides by one less than the length, for example 1/1023 for 1024 samples.
+		double scale = 1d / (FFTDataLength(a) - 1d);
+		for (int index = 0; index < cyb(a) - 1; index++)
+		{
+			data[index] = work[pOutTable[index] - 1] * scale;
+		}
+
+		int dataLength = FFTDataLength(a);
+		// The loop above fills only the first length - 1 samples, so the final one copies its
+		// neighbour.
+		data[dataLength - 1] = data[dataLength - 2];
+		edi((void*)work);
+		edi((void*)temp);
+		return true;
+	}
+
+	internal static unsafe double WindowCoefficient(CDSPFFTData* a, CDSPFFTData.WINDOW_TYPE iType, int lSample)
+	{
+		int size = FFTDataLength(a);
+		// Indices outside the buffer give 0. An unrecognised window type gives 1, which leaves the
+		// sample unchanged.
+		if (lSample >= 0 && lSample < size)
+		{
+			double value = 1d;
+			double pi;
+			double sample;
+			double span;
+			switch (iType)
+			{
+			case CDSPFFTData.WINDOW_TYPE.WND_COSINE_TAPER:
+				// The taper covers about a tenth of the buffer at each end. For size 1002, taper
+				// is 100, so samples 0..100 rise and a mirrored span falls at the end.
+				int taper = (size - 2) / 10;
+				if (lSample <= taper)
+				{
+					// Atan(1) * 4 is pi.
+					value = (1d - Math.Cos(Math.Atan(1d) * 4d * lSample / (taper + 1d))) * 0.5;
+				}
+				if (lSample > size - taper - 2)
+				{
+					value = (1d - Math.Cos(Math.Atan(1d) * 4d * (size - lSample - 1) / (taper + 1d))) * 0.5;
+				}
+				break;
+			case CDSPFFTData.WINDOW_TYPE.WND_TRIANGLE:
+				// `lSample << 1` is 2n, so the value is 0 at both ends and 1 at the centre.
+				value = 1d - Math.Abs(1d - (lSample << 1) / (size - 1d));
+				break;
+			case CDSPFFTData.WINDOW_TYPE.WND_HANNING:
+				value = (1d - Math.Cos(Math.Atan(1d) * 4d * 2d * lSample / (size - 1d))) * 0.5;
+				break;
+			case CDSPFFTData.WINDOW_TYPE.WND_HAMMING:
+				value = 0.53836 - Math.Cos(Math.Atan(1d) * 4d * 2d * lSample / (size - 1d)) * 0.46164;
+				break;
+			case CDSPFFTData.WINDOW_TYPE.WND_BLACKMAN:
+				pi = Math.Atan(1d) * 4d;
+				sample = lSample;
+				span = size - 1d;
+				value = 0.42 - Math.Cos(pi * 2d * sample / span) * 0.5 + Math.Cos(pi * 4d * sample / span) * 0.08;
+				break;
+			case CDSPFFTData.WINDOW_TYPE.WND_BLACKMAN_HARRIS:
+				pi = Math.Atan(1d) * 4d;
+				sample = lSample;
+				span = size - 1d;
+				value = 0.35875 - Math.Cos(pi * 2d * sample / span) * 0.48829 + Math.Cos(pi * 4d * sample / span) * 0.14128 - Math.Cos(pi * 6d * sample / span) * 0.01168;
+				break;
+			}
+			return value;
+		}
+		return 0d;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool Convolve(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
+	{
+		// Both buffers are indexed up to cyb(a), so the compatibility check must pass first.
+		if (cyh(a, pSrcCDSPFFTData))
+		{
+			double* output = FFTDataSamples(a, 16);
+			// This works in place: input[sample] is read before output[sample] is written, and
+			// later samples have not been touched yet.
+			double* input = output;
+			double* history = AllocDoubles(FFTDataLength(a));
+			if (history != null)
+			{
+				for (int index = 0; index < cyb(a); index++)
+				{
+					history[index] = 0d;
+				}
+				for (int sample = 0; sample < cyb(a); sample++)
+				{
+					// Shifts the history so the newest sample sits at index 0, which gives a
+					// direct-form FIR whose cost grows with the square of the length.
+					for (int index = cyb(a) - 1; index >= 1; index--)
+					{
+						history[index] = history[index - 1];
+					}
+					history[0] = input[sample];
+					double sum = 0d;
+					double* kernel = FFTDataSamples(pSrcCDSPFFTData, 16);
+					int count = cyb(a);
+					for (int index = 0; index < count; index++)
+					{
+						sum = kernel[index] * history[index] + sum;
+					}
+					output[sample] = sum;
+				}
+				edi((void*)history);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool CrossCorrelate(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
+	{
+		if (cyh(a, pSrcCDSPFFTData))
+		{
+			// Both series are copied because the results overwrite a's own samples.
+			double* own = AllocDoubles(FFTDataLength(a));
+			double* ownSource = FFTDataSamples(a, 16);
+			double* other = AllocDoubles(FFTDataLength(a));
+			double* otherSource = FFTDataSamples(pSrcCDSPFFTData, 16);
+			for (int index = 0; index < cyb(a); index++)
+			{
+				own[index] = ownSource[index];
+				other[index] = otherSource[index];
+			}
+
+			double sum = 0d;
+			double* output = FFTDataSamples(a, 16);
+			for (int lag = 0; lag < cyb(a) - 1; lag++)
+			{
+				sum = 0d;
+				int count = cyb(a) - 1;
+				for (int index = 0; index < count; index++)
+				{
+					sum = other[index] * own[index] + sum;
+				}
+				*output = sum / (cyb(a) - 1d);
+				output++;
+
+				// Rotates `other` left by one within its first cyb(a) - 1 entries, so each pass
+				// gives the next lag.
+				double first = other[0];
+				int shift = 0;
+				for (; shift < cyb(a) - 2; shift++)
+				{
+					other[shift] = other[shift + 1];
+				}
+				other[shift] = first;
+			}
+			*output = sum / (FFTDataLength(a) - 1d);
+			edi((void*)own);
+			edi((void*)other);
+			return true;
+		}
+		return false;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool NormalizeToReference(CDSPFFTData* a, CDSPFFTData* pSrcData, double dRef)
+	{
+		double* magnitude = FFTDataSamples(a, 20);
+		double* phase = FFTDataSamples(a, 24);
+		double* referenceMagnitude = FFTDataSamples(pSrcData, 20);
+		double* referencePhase = FFTDataSamples(pSrcData, 24);
+		CDSPData* info = *(CDSPData**)((byte*)a + 4);
+		double sampleRate = info != null ? *(double*)((byte*)info + 16) : 0d;
+		int size = FFTDataLength(a);
+		// The bin index is the frequency divided by the bin width and truncated. For example, at
+		// 48000 Hz and size 1024 the width is 46.875 Hz, so dRef 1000 picks bin 21.
+		double referenceLevel = referenceMagnitude[(int)(dRef / (sampleRate / size))];
+		for (int index = 0; index < cyb(a); index++)
+		{
+			// A dRef of 0 divides by the reference alone. A zero reference magnitude yields
+			// infinity or NaN rather than an exception.
+			if (dRef == 0d)
+			{
+				magnitude[index] = 1d / referenceMagnitude[index] * magnitude[index];
+			}
+			else
+			{
+				magnitude[index] = referenceLevel / referenceMagnitude[index] * magnitude[index];
+			}
+			// Phase is taken relative to the reference by subtraction.
+			phase[index] = phase[index] - referencePhase[index];
+		}
+		return true;
+	}
+
+	internal static unsafe CObject* CreateFFTDataList()
+	{
+		CDSPFFTDataList* memory = (CDSPFFTDataList*)@new(72u);
+		CDSPFFTDataList* list = null;
+		bool constructed = false;
+		// Same pattern as NewFFTData: the block is freed only when construction throws.
+		try
+		{
+			if (memory != null)
+			{
+				list = cyy(memory);
+			}
+			constructed = true;
+		}
+		finally
+		{
+			if (!constructed)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), (void*)memory);
+			}
+		}
+		return (CObject*)list;
+	}
+
+	internal static unsafe CRuntimeClass* GetFFTDataListRuntimeClass()
+	{
+		return egi();
+	}
+
+	internal static unsafe int CreateChannels(CDSPFFTDataList* a, int lChans, int lSize, int iType)
+	{
+		int total = 0;
+		for (int channel = 0; channel < lChans; channel++)
+		{
+			CDSPFFTData* item = NewFFTData();
+			if (item != null)
+			{
+				total = cxp(item, lSize, iType) + total;
+				egs(ChannelList(a), (CObject*)item);
+			}
+		}
+		*(int*)((byte*)a + 12) = iType;
+		*(int*)((byte*)a + 16) = lSize;
+		*(int*)((byte*)a + 8) = lChans;
+		return total;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool CreateChannels(CDSPFFTDataList* a, int iChans, int iType, int lSize, double dSampRate)
+	{
+		for (int channel = 0; channel < iChans; channel++)
+		{
+			CDSPFFTData* item = NewFFTData();
+			if (item != null)
+			{
+				cxp(item, iType, lSize, dSampRate);
+				egs(ChannelList(a), (CObject*)item);
+			}
+		}
+		*(int*)((byte*)a + 12) = iType;
+		*(int*)((byte*)a + 16) = lSize;
+		*(double*)((byte*)a + 24) = dSampRate;
+		*(int*)((byte*)a + 8) = iChans;
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool CopyFrom(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	{
+		// The source count is read again on every pass. Each edn lookup walks the list by index.
+		for (int index = 0; index < *(int*)((byte*)pSrcCDSPFFTDataList + 44); index++)
+		{
+			CDSPFFTData* item = NewFFTData();
+			if (item != null)
+			{
+				__POSITION* position = edn(ChannelList(pSrcCDSPFFTDataList), index);
+				// A missing source position passes null to cxq.
+				CDSPFFTData* source = position != null ? NodeData(position) : null;
+				cxq(item, source);
+				egs(ChannelList(a), (CObject*)item);
+			}
+		}
+		*(int*)((byte*)a + 12) = *(int*)((byte*)pSrcCDSPFFTDataList + 12);
+		*(int*)((byte*)a + 16) = *(int*)((byte*)pSrcCDSPFFTDataList + 16);
+		*(double*)((byte*)a + 24) = *(double*)((byte*)pSrcCDSPFFTDataList + 24);
+		*(int*)((byte*)a + 8) = *(int*)((byte*)pSrcCDSPFFTDataList + 8);
+		return true;
+	}
+
+	internal static unsafe int TransformFrom(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	{
+		__POSITION* sourcePosition = FirstPosition(pSrcCDSPFFTDataList);
+		__POSITION* targetPosition = FirstPosition(a);
+		int total = 0;
+		int count = 0;
+		// This walks both lists in step and stops at the end of the shorter one.
+		while (sourcePosition != null && targetPosition != null)
+		{
+			CDSPFFTData* source = NodeData(sourcePosition);
+			sourcePosition = NextPosition(sourcePosition);
+			CDSPFFTData* target = NodeData(targetPosition);
+			targetPosition = NextPosition(targetPosition);
+			double* real = null;
+			// Real samples are passed only when the target's type is 1. Otherwise null is passed
+			// with magnitude and phase.
+			if (cya(target) == 1)
+			{
+				real = FFTDataSamples(source, 16);
+			}
+			double* magnitude = FFTDataSamples(source, 20);
+			double* phase = FFTDataSamples(source, 24);
+			total = cxr(target, cyb(source), real, magnitude, phase) + total;
+			count = count + 1;
+		}
+		return total * count;
+	}
+
+	internal static unsafe int IsEmpty(CDSPFFTDataList* a)
+	{
+		return *(int*)((byte*)a + 44) == 0 ? 1 : 0;
+	}
+
+	internal static unsafe int IsCompatible(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	{
+		__POSITION* own = FirstPosition(a);
+		__POSITION* other = FirstPosition(pSrcCDSPFFTDataList);
+		// Only the shared prefix is compared; extra channels in the longer list are not checked.
+		// Two empty lists count as compatible.
+		while (own != null && other != null)
+		{
+			CDSPFFTData* ownData = NodeData(own);
+			own = NextPosition(own);
+			CDSPFFTData* otherData = NodeData(other);
+			other = NextPosition(other);
+			if (!cyh(ownData, otherData))
+			{
+				return 0;
+			}
+		}
+		return 1;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool IsCompatibleRate(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	{
+		__POSITION* own = FirstPosition(a);
+		__POSITION* other = FirstPosition(pSrcCDSPFFTDataList);
+		while (own != null && other != null)
+		{
+			CDSPFFTData* ownData = NodeData(own);
+			own = NextPosition(own);
+			CDSPFFTData* otherData = NodeData(other);
+			other = NextPosition(other);
+			if (!cyi(ownData, otherData))
+			{
+				return false;
+			}
+		}
+		// Beyond the per-channel checks, the list-level rates must match exactly.
+		if (*(double*)((byte*)a + 24) != *(double*)((byte*)pSrcCDSPFFTDataList + 24))
+		{
+			return false;
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool IsEqualFormat(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	{
+		__POSITION* own = FirstPosition(a);
+		__POSITION* other = FirstPosition(pSrcCDSPFFTDataList);
+		while (own != null && other != null)
+		{
+			CDSPFFTData* ownData = NodeData(own);
+			own = NextPosition(own);
+			CDSPFFTData* otherData = NodeData(other);
+			other = NextPosition(other);
+			if (!cyj(ownData, otherData))
+			{
+				return false;
+			}
+		}
+		return *(int*)((byte*)a + 8) == *(int*)((byte*)pSrcCDSPFFTDataList + 8)
+			&& *(int*)((byte*)a + 12) == *(int*)((byte*)pSrcCDSPFFTDataList + 12)
+			&& *(int*)((byte*)a + 16) == *(int*)((byte*)pSrcCDSPFFTDataList + 16)
+			&& *(double*)((byte*)a + 24) == *(double*)((byte*)pSrcCDSPFFTDataList + 24);
+	}
+
+	internal static unsafe int RoundToInt(CDSPFFTDataList* a, double dNumber)
+	{
+		double lower = Math.Floor(dNumber);
+		// Ties round up: 2.5 gives 3 and -2.5 gives -2.
+		if (ceil(dNumber) - dNumber <= dNumber - lower)
+		{
+			return (int)ceil(dNumber);
+		}
+		return (int)lower;
+	}
+
+	internal static unsafe int ApplyWindow(CDSPFFTDataList* a, int iIndex, int iWndType)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return cym(NodeData(position), iWndType) ? 1 : 0;
+		}
+		return 0;
+	}
+
+	internal static unsafe int UpdateChannel(CDSPFFTDataList* a, int iIndex)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return cyn(NodeData(position)) ? 1 : 0;
+		}
+		return 0;
+	}
+
+	internal static unsafe CDSPFFTData* GetChannel(CDSPFFTDataList* a, int iIndex)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return NodeData(position);
+		}
+		return null;
+	}
+
+	internal static unsafe int WriteChannelPlot(CDSPFFTDataList* a, int iChan, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
+	{
+		__POSITION* position = edn(ChannelList(a), iChan);
+		if (position != null)
+		{
+			return cxz(NodeData(position), pFile, pszPlotTitle, dRefLevel);
+		}
+		return 0;
+	}
+
+	internal static unsafe int WriteAll(CDSPFFTDataList* a, CStdioFile* pFile)
+	{
+		int total = 0;
+		__POSITION* position = FirstPosition(a);
+		while (position != null)
+		{
+			CDSPFFTData* item = NodeData(position);
+			position = NextPosition(position);
+			total = cxy(item, pFile) + total;
+		}
+		return total;
+	}
+
+	internal static unsafe double SetGain(CDSPFFTDataList* a, int iIndex, double dGain)
+	{
+		CDSPFFTData* item = null;
+		__POSITION* position;
+		// Index -1 applies the value to every channel. The return value is read back from the last
+		// channel, or is 0 for an empty list.
+		if (iIndex == -1)
+		{
+			position = FirstPosition(a);
+			while (position != null)
+			{
+				item = NodeData(position);
+				position = NextPosition(position);
+				*(double*)((byte*)item + 48) = dGain;
+			}
+			return item != null ? *(double*)((byte*)item + 48) : 0d;
+		}
+		position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			item = NodeData(position);
+			*(double*)((byte*)item + 48) = dGain;
+			return dGain;
+		}
+		// An unknown index returns 0, which cannot be told apart from setting a gain of 0.
+		return 0d;
+	}
+
+	internal static unsafe double SetDelay(CDSPFFTDataList* a, int iIndex, double dDelay)
+	{
+		CDSPFFTData* item = null;
+		__POSITION* position;
+		// Index -1 applies the delay to every channel, with the same return rules as SetGain.
+		if (iIndex == -1)
+		{
+			position = FirstPosition(a);
+			while (position != null)
+			{
+				item = NodeData(position);
+				position = NextPosition(position);
+				*(double*)((byte*)item + 56) = dDelay;
+			}
+			return item != null ? *(double*)((byte*)item + 56) : 0d;
+		}
+		position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			item = NodeData(position);
+			*(double*)((byte*)item + 56) = dDelay;
+			return dDelay;
+		}
+		return 0d;
+	}
+
+	internal static unsafe int GetChannelSize(CDSPFFTDataList* a, int iIndex)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return cyb(NodeData(position));
+		}
+		return 0;
+	}
+
+	internal static unsafe int GetChannelType(CDSPFFTDataList* a, int iIndex)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return cya(NodeData(position));
+		}
+		return 0;
+	}
+
+	internal static unsafe int GetChannelUsed(CDSPFFTDataList* a, int iIndex)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return cyc(NodeData(position));
+		}
+		return 0;
+	}
+
+	internal static unsafe void SetUsed(CDSPFFTDataList* a, int lUsed)
+	{
+		__POSITION* position = FirstPosition(a);
+		while (position != null)
+		{
+			CDSPFFTData* item = NodeData(position);
+			position = NextPosition(position);
+			cyd(item, lUsed);
+		}
+	}
+
+	internal static unsafe void SetUsed(CDSPFFTDataList* a, int iIndex, int lUsed)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			cyd(NodeData(position), lUsed);
+		}
+	}
+
+	internal static unsafe double GetChannelSampleRate(CDSPFFTDataList* a, int iIndex)
+	{
+		__POSITION* position = edn(ChannelList(a), iIndex);
+		if (position != null)
+		{
+			return cye(NodeData(position));
+		}
+		return 0d;
+	}
+
+	internal static unsafe double SetSampleRate(CDSPFFTDataList* a, double dSampRate)
+	{
+		__POSITION* position = FirstPosition(a);
+		while (position != null)
+		{
+			CDSPFFTData* item = NodeData(position);
+			position = NextPosition(position);
+			cyf(item, dSampRate);
+		}
+		*(double*)((byte*)a + 24) = dSampRate;
+		return dSampRate;
+	}
+}

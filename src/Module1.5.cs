@@ -1,0 +1,1305 @@
+using System;
+using ATL;
+
+internal partial class Module1
+{
+	/// <summary>
+	/// If the constructor throws, flag is still false and the finally block frees the raw 72-byte
+	/// block through cbd. A null result from new just returns null.
+	/// </summary>
+	internal static unsafe CObject* dam()
+	{
+		CDSPFFTDataLogList* p = (CDSPFFTDataLogList*)@new(72u);
+		bool flag = false;
+		CObject* result;
+		try
+		{
+			if (p != null)
+			{
+				result = (CObject*)daq(p);
+				flag = true;
+			}
+			else
+			{
+				result = null;
+				flag = true;
+			}
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		return result;
+	}
+
+	internal static unsafe CRuntimeClass* dan()
+	{
+		return egi();
+	}
+
+	/// <summary>
+	/// A missing index returns null, as do daw and dax. daw returns the buffer dbr scales by gain
+	/// and dax the buffer it shifts by phase.
+	/// </summary>
+	internal static unsafe void* dav(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		void* result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = czf((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	internal static unsafe void* daw(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		void* result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = czh((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	internal static unsafe void* dax(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		void* result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = czj((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Appends a copy of the source list. It returns czk's count only when both the copy and the
+	/// append succeed, and 0 otherwise.
+	/// </summary>
+	internal static unsafe int dbd(CDSPFFTDataLogList* pThis, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	{
+		CDSPFFTDataList* p = (CDSPFFTDataList*)@new(72u);
+		bool flag = false;
+		CDSPFFTDataList* pCopy;
+		try
+		{
+			if (p != null)
+			{
+				pCopy = cyy(p);
+				flag = true;
+			}
+			else
+			{
+				pCopy = null;
+				flag = true;
+			}
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		int result;
+		if (pCopy != null)
+		{
+			if (czd(pCopy, pSrcCDSPFFTDataList))
+			{
+				int iCount = czk(pCopy, pSrcCDSPFFTDataList);
+				// egs returning null means the append failed, and then the count is discarded.
+				result = (egs((CObList*)((nint)pThis + 4), (CObject*)pCopy) != null) ? iCount : 0;
+			}
+			else
+			{
+				result = 0;
+			}
+		}
+		else
+		{
+			result = 0;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Returns the stored pointer itself, not a copy.
+	/// </summary>
+	internal static unsafe CDSPFFTDataList* dbe(CDSPFFTDataLogList* pThis, int iIndex)
+	{
+		CDSPFFTDataList* result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = (CDSPFFTDataList*)(*(int*)((nint)pos + 8));
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	internal static unsafe int dbf(CDSPFFTDataLogList* pThis, int iIndex, CDSPFFTDataList* pCDSPFFTDataList)
+	{
+		int result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = czk((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), pCDSPFFTDataList);
+		}
+		else
+		{
+			result = 0;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Reads the element count of the CObList embedded at offset 4.
+	/// </summary>
+	internal static unsafe int dbi(CDSPFFTDataLogList* pThis)
+	{
+		return *(int*)((nint)pThis + 16);
+	}
+
+	/// <summary>
+	/// Returns 1 when the log is empty and 0 otherwise.
+	/// </summary>
+	internal static unsafe int dbj(CDSPFFTDataLogList* pThis)
+	{
+		int result;
+		if (*(int*)((nint)pThis + 16) == 0)
+		{
+			result = 1;
+		}
+		else
+		{
+			result = 0;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Builds a new list from two logged entries split at dFrequency, applying each entry's gain.
+	/// It returns null if either index is missing or the allocation fails.
+	/// </summary>
+	internal static unsafe CDSPFFTDataList* dbr(CDSPFFTDataLogList* pThis, int iLowerIndex, int iUpperIndex, double dFrequency)
+	{
+		CObList* pList = (CObList*)((nint)pThis + 4);
+		__POSITION* pos = edn(pList, iLowerIndex);
+		if (pos == null)
+		{
+			return null;
+		}
+		CDSPFFTDataList* pLower = (CDSPFFTDataList*)(*(int*)((nint)pos + 8));
+		pos = edn(pList, iUpperIndex);
+		if (pos == null)
+		{
+			return null;
+		}
+		CDSPFFTDataList* pUpper = (CDSPFFTDataList*)(*(int*)((nint)pos + 8));
+		CDSPFFTDataList* p = (CDSPFFTDataList*)@new(72u);
+		bool flag = false;
+		CDSPFFTDataList* pResult;
+		try
+		{
+			if (p != null)
+			{
+				pResult = cyy(p);
+				flag = true;
+			}
+			else
+			{
+				pResult = null;
+				flag = true;
+			}
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		if (pResult == null)
+		{
+			return null;
+		}
+		// pResult copies pLower's layout first, so the channel count read below and the buffers
+		// filled in the loop are sized like the lower log.
+		czd(pResult, pLower);
+		for (int iChan = 0; iChan < *(int*)((nint)pLower + 44); iChan++)
+		{
+			double* pMag = (double*)czh(pResult, iChan);
+			double* pPhase = (double*)czj(pResult, iChan);
+			double* pLowerMag = (double*)czh(pLower, iChan);
+			double* pLowerPhase = (double*)czj(pLower, iChan);
+			double dLowerGain = dae(pLower, iChan);
+			double dLowerHalfRate = ccl(pLower, 0) * 0.5;
+			// This is the spacing between lines: half the sample rate divided by the line count.
+			// For example, 48000 gives 24000, and 24000 over 1024 lines gives 23.4375 per line.
+			double dLowerStep = dLowerHalfRate / cck(pLower, 0);
+			// This is dae's value times the line spacing times 360. With a value of 0.001 and
+			// 23.4375 per line it is about 8.44, and it is added to every phase taken from the
+			// lower log.
+			double dLowerPhaseShift = dae(pLower, iChan) * dLowerStep * 360.0;
+			double* pUpperMag = (double*)czh(pUpper, iChan);
+			double* pUpperPhase = (double*)czj(pUpper, iChan);
+			double dUpperGain = dae(pUpper, iChan);
+			double dUpperHalfRate = ccl(pUpper, 0) * 0.5;
+			double dUpperStep = dUpperHalfRate / cck(pUpper, 0);
+			double dUpperPhaseShift = dae(pUpper, iChan) * dUpperStep * 360.0;
+			// Every channel uses the line count, sample rate and line spacing of channel 0 of its
+			// list, and pUpper must hold at least as many lines and channels as pLower, because
+			// its buffers are read without a bound check.
+			for (int iLine = 0; iLine < cck(pResult, 0); iLine++)
+			{
+				// Lines below the crossover index come from the lower log and the rest from the
+				// upper one. The index is computed from pResult's channel data and the same
+				// dFrequency on every pass.
+				if (iLine < cvg(czg(pResult, iChan), dFrequency))
+				{
+					*pMag = *pLowerMag * dLowerGain;
+					pMag++;
+					pLowerMag++;
+					*pPhase = dLowerPhaseShift + *pLowerPhase;
+					pPhase++;
+					pLowerPhase++;
+					// The upper pointers advance here too, so that when the crossover is reached
+					// they point at the same line as pMag.
+					pUpperMag++;
+					pUpperPhase++;
+				}
+				else
+				{
+					*pMag = *pUpperMag * dUpperGain;
+					pMag++;
+					pUpperMag++;
+					*pPhase = *pUpperPhase + dUpperPhaseShift;
+					pPhase++;
+					pUpperPhase++;
+				}
+			}
+		}
+		return pResult;
+	}
+
+	/// <summary>
+	/// Like the other indexed getters, this returns 0 for a missing index, which looks the same as
+	/// a real 0.
+	/// </summary>
+	internal static unsafe int dbs(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		int result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = cck((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = 0;
+		}
+		return result;
+	}
+
+	internal static unsafe int dbt(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		int result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = dah((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = 0;
+		}
+		return result;
+	}
+
+	internal static unsafe double dbu(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		double result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = ccl((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = 0.0;
+		}
+		return result;
+	}
+
+	internal static unsafe double dbv(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		double result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = dae((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = 0.0;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The setter's result is passed through from dac, and 0.0 means the index was missing.
+	/// </summary>
+	internal static unsafe double dbw(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dGain)
+	{
+		double result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = dac((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan, dGain);
+		}
+		else
+		{
+			result = 0.0;
+		}
+		return result;
+	}
+
+	internal static unsafe double dbx(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	{
+		double result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = daf((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+		}
+		else
+		{
+			result = 0.0;
+		}
+		return result;
+	}
+
+	internal static unsafe double dby(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dDelay)
+	{
+		double result;
+		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		if (pos != null)
+		{
+			result = dad((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan, dDelay);
+		}
+		else
+		{
+			result = 0.0;
+		}
+		return result;
+	}
+
+	internal static unsafe CObject* dcd()
+	{
+		CDspView* p = (CDspView*)@new(1120u);
+		bool flag = false;
+		CObject* result;
+		try
+		{
+			if (p != null)
+			{
+				result = (CObject*)dci(p);
+				flag = true;
+			}
+			else
+			{
+				result = null;
+				flag = true;
+			}
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		return result;
+	}
+
+	internal static unsafe CRuntimeClass* dce()
+	{
+		return ejj();
+	}
+
+	internal static unsafe AFX_MSGMAP* dcl(CDspView* pThis)
+	{
+		return dcm();
+	}
+
+	/// <summary>
+	/// Only a null hint triggers a repaint. The background is not erased, and any other hint is
+	/// ignored.
+	/// </summary>
+	internal static unsafe void dcp(CDspView* pThis, CView* pSender, int lHint, CObject* pHint)
+	{
+		if (pHint == null)
+		{
+			InvalidateRect(*(int*)((nint)pThis + 32), null, 0);
+		}
+	}
+
+	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	internal static unsafe bool dcu(CDspView* pThis)
+	{
+		return true;
+	}
+
+	internal static unsafe int dcv(CDspView* pThis)
+	{
+		return 1;
+	}
+
+	internal static unsafe int dcw(CDspView* pThis)
+	{
+		return 1;
+	}
+
+	internal static unsafe int dcx(CDspView* pThis)
+	{
+		return 1;
+	}
+
+	internal static unsafe CChannel* ddb(CDspView* pThis, int iIndex)
+	{
+		CChannel* result;
+		uint channelList = (uint)(*(int*)((nint)pThis + 1100));
+		if (channelList != 0u)
+		{
+			result = coh(channelList, iIndex);
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	internal static unsafe int ddi(CDspView* pThis, double dNumber)
+	{
+		double dFloor = System.Math.Floor(dNumber);
+		int result;
+		// Rounds to the nearest integer, and ties go upward: 2.5 gives 3, -2.5 gives -2 and 2.4
+		// gives 2.
+		if (ceil(dNumber) - dNumber <= dNumber - dFloor)
+		{
+			result = (int)ceil(dNumber);
+		}
+		else
+		{
+			result = (int)dFloor;
+		}
+		return result;
+	}
+
+	internal static unsafe void dei(CDspView* pThis)
+	{
+		ejo((CView*)pThis);
+	}
+
+	internal static unsafe HBRUSH__* dek(CDspView* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	{
+		return ctw(*(int*)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+	}
+
+	/// <summary>
+	/// Control 58116 is always drawn by the application object. Other controls go to the default
+	/// handler.
+	/// </summary>
+	internal static unsafe void dem(CDspView* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	{
+		if (nIDCtl == 58116)
+		{
+			ctx(*(int*)((nint)AfxGetModuleState() + 4), 58116, lpDrawItemStruct);
+		}
+		else
+		{
+			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+		}
+	}
+
+	internal static unsafe void deo(CDspView* pThis, int x, int y)
+	{
+		ehb((CWnd*)pThis);
+	}
+
+	internal static unsafe void dew(CExecImageVersion* pThis)
+	{
+		// The handle is zeroed before the size query. The buffer at 24 is paired with its size of
+		// 80 at 28.
+		uint* pHandle = (uint*)((nint)pThis + 12);
+		*pHandle = 0;
+		*(int*)((nint)pThis + 28) = 80;
+		*(int*)((nint)pThis + 24) = (int)malloc(80u);
+		// The size is stored at 16 and the version block read into the buffer at 20. Both use the
+		// file name pointer stored at offset 4.
+		uint size = GetFileVersionInfoSizeA(*(int*)((nint)pThis + 4), pHandle);
+		*(int*)((nint)pThis + 16) = (int)size;
+		void* pData = malloc(size);
+		*(int*)((nint)pThis + 20) = (int)pData;
+		GetFileVersionInfoA(*(int*)((nint)pThis + 4), 0u, (uint)(*(int*)((nint)pThis + 16)), pData);
+	}
+
+	/// <summary>
+	/// Returns null for a null window instead of reading through it. dlw does the same for a DC.
+	/// </summary>
+	internal static unsafe HWND__* dex(CWnd* pThis)
+	{
+		HWND__* result;
+		if (pThis == null)
+		{
+			result = null;
+		}
+		else
+		{
+			result = (HWND__*)(*(int*)((nint)pThis + 32));
+		}
+		return result;
+	}
+
+	internal static unsafe AFX_MSGMAP* dfc(CFaderWnd* pThis)
+	{
+		return dfd();
+	}
+
+	internal static unsafe void dff(CFaderWnd* pThis, CWnd* pOldWnd)
+	{
+		if (pOldWnd != null)
+		{
+			eju(pOldWnd);
+		}
+	}
+
+	internal static unsafe void dfi(CFFTOptsDlg* pThis, CDataExchange* pDX)
+	{
+		DDX_CBString(pDX, 11001, (ATL.bb*)((nint)pThis + 116));
+		DDX_CBString(pDX, 11017, (ATL.bb*)((nint)pThis + 120));
+		DDX_Text(pDX, 11005, (ATL.bb*)((nint)pThis + 124));
+		DDX_CBString(pDX, 11002, (ATL.bb*)((nint)pThis + 128));
+		DDX_Check(pDX, 11015, (int*)((nint)pThis + 132));
+	}
+
+	internal static unsafe AFX_MSGMAP* dfj(CFFTOptsDlg* pThis)
+	{
+		return dfk();
+	}
+
+	internal static unsafe int dfl(CFFTOptsDlg* pThis)
+	{
+		dfo(pThis);
+		return ege((CDialog*)pThis);
+	}
+
+	internal static unsafe HBRUSH__* dfp(CFFTOptsDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	{
+		return ctw(*(int*)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+	}
+
+	internal static unsafe void dfq(CFFTOptsDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	{
+		// The application object gets the first chance to draw, and the default handler runs only
+		// when it declines.
+		if (!ctx(*(int*)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+		{
+			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+		}
+	}
+
+	internal static unsafe void dfr(CFFTOptsDlg* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				// The fade delay comes from the application only when its flag at 392 is set, and
+				// is 0 otherwise. The fader is started at full opacity (255).
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		// The fader is set up from the dialog window before this close call, so the window still
+		// exists when dez receives it.
+		egp((CDialog*)pThis);
+	}
+
+	internal static unsafe void dfs(CFFTOptsDlg* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		egf((CDialog*)pThis);
+	}
+
+	internal static unsafe CRuntimeClass* dfz()
+	{
+		return ekb();
+	}
+
+	internal static unsafe AFX_MSGMAP* dgb(CMainFrame* pThis)
+	{
+		return dgc();
+	}
+
+	internal static unsafe void dgf(CMDIFrameWnd* pThis)
+	{
+		eki((CFrameWnd*)pThis);
+	}
+
+	internal static unsafe void dgi(CMainFrame* pThis, tagMINMAXINFO* lpMMI)
+	{
+		*(int*)((nint)lpMMI + 24) = 300;
+		ehb((CWnd*)pThis);
+	}
+
+	internal static unsafe void dgm(CTechnicalSupportDlg* pThis)
+	{
+		edh((CDialog*)pThis);
+	}
+
+	internal static unsafe void dgr(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
+	{
+		ekk((CFrameWnd*)pThis, pPopupMenu, nIndex, bSysMenu);
+		if (bSysMenu == 0 && (che((CMenu*)pPopupMenu) != 0 || che((CMenu*)pPopupMenu) != 0))
+		{
+			cig((CMenu*)pPopupMenu);
+		}
+	}
+
+	internal static unsafe int dgs(CMainFrame* pThis, uint nChar, uint nFlags, CMenu* pMenu)
+	{
+		if (che((CMenu*)pMenu) == 0 && che((CMenu*)pMenu) == 0)
+		{
+			eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
+		}
+		else
+		{
+			cih(nChar, nFlags, (CMenu*)pMenu);
+		}
+		return eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
+	}
+
+	internal static unsafe void dgv(CMainFrame* pThis, CCmdUI* pCmdUI)
+	{
+		InvalidateRect(*(int*)((nint)pThis + 348), null, 0);
+		ekm((CFrameWnd*)pThis, pCmdUI);
+	}
+
+	internal static unsafe void dgy(CMainFrame* pThis, uint nType, int cx, int cy)
+	{
+		// The base handler runs first so the child windows have their new size. The two children
+		// are then repainted without erase and the frame with erase.
+		ekd((CMDIFrameWnd*)pThis, nType, cx, cy);
+		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
+		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
+		InvalidateRect(*(int*)((nint)pThis + 32), null, 1);
+	}
+
+	internal static unsafe void dgz(CMainFrame* pThis, int x, int y)
+	{
+		ehb((CWnd*)pThis);
+		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
+		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
+	}
+
+	internal static unsafe int dha(CMainFrame* pThis, CDC* pDC)
+	{
+		ekl((CFrameWnd*)pThis, pDC);
+		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
+		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
+		return 1;
+	}
+
+	internal static unsafe CRuntimeClass* dhh()
+	{
+		return egi();
+	}
+
+	internal static unsafe void dhp(CMessageBox* pThis, CDataExchange* pDX)
+	{
+		DDX_Text(pDX, 14035, (ATL.bb*)((nint)pThis + 740));
+	}
+
+	internal static unsafe AFX_MSGMAP* dhq(CMessageBox* pThis)
+	{
+		return dhr();
+	}
+
+	internal static unsafe void dhu(CMessageBox* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	{
+		if (!ctx(*(int*)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+		{
+			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+		}
+	}
+
+	internal static unsafe void dhv(CMessageBox* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		egp((CDialog*)pThis);
+	}
+
+	internal static unsafe void dhw(CMessageBox* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		// The Win32 value passed is IDYES (6). dhx passes IDNO (7) and dhy passes IDCANCEL (2).
+		egd((CDialog*)pThis, 6);
+	}
+
+	internal static unsafe void dhx(CMessageBox* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		egd((CDialog*)pThis, 7);
+	}
+
+	internal static unsafe void dhy(CMessageBox* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		egd((CDialog*)pThis, 2);
+	}
+
+	internal static unsafe CRuntimeClass* did()
+	{
+		return ela();
+	}
+
+	internal static unsafe AFX_MSGMAP* dif(COOExToolBar* pThis)
+	{
+		return dig();
+	}
+
+	internal static unsafe void dik(COOExToolBar* pThis, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _bShowIconText)
+	{
+		*(bool*)((nint)pThis + 192) = _bShowIconText;
+		dip((COOExToolBar*)pThis);
+	}
+
+	internal static unsafe void dim(COOExToolBar* pThis)
+	{
+		CImageList* pHotList = null;
+		CImageList* pNormalList = null;
+		CImageList* pDisabledList = null;
+		uint nMode = (uint)(*(int*)((nint)pThis + 188));
+		if (nMode == 0)
+		{
+			pHotList = (CImageList*)((nint)pThis + 224);
+			pNormalList = (CImageList*)((nint)pThis + 232);
+			pDisabledList = (CImageList*)((nint)pThis + 240);
+		}
+		if (nMode == 1)
+		{
+			pHotList = (CImageList*)((nint)pThis + 248);
+			pNormalList = (CImageList*)((nint)pThis + 256);
+			pDisabledList = (CImageList*)((nint)pThis + 264);
+		}
+		// TB_SETHOTIMAGELIST, TB_SETIMAGELIST and TB_SETDISABLEDIMAGELIST each receive the handle
+		// of the image list picked above. Mode 0 and mode 1 use different sets of lists.
+		SendMessageA(*(int*)((nint)pThis + 32), 1076u, 0u, *(int*)((nint)pHotList + 4));
+		SendMessageA(*(int*)((nint)pThis + 32), 1072u, 0u, *(int*)((nint)pNormalList + 4));
+		SendMessageA(*(int*)((nint)pThis + 32), 1078u, 0u, *(int*)((nint)pDisabledList + 4));
+	}
+
+	internal static unsafe int dit(COOExToolBar* pThis, tagCREATESTRUCTA* lpCreateStruct)
+	{
+		if (ell((CControlBar*)pThis, lpCreateStruct) == -1)
+		{
+			return -1;
+		}
+		eku((CWnd*)pThis, 0u, 2048u, 0u);
+		// TB_SETEXTENDEDSTYLE with 1 turns on drop-down arrows for buttons.
+		SendMessageA(*(int*)((nint)pThis + 32), 1108u, 0u, 1);
+		return 0;
+	}
+
+	internal static unsafe void diu(COOExToolBar* pThis, int bCalcValidRects, tagNCCALCSIZE_PARAMS* lpncsp)
+	{
+		uint nStyle = (uint)(*(int*)((nint)pThis + 128));
+		// Margins are added only when style bit 1 is clear. Bars aligned top or bottom (0xA000)
+		// have the first rectangle moved 5 pixels horizontally, and other bars have it moved 5
+		// pixels vertically.
+		if ((nStyle & 1u) == 0u)
+		{
+			if ((nStyle & 0xA000u) != 0u)
+			{
+				*(int*)lpncsp = *(int*)lpncsp + 5;
+				*(int*)((nint)lpncsp + 8) = *(int*)((nint)lpncsp + 8) + 5;
+			}
+			else
+			{
+				*(int*)((nint)lpncsp + 4) = *(int*)((nint)lpncsp + 4) + 5;
+				*(int*)((nint)lpncsp + 12) = *(int*)((nint)lpncsp + 12) + 5;
+			}
+		}
+		elf((CToolBar*)pThis, bCalcValidRects, lpncsp);
+	}
+
+	internal static unsafe void div(COOExToolBar* pThis)
+	{
+		elh((CToolBar*)pThis);
+	}
+
+	internal static unsafe void diw(COOExToolBar* pThis, tagWINDOWPOS* lpwndpos)
+	{
+		int iFloating;
+		if (elj((CControlBar*)pThis) == 0)
+		{
+			iFloating = 0;
+		}
+		else
+		{
+			iFloating = 1;
+		}
+		bool isFloating = iFloating != 0;
+		byte state = *(byte*)((nint)pThis + 184);
+		// Byte 184 holds the floating state seen last time. When it changes, SWP_FRAMECHANGED (32)
+		// is added so that the non-client size is worked out again and diu can add or drop its
+		// docked margins.
+		if (state != (isFloating ? 1 : 0))
+		{
+			*(sbyte*)((nint)pThis + 184) = (sbyte)(state == 0 ? 1 : 0);
+			*(int*)((nint)lpwndpos + 24) = *(int*)((nint)lpwndpos + 24) | 32;
+		}
+		elg((CToolBar*)pThis, lpwndpos);
+	}
+
+	internal static unsafe void dix(CCoolCmdUI* pThis, int bOn)
+	{
+		*(int*)((nint)pThis + 24) = 1;
+		CToolBar* pToolBar = (CToolBar*)(*(int*)((nint)pThis + 20));
+		// The disabled bit (0x40000) is always cleared first. When the button is disabled it is
+		// set again and the pressed bit (0x20000) is dropped, so a disabled button never shows as
+		// pressed.
+		uint nStyle = elc(pToolBar, *(int*)((nint)pThis + 8)) & 0xFFFBFFFFu;
+		if (bOn == 0)
+		{
+			nStyle = (nStyle & 0xFFFDFFFFu) | 0x40000u;
+		}
+		eld(pToolBar, *(int*)((nint)pThis + 8), nStyle);
+	}
+
+	internal static unsafe void diy(CCoolCmdUI* pThis, int nCheck)
+	{
+		CToolBar* pToolBar = (CToolBar*)(*(int*)((nint)pThis + 20));
+		uint nOldStyle = elc(pToolBar, *(int*)((nint)pThis + 8));
+		// This clears the pressed (0x20000) and indeterminate (0x100000) bits. A check value of 1
+		// shows as pressed and 2 as indeterminate; any other value leaves both cleared.
+		uint nStyle = nOldStyle & 0xFFEDFFFFu;
+		switch (nCheck)
+		{
+		case 1:
+			nStyle |= 131072u;
+			break;
+		case 2:
+			nStyle |= 1048576u;
+			break;
+		}
+		// The button is restyled and repainted only when its style actually changed, which avoids
+		// a redraw on every UI update pass.
+		if (nStyle != nOldStyle)
+		{
+			eld(pToolBar, *(int*)((nint)pThis + 8), nStyle);
+			InvalidateRect(*(int*)((nint)pToolBar + 32), null, 1);
+		}
+	}
+
+	internal static unsafe void djb(COOExToolBar* pThis, int nIndex, _TBBUTTON* pButton)
+	{
+		SendMessageA(*(int*)((nint)pThis + 32), 1047u, (uint)nIndex, pButton);
+		*(sbyte*)((nint)pButton + 8) = (sbyte)(*(byte*)((nint)pButton + 8) ^ 4);
+	}
+
+	internal static unsafe CSize* djh(COOExToolBar* pThis, CSize* pSize, int bStretch, int bHorz)
+	{
+		int iStretch;
+		if (bStretch == 0)
+		{
+			iStretch = 0;
+		}
+		else
+		{
+			iStretch = 1;
+		}
+		int iHorz;
+		if (bHorz == 0)
+		{
+			iHorz = 0;
+		}
+		else
+		{
+			iHorz = 2;
+		}
+		// Bit 1 requests stretching and bit 2 horizontal layout, with a length of -1. pSize is
+		// filled in and returned.
+		djg((COOExToolBar*)pThis, (CSize*)pSize, (uint)(iHorz | iStretch), -1);
+		return pSize;
+	}
+
+	internal static unsafe void djs(COptionsThemesDlg* pThis, CDataExchange* pDX)
+	{
+		DDX_Check(pDX, 14123, (int*)((nint)pThis + 116));
+		DDX_Check(pDX, 14132, (int*)((nint)pThis + 120));
+		DDX_Check(pDX, 14124, (int*)((nint)pThis + 124));
+		DDX_Check(pDX, 14131, (int*)((nint)pThis + 128));
+		DDX_Check(pDX, 14125, (int*)((nint)pThis + 132));
+		DDX_Check(pDX, 14126, (int*)((nint)pThis + 136));
+		uint* pValue = (uint*)((nint)pThis + 140);
+		DDX_Text(pDX, 14128, pValue);
+		// When data is saved, values outside 1 to 10000 fail validation.
+		DDV_MinMaxInt(pDX, *(int*)pValue, 1, 10000);
+		DDX_Check(pDX, 14130, (int*)((nint)pThis + 144));
+	}
+
+	internal static unsafe AFX_MSGMAP* djt(COptionsThemesDlg* pThis)
+	{
+		return dju();
+	}
+
+	internal static unsafe int djv(COptionsThemesDlg* pThis)
+	{
+		return ege((CDialog*)pThis);
+	}
+
+	internal static unsafe HBRUSH__* djw(COptionsThemesDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	{
+		return ctw(*(int*)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+	}
+
+	internal static unsafe void djx(COptionsThemesDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	{
+		if (!ctx(*(int*)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+		{
+			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+		}
+	}
+
+	internal static unsafe void djy(COptionsThemesDlg* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		egp((CDialog*)pThis);
+	}
+
+	internal static unsafe void djz(COptionsThemesDlg* pThis)
+	{
+		CFaderWnd* p = (CFaderWnd*)@new(104u);
+		bool flag = false;
+		try
+		{
+			if (p != null)
+			{
+				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+				uint nDelay;
+				if (*(int*)((nint)pApp + 392) != 0)
+				{
+					nDelay = (uint)(*(int*)((nint)pApp + 396));
+				}
+				else
+				{
+					nDelay = 0u;
+				}
+				dez(p, (CWnd*)pThis, nDelay, 255);
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		egf((CDialog*)pThis);
+	}
+
+	internal static unsafe CObject* dkb()
+	{
+		COscView* p = (COscView*)@new(1520u);
+		bool flag = false;
+		CObject* result;
+		try
+		{
+			if (p != null)
+			{
+				result = (CObject*)dkg(p);
+				flag = true;
+			}
+			else
+			{
+				result = null;
+				flag = true;
+			}
+		}
+		finally
+		{
+			if (!flag)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+			}
+		}
+		return result;
+	}
+
+	internal static unsafe CRuntimeClass* dkc()
+	{
+		return dcf();
+	}
+
+	internal static unsafe AFX_MSGMAP* dkj(COscView* pThis)
+	{
+		return dkk();
+	}
+
+	/// <summary>
+	/// Stores the buffer, the line count and 1/rate (the sample period) for channels 0 and 1. With
+	/// a rate of 48000 the period is about 20.8e-6, and a rate of 0 gives infinity. Both lists'
+	/// buffers are then zeroed.
+	/// </summary>
+	internal static unsafe int dko(COscView* pThis)
+	{
+		*(int*)((nint)pThis + 1424) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		*(int*)((nint)pThis + 1424 + 4) = cck((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		*(double*)((nint)pThis + 1424 + 8) = 1.0 / ccl((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		double* pFirst = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		double* pSecond = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 0);
+		double dCount = cck((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		// The list at 676 must hold at least as many points as channel 0 of the list at 672,
+		// because it is written with the same count.
+		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)
+		{
+			*pFirst = 0.0;
+			pFirst++;
+			*pSecond = 0.0;
+			pSecond++;
+		}
+		*(int*)((nint)pThis + 1188) = 1;
+		*(int*)((nint)pThis + 1472) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		*(int*)((nint)pThis + 1472 + 4) = cck((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		*(double*)((nint)pThis + 1472 + 8) = 1.0 / ccl((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		double* pFirst2 = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		double* pSecond2 = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 1);
+		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)
+		{
+			*pFirst2 = 0.0;
+			pFirst2++;
+			*pSecond2 = 0.0;
+			pSecond2++;
+		}
+		*(int*)((nint)pThis + 1260) = 1;
+		return 1;
+	}
+
+	internal static unsafe int dkq(COscView* pThis)
+	{
+		return 1;
+	}
+
+	internal static unsafe HDC__* dlw(CDC* pThis)
+	{
+		HDC__* result;
+		if (pThis == null)
+		{
+			result = null;
+		}
+		else
+		{
+			result = (HDC__*)(*(int*)((nint)pThis + 4));
+		}
+		return result;
+	}
+}
