@@ -74,7 +74,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
             }
         }
         return (CObject*)calibration;
@@ -105,7 +105,7 @@ internal partial class Module1 {
         char* block = (char*)malloc(nBytes);
         if (block == null) {
             // E_OUTOFMEMORY. Throwing here means callers never receive a null block.
-            ThrowError(-2147024882);
+            ThrowHResult(-2147024882);
         }
         *(char**)cthis = block;
     }
@@ -156,7 +156,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)fader);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)fader);
             }
         }
         DialogOnOK((CDialog*)cthis);
@@ -179,7 +179,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)fader);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)fader);
             }
         }
         DialogOnCancel((CDialog*)cthis);
@@ -210,7 +210,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
             }
         }
         return (CObject*)channel;
@@ -310,7 +310,7 @@ internal partial class Module1 {
                 constructed = true;
             } finally {
                 if (!constructed) {
-                    ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)memory);
+                    ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
                 }
             }
             if (channel == null) {
@@ -467,14 +467,14 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
             }
         }
         return (CObject*)view;
     }
 
     internal static unsafe CRuntimeClass* DataLoggerViewGetBaseClass() {
-        return DataLoggerViewParentGetThisClass();
+        return dcf();
     }
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CDataLoggerView* cthis) {
@@ -551,7 +551,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)fader);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)fader);
             }
         }
         DialogOnOK((CDialog*)cthis);

@@ -6,7 +6,7 @@ internal partial class Module1
     {
         int fundamentalBin;
         if (dRefFreq == 1.0) {
-            fundamentalBin = cve(data);
+            fundamentalBin = MaxValueIndex(data);
         }
         else {
             // The bin position is the reference frequency over the bin width, which is the sample
@@ -52,7 +52,7 @@ internal partial class Module1
         double freq2 = dFreq2;
         // The mask is zeroed over its full length because only product bins are set later, and the
         // scan reads every flag below half.
-        bool* isProduct = (bool*)efr((uint)*(int*)((IntPtr)data + 8));
+        bool* isProduct = (bool*)AllocateBlock((uint)*(int*)((IntPtr)data + 8));
         for (int index = 0; index < *(int*)((IntPtr)data + 8); index++) {
             isProduct[index] = false;
         }
@@ -83,19 +83,19 @@ internal partial class Module1
                     secondPeak = peakSearch[bin];
                 }
             }
-            freq2 = cvf(data, secondPeakBin) * binWidth;
+            freq2 = HarmonicPeakIndex(data, secondPeakBin) * binWidth;
         }
         // Products are boolean flags, so two products rounding to the same bin add its power only
         // once. Abs keeps the difference product positive when freq2 exceeds freq1.
-        isProduct[cvg(data, Math.Abs(freq2 + freq1))] = true;
-        isProduct[cvg(data, Math.Abs(freq1 - freq2))] = true;
-        isProduct[cvg(data, Math.Abs(freq1 * 2.0))] = true;
-        isProduct[cvg(data, Math.Abs(freq2 * 2.0))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq2 + freq1))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1 - freq2))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1 * 2.0))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq2 * 2.0))] = true;
         // Tone bins are cleared only after the products are flagged. A product landing on a tone
         // is therefore left out of the sum, such as 2*f1 when f2 is exactly twice f1. Moving these
         // two lines above the products would count that tone as distortion.
-        isProduct[cvg(data, freq1)] = false;
-        isProduct[cvg(data, freq2)] = false;
+        isProduct[FundFreqIndex(data, freq1)] = false;
+        isProduct[FundFreqIndex(data, freq2)] = false;
         double* spectrum = *(double**)((IntPtr)data + 24);
         double sum = 0.0;
         int index2 = 0;
@@ -111,10 +111,10 @@ internal partial class Module1
         }
         if (isProduct != null) {
             // The mask is released before the tone reads below, which use only the spectrum.
-            edi(isProduct);
+            FreeBlock(isProduct);
         }
-        double tone1Power = PowInt(spectrum[cvg(data, freq1)], 2);
-        double tone2Power = PowInt(spectrum[cvg(data, freq2)], 2);
+        double tone1Power = PowInt(spectrum[FundFreqIndex(data, freq1)], 2);
+        double tone2Power = PowInt(spectrum[FundFreqIndex(data, freq2)], 2);
         // The numerator is the root of the summed product powers, and the denominator is the
         // summed tone powers without a root. Products totalling 0.01 in amplitude with two tones
         // of 1.0 give 0.01 / 2 * 100 = 0.5.
@@ -125,7 +125,7 @@ internal partial class Module1
     {
         double freq1 = dFreq1;
         double freq2 = dFreq2;
-        bool* isProduct = (bool*)efr((uint)*(int*)((IntPtr)data + 8));
+        bool* isProduct = (bool*)AllocateBlock((uint)*(int*)((IntPtr)data + 8));
         for (int index = 0; index < *(int*)((IntPtr)data + 8); index++) {
             isProduct[index] = false;
         }
@@ -151,20 +151,20 @@ internal partial class Module1
                     secondPeak = peakSearch[bin];
                 }
             }
-            freq2 = cvf(data, secondPeakBin) * binWidth;
+            freq2 = HarmonicPeakIndex(data, secondPeakBin) * binWidth;
         }
         // The third-order set is 3*f2, 2*f2 plus and minus f1, 2*f1 plus and minus f2, and 3*f1.
         // Tone bins are cleared afterwards, as in CalcImd2.
-        isProduct[cvg(data, Math.Abs(freq2 * 3.0))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq2 * 3.0))] = true;
         double freq2Double = freq2 * 2.0;
-        isProduct[cvg(data, Math.Abs(freq2Double + freq1))] = true;
-        isProduct[cvg(data, Math.Abs(freq1 - freq2Double))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq2Double + freq1))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1 - freq2Double))] = true;
         double freq1Double = freq1 * 2.0;
-        isProduct[cvg(data, Math.Abs(freq1Double + freq2))] = true;
-        isProduct[cvg(data, Math.Abs(freq1Double - freq2))] = true;
-        isProduct[cvg(data, Math.Abs(freq1 * 3.0))] = true;
-        isProduct[cvg(data, freq1)] = false;
-        isProduct[cvg(data, freq2)] = false;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1Double + freq2))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1Double - freq2))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1 * 3.0))] = true;
+        isProduct[FundFreqIndex(data, freq1)] = false;
+        isProduct[FundFreqIndex(data, freq2)] = false;
         double* spectrum = *(double**)((IntPtr)data + 24);
         double sum = 0.0;
         int index2 = 0;
@@ -179,10 +179,10 @@ internal partial class Module1
             while (index2 < halfLength);
         }
         if (isProduct != null) {
-            edi(isProduct);
+            FreeBlock(isProduct);
         }
-        double tone1Power = PowInt(spectrum[cvg(data, freq1)], 2);
-        double tone2Power = PowInt(spectrum[cvg(data, freq2)], 2);
+        double tone1Power = PowInt(spectrum[FundFreqIndex(data, freq1)], 2);
+        double tone2Power = PowInt(spectrum[FundFreqIndex(data, freq2)], 2);
         return Math.Sqrt(sum) / (tone2Power + tone1Power) * 100.0;
     }
 
@@ -190,7 +190,7 @@ internal partial class Module1
     {
         double freq1 = dFreq1;
         double freq2 = dFreq2;
-        bool* isProduct = (bool*)efr((uint)*(int*)((IntPtr)data + 8));
+        bool* isProduct = (bool*)AllocateBlock((uint)*(int*)((IntPtr)data + 8));
         for (int index = 0; index < *(int*)((IntPtr)data + 8); index++) {
             isProduct[index] = false;
         }
@@ -216,24 +216,24 @@ internal partial class Module1
                     secondPeak = peakSearch[bin];
                 }
             }
-            freq2 = cvf(data, secondPeakBin) * binWidth;
+            freq2 = HarmonicPeakIndex(data, secondPeakBin) * binWidth;
         }
         // The fourth-order set is 4*f2, 3*f2 plus and minus f1, 2*f1 plus and minus 2*f2, 3*f1
         // plus and minus f2, and 4*f1.
-        isProduct[cvg(data, Math.Abs(freq2 * 4.0))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq2 * 4.0))] = true;
         double freq2Triple = freq2 * 3.0;
-        isProduct[cvg(data, Math.Abs(freq2Triple + freq1))] = true;
-        isProduct[cvg(data, Math.Abs(freq1 - freq2Triple))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq2Triple + freq1))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1 - freq2Triple))] = true;
         double freq2Double = freq2 * 2.0;
         double freq1Double = freq1 * 2.0;
-        isProduct[cvg(data, Math.Abs(freq1Double + freq2Double))] = true;
-        isProduct[cvg(data, Math.Abs(freq1Double - freq2Double))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1Double + freq2Double))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1Double - freq2Double))] = true;
         double freq1Triple = freq1 * 3.0;
-        isProduct[cvg(data, Math.Abs(freq1Triple + freq2))] = true;
-        isProduct[cvg(data, Math.Abs(freq1Triple - freq2))] = true;
-        isProduct[cvg(data, Math.Abs(freq1 * 4.0))] = true;
-        isProduct[cvg(data, freq1)] = false;
-        isProduct[cvg(data, freq2)] = false;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1Triple + freq2))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1Triple - freq2))] = true;
+        isProduct[FundFreqIndex(data, Math.Abs(freq1 * 4.0))] = true;
+        isProduct[FundFreqIndex(data, freq1)] = false;
+        isProduct[FundFreqIndex(data, freq2)] = false;
         double* spectrum = *(double**)((IntPtr)data + 24);
         double sum = 0.0;
         int index2 = 0;
@@ -248,10 +248,10 @@ internal partial class Module1
             while (index2 < halfLength);
         }
         if (isProduct != null) {
-            edi(isProduct);
+            FreeBlock(isProduct);
         }
-        double tone1Power = PowInt(spectrum[cvg(data, freq1)], 2);
-        double tone2Power = PowInt(spectrum[cvg(data, freq2)], 2);
+        double tone1Power = PowInt(spectrum[FundFreqIndex(data, freq1)], 2);
+        double tone2Power = PowInt(spectrum[FundFreqIndex(data, freq2)], 2);
         return Math.Sqrt(sum) / (tone2Power + tone1Power) * 100.0;
     }
 
@@ -375,7 +375,7 @@ internal partial class Module1
         }
         finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
             }
         }
         return (CObject*)result;
@@ -463,7 +463,7 @@ internal partial class Module1
         finally {
             if (!constructed) {
                 // Same unwind rule as CreateDspDocObject, here for the 72-byte block.
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
             }
         }
         return (CObject*)result;
@@ -471,7 +471,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetFftDataRuntimeClass()
     {
-        return egi();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static int SetFftData(CDSPFFTData* fftData, int lNumElem, double* pTimeData, double* pFreqData, double* pPhaseData)
@@ -536,7 +536,7 @@ internal partial class Module1
         // unequal.
         if (timeData != null && *(int*)((IntPtr)timeData + 4) == 1) {
             CDSPData* srcTimeData = *(CDSPData**)((IntPtr)srcCDSPFFTData + 4);
-            if (srcTimeData == null || !cuw(timeData, srcTimeData)) {
+            if (srcTimeData == null || !Dup(timeData, srcTimeData)) {
                 return false;
             }
             CDSPData* freqData = *(CDSPData**)((IntPtr)fftData + 8);
@@ -544,7 +544,7 @@ internal partial class Module1
                 return false;
             }
             CDSPData* srcFreqData = *(CDSPData**)((IntPtr)srcCDSPFFTData + 8);
-            if (srcFreqData == null || !cuw(freqData, srcFreqData)) {
+            if (srcFreqData == null || !Dup(freqData, srcFreqData)) {
                 return false;
             }
             CDSPData* phaseData = *(CDSPData**)((IntPtr)fftData + 12);
@@ -552,7 +552,7 @@ internal partial class Module1
                 return false;
             }
             CDSPData* srcPhaseData = *(CDSPData**)((IntPtr)srcCDSPFFTData + 12);
-            if (srcPhaseData == null || !cuw(phaseData, srcPhaseData)) {
+            if (srcPhaseData == null || !Dup(phaseData, srcPhaseData)) {
                 return false;
             }
             return true;
@@ -561,11 +561,11 @@ internal partial class Module1
             CDSPData* freqData = *(CDSPData**)((IntPtr)fftData + 8);
             if (freqData != null) {
                 CDSPData* srcFreqData = *(CDSPData**)((IntPtr)srcCDSPFFTData + 8);
-                if (srcFreqData != null && cuw(freqData, srcFreqData)) {
+                if (srcFreqData != null && Dup(freqData, srcFreqData)) {
                     CDSPData* phaseData = *(CDSPData**)((IntPtr)fftData + 12);
                     if (phaseData != null) {
                         CDSPData* srcPhaseData = *(CDSPData**)((IntPtr)srcCDSPFFTData + 12);
-                        if (srcPhaseData != null && cuw(phaseData, srcPhaseData)) {
+                        if (srcPhaseData != null && Dup(phaseData, srcPhaseData)) {
                             return true;
                         }
                     }
@@ -655,43 +655,43 @@ internal partial class Module1
     internal unsafe static bool FftDataTypesMatch(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
     {
         CDSPData* srcTimeData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 4);
-        if (!cux(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
+        if (!IsByTypeEqual(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
             return false;
         }
         CDSPData* srcFreqData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 8);
-        if (!cux(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
+        if (!IsByTypeEqual(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
             return false;
         }
         CDSPData* srcPhaseData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 12);
-        return cux(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData);
+        return IsByTypeEqual(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData);
     }
 
     internal unsafe static bool FftDataSizesMatch(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
     {
         CDSPData* srcTimeData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 4);
-        if (!cuy(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
+        if (!IsBySizeEqual(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
             return false;
         }
         CDSPData* srcFreqData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 8);
-        if (!cuy(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
+        if (!IsBySizeEqual(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
             return false;
         }
         CDSPData* srcPhaseData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 12);
-        return cuy(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData);
+        return IsBySizeEqual(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData);
     }
 
     internal unsafe static bool FftDataRatesMatch(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
     {
         CDSPData* srcTimeData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 4);
-        if (!cuz(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
+        if (!IsBySampRateEqual(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
             return false;
         }
         CDSPData* srcFreqData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 8);
-        if (!cuz(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
+        if (!IsBySampRateEqual(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
             return false;
         }
         CDSPData* srcPhaseData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 12);
-        if (!cuz(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData)) {
+        if (!IsBySampRateEqual(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData)) {
             return false;
         }
         // Besides the per-part checks, the rate copy at offset 40 written by SetFftSampleRate must
@@ -705,15 +705,15 @@ internal partial class Module1
     internal unsafe static bool FftDataSettingsMatch(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
     {
         CDSPData* srcTimeData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 4);
-        if (!cva(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
+        if (!IsEqual(*(CDSPData**)((IntPtr)fftData + 4), srcTimeData)) {
             return false;
         }
         CDSPData* srcFreqData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 8);
-        if (!cva(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
+        if (!IsEqual(*(CDSPData**)((IntPtr)fftData + 8), srcFreqData)) {
             return false;
         }
         CDSPData* srcPhaseData = *(CDSPData**)((IntPtr)pSrcCDSPFFTData + 12);
-        if (!cva(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData)) {
+        if (!IsEqual(*(CDSPData**)((IntPtr)fftData + 12), srcPhaseData)) {
             return false;
         }
         // The ints at 28 and 32 and the rate at 40 must also match.
@@ -729,7 +729,7 @@ internal partial class Module1
     {
         CDSPData* timeData = *(CDSPData**)((IntPtr)fftData + 4);
         if (timeData != null && *(int*)((IntPtr)timeData + 4) == 1) {
-            cvb(timeData);
+            Invert(timeData);
             double* freqValues = *(double**)((IntPtr)fftData + 20);
             // Type 1 inverts size/2+1 entries, from DC through the middle bin: 513 entries for
             // 1024 points. The bound is re-read on each pass, and a zero magnitude becomes
@@ -737,7 +737,7 @@ internal partial class Module1
             for (int index = 0; index < GetFftDataSize(fftData) / 2 + 1; index++) {
                 freqValues[index] = 1.0 / freqValues[index];
             }
-            cvb(*(CDSPData**)((IntPtr)fftData + 12));
+            Invert(*(CDSPData**)((IntPtr)fftData + 12));
             CDSPData* current = *(CDSPData**)((IntPtr)fftData + 4);
             if (current != null) {
                 // This returns the buffer length, not the number of entries inverted.
@@ -751,7 +751,7 @@ internal partial class Module1
             for (int index = 0; index < GetFftDataSize(fftData); index++) {
                 freqValues[index] = 1.0 / freqValues[index];
             }
-            cvb(*(CDSPData**)((IntPtr)fftData + 12));
+            Invert(*(CDSPData**)((IntPtr)fftData + 12));
             CDSPData* current = *(CDSPData**)((IntPtr)fftData + 4);
             if (current != null) {
                 return *(int*)((IntPtr)current + 8);

@@ -20,7 +20,7 @@ internal partial class Module1
 		// the byte count would overflow 32 bits, so it is pinned to uint.MaxValue instead of
 		// wrapping to a small size.
 		uint bytes = (uint)count > 536870911u ? uint.MaxValue : (uint)(count << 3);
-		return (double*)efr(bytes);
+		return (double*)AllocateBlock(bytes);
 	}
 
 	private static unsafe CDSPFFTData* NewFFTData()
@@ -42,7 +42,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), (void*)memory);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
 			}
 		}
 		return item;
@@ -71,7 +71,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool GenerateMlsTables(CDSPFFTData* a, int* pInTable, int* pOutTable, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		for (int index = 0; index < cyb(a); index++)
+		for (int index = 0; index < GetFftDataSize(a); index++)
 		{
 			pInTable[index] = 0;
 			pOutTable[index] = 0;
@@ -80,7 +80,7 @@ internal partial class Module1
 		int length = 262144;
 		int order = 18;
 		int mask = 1;
-		int size = cyb(a);
+		int size = GetFftDataSize(a);
 		// Picks the largest power of two not above the size, starting from 2^18. For example, size
 		// 1024 gives order 10 and size 1000 gives order 9.
 		while (length > size)
@@ -94,14 +94,14 @@ internal partial class Module1
 		// integer. Bit `shift` is set when the sample `shift` places back is zero or negative.
 		for (int shift = 0; shift < order; shift++)
 		{
-			for (int index = 0; index < cyb(a); index++)
+			for (int index = 0; index < GetFftDataSize(a); index++)
 			{
 				int source = index - shift;
 				if (source < 0)
 				{
-					// Negative indices wrap by cyb(a) - 1, so the last slot is never used as a
+					// Negative indices wrap by GetFftDataSize(a) - 1, so the last slot is never used as a
 					// source.
-					source = source + cyb(a) - 1;
+					source = source + GetFftDataSize(a) - 1;
 				}
 				if (sequence[source] <= 0d)
 				{
@@ -115,11 +115,11 @@ internal partial class Module1
 		// It then ORs that bit into the out-table from the sequence read backwards from there.
 		for (int bit = 0; bit <= order - 1; bit++)
 		{
-			int bitValue = (int)cvn(2d, bit);
+			int bitValue = (int)PowInt(2d, bit);
 			int found = 0;
 			// The search starts at 1 so that `found == 0` can mean "not found". A bit with no
 			// match adds nothing to the out-table.
-			for (int position = 1; position <= cyb(a) - 1; position++)
+			for (int position = 1; position <= GetFftDataSize(a) - 1; position++)
 			{
 				if (pInTable[position - 1] == bitValue)
 				{
@@ -129,12 +129,12 @@ internal partial class Module1
 			}
 			if (found != 0)
 			{
-				for (int index = 0; index < cyb(a) - 1; index++)
+				for (int index = 0; index < GetFftDataSize(a) - 1; index++)
 				{
 					int source = found - 1 - index;
 					if (source < 0)
 					{
-						source = source + cyb(a) - 1;
+						source = source + GetFftDataSize(a) - 1;
 					}
 					if (sequence[source] <= 0d)
 					{
@@ -151,7 +151,7 @@ internal partial class Module1
 	{
 		int length = 262144;
 		int order = 18;
-		int size = cyb(a);
+		int size = GetFftDataSize(a);
 		while (length > size)
 		{
 			length = length / 2;
@@ -160,7 +160,7 @@ internal partial class Module1
 
 		double* data = FFTDataSamples(a, 16);
 		double* work = AllocDoubles(FFTDataLength(a));
-		for (int index = 0; index < cyb(a) - 1; index++)
+		for (int index = 0; index < GetFftDataSize(a) - 1; index++)
 		{
 			// The samples are scattered by the in-table, so work is indexed by packed state rather
 			// than by time.
@@ -175,7 +175,7 @@ internal partial class Module1
 		// Repeated `order` times, this is a Walsh–Hadamard transform.
 		for (int stage = order; stage >= 1; stage--)
 		{
-			for (int index = 0; index < cyb(a); index++)
+			for (int index = 0; index < GetFftDataSize(a); index++)
 			{
 				if (index < half)
 				{
@@ -187,7 +187,7 @@ internal partial class Module1
 					temp[index] = work[2 * pair] - work[2 * pair + 1];
 				}
 			}
-			for (int index = 0; index < cyb(a); index++)
+			for (int index = 0; index < GetFftDataSize(a); index++)
 			{
 				work[index] = temp[index];
 			}
@@ -195,14 +195,14 @@ internal partial class Module1
 
 		// Drops element 0 by shifting everything down one place, which is why the out-table index
 		// below is reduced by one.
-		for (int index = 0; index < cyb(a) - 1; index++)
+		for (int index = 0; index < GetFftDataSize(a) - 1; index++)
 		{
 			work[index] = work[index + 1];
 		}
 
 		// This divides by one less than the length, for example 1/1023 for 1024 samples.
 		double scale = 1d / (FFTDataLength(a) - 1d);
-		for (int index = 0; index < cyb(a) - 1; index++)
+		for (int index = 0; index < GetFftDataSize(a) - 1; index++)
 		{
 			data[index] = work[pOutTable[index] - 1] * scale;
 		}
@@ -211,8 +211,8 @@ internal partial class Module1
 		// The loop above fills only the first length - 1 samples, so the final one copies its
 		// neighbour.
 		data[dataLength - 1] = data[dataLength - 2];
-		edi((void*)work);
-		edi((void*)temp);
+		FreeBlock((void*)work);
+		FreeBlock((void*)temp);
 		return true;
 	}
 
@@ -274,8 +274,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool Convolve(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		// Both buffers are indexed up to cyb(a), so the compatibility check must pass first.
-		if (cyh(a, pSrcCDSPFFTData))
+		// Both buffers are indexed up to GetFftDataSize(a), so the compatibility check must pass first.
+		if (FftDataSizesMatch(a, pSrcCDSPFFTData))
 		{
 			double* output = FFTDataSamples(a, 16);
 			// This works in place: input[sample] is read before output[sample] is written, and
@@ -284,29 +284,29 @@ internal partial class Module1
 			double* history = AllocDoubles(FFTDataLength(a));
 			if (history != null)
 			{
-				for (int index = 0; index < cyb(a); index++)
+				for (int index = 0; index < GetFftDataSize(a); index++)
 				{
 					history[index] = 0d;
 				}
-				for (int sample = 0; sample < cyb(a); sample++)
+				for (int sample = 0; sample < GetFftDataSize(a); sample++)
 				{
 					// Shifts the history so the newest sample sits at index 0, which gives a
 					// direct-form FIR whose cost grows with the square of the length.
-					for (int index = cyb(a) - 1; index >= 1; index--)
+					for (int index = GetFftDataSize(a) - 1; index >= 1; index--)
 					{
 						history[index] = history[index - 1];
 					}
 					history[0] = input[sample];
 					double sum = 0d;
 					double* kernel = FFTDataSamples(pSrcCDSPFFTData, 16);
-					int count = cyb(a);
+					int count = GetFftDataSize(a);
 					for (int index = 0; index < count; index++)
 					{
 						sum = kernel[index] * history[index] + sum;
 					}
 					output[sample] = sum;
 				}
-				edi((void*)history);
+				FreeBlock((void*)history);
 				return true;
 			}
 		}
@@ -316,14 +316,14 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool CrossCorrelate(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		if (cyh(a, pSrcCDSPFFTData))
+		if (FftDataSizesMatch(a, pSrcCDSPFFTData))
 		{
 			// Both series are copied because the results overwrite a's own samples.
 			double* own = AllocDoubles(FFTDataLength(a));
 			double* ownSource = FFTDataSamples(a, 16);
 			double* other = AllocDoubles(FFTDataLength(a));
 			double* otherSource = FFTDataSamples(pSrcCDSPFFTData, 16);
-			for (int index = 0; index < cyb(a); index++)
+			for (int index = 0; index < GetFftDataSize(a); index++)
 			{
 				own[index] = ownSource[index];
 				other[index] = otherSource[index];
@@ -331,30 +331,30 @@ internal partial class Module1
 
 			double sum = 0d;
 			double* output = FFTDataSamples(a, 16);
-			for (int lag = 0; lag < cyb(a) - 1; lag++)
+			for (int lag = 0; lag < GetFftDataSize(a) - 1; lag++)
 			{
 				sum = 0d;
-				int count = cyb(a) - 1;
+				int count = GetFftDataSize(a) - 1;
 				for (int index = 0; index < count; index++)
 				{
 					sum = other[index] * own[index] + sum;
 				}
-				*output = sum / (cyb(a) - 1d);
+				*output = sum / (GetFftDataSize(a) - 1d);
 				output++;
 
-				// Rotates `other` left by one within its first cyb(a) - 1 entries, so each pass
+				// Rotates `other` left by one within its first GetFftDataSize(a) - 1 entries, so each pass
 				// gives the next lag.
 				double first = other[0];
 				int shift = 0;
-				for (; shift < cyb(a) - 2; shift++)
+				for (; shift < GetFftDataSize(a) - 2; shift++)
 				{
 					other[shift] = other[shift + 1];
 				}
 				other[shift] = first;
 			}
 			*output = sum / (FFTDataLength(a) - 1d);
-			edi((void*)own);
-			edi((void*)other);
+			FreeBlock((void*)own);
+			FreeBlock((void*)other);
 			return true;
 		}
 		return false;
@@ -373,7 +373,7 @@ internal partial class Module1
 		// The bin index is the frequency divided by the bin width and truncated. For example, at
 		// 48000 Hz and size 1024 the width is 46.875 Hz, so dRef 1000 picks bin 21.
 		double referenceLevel = referenceMagnitude[(int)(dRef / (sampleRate / size))];
-		for (int index = 0; index < cyb(a); index++)
+		for (int index = 0; index < GetFftDataSize(a); index++)
 		{
 			// A dRef of 0 divides by the reference alone. A zero reference magnitude yields
 			// infinity or NaN rather than an exception.
@@ -409,7 +409,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), (void*)memory);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
 			}
 		}
 		return (CObject*)list;
@@ -417,7 +417,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* GetFFTDataListRuntimeClass()
 	{
-		return egi();
+		return ObjectGetThisClass();
 	}
 
 	internal static unsafe int CreateChannels(CDSPFFTDataList* a, int lChans, int lSize, int iType)
@@ -429,7 +429,7 @@ internal partial class Module1
 			if (item != null)
 			{
 				total = cxp(item, lSize, iType) + total;
-				egs(ChannelList(a), (CObject*)item);
+				ObListAddTail(ChannelList(a), (CObject*)item);
 			}
 		}
 		*(int*)((byte*)a + 12) = iType;
@@ -447,7 +447,7 @@ internal partial class Module1
 			if (item != null)
 			{
 				cxp(item, iType, lSize, dSampRate);
-				egs(ChannelList(a), (CObject*)item);
+				ObListAddTail(ChannelList(a), (CObject*)item);
 			}
 		}
 		*(int*)((byte*)a + 12) = iType;
@@ -466,11 +466,11 @@ internal partial class Module1
 			CDSPFFTData* item = NewFFTData();
 			if (item != null)
 			{
-				__POSITION* position = edn(ChannelList(pSrcCDSPFFTDataList), index);
+				__POSITION* position = ObListFindIndex(ChannelList(pSrcCDSPFFTDataList), index);
 				// A missing source position passes null to cxq.
 				CDSPFFTData* source = position != null ? NodeData(position) : null;
 				cxq(item, source);
-				egs(ChannelList(a), (CObject*)item);
+				ObListAddTail(ChannelList(a), (CObject*)item);
 			}
 		}
 		*(int*)((byte*)a + 12) = *(int*)((byte*)pSrcCDSPFFTDataList + 12);
@@ -496,13 +496,13 @@ internal partial class Module1
 			double* real = null;
 			// Real samples are passed only when the target's type is 1. Otherwise null is passed
 			// with magnitude and phase.
-			if (cya(target) == 1)
+			if (GetFftDataType(target) == 1)
 			{
 				real = FFTDataSamples(source, 16);
 			}
 			double* magnitude = FFTDataSamples(source, 20);
 			double* phase = FFTDataSamples(source, 24);
-			total = cxr(target, cyb(source), real, magnitude, phase) + total;
+			total = SetFftData(target, GetFftDataSize(source), real, magnitude, phase) + total;
 			count = count + 1;
 		}
 		return total * count;
@@ -525,7 +525,7 @@ internal partial class Module1
 			own = NextPosition(own);
 			CDSPFFTData* otherData = NodeData(other);
 			other = NextPosition(other);
-			if (!cyh(ownData, otherData))
+			if (!FftDataSizesMatch(ownData, otherData))
 			{
 				return 0;
 			}
@@ -544,7 +544,7 @@ internal partial class Module1
 			own = NextPosition(own);
 			CDSPFFTData* otherData = NodeData(other);
 			other = NextPosition(other);
-			if (!cyi(ownData, otherData))
+			if (!FftDataRatesMatch(ownData, otherData))
 			{
 				return false;
 			}
@@ -568,7 +568,7 @@ internal partial class Module1
 			own = NextPosition(own);
 			CDSPFFTData* otherData = NodeData(other);
 			other = NextPosition(other);
-			if (!cyj(ownData, otherData))
+			if (!FftDataSettingsMatch(ownData, otherData))
 			{
 				return false;
 			}
@@ -592,7 +592,7 @@ internal partial class Module1
 
 	internal static unsafe int ApplyWindow(CDSPFFTDataList* a, int iIndex, int iWndType)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
 			return cym(NodeData(position), iWndType) ? 1 : 0;
@@ -602,7 +602,7 @@ internal partial class Module1
 
 	internal static unsafe int UpdateChannel(CDSPFFTDataList* a, int iIndex)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
 			return cyn(NodeData(position)) ? 1 : 0;
@@ -612,7 +612,7 @@ internal partial class Module1
 
 	internal static unsafe CDSPFFTData* GetChannel(CDSPFFTDataList* a, int iIndex)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
 			return NodeData(position);
@@ -622,7 +622,7 @@ internal partial class Module1
 
 	internal static unsafe int WriteChannelPlot(CDSPFFTDataList* a, int iChan, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
 	{
-		__POSITION* position = edn(ChannelList(a), iChan);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iChan);
 		if (position != null)
 		{
 			return cxz(NodeData(position), pFile, pszPlotTitle, dRefLevel);
@@ -660,7 +660,7 @@ internal partial class Module1
 			}
 			return item != null ? *(double*)((byte*)item + 48) : 0d;
 		}
-		position = edn(ChannelList(a), iIndex);
+		position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
 			item = NodeData(position);
@@ -687,7 +687,7 @@ internal partial class Module1
 			}
 			return item != null ? *(double*)((byte*)item + 56) : 0d;
 		}
-		position = edn(ChannelList(a), iIndex);
+		position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
 			item = NodeData(position);
@@ -699,30 +699,30 @@ internal partial class Module1
 
 	internal static unsafe int GetChannelSize(CDSPFFTDataList* a, int iIndex)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			return cyb(NodeData(position));
+			return GetFftDataSize(NodeData(position));
 		}
 		return 0;
 	}
 
 	internal static unsafe int GetChannelType(CDSPFFTDataList* a, int iIndex)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			return cya(NodeData(position));
+			return GetFftDataType(NodeData(position));
 		}
 		return 0;
 	}
 
 	internal static unsafe int GetChannelUsed(CDSPFFTDataList* a, int iIndex)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			return cyc(NodeData(position));
+			return GetFftDataUsed(NodeData(position));
 		}
 		return 0;
 	}
@@ -734,25 +734,25 @@ internal partial class Module1
 		{
 			CDSPFFTData* item = NodeData(position);
 			position = NextPosition(position);
-			cyd(item, lUsed);
+			SetFftDataUsed(item, lUsed);
 		}
 	}
 
 	internal static unsafe void SetUsed(CDSPFFTDataList* a, int iIndex, int lUsed)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			cyd(NodeData(position), lUsed);
+			SetFftDataUsed(NodeData(position), lUsed);
 		}
 	}
 
 	internal static unsafe double GetChannelSampleRate(CDSPFFTDataList* a, int iIndex)
 	{
-		__POSITION* position = edn(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			return cye(NodeData(position));
+			return GetFftSampleRate(NodeData(position));
 		}
 		return 0d;
 	}
@@ -764,7 +764,7 @@ internal partial class Module1
 		{
 			CDSPFFTData* item = NodeData(position);
 			position = NextPosition(position);
-			cyf(item, dSampRate);
+			SetFftSampleRate(item, dSampRate);
 		}
 		*(double*)((byte*)a + 24) = dSampRate;
 		return dSampRate;

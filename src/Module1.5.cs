@@ -29,7 +29,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		return result;
@@ -37,7 +37,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* dan()
 	{
-		return egi();
+		return ObjectGetThisClass();
 	}
 
 	/// <summary>
@@ -47,7 +47,7 @@ internal partial class Module1
 	internal static unsafe void* dav(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		void* result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
 			result = czf((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
@@ -62,7 +62,7 @@ internal partial class Module1
 	internal static unsafe void* daw(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		void* result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
 			result = czh((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
@@ -77,7 +77,7 @@ internal partial class Module1
 	internal static unsafe void* dax(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		void* result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
 			result = czj((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
@@ -115,17 +115,17 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		int result;
 		if (pCopy != null)
 		{
-			if (czd(pCopy, pSrcCDSPFFTDataList))
+			if (CopyFrom(pCopy, pSrcCDSPFFTDataList))
 			{
-				int iCount = czk(pCopy, pSrcCDSPFFTDataList);
+				int iCount = TransformFrom(pCopy, pSrcCDSPFFTDataList);
 				// egs returning null means the append failed, and then the count is discarded.
-				result = (egs((CObList*)((nint)pThis + 4), (CObject*)pCopy) != null) ? iCount : 0;
+				result = (ObListAddTail((CObList*)((nint)pThis + 4), (CObject*)pCopy) != null) ? iCount : 0;
 			}
 			else
 			{
@@ -145,7 +145,7 @@ internal partial class Module1
 	internal static unsafe CDSPFFTDataList* dbe(CDSPFFTDataLogList* pThis, int iIndex)
 	{
 		CDSPFFTDataList* result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
 			result = (CDSPFFTDataList*)(*(int*)((nint)pos + 8));
@@ -160,10 +160,10 @@ internal partial class Module1
 	internal static unsafe int dbf(CDSPFFTDataLogList* pThis, int iIndex, CDSPFFTDataList* pCDSPFFTDataList)
 	{
 		int result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = czk((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), pCDSPFFTDataList);
+			result = TransformFrom((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), pCDSPFFTDataList);
 		}
 		else
 		{
@@ -204,13 +204,13 @@ internal partial class Module1
 	internal static unsafe CDSPFFTDataList* dbr(CDSPFFTDataLogList* pThis, int iLowerIndex, int iUpperIndex, double dFrequency)
 	{
 		CObList* pList = (CObList*)((nint)pThis + 4);
-		__POSITION* pos = edn(pList, iLowerIndex);
+		__POSITION* pos = ObListFindIndex(pList, iLowerIndex);
 		if (pos == null)
 		{
 			return null;
 		}
 		CDSPFFTDataList* pLower = (CDSPFFTDataList*)(*(int*)((nint)pos + 8));
-		pos = edn(pList, iUpperIndex);
+		pos = ObListFindIndex(pList, iUpperIndex);
 		if (pos == null)
 		{
 			return null;
@@ -236,7 +236,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		if (pResult == null)
@@ -245,7 +245,7 @@ internal partial class Module1
 		}
 		// pResult copies pLower's layout first, so the channel count read below and the buffers
 		// filled in the loop are sized like the lower log.
-		czd(pResult, pLower);
+		CopyFrom(pResult, pLower);
 		for (int iChan = 0; iChan < *(int*)((nint)pLower + 44); iChan++)
 		{
 			double* pMag = (double*)czh(pResult, iChan);
@@ -253,10 +253,10 @@ internal partial class Module1
 			double* pLowerMag = (double*)czh(pLower, iChan);
 			double* pLowerPhase = (double*)czj(pLower, iChan);
 			double dLowerGain = dae(pLower, iChan);
-			double dLowerHalfRate = ccl(pLower, 0) * 0.5;
+			double dLowerHalfRate = GetChannelSampleRate(pLower, 0) * 0.5;
 			// This is the spacing between lines: half the sample rate divided by the line count.
 			// For example, 48000 gives 24000, and 24000 over 1024 lines gives 23.4375 per line.
-			double dLowerStep = dLowerHalfRate / cck(pLower, 0);
+			double dLowerStep = dLowerHalfRate / GetChannelSize(pLower, 0);
 			// This is dae's value times the line spacing times 360. With a value of 0.001 and
 			// 23.4375 per line it is about 8.44, and it is added to every phase taken from the
 			// lower log.
@@ -264,18 +264,18 @@ internal partial class Module1
 			double* pUpperMag = (double*)czh(pUpper, iChan);
 			double* pUpperPhase = (double*)czj(pUpper, iChan);
 			double dUpperGain = dae(pUpper, iChan);
-			double dUpperHalfRate = ccl(pUpper, 0) * 0.5;
-			double dUpperStep = dUpperHalfRate / cck(pUpper, 0);
+			double dUpperHalfRate = GetChannelSampleRate(pUpper, 0) * 0.5;
+			double dUpperStep = dUpperHalfRate / GetChannelSize(pUpper, 0);
 			double dUpperPhaseShift = dae(pUpper, iChan) * dUpperStep * 360.0;
 			// Every channel uses the line count, sample rate and line spacing of channel 0 of its
 			// list, and pUpper must hold at least as many lines and channels as pLower, because
 			// its buffers are read without a bound check.
-			for (int iLine = 0; iLine < cck(pResult, 0); iLine++)
+			for (int iLine = 0; iLine < GetChannelSize(pResult, 0); iLine++)
 			{
 				// Lines below the crossover index come from the lower log and the rest from the
 				// upper one. The index is computed from pResult's channel data and the same
 				// dFrequency on every pass.
-				if (iLine < cvg(czg(pResult, iChan), dFrequency))
+				if (iLine < FundFreqIndex(czg(pResult, iChan), dFrequency))
 				{
 					*pMag = *pLowerMag * dLowerGain;
 					pMag++;
@@ -309,10 +309,10 @@ internal partial class Module1
 	internal static unsafe int dbs(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		int result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = cck((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -324,10 +324,10 @@ internal partial class Module1
 	internal static unsafe int dbt(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		int result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = dah((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetChannelType((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -339,10 +339,10 @@ internal partial class Module1
 	internal static unsafe double dbu(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		double result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = ccl((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -354,7 +354,7 @@ internal partial class Module1
 	internal static unsafe double dbv(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		double result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
 			result = dae((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
@@ -372,10 +372,10 @@ internal partial class Module1
 	internal static unsafe double dbw(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dGain)
 	{
 		double result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = dac((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan, dGain);
+			result = SetGain((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan, dGain);
 		}
 		else
 		{
@@ -387,7 +387,7 @@ internal partial class Module1
 	internal static unsafe double dbx(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		double result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
 			result = daf((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
@@ -402,10 +402,10 @@ internal partial class Module1
 	internal static unsafe double dby(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dDelay)
 	{
 		double result;
-		__POSITION* pos = edn((CObList*)((nint)pThis + 4), iIndex);
+		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = dad((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan, dDelay);
+			result = SetDelay((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan, dDelay);
 		}
 		else
 		{
@@ -436,7 +436,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		return result;
@@ -491,7 +491,7 @@ internal partial class Module1
 		uint channelList = (uint)(*(int*)((nint)pThis + 1100));
 		if (channelList != 0u)
 		{
-			result = coh(channelList, iIndex);
+			result = GetChannelAt((CChannelList*)channelList, iIndex);
 		}
 		else
 		{
@@ -524,7 +524,7 @@ internal partial class Module1
 
 	internal static unsafe HBRUSH__* dek(CDspView* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
-		return ctw(*(int*)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+		return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
 	}
 
 	/// <summary>
@@ -535,11 +535,11 @@ internal partial class Module1
 	{
 		if (nIDCtl == 58116)
 		{
-			ctx(*(int*)((nint)AfxGetModuleState() + 4), 58116, lpDrawItemStruct);
+			ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), 58116, lpDrawItemStruct);
 		}
 		else
 		{
-			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+			WndOnDrawItem((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
 		}
 	}
 
@@ -617,16 +617,16 @@ internal partial class Module1
 
 	internal static unsafe HBRUSH__* dfp(CFFTOptsDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
-		return ctw(*(int*)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+		return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
 	}
 
 	internal static unsafe void dfq(CFFTOptsDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
 		// The application object gets the first chance to draw, and the default handler runs only
 		// when it declines.
-		if (!ctx(*(int*)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+		if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
 		{
-			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+			WndOnDrawItem((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
 		}
 	}
 
@@ -650,7 +650,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -658,12 +658,12 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		// The fader is set up from the dialog window before this close call, so the window still
 		// exists when dez receives it.
-		egp((CDialog*)pThis);
+		DialogOnCancel((CDialog*)pThis);
 	}
 
 	internal static unsafe void dfs(CFFTOptsDlg* pThis)
@@ -684,7 +684,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -692,10 +692,10 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		egf((CDialog*)pThis);
+		DialogOnOK((CDialog*)pThis);
 	}
 
 	internal static unsafe CRuntimeClass* dfz()
@@ -721,7 +721,7 @@ internal partial class Module1
 
 	internal static unsafe void dgm(CTechnicalSupportDlg* pThis)
 	{
-		edh((CDialog*)pThis);
+		DestructDialog((CDialog*)pThis);
 	}
 
 	internal static unsafe void dgr(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
@@ -779,7 +779,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* dhh()
 	{
-		return egi();
+		return ObjectGetThisClass();
 	}
 
 	internal static unsafe void dhp(CMessageBox* pThis, CDataExchange* pDX)
@@ -794,9 +794,9 @@ internal partial class Module1
 
 	internal static unsafe void dhu(CMessageBox* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
-		if (!ctx(*(int*)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+		if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
 		{
-			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+			WndOnDrawItem((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
 		}
 	}
 
@@ -818,7 +818,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -826,10 +826,10 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		egp((CDialog*)pThis);
+		DialogOnCancel((CDialog*)pThis);
 	}
 
 	internal static unsafe void dhw(CMessageBox* pThis)
@@ -850,7 +850,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -858,7 +858,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		// The Win32 value passed is IDYES (6). dhx passes IDNO (7) and dhy passes IDCANCEL (2).
@@ -883,7 +883,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -891,7 +891,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		egd((CDialog*)pThis, 7);
@@ -915,7 +915,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -923,7 +923,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		egd((CDialog*)pThis, 2);
@@ -1132,14 +1132,14 @@ internal partial class Module1
 
 	internal static unsafe HBRUSH__* djw(COptionsThemesDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
-		return ctw(*(int*)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+		return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
 	}
 
 	internal static unsafe void djx(COptionsThemesDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
-		if (!ctx(*(int*)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+		if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
 		{
-			egb((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
+			WndOnDrawItem((CWnd*)pThis, nIDCtl, lpDrawItemStruct);
 		}
 	}
 
@@ -1161,7 +1161,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -1169,10 +1169,10 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		egp((CDialog*)pThis);
+		DialogOnCancel((CDialog*)pThis);
 	}
 
 	internal static unsafe void djz(COptionsThemesDlg* pThis)
@@ -1193,7 +1193,7 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				dez(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
 			}
 			flag = true;
 		}
@@ -1201,10 +1201,10 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		egf((CDialog*)pThis);
+		DialogOnOK((CDialog*)pThis);
 	}
 
 	internal static unsafe CObject* dkb()
@@ -1229,7 +1229,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
 		return result;
@@ -1253,11 +1253,11 @@ internal partial class Module1
 	internal static unsafe int dko(COscView* pThis)
 	{
 		*(int*)((nint)pThis + 1424) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
-		*(int*)((nint)pThis + 1424 + 4) = cck((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
-		*(double*)((nint)pThis + 1424 + 8) = 1.0 / ccl((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		*(int*)((nint)pThis + 1424 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		*(double*)((nint)pThis + 1424 + 8) = 1.0 / GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		double* pFirst = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		double* pSecond = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 0);
-		double dCount = cck((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		double dCount = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		// The list at 676 must hold at least as many points as channel 0 of the list at 672,
 		// because it is written with the same count.
 		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)
@@ -1269,8 +1269,8 @@ internal partial class Module1
 		}
 		*(int*)((nint)pThis + 1188) = 1;
 		*(int*)((nint)pThis + 1472) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
-		*(int*)((nint)pThis + 1472 + 4) = cck((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
-		*(double*)((nint)pThis + 1472 + 8) = 1.0 / ccl((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		*(int*)((nint)pThis + 1472 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		*(double*)((nint)pThis + 1472 + 8) = 1.0 / GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
 		double* pFirst2 = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
 		double* pSecond2 = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 1);
 		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)

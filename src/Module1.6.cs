@@ -58,7 +58,7 @@ internal unsafe partial class Module1
     {
         if (!constructed)
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), memory);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
         }
     }
 
@@ -83,7 +83,7 @@ internal unsafe partial class Module1
             uint fadeTime = *(int*)((nint)app + AppFadeEnabledOffset) != 0
                 ? (uint)*(int*)((nint)app + AppFadeTimeOffset)
                 : 0u;
-            dez(fader, target, fadeTime, 255);
+            ConstructFaderWnd(fader, target, fadeTime, 255);
             constructed = true;
         }
         finally
@@ -145,15 +145,15 @@ internal unsafe partial class Module1
 
     internal static HBRUSH__* PrintSystemDialogOnCtlColor(CPrintSystemDialog* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ctw(CurrentApp(), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(CurrentApp(), pDC, pWnd, nCtlColor);
     }
 
     internal static void PrintSystemDialogOnDrawItem(CPrintSystemDialog* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
         // egb runs only when the app-wide handler returns false.
-        if (!ctx(CurrentApp(), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(CurrentApp(), nIDCtl, lpDrawItemStruct))
         {
-            egb((CWnd*)dialog, nIDCtl, lpDrawItemStruct);
+            WndOnDrawItem((CWnd*)dialog, nIDCtl, lpDrawItemStruct);
         }
     }
 
@@ -211,25 +211,25 @@ internal unsafe partial class Module1
     {
         // Here the dialog itself fades, unlike the print dialog, which fades its parent.
         FadeOut((CWnd*)dialog);
-        egf((CDialog*)dialog);
+        DialogOnOK((CDialog*)dialog);
     }
 
     internal static HBRUSH__* ProcessSelectDlgOnCtlColor(CProcessSelectDlg* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ctw(CurrentApp(), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(CurrentApp(), pDC, pWnd, nCtlColor);
     }
 
     internal static void ProcessSelectDlgOnDrawItem(CProcessSelectDlg* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ctx(CurrentApp(), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(CurrentApp(), nIDCtl, lpDrawItemStruct))
         {
-            egb((CWnd*)dialog, nIDCtl, lpDrawItemStruct);
+            WndOnDrawItem((CWnd*)dialog, nIDCtl, lpDrawItemStruct);
         }
     }
 
     internal static CRuntimeClass* GetRiffFileClass()
     {
-        return egi();
+        return ObjectGetThisClass();
     }
 
     private static HMMIO__* RiffHandle(CRiffFile* file)
@@ -339,14 +339,14 @@ internal unsafe partial class Module1
 
     internal static HBRUSH__* SigGenChanDlgBarOnCtlColor(CSigGenChanDlgBar* bar, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ctw(CurrentApp(), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(CurrentApp(), pDC, pWnd, nCtlColor);
     }
 
     internal static void SigGenChanDlgBarOnDrawItem(CSigGenChanDlgBar* bar, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ctx(CurrentApp(), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(CurrentApp(), nIDCtl, lpDrawItemStruct))
         {
-            egb((CWnd*)bar, nIDCtl, lpDrawItemStruct);
+            WndOnDrawItem((CWnd*)bar, nIDCtl, lpDrawItemStruct);
         }
     }
 
@@ -390,7 +390,7 @@ internal unsafe partial class Module1
             for (int channel = 1; channel <= *(int*)((nint)DocumentOf(view) + DocChannelCountOffset); channel++)
             {
                 var bar = (CSigGenChanDlgBar*)CreateSigGenChanDlgBar();
-                egs(*(CObList**)((nint)view + ViewChannelListOffset), (CObject*)bar);
+                ObListAddTail(*(CObList**)((nint)view + ViewChannelListOffset), (CObject*)bar);
                 *(int*)((nint)bar + ChanNumberOffset) = channel;
                 *(int*)((nint)view + ViewCurrentChannelOffset) = channel;
             }
@@ -420,7 +420,7 @@ internal unsafe partial class Module1
             *(CDSPFFTDataList**)((nint)view + ViewFftDataListOffset) = fftData;
             if (fftData != null)
             {
-                czc(fftData,
+                CreateChannels(fftData,
                     *(int*)((nint)document + DocChannelCountOffset),
                     *(int*)((nint)document + 152),
                     *(int*)((nint)document + 156),
@@ -439,7 +439,7 @@ internal unsafe partial class Module1
         var channelList = *(CObList**)((nint)view + ViewChannelListOffset);
         if (channelList != null)
         {
-            __POSITION* position = edn(channelList, iIndex);
+            __POSITION* position = ObListFindIndex(channelList, iIndex);
             if (position != null)
             {
                 // Reads the element that the list node stores after its two link pointers.

@@ -136,7 +136,7 @@ internal partial class Module1
         {
             // If the constructor throws, the unwind helper releases the allocation before the
             // exception is rethrown.
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), view);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), view);
             throw;
         }
     }
@@ -159,7 +159,7 @@ internal partial class Module1
     {
         double* left = (double*)czf(*(int*)((IntPtr)view + 672), 0);
         double* right = (double*)czf(*(int*)((IntPtr)view + 672), 1);
-        int count = cck(*(int*)((IntPtr)view + 672), 0);
+        int count = GetChannelSize((CDSPFFTDataList*)*(int*)((IntPtr)view + 672), 0);
         // Without this early return, the do/while would write one element into each empty buffer.
         if (count == 0)
         {
@@ -370,7 +370,7 @@ internal partial class Module1
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), view);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), view);
             throw;
         }
     }
@@ -421,7 +421,7 @@ internal partial class Module1
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), splitter);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), splitter);
             throw;
         }
     }
@@ -488,12 +488,12 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)splitter), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)splitter), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
         // Runs after the fader has been set up on the window, so the fade is started first.
@@ -513,12 +513,12 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)splitter), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)splitter), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
         emp(((CMDIChildWnd*)splitter));
@@ -536,7 +536,7 @@ internal partial class Module1
 
     internal static unsafe void PrintPreviewButton_DrawItem(CPrintPreviewButton* button, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ctx(*(int*)((IntPtr)AfxGetModuleState() + 4), 0, lpDrawItemStruct))
+        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), 0, lpDrawItemStruct))
         {
             ene(((CButton*)button), lpDrawItemStruct);
         }
@@ -551,7 +551,7 @@ internal partial class Module1
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), preview);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), preview);
             throw;
         }
     }
@@ -595,12 +595,12 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)preview), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)preview), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
         enc(((CView*)preview));
@@ -619,12 +619,12 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)preview), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)preview), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
         ehb(((CWnd*)preview));
@@ -651,14 +651,14 @@ internal partial class Module1
 
     internal static unsafe HBRUSH__* TechnicalSupportDlg_OnCtlColor(CTechnicalSupportDlg* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ctw(*(int*)((IntPtr)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void TechnicalSupportDlg_OnDrawItem(CTechnicalSupportDlg* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ctx(*(int*)((IntPtr)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
         {
-            egb(((CWnd*)dialog), nIDCtl, lpDrawItemStruct);
+            WndOnDrawItem(((CWnd*)dialog), nIDCtl, lpDrawItemStruct);
         }
     }
 
@@ -675,15 +675,15 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)dialog), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)dialog), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
-        egf(((CDialog*)dialog));
+        DialogOnOK(((CDialog*)dialog));
     }
 
     internal static unsafe void TitleOpt_DoDataExchange(CTitleOpt* dialog, CDataExchange* pDX)
@@ -709,15 +709,15 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)dialog), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)dialog), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
-        egp(((CDialog*)dialog));
+        DialogOnCancel(((CDialog*)dialog));
     }
 
     internal static unsafe void TitleOpt_FadeOutAndAccept(CTitleOpt* dialog)
@@ -733,27 +733,27 @@ internal partial class Module1
                 {
                     fadeTime = (uint)(*(int*)((IntPtr)app + 396));
                 }
-                dez(fader, ((CWnd*)dialog), fadeTime, 255);
+                ConstructFaderWnd(fader, ((CWnd*)dialog), fadeTime, 255);
             }
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), fader);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
-        egf(((CDialog*)dialog));
+        DialogOnOK(((CDialog*)dialog));
     }
 
     internal static unsafe HBRUSH__* TitleOpt_OnCtlColor(CTitleOpt* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ctw(*(int*)((IntPtr)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void TitleOpt_OnDrawItem(CTitleOpt* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ctx(*(int*)((IntPtr)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
         {
-            egb(((CWnd*)dialog), nIDCtl, lpDrawItemStruct);
+            WndOnDrawItem(((CWnd*)dialog), nIDCtl, lpDrawItemStruct);
         }
     }
 
@@ -766,7 +766,7 @@ internal partial class Module1
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), view);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), view);
             throw;
         }
     }
@@ -796,7 +796,7 @@ internal partial class Module1
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&cbd), view);
+            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), view);
             throw;
         }
     }
@@ -818,7 +818,7 @@ internal partial class Module1
         if (!ecb(((ATL.be*)((IntPtr)view + 1124))))
         {
             CWavSaveView* riffFile = (CWavSaveView*)((IntPtr)view + 1132);
-            if (dnx((CRiffFile*)riffFile) != 0)
+            if (RiffIsOpen((CRiffFile*)riffFile) != 0)
             {
                 doc((CRiffFile*)riffFile);
                 doj((CRiffFile*)riffFile);

@@ -256,10 +256,10 @@ internal unsafe partial class Module1
 			int num = 0;
 			if (0 < *(int*)((byte*)a + 1644))
 			{
-				CDSPData** ptr = (CDSPData**)((byte*)a + 1752);
+				CDSPFFTDataList** ptr = (CDSPFFTDataList**)((byte*)a + 1752);
 				do
 				{
-					czw(*ptr, num);
+					UpdateChannel(*ptr, num);
 					num++;
 				}
 				while (num < *(int*)((byte*)a + 1644));
@@ -276,14 +276,14 @@ internal unsafe partial class Module1
 	internal static int ArbFilterProcess(CArbFilterView* a)
 	{
 		CDspDoc* m_pDocument = *(CDspDoc**)((byte*)a + 84);
-		CDSPData* workData = *(CDSPData**)((byte*)m_pDocument + 196);
-		CDSPData* outData = *(CDSPData**)((byte*)a + 672);
-		CDSPData* filterData = *(CDSPData**)((byte*)a + 1752);
+		CDSPFFTDataList* workData = *(CDSPFFTDataList**)((byte*)m_pDocument + 196);
+		CDSPFFTDataList* outData = *(CDSPFFTDataList**)((byte*)a + 672);
+		CDSPFFTDataList* filterData = *(CDSPFFTDataList**)((byte*)a + 1752);
 		int nCh1 = *(int*)((byte*)a + 1660);
 		int nCh2 = *(int*)((byte*)a + 1664);
 		// The sample count of working channel 0 bounds the copy of both channels. With a count of
 		// zero or less, nothing is copied.
-		int num = cck(workData, 0);
+		int num = GetChannelSize(workData, 0);
 		double* ptr = (double*)czf(workData, 0);
 		double* ptr2 = (double*)czf(workData, 1);
 		double* ptr3 = (double*)czf(outData, 0);
@@ -309,7 +309,7 @@ internal unsafe partial class Module1
 		int m_rule_kind = *(int*)((byte*)a + 1668);
 		if (m_rule_kind == 0)
 		{
-			czv(outData, 0, 0);
+			ApplyWindow(outData, 0, 0);
 			double* ptr5 = (double*)czh(outData, 0);
 			double* ptr6 = (double*)czj(outData, 0);
 			double* ptr7 = (double*)czh(filterData, nCh1);
@@ -317,7 +317,7 @@ internal unsafe partial class Module1
 			int num3 = 0;
 			// The bound is re-read through cck on every pass. The filter channel must hold at
 			// least that many elements.
-			if (0 < cck(outData, 0))
+			if (0 < GetChannelSize(outData, 0))
 			{
 				do
 				{
@@ -329,16 +329,16 @@ internal unsafe partial class Module1
 					ptr6++;
 					num3++;
 				}
-				while (num3 < cck(outData, 0));
+				while (num3 < GetChannelSize(outData, 0));
 			}
-			czw(outData, 0);
-			czv(outData, 1, 0);
+			UpdateChannel(outData, 0);
+			ApplyWindow(outData, 1, 0);
 			double* ptr9 = (double*)czh(outData, 1);
 			double* ptr10 = (double*)czj(outData, 1);
 			double* ptr11 = (double*)czh(filterData, nCh2);
 			double* ptr12 = (double*)czj(filterData, nCh2);
 			int num4 = 0;
-			if (0 < cck(outData, 1))
+			if (0 < GetChannelSize(outData, 1))
 			{
 				do
 				{
@@ -350,20 +350,20 @@ internal unsafe partial class Module1
 					ptr10++;
 					num4++;
 				}
-				while (num4 < cck(outData, 1));
+				while (num4 < GetChannelSize(outData, 1));
 			}
-			czw(outData, 1);
+			UpdateChannel(outData, 1);
 		}
 		else if (m_rule_kind == 1)
 		{
-			CDSPFFTData* outCh1 = czx(outData, 0);
-			CDSPFFTData* filterCh1 = czx(filterData, nCh1);
-			cyr(outCh1, filterCh1);
-			CDSPFFTData* outCh2 = czx(outData, 1);
-			CDSPFFTData* filterCh2 = czx(filterData, nCh2);
-			cyr(outCh2, filterCh2);
+			CDSPFFTData* outCh1 = GetChannel(outData, 0);
+			CDSPFFTData* filterCh1 = GetChannel(filterData, nCh1);
+			Convolve(outCh1, filterCh1);
+			CDSPFFTData* outCh2 = GetChannel(outData, 1);
+			CDSPFFTData* filterCh2 = GetChannel(filterData, nCh2);
+			Convolve(outCh2, filterCh2);
 		}
-		*(CDSPData**)((byte*)m_pDocument + 196) = *(CDSPData**)((byte*)a + 672);
+		*(CDSPFFTDataList**)((byte*)m_pDocument + 196) = *(CDSPFFTDataList**)((byte*)a + 672);
 		return 1;
 	}
 
@@ -384,7 +384,7 @@ internal unsafe partial class Module1
 
 	internal static bool StringNotEquals(ATL.bb* str1, sbyte* psz2)
 	{
-		return ech(str1, psz2) != 0;
+		return Compare(str1, psz2) != 0;
 	}
 
 	internal static void TempBufferFreeHeap(ATL.bc* a)
@@ -468,11 +468,11 @@ internal unsafe partial class Module1
 		if (*(HINSTANCE__**)((byte*)a + 4) == null)
 		{
 			ATL.be* moduleName = (ATL.be*)((byte*)a + 12);
-			HINSTANCE__* ptr = GetModuleHandleA(eeg(moduleName));
+			HINSTANCE__* ptr = GetModuleHandleA(GetString(moduleName));
 			*(HINSTANCE__**)((byte*)a + 4) = ptr;
 			if (ptr == null)
 			{
-				HINSTANCE__* ptr2 = LoadLibraryA(eeg(moduleName));
+				HINSTANCE__* ptr2 = LoadLibraryA(GetString(moduleName));
 				*(HINSTANCE__**)((byte*)a + 4) = ptr2;
 				int num = 0;
 				if ((nint)ptr2 != 0)
@@ -488,12 +488,12 @@ internal unsafe partial class Module1
 
 	internal static int PenCreate(CPen* a, int nPenStyle, int nWidth, uint crColor)
 	{
-		return ede((CGdiObject*)a, (void*)CreatePen(nPenStyle, nWidth, crColor));
+		return GdiObjectAttach((CGdiObject*)a, (void*)CreatePen(nPenStyle, nWidth, crColor));
 	}
 
 	internal static int BrushCreateSolid(CBrush* a, uint crColor)
 	{
-		return ede((CGdiObject*)a, (void*)CreateSolidBrush(crColor));
+		return GdiObjectAttach((CGdiObject*)a, (void*)CreateSolidBrush(crColor));
 	}
 
 	internal static HBITMAP__* GetSafeBitmapHandle(CBitmap* a)
@@ -513,7 +513,7 @@ internal unsafe partial class Module1
 	internal static int BitmapLoad(CBitmap* a, uint nIDResource)
 	{
 		ushort num = (ushort)nIDResource;
-		return ede((CGdiObject*)a, (void*)LoadBitmapA(AfxFindResourceHandle((sbyte*)(nuint)num, 2u), (sbyte*)(nuint)num));
+		return GdiObjectAttach((CGdiObject*)a, (void*)LoadBitmapA(AfxFindResourceHandle((sbyte*)(nuint)num, 2u), (sbyte*)(nuint)num));
 	}
 
 	internal static int DcCreateCompatible(CDC* a, CDC* pDC)
@@ -631,7 +631,7 @@ internal unsafe partial class Module1
 
 	internal static void DestroyArray(db* a)
 	{
-		eet((CPtrArray*)a);
+		DestructPtrArray((CPtrArray*)a);
 	}
 
 	internal static CRuntimeClass* GetArrayRuntimeClass()
@@ -641,7 +641,7 @@ internal unsafe partial class Module1
 
 	internal static void DestroyArray(dd* a)
 	{
-		eet((CPtrArray*)a);
+		DestructPtrArray((CPtrArray*)a);
 	}
 
 	internal static int IsModernShell()
@@ -680,7 +680,7 @@ internal unsafe partial class Module1
 	internal static void SetMenuDataWideString(BCMenuData* a, char* szWideString)
 	{
 		// The previous string is released first. A null argument leaves the field null.
-		edi(*(void**)a);
+		FreeBlock(*(void**)a);
 		if (szWideString != null)
 		{
 			char* ptr = szWideString;
@@ -696,7 +696,7 @@ internal unsafe partial class Module1
 			// The byte count saturates at uint.MaxValue instead of wrapping. A failed allocation
 			// leaves the field null and skips the copy.
 			uint value = count <= 2147483647u ? count << 1 : uint.MaxValue;
-			void* ptr2 = efr(value);
+			void* ptr2 = AllocateBlock(value);
 			*(nuint*)a = (nuint)ptr2;
 			if (ptr2 != null)
 			{
@@ -785,7 +785,7 @@ internal unsafe partial class Module1
 
 	internal static void DestroyArray(df* a)
 	{
-		eet((CPtrArray*)a);
+		DestructPtrArray((CPtrArray*)a);
 	}
 
 	internal static ushort DibNumColors(tagBITMAPINFOHEADER* lpBitmap)
@@ -859,7 +859,7 @@ internal unsafe partial class Module1
 
 	internal static bool StringEquals(ATL.bb* str1, sbyte* psz2)
 	{
-		return ech(str1, psz2) == 0;
+		return Compare(str1, psz2) == 0;
 	}
 
 	internal static BCMenuData** GetMenuDataAt(dd* a, int nIndex)
@@ -980,7 +980,7 @@ internal unsafe partial class Module1
 					// Each chunk is capped at 536870911 elements, so its byte count of at most
 					// 2147483644 fits in a uint.
 					uint num2 = ((num >= 536870911) ? 536870911u : num);
-					eek(ar, ptr, num2 * 4u);
+					ArchiveWrite(ar, ptr, num2 * 4u);
 					num -= num2;
 					ptr = (int*)((nuint)(num2 * 4u) + (nuint)ptr);
 				}
@@ -1026,7 +1026,7 @@ internal unsafe partial class Module1
 				{
 					uint num2 = ((num >= 536870911) ? 536870911u : num);
 					// Each element is written as 4 raw bytes.
-					eek(ar, ptr, num2 * 4u);
+					ArchiveWrite(ar, ptr, num2 * 4u);
 					num -= num2;
 					ptr = (BCMenu**)((nuint)(num2 * 4u) + (nuint)ptr);
 				}

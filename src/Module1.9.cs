@@ -1,0 +1,516 @@
+// The document (CDspDoc), the processing views (CDspView and the views deriving from it), the
+// signal generator's channel bar, the RIFF file's finish/close, and the CChannel/CCalibration ctors.
+//
+// Layouts decided here (32-bit offsets):
+//   CDspDoc 288: CDocument base; +152 data type (1), +156 size (4096), +160 sample rate (96000.0),
+//     +168 channels (2), +172 running, +176 stop requested, +180 continuous, +196 working list.
+//   CDspView 1120: CView base (document +84); +672 output list, +676 second list, +1100 CChannelList*.
+//   CChannelList 32: CObList at +4. CChannel 424, CCalibration 216: no fields read, left zero.
+//   CArbFilterView 1952: +1644 filter channel count, +1660/+1664 filter channels for outputs 0/1,
+//     +1668 rule kind (0 = multiply spectra, 1 = convolve), +1752 the filter list (flat response,
+//     made by its OnInitialUpdate).
+//   CSoundIOView 1400: +1332 bits per sample (16), +1340 channels (2).
+//   CWaveFileInView 1416: CRiffFile at +1128. CWavSaveView 1264: CString +1124, CRiffFile +1132,
+//     buffer +1212. CSigGenView 1132: +1112 current channel, +1124 channel bars, +1128 data list.
+//   CRiffFile 80 (embedded, zero = closed): HMMIO +20, RIFF chunk +24, current chunk +44.
+//   CSigGenChanDlgBar 416: CDialogBar base; see doo.
+internal unsafe partial class Module1
+{
+	/// <summary>Command ids of the document's Stop / Primary / Secondary actions.</summary>
+	internal const uint DspDocCmdStop = 32771, DspDocCmdActionPrimary = 32772, DspDocCmdActionSecondary = 32773;
+
+	static void** s_dspDocVt, s_dspViewVt, s_arbFilterVt, s_oscVt, s_soundIoVt, s_specVt, s_waveInVt, s_wavSaveVt,
+		s_dataLoggerVt, s_sigGenVt, s_sigGenBarVt;
+	static AFX_MSGMAP* s_cwb, s_dcm, s_cdc, s_dkk, s_dro, s_dtv, s_dym, s_dzm, s_dataLoggerMap, s_dos;
+	static CRuntimeClass* s_dcf;
+	static nint s_rcDspDoc, s_rcArbFilter, s_rcOsc, s_rcSoundIo, s_rcSpec, s_rcWaveIn, s_rcWavSave, s_rcDataLogger,
+		s_rcSigGen, s_rcSigGenBar;
+
+	static CRuntimeClass* CachedClass(ref nint cache, string name, int size, delegate*<CObject*> create, delegate*<CRuntimeClass*> baseClass)
+	{
+		if (cache == 0)
+		{
+			cache = (nint)NewRuntimeClass(name, size, create, baseClass);
+		}
+		return (CRuntimeClass*)cache;
+	}
+
+	/// <summary>A new CDSPFFTDataList shaped like the document's data.</summary>
+	static CDSPFFTDataList* NewDocSizedList(CDspDoc* d)
+	{
+		var memory = (CDSPFFTDataList*)@new(72u);
+		CDSPFFTDataList* list = null;
+		bool constructed = false;
+		try
+		{
+			if (memory != null)
+			{
+				list = cyy(memory);
+			}
+			constructed = true;
+		}
+		finally
+		{
+			if (!constructed)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
+			}
+		}
+		if (list != null)
+		{
+			CreateChannels(list, *(int*)((nint)d + 168), *(int*)((nint)d + 152), *(int*)((nint)d + 156), *(double*)((nint)d + 160));
+		}
+		return list;
+	}
+
+	// ---- CDspDoc ----
+
+	internal static CRuntimeClass* DspDocGetThisClass()
+	{
+		return CachedClass(ref s_rcDspDoc, "CDspDoc", 288, &CreateDspDocObject, &GetDspDocRuntimeClass);
+	}
+
+	static CRuntimeClass* DspDocClassOf(void* obj) => DspDocGetThisClass();
+
+	internal static CDspDoc* cwc(CDspDoc* d)
+	{
+		ConstructDocument((CDocument*)d);
+		if (s_dspDocVt == null)
+		{
+			void** t = NewVtable(VtableOf(d));
+			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspDocClassOf;
+			t[VtGetMessageMap] = (void*)(delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap;
+			s_dspDocVt = t;
+		}
+		*(void***)d = s_dspDocVt;
+		*(int*)((nint)d + 152) = 1;
+		*(int*)((nint)d + 156) = 4096;
+		*(double*)((nint)d + 160) = 96000.0;
+		*(int*)((nint)d + 168) = 2;
+		*(int*)((nint)d + 172) = 0;
+		*(int*)((nint)d + 176) = 0;
+		*(int*)((nint)d + 180) = 0;
+		*(CDSPFFTDataList**)((nint)d + 196) = NewDocSizedList(d);
+		return d;
+	}
+
+	internal static AFX_MSGMAP* cwb()
+	{
+		return s_cwb != null ? s_cwb : (s_cwb = NewMessageMap(null,
+			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocStop),
+			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocActionPrimary),
+			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocActionSecondary)));
+	}
+
+	/// <summary>One pass: Prepare, Process, Finish of each view in list order; false at the first
+	/// stage that returns 0.</summary>
+	internal static bool cwu(CDspDoc* d)
+	{
+		nint node = *(nint*)((nint)d + 48);
+		while (node != 0)
+		{
+			void* view = *(void**)(node + 8);
+			node = *(nint*)node;
+			void** vt = VtableOf(view);
+			for (int slot = VtPrepare; vt != null && slot <= VtFinish; slot++)
+			{
+				if (vt[slot] != null && ((delegate*<void*, int>)vt[slot])(view) == 0)
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	/// <summary>Passes until a stop request (+176) or a failing stage; waiting messages are handled
+	/// between passes. True when stopped by request, false on failure or when already running.</summary>
+	internal static bool cwt(CDspDoc* d)
+	{
+		if (*(int*)((nint)d + 172) != 0)
+		{
+			return false;
+		}
+		bool ok = true;
+		*(int*)((nint)d + 176) = 0;
+		*(int*)((nint)d + 172) = 1;
+		*(int*)((nint)d + 180) = 1;
+		try
+		{
+			while (*(int*)((nint)d + 176) == 0)
+			{
+				if (!cwu(d))
+				{
+					ok = false;
+					break;
+				}
+				PumpWaitingMessages();
+			}
+		}
+		finally
+		{
+			*(int*)((nint)d + 172) = 0;
+			*(int*)((nint)d + 176) = 0;
+			*(int*)((nint)d + 180) = 0;
+		}
+		return ok;
+	}
+
+	// ---- CDspView ----
+
+	internal static CRuntimeClass* dcf()
+	{
+		return s_dcf != null ? s_dcf : (s_dcf = NewRuntimeClass("CDspView", 1120, &dcd, &dce));
+	}
+
+	static CRuntimeClass* DspViewClassOf(void* obj) => dcf();
+
+	static int DspViewClose(CDspView* view) => 1;
+
+	// The document's commands sent to a view window go on to its document (MFC's command routing).
+	static void DspViewCmdStop(CDspView* view) => OnDspDocStop(GetViewDocument(view));
+	static void DspViewCmdPrimary(CDspView* view) => OnDspDocActionPrimary(GetViewDocument(view));
+	static void DspViewCmdSecondary(CDspView* view) => OnDspDocActionSecondary(GetViewDocument(view));
+
+	internal static CDspView* dci(CDspView* view)
+	{
+		ConstructView((CView*)view);
+		if (s_dspViewVt == null)
+		{
+			void** t = NewVtable(VtableOf(view));
+			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
+			t[VtGetMessageMap] = (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl;
+			t[VtOnInitialUpdate] = (void*)(delegate*<CDspView*, void>)&dcn;
+			t[VtIsValid] = (void*)(delegate*<CDspView*, bool>)&dcu;
+			t[VtPrepare] = (void*)(delegate*<CDspView*, int>)&dcv;
+			t[VtProcess] = (void*)(delegate*<CDspView*, int>)&dcw;
+			t[VtFinish] = (void*)(delegate*<CDspView*, int>)&dcx;
+			t[VtClose] = (void*)(delegate*<CDspView*, int>)&DspViewClose;
+			s_dspViewVt = t;
+		}
+		*(void***)view = s_dspViewVt;
+		*(nint*)((nint)view + 672) = 0;
+		*(nint*)((nint)view + 676) = 0;
+		*(nint*)((nint)view + 1100) = 0;
+		return view;
+	}
+
+	internal static AFX_MSGMAP* dcm()
+	{
+		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (deo calls Default). dei (calls a CView base
+		// member, meaning unclear) is not mapped.
+		return s_dcm != null ? s_dcm : (s_dcm = NewMessageMap(null,
+			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&dek),
+			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&dem),
+			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&deo),
+			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (void*)(delegate*<CDspView*, void>)&DspViewCmdStop),
+			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (void*)(delegate*<CDspView*, void>)&DspViewCmdPrimary),
+			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (void*)(delegate*<CDspView*, void>)&DspViewCmdSecondary)));
+	}
+
+	/// <summary>OnInitialUpdate: CView's does nothing; then the two data lists and the channel list,
+	/// sized from the document, where still null.</summary>
+	internal static void dcn(CDspView* view)
+	{
+		CDspDoc* d = GetViewDocument(view);
+		if (d == null)
+		{
+			return;
+		}
+		for (int offset = 672; offset <= 676; offset += 4)
+		{
+			if (*(nint*)((nint)view + offset) == 0)
+			{
+				*(CDSPFFTDataList**)((nint)view + offset) = NewDocSizedList(d);
+			}
+		}
+		if (*(nint*)((nint)view + 1100) == 0)
+		{
+			var channels = (CChannelList*)@new(32u);
+			if (channels != null)
+			{
+				egr((CObList*)((nint)channels + 4), 10);
+				AllocNewChannels(channels, *(int*)((nint)d + 168));
+			}
+			*(CChannelList**)((nint)view + 1100) = channels;
+		}
+	}
+
+	/// <summary>The class table of a view deriving from CDspView: CDspView's with the given slots.</summary>
+	static void** DerivedViewTable(ref void** cache, void* view, delegate*<void*, CRuntimeClass*> classOf, void* map,
+		void* prepare = null, void* process = null, void* finish = null, void* close = null)
+	{
+		if (cache == null)
+		{
+			void** t = NewVtable(VtableOf(view));
+			t[VtGetRuntimeClass] = classOf;
+			t[VtGetMessageMap] = map;
+			if (prepare != null) t[VtPrepare] = prepare;
+			if (process != null) t[VtProcess] = process;
+			if (finish != null) t[VtFinish] = finish;
+			if (close != null) t[VtClose] = close;
+			cache = t;
+		}
+		return cache;
+	}
+
+	// ---- CArbFilterView ----
+
+	static CRuntimeClass* ArbFilterClassOf(void* obj) => CachedClass(ref s_rcArbFilter, "CArbFilterView", 1952, &CreateArbFilterView, &GetArbFilterViewRuntimeClass);
+
+	internal static CArbFilterView* ccy(CArbFilterView* view)
+	{
+		dci((CDspView*)view);
+		void** t = DerivedViewTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (void*)(delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
+			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterPrepare, (void*)(delegate*<CArbFilterView*, int>)&ArbFilterProcess,
+			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterFinish);
+		t[VtOnInitialUpdate] = (void*)(delegate*<CArbFilterView*, void>)&ArbFilterViewOnInitialUpdate;
+		*(void***)view = t;
+		*(int*)((nint)view + 1644) = 0;
+		*(int*)((nint)view + 1660) = 0;
+		*(int*)((nint)view + 1664) = 1;
+		*(int*)((nint)view + 1668) = 0;
+		*(nint*)((nint)view + 1752) = 0;
+		return view;
+	}
+
+	/// <summary>dcn, then the filter list (+1752) where still null: the document's shape with a flat
+	/// response (magnitude 1, phase 0, a unit impulse in time); +1644 its channel count.</summary>
+	internal static void ArbFilterViewOnInitialUpdate(CArbFilterView* view)
+	{
+		dcn((CDspView*)view);
+		CDspDoc* d = GetViewDocument((CDspView*)view);
+		if (d == null || *(nint*)((nint)view + 1752) != 0)
+		{
+			return;
+		}
+		CDSPFFTDataList* filter = NewDocSizedList(d);
+		*(CDSPFFTDataList**)((nint)view + 1752) = filter;
+		if (filter == null)
+		{
+			return;
+		}
+		int channels = *(int*)((nint)d + 168);
+		for (int ch = 0; ch < channels; ch++)
+		{
+			CDSPFFTData* item = GetChannel(filter, ch);
+			for (int part = 4; item != null && part <= 12; part += 4)
+			{
+				CDSPData* data = *(CDSPData**)((nint)item + part);
+				double* samples = data == null ? null : *(double**)((nint)data + 24);
+				int count = samples == null ? 0 : *(int*)((nint)data + 8);
+				for (int i = 0; i < count; i++)
+				{
+					samples[i] = part == 8 || (part == 4 && i == 0) ? 1.0 : 0.0;
+				}
+			}
+		}
+		*(int*)((nint)view + 1644) = channels;
+	}
+
+	internal static AFX_MSGMAP* cdc() => s_cdc != null ? s_cdc : (s_cdc = NewMessageMap(&dcm));
+
+	// ---- COscView ----
+
+	static CRuntimeClass* OscClassOf(void* obj) => CachedClass(ref s_rcOsc, "COscView", 1520, &dkb, &dkc);
+
+	internal static COscView* dkg(COscView* view)
+	{
+		dci((CDspView*)view);
+		*(void***)view = DerivedViewTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&dkj,
+			(void*)(delegate*<COscView*, int>)&dko, (void*)(delegate*<COscView*, int>)&dkq);
+		return view;
+	}
+
+	internal static AFX_MSGMAP* dkk() => s_dkk != null ? s_dkk : (s_dkk = NewMessageMap(&dcm));
+
+	// ---- CSoundIOView ----
+
+	static CRuntimeClass* SoundIoClassOf(void* obj) => CachedClass(ref s_rcSoundIo, "CSoundIOView", 1400, &SoundIOView_CreateObject, &SoundIOView_GetRuntimeClass);
+
+	internal static CSoundIOView* drk(CSoundIOView* view)
+	{
+		dci((CDspView*)view);
+		*(void***)view = DerivedViewTable(ref s_soundIoVt, view, &SoundIoClassOf, (void*)(delegate*<CSoundIOView*, AFX_MSGMAP*>)&SoundIOView_GetMessageMap);
+		*(ushort*)((nint)view + 1332) = 16;
+		*(ushort*)((nint)view + 1340) = 2;
+		return view;
+	}
+
+	internal static AFX_MSGMAP* dro() => s_dro != null ? s_dro : (s_dro = NewMessageMap(&dcm));
+
+	// ---- CSpecView ----
+
+	static CRuntimeClass* SpecClassOf(void* obj) => CachedClass(ref s_rcSpec, "CSpecView", 1408, &SpecView_CreateObject, &SpecView_GetRuntimeClass);
+
+	internal static CSpecView* dtr(CSpecView* view)
+	{
+		dci((CDspView*)view);
+		*(void***)view = DerivedViewTable(ref s_specVt, view, &SpecClassOf, (void*)(delegate*<CSpecView*, AFX_MSGMAP*>)&SpecView_GetMessageMap,
+			close: (void*)(delegate*<CSpecView*, int>)&SpecView_Close);
+		return view;
+	}
+
+	internal static AFX_MSGMAP* dtv() => s_dtv != null ? s_dtv : (s_dtv = NewMessageMap(&dcm));
+
+	// ---- CWaveFileInView ----
+
+	static CRuntimeClass* WaveInClassOf(void* obj) => CachedClass(ref s_rcWaveIn, "CWaveFileInView", 1416, &WaveFileInView_CreateObject, &WaveFileInView_GetRuntimeClass);
+
+	internal static CWaveFileInView* dyi(CWaveFileInView* view)
+	{
+		dci((CDspView*)view);
+		*(void***)view = DerivedViewTable(ref s_waveInVt, view, &WaveInClassOf, (void*)(delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
+			close: (void*)(delegate*<CWaveFileInView*, int>)&WaveFileInView_Close);
+		*(nint*)((nint)view + 1128 + 20) = 0;
+		return view;
+	}
+
+	internal static AFX_MSGMAP* dym() => s_dym != null ? s_dym : (s_dym = NewMessageMap(&dcm));
+
+	// ---- CWavSaveView ----
+
+	static CRuntimeClass* WavSaveClassOf(void* obj) => CachedClass(ref s_rcWavSave, "CWavSaveView", 1264, &WavSaveView_CreateObject, &WavSaveView_GetRuntimeClass);
+
+	internal static CWavSaveView* dzi(CWavSaveView* view)
+	{
+		dci((CDspView*)view);
+		*(void***)view = DerivedViewTable(ref s_wavSaveVt, view, &WavSaveClassOf, (void*)(delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
+			close: (void*)(delegate*<CWavSaveView*, int>)&WavSaveView_Close);
+		*(nint*)((nint)view + 1124) = 0;
+		*(nint*)((nint)view + 1132 + 20) = 0;
+		*(nint*)((nint)view + 1212) = 0;
+		return view;
+	}
+
+	internal static AFX_MSGMAP* dzm() => s_dzm != null ? s_dzm : (s_dzm = NewMessageMap(&dcm));
+
+	// ---- CDataLoggerView ----
+
+	static CRuntimeClass* DataLoggerClassOf(void* obj) => CachedClass(ref s_rcDataLogger, "CDataLoggerView", 1624, &CreateDataLoggerView, &DataLoggerViewGetBaseClass);
+
+	internal static CDataLoggerView* ConstructDataLoggerView(CDataLoggerView* view)
+	{
+		dci((CDspView*)view);
+		*(void***)view = DerivedViewTable(ref s_dataLoggerVt, view, &DataLoggerClassOf, (void*)(delegate*<CDataLoggerView*, AFX_MSGMAP*>)&GetMessageMap);
+		return view;
+	}
+
+	internal static AFX_MSGMAP* DataLoggerViewGetThisMessageMap() => s_dataLoggerMap != null ? s_dataLoggerMap : (s_dataLoggerMap = NewMessageMap(&dcm));
+
+	// ---- CSigGenView ----
+
+	static CRuntimeClass* SigGenClassOf(void* obj) => CachedClass(ref s_rcSigGen, "CSigGenView", 1132, &CreateSigGenView, &GetSigGenViewClass);
+
+	static bool SigGenViewIsValidSlot(CSigGenView* view) => SigGenViewIsValid(view) != 0;
+
+	internal static CSigGenView* ConstructSigGenView(CSigGenView* view)
+	{
+		dci((CDspView*)view);
+		void** t = DerivedViewTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl);
+		t[VtIsValid] = (void*)(delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
+		t[VtOnInitialUpdate] = (void*)(delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
+		*(void***)view = t;
+		*(int*)((nint)view + 1112) = 0;
+		*(nint*)((nint)view + 1124) = 0;
+		*(nint*)((nint)view + 1128) = 0;
+		return view;
+	}
+
+	internal static CObject* CreateSigGenView()
+	{
+		var memory = (CSigGenView*)@new(1132u);
+		CSigGenView* view = null;
+		bool constructed = false;
+		try
+		{
+			if (memory != null)
+			{
+				view = ConstructSigGenView(memory);
+			}
+			constructed = true;
+		}
+		finally
+		{
+			if (!constructed)
+			{
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
+			}
+		}
+		return (CObject*)view;
+	}
+
+	// ---- CSigGenChanDlgBar ----
+
+	static CRuntimeClass* SigGenBarClassOf(void* obj) => CachedClass(ref s_rcSigGenBar, "CSigGenChanDlgBar", 416, &CreateSigGenChanDlgBar, &GetSigGenChanDlgBarClass);
+
+	/// <summary>Starting values: mode 0, output on (+296), pulse 0..0.5 of a period of 1 (+216,
+	/// +224, +232), sweep step 0 of 1 (+280, +288), and a maximal-length 16-bit pseudo-random
+	/// sequence: register bits 0..15 (+300), tap mask 0xB400 (table +312, index +304 = 0), seed 1
+	/// (+308), output bit mask 1 (+408), 65535 samples (+256).</summary>
+	internal static CSigGenChanDlgBar* doo(CSigGenChanDlgBar* bar)
+	{
+		ConstructDialogBar((CControlBar*)bar);
+		if (s_sigGenBarVt == null)
+		{
+			void** t = NewVtable(VtableOf(bar));
+			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&SigGenBarClassOf;
+			t[VtGetMessageMap] = (void*)(delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap;
+			s_sigGenBarVt = t;
+		}
+		*(void***)bar = s_sigGenBarVt;
+		nint p = (nint)bar;
+		*(int*)(p + 184) = 0;
+		*(double*)(p + 216) = 0.0;
+		*(double*)(p + 224) = 0.5;
+		*(double*)(p + 232) = 1.0;
+		*(double*)(p + 248) = 0.0;
+		*(int*)(p + 256) = 65535;
+		*(double*)(p + 280) = 0.0;
+		*(double*)(p + 288) = 1.0;
+		*(short*)(p + 296) = 1;
+		*(int*)(p + 300) = 15;
+		*(int*)(p + 304) = 0;
+		*(int*)(p + 308) = 1;
+		*(int*)(p + 312) = 0xB400;
+		*(int*)(p + 408) = 1;
+		return bar;
+	}
+
+	internal static AFX_MSGMAP* dos()
+	{
+		return s_dos != null ? s_dos : (s_dos = NewMessageMap(null,
+			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CSigGenChanDlgBar*, CDC*, CWnd*, uint, HBRUSH__*>)&SigGenChanDlgBarOnCtlColor),
+			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CSigGenChanDlgBar*, int, tagDRAWITEMSTRUCT*, void>)&SigGenChanDlgBarOnDrawItem)));
+	}
+
+	// ---- CRiffFile ----
+
+	/// <summary>Finish: ascend out of the current (data) chunk and the RIFF chunk so that their sizes
+	/// are written.</summary>
+	internal static void doc(CRiffFile* file)
+	{
+		var handle = *(HMMIO__**)((nint)file + 20);
+		if (handle != null)
+		{
+			mmioAscend(handle, (_MMCKINFO*)((nint)file + 44), 0u);
+			mmioAscend(handle, (_MMCKINFO*)((nint)file + 24), 0u);
+		}
+	}
+
+	internal static void doj(CRiffFile* file)
+	{
+		var handle = *(HMMIO__**)((nint)file + 20);
+		if (handle != null)
+		{
+			mmioClose(handle, 0u);
+			*(HMMIO__**)((nint)file + 20) = null;
+		}
+	}
+
+	// ---- CChannel, CCalibration (no fields read by the callers) ----
+
+	internal static CChannel* ConstructChannel(CChannel* channel) => channel;
+
+	internal static CCalibration* ConstructCalibration(CCalibration* calibration) => calibration;
+}

@@ -1,0 +1,298 @@
+// Stand-in: MFC's CWnd/CFrameWnd/CToolBar/CButton/CPreviewView base handlers and helpers, the
+// handle-to-object maps (CWnd, CMenu, CDC, CGdiObject FromHandle) and the GDI object attach/select.
+//
+// FromHandle gives a window's owner from the handle table, else one temporary object per handle
+// (CWnd, CMenu, CDC, CGdiObject), kept for the process (handles are never reused). Attached CDC and
+// GDI objects are not mapped back: without destructors a map would keep freed objects.
+// Toolbar button styles (elc/eld) are kept per toolbar and button index: MAKELONG(style, state).
+// Window styles changed by eku/ButtonCreate are kept per window handle. Focus (eju) is one handle.
+// A DC's selected object (efk) is one slot per HDC.
+using System.Collections.Generic;
+
+internal unsafe partial class Module1
+{
+	private static readonly Dictionary<nint, nint> tempWnds = new Dictionary<nint, nint>(), tempMenus = new Dictionary<nint, nint>(),
+		dcObjects = new Dictionary<nint, nint>(), gdiObjects = new Dictionary<nint, nint>(), dcSelected = new Dictionary<nint, nint>();
+	private static readonly Dictionary<long, uint> toolBarButtonStyles = new Dictionary<long, uint>();
+	private static readonly Dictionary<nint, uint> windowStyles = new Dictionary<nint, uint>();
+	private static HWND__* focusWindow;
+
+	// ---- FromHandle ----
+
+	/// <summary>CWnd::FromHandle.</summary>
+	internal static CWnd* een(HWND__* hWnd)
+	{
+		if (hWnd == null)
+		{
+			return null;
+		}
+		CWnd* wnd = WindowFromHandle(hWnd);
+		if (wnd != null)
+		{
+			return wnd;
+		}
+		if (!tempWnds.TryGetValue((nint)hWnd, out nint temp))
+		{
+			wnd = ConstructWnd((CWnd*)@new(84u));
+			wnd->m_hWnd = hWnd;
+			tempWnds[(nint)hWnd] = temp = (nint)wnd;
+		}
+		return (CWnd*)temp;
+	}
+
+	internal static CWnd* een(int hWnd) => een((HWND__*)hWnd);
+
+	/// <summary>CMenu::FromHandle.</summary>
+	internal static CMenu* eew(HMENU__* hMenu)
+	{
+		if (hMenu == null)
+		{
+			return null;
+		}
+		if (!tempMenus.TryGetValue((nint)hMenu, out nint menu))
+		{
+			var created = ConstructMenu((CMenu*)@new(8u));
+			created->m_hMenu = hMenu;
+			tempMenus[(nint)hMenu] = menu = (nint)created;
+		}
+		return (CMenu*)menu;
+	}
+
+	internal static CMenu* eew(int hMenu) => eew((HMENU__*)hMenu);
+
+	/// <summary>CDC::FromHandle.</summary>
+	internal static CDC* efb(HDC__* hDC)
+	{
+		if (hDC == null)
+		{
+			return null;
+		}
+		if (!dcObjects.TryGetValue((nint)hDC, out nint dc))
+		{
+			var created = (CDC*)@new(16u);
+			created->m_hDC = created->m_hAttribDC = hDC;
+			dcObjects[(nint)hDC] = dc = (nint)created;
+		}
+		return (CDC*)dc;
+	}
+
+	internal static CDC* efb(int hDC) => efb((HDC__*)hDC);
+
+	/// <summary>CDC::Attach: 0 for a null handle.</summary>
+	internal static int efc(CDC* dc, void* hDC)
+	{
+		if (hDC == null)
+		{
+			return 0;
+		}
+		dc->m_hDC = dc->m_hAttribDC = (HDC__*)hDC;
+		return 1;
+	}
+
+	internal static int efc(CDC* dc, int hDC) => efc(dc, (void*)hDC);
+
+	/// <summary>CGdiObject::Attach: 0 for a null handle.</summary>
+	internal static int GdiObjectAttach(CGdiObject* obj, void* hObject)
+	{
+		if (hObject == null)
+		{
+			return 0;
+		}
+		obj->m_hObject = (HGDIOBJ__*)hObject;
+		return 1;
+	}
+
+	internal static int GdiObjectAttach(CGdiObject* obj, int hObject) => GdiObjectAttach(obj, (void*)hObject);
+
+	private static CGdiObject* GdiFromHandle(nint h)
+	{
+		if (h == 0)
+		{
+			return null;
+		}
+		if (!gdiObjects.TryGetValue(h, out nint obj))
+		{
+			var created = (CGdiObject*)@new(12u);
+			created->m_hObject = (HGDIOBJ__*)h;
+			gdiObjects[h] = obj = (nint)created;
+		}
+		return (CGdiObject*)obj;
+	}
+
+	/// <summary>CDC::SelectGdiObject: selects the handle into the DC and returns the object that was
+	/// selected before (null the first time).</summary>
+	internal static CGdiObject* efk(HDC__* hDC, void* hObject)
+	{
+		dcSelected.TryGetValue((nint)hDC, out nint old);
+		dcSelected[(nint)hDC] = (nint)hObject;
+		return GdiFromHandle(old);
+	}
+
+	// ---- CWnd ----
+
+	/// <summary>CWnd::CenterWindow: no geometry is kept, nothing to move.</summary>
+	internal static void ehy(CWnd* wnd, int pAlternateOwner) { }
+
+	/// <summary>CWnd::OnDrawItem: a control's item is reflected to the control (WM_REFLECT_BASE +
+	/// WM_DRAWITEM); menus are drawn by nobody here.</summary>
+	internal static void WndOnDrawItem(CWnd* wnd, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	{
+		if (lpDrawItemStruct == null || lpDrawItemStruct->CtlType == 1u || lpDrawItemStruct->hwndItem == 0)
+		{
+			return;
+		}
+		CWnd* control = WindowFromHandle((HWND__*)lpDrawItemStruct->hwndItem);
+		if (control != null && control != wnd)
+		{
+			int result;
+			AfxCallWndProc(control, 0xBC00u + 43u, (uint)nIDCtl, (int)lpDrawItemStruct, &result);
+		}
+	}
+
+	/// <summary>CWnd::OnMouseLeave / OnSetFocus: Default.</summary>
+	internal static void WndOnMouseLeave(CWnd* wnd) { }
+	internal static void WndOnSetFocus(CWnd* wnd, CWnd* pOldWnd) { }
+
+	/// <summary>CWnd::SetFocus: the window gets the focus (and WM_SETFOCUS with the old one); returns
+	/// the window that had it.</summary>
+	internal static CWnd* eju(CWnd* wnd)
+	{
+		HWND__* old = focusWindow;
+		HWND__* h = wnd != null ? wnd->m_hWnd : null;
+		focusWindow = h;
+		if (h != null && h != old)
+		{
+			SendMessageA(h, 7u, (uint)old, 0);
+		}
+		return een(old);
+	}
+
+	/// <summary>CWnd::ModifyStyle: 1 when the style changed.</summary>
+	internal static int eku(CWnd* wnd, uint dwRemove, uint dwAdd, uint nFlags)
+	{
+		if (wnd == null || wnd->m_hWnd == null)
+		{
+			return 0;
+		}
+		windowStyles.TryGetValue((nint)wnd->m_hWnd, out uint style);
+		uint changed = (style & ~dwRemove) | dwAdd;
+		windowStyles[(nint)wnd->m_hWnd] = changed;
+		return changed != style ? 1 : 0;
+	}
+
+	/// <summary>CWnd::GetParentFrame: the first frame among the parents, else the main frame.</summary>
+	internal static CFrameWnd* ehk(CWnd* wnd)
+	{
+		HWND__* h = wnd != null && wnd->m_hWnd != null ? (HWND__*)GetParent(wnd->m_hWnd) : null;
+		for (int depth = 0; h != null && depth < 64; depth++, h = (HWND__*)GetParent(h))
+		{
+			CWnd* parent = WindowFromHandle(h);
+			if (IsKindOf(parent, FrameWndClass()))
+			{
+				return (CFrameWnd*)parent;
+			}
+		}
+		return (CFrameWnd*)mainFrameWnd;
+	}
+
+	/// <summary>CButton::Create: a window for the button under the parent, with its caption and style.</summary>
+	internal static int ButtonCreate(CButton* button, sbyte* lpszCaption, uint dwStyle, tagRECT* rect, CWnd* pParentWnd, uint nID)
+	{
+		HWND__* h = CreateWindowHandle((CWnd*)button, pParentWnd != null ? pParentWnd->m_hWnd : null, (int)nID);
+		if (h == null)
+		{
+			return 0;
+		}
+		windowStyles[(nint)h] = dwStyle;
+		if (lpszCaption != null)
+		{
+			SetWindowTextA(h, lpszCaption);
+		}
+		return 1;
+	}
+
+	/// <summary>The preview's button (CWnd::SubclassDlgItem-like): gives the button a window that is
+	/// the parent's dialog item nID; 1 when it has one.</summary>
+	internal static int emx(CWnd* button, uint nID, int hParent)
+	{
+		if (button->m_hWnd == null)
+		{
+			CreateWindowHandle(button, (HWND__*)hParent, (int)nID);
+		}
+		return button->m_hWnd != null ? 1 : 0;
+	}
+
+	// ---- CFrameWnd, CMDIFrameWnd, CMDIChildWnd ----
+
+	/// <summary>CFrameWnd::OnClose: the frame's window is destroyed.</summary>
+	internal static void eki(CFrameWnd* frame) => DestroyWnd((CWnd*)frame);
+	internal static void emv(CFrameWnd* frame) => DestroyWnd((CWnd*)frame);
+
+	/// <summary>CMDIChildWnd::OnDestroy: nothing left to do once the window goes.</summary>
+	internal static void emp(CMDIChildWnd* frame) { }
+
+	/// <summary>CFrameWnd::OnInitMenuPopup: no menu items to update here.</summary>
+	internal static void ekk(CFrameWnd* frame, CMenu* pPopupMenu, uint nIndex, int bSysMenu) { }
+
+	/// <summary>CFrameWnd::OnEraseBkgnd: erased.</summary>
+	internal static int ekl(CFrameWnd* frame, CDC* pDC) => 1;
+
+	/// <summary>CFrameWnd::OnUpdateControlBarMenu: no bar of that id here, so routing continues
+	/// (CCmdUI::m_bContinueRouting +28).</summary>
+	internal static void ekm(CFrameWnd* frame, CCmdUI* pCmdUI)
+	{
+		if (pCmdUI != null)
+		{
+			*(int*)((nint)pCmdUI + 28) = 1;
+		}
+	}
+
+	/// <summary>CMDIFrameWnd::OnSize: no client area to lay out.</summary>
+	internal static void ekd(CMDIFrameWnd* frame, uint nType, int cx, int cy) { }
+
+	/// <summary>CMDIFrameWnd::OnMenuChar: MNC_IGNORE (0).</summary>
+	internal static int eke(CMDIFrameWnd* frame, uint nChar, uint nFlags, CMenu* pMenu) => 0;
+
+	/// <summary>CFrameWnd::OnMenuSelect: no status-bar prompt to show.</summary>
+	internal static void emw(CFrameWnd* frame, uint nItemID, uint nFlags, HMENU__* hSysMenu) { }
+
+	// ---- CControlBar, CToolBar ----
+
+	private static long ButtonKey(CToolBar* bar, int nIndex) => ((long)(nint)bar << 32) | (uint)nIndex;
+
+	/// <summary>CToolBar::GetButtonStyle: MAKELONG(style, state) of the button (0 when never set).</summary>
+	internal static uint elc(CToolBar* bar, int nIndex)
+	{
+		toolBarButtonStyles.TryGetValue(ButtonKey(bar, nIndex), out uint style);
+		return style;
+	}
+
+	/// <summary>CToolBar::SetButtonStyle.</summary>
+	internal static void eld(CToolBar* bar, int nIndex, uint nStyle) => toolBarButtonStyles[ButtonKey(bar, nIndex)] = nStyle;
+
+	/// <summary>CToolBar::OnNcCalcSize / OnWindowPosChanging / OnNcPaint: no frame to compute or paint.</summary>
+	internal static void elf(CToolBar* bar, int bCalcValidRects, tagNCCALCSIZE_PARAMS* lpncsp) { }
+	internal static void elg(CToolBar* bar, tagWINDOWPOS* lpWndPos) { }
+	internal static void elh(CToolBar* bar) { }
+
+	/// <summary>CControlBar::IsFloating: CBRS_FLOATING (bit 0) of m_dwStyle (+128).</summary>
+	internal static int elj(CControlBar* bar) => (*(uint*)((nint)bar + 128) & 1u) != 0 ? 1 : 0;
+
+	/// <summary>CControlBar::OnCreate: 0.</summary>
+	internal static int ell(CControlBar* bar, tagCREATESTRUCTA* lpCreateStruct) => 0;
+
+	// ---- CButton, CView, CPreviewView ----
+
+	/// <summary>CButton's base handler and DrawItem: nothing to draw in the base class.</summary>
+	internal static void ehf(CButton* button) { }
+	internal static void ene(CButton* button, tagDRAWITEMSTRUCT* lpDrawItemStruct) { }
+
+	/// <summary>CView's base handler: nothing to do.</summary>
+	internal static void ejo(CView* view) { }
+
+	/// <summary>CPreviewView::OnCreate: 0.</summary>
+	internal static int enb(CPreviewView* view, tagCREATESTRUCTA* lpCreateStruct) => 0;
+
+	/// <summary>CPreviewView::OnPreviewClose: the preview's window is destroyed.</summary>
+	internal static void enc(CView* view) => DestroyWnd((CWnd*)view);
+}
