@@ -13,7 +13,7 @@ internal unsafe partial class Module1
 
 	private static void** dspAppVtable, mainFrameVtable, splitterVtable, previewVtable, splashVtable;
 	private static AFX_MSGMAP* dspAppMap, mainFrameMap, splitterMap, previewMap, statusBarMap, splashMap;
-	private static CRuntimeClass* dspDocClass, splitterClass;
+	private static CRuntimeClass* splitterClass;
 	private static sbyte* dspAppName;
 
 	/// <summary>The splash window while it is shown, else null.</summary>
@@ -79,24 +79,16 @@ internal unsafe partial class Module1
 		}
 		// CWinThread::m_pMainWnd.
 		*(CMainFrame**)((nint)app + 28) = frame;
-		void* template = NewMultiDocTemplate(129u, DspDocCreatableClass(), SplitterCreatableClass(), dcf());
+		ShowSplashScreen((CWnd*)frame);
+		void* template = NewMultiDocTemplate(129u, DspDocGetThisClass(), SplitterGetThisClass(), dcf());
 		WinAppAddDocTemplate((CWinApp*)app, template);
-		WinAppOpenNewDocument((CWinApp*)app);
+		// The new document becomes the app's active one (ctt).
+		PassDocToApp((CDspDoc*)WinAppOpenNewDocument((CWinApp*)app));
 		return 1;
 	}
 
-	/// <summary>CDspDoc's creatable runtime class (eiw is the CDocument base class).</summary>
-	internal static CRuntimeClass* DspDocCreatableClass()
-	{
-		if (dspDocClass == null)
-		{
-			dspDocClass = NewRuntimeClass("CDspDoc", 288, &CreateDspDocObject, &GetDspDocRuntimeClass);
-		}
-		return dspDocClass;
-	}
-
 	/// <summary>CSplitter's creatable runtime class (Splitter_GetRuntimeClass gives the CMDIChildWnd base).</summary>
-	internal static CRuntimeClass* SplitterCreatableClass()
+	internal static CRuntimeClass* SplitterGetThisClass()
 	{
 		if (splitterClass == null)
 		{

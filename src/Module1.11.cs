@@ -273,9 +273,6 @@ internal unsafe partial class Module1
 		}
 	}
 
-	/// <summary>Fades completed by faders (each fader counts itself before it deletes itself).</summary>
-	internal static int FaderFadesDone;
-
 	/// <summary>Fader map: focus goes back to the window that had it.</summary>
 	internal static AFX_MSGMAP* dfd()
 	{
@@ -306,7 +303,6 @@ internal unsafe partial class Module1
 			DestroyWindow(((CWnd*)fader)->m_hWnd);
 		}
 		*(int*)((nint)fader + 88) = 0;
-		FaderFadesDone++;
 		delete(fader);
 		return fader;
 	}

@@ -453,7 +453,7 @@ internal partial class Module1 {
 
     internal static unsafe int GetCurSel(CComboBox* cthis) {
         // CB_GETCURSEL returns CB_ERR (-1) when nothing is selected.
-        return SendMessageA(*(HWND__**)((nint)cthis + 32), 326u, 0u, 0);
+        return SendMessageA(*(HWND__**)((nint)cthis + 32), 327u, 0u, 0);
     }
 
     internal static unsafe CObject* CreateDataLoggerView() {

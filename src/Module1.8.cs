@@ -204,9 +204,10 @@ internal partial class Module1
 		Array.Copy(outIm, im, n);
 	}
 
-	// Convention of cym/cyn: magnitudes are one-sided amplitudes, |X[k]| * 2/N (1/N at DC and at
-	// N/2), for all N bins, so a sine of amplitude A and k cycles reads A at bins k and N-k; phases
-	// are in degrees (atan2 * 180/π), as dbr adds gain*step*360 and ArbFilterProcess adds phases.
+	// Convention of cym/cyn: magnitudes are the unscaled |X[k]| for all N bins and the inverse
+	// divides by N, so a unit impulse has magnitude 1 everywhere and multiplying the spectra of
+	// ArbFilterProcess filters by the filter's impulse response; phases are in degrees (atan2 *
+	// 180/π), as dbr adds gain*step*360 and ArbFilterProcess adds phases.
 	private static unsafe bool FftReady(CDSPFFTData* a, out int n)
 	{
 		n = FFTDataLength(a);
@@ -237,8 +238,7 @@ internal partial class Module1
 		double* phase = FFTDataSamples(a, 24);
 		for (int k = 0; k < n; k++)
 		{
-			double scale = k == 0 || 2 * k == n ? 1d / n : 2d / n;
-			magnitude[k] = Math.Sqrt(re[k] * re[k] + im[k] * im[k]) * scale;
+			magnitude[k] = Math.Sqrt(re[k] * re[k] + im[k] * im[k]);
 			phase[k] = Math.Atan2(im[k], re[k]) * (180d / Math.PI);
 		}
 		return true;
@@ -261,8 +261,7 @@ internal partial class Module1
 		double[] im = new double[n];
 		for (int k = 0; k < n; k++)
 		{
-			// Undoes the amplitude scale and the 1/N of the inverse transform in one factor.
-			double amplitude = magnitude[k] * (k == 0 || 2 * k == n ? 1d : 0.5);
+			double amplitude = magnitude[k] / n;
 			double angle = phase[k] * (Math.PI / 180d);
 			re[k] = amplitude * Math.Cos(angle);
 			im[k] = amplitude * Math.Sin(angle);

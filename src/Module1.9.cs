@@ -38,24 +38,7 @@ internal unsafe partial class Module1
 	/// <summary>A new CDSPFFTDataList shaped like the document's data.</summary>
 	static CDSPFFTDataList* NewDocSizedList(CDspDoc* d)
 	{
-		var memory = (CDSPFFTDataList*)@new(72u);
-		CDSPFFTDataList* list = null;
-		bool constructed = false;
-		try
-		{
-			if (memory != null)
-			{
-				list = cyy(memory);
-			}
-			constructed = true;
-		}
-		finally
-		{
-			if (!constructed)
-			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
-			}
-		}
+		var list = (CDSPFFTDataList*)CreateFFTDataList();
 		if (list != null)
 		{
 			CreateChannels(list, *(int*)((nint)d + 168), *(int*)((nint)d + 152), *(int*)((nint)d + 156), *(double*)((nint)d + 160));
