@@ -331,27 +331,6 @@ internal unsafe partial class Module1
 		}
 	}
 
-	/// <summary>fgets: at most max - 1 characters, up to and including "\n"; null at the end of the file.</summary>
-	internal static sbyte* StdioFileReadString(CStdioFile* file, sbyte* buf, uint max)
-	{
-		if (!mfcFiles.TryGetValue((nint)file, out FileStream stream))
-		{
-			AfxThrowInvalidArgException();
-		}
-		uint n = 0;
-		int c = 0;
-		while (n + 1 < max && (c = stream.ReadByte()) >= 0)
-		{
-			if (c != '\r')
-			{
-				buf[n++] = (sbyte)c;
-				if (c == '\n') break;
-			}
-		}
-		buf[n] = 0;
-		return n == 0 && c < 0 ? null : buf;
-	}
-
 	internal static void StdioFileClose(CStdioFile* file)
 	{
 		if (mfcFiles.TryGetValue((nint)file, out FileStream stream))

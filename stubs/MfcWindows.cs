@@ -21,7 +21,7 @@ internal unsafe partial class Module1
 	private const uint WF_MODALLOOP = 0x8, WF_CONTINUEMODAL = 0x10, MaxPumpedMessages = 100000;
 
 	private static void** vtWnd, vtView, vtPreviewView, vtDocument, vtFrameWnd, vtMDIFrameWnd, vtMDIChildWnd,
-		vtWinApp, vtDialog, vtPrintDialog, vtToolBar, vtStatusBar, vtDialogBar, vtButton, vtMenu;
+		vtWinApp, vtDialog, vtPrintDialog, vtToolBar, vtDialogBar, vtButton, vtMenu;
 	private static AFX_MSGMAP* dialogMfcMap;
 	private static CMDIFrameWnd* mainFrameWnd;
 	private static CWnd* currentWnd;
@@ -304,7 +304,7 @@ internal unsafe partial class Module1
 	// ---- runtime classes ----
 
 	private static CRuntimeClass* rcCmdTarget, rcWnd, rcView, rcPreviewView, rcDocument, rcFrameWnd, rcMDIFrameWnd,
-		rcMDIChildWnd, rcDialog, rcCommonDialog, rcPrintDialog, rcControlBar, rcToolBar, rcDialogBar, rcStatusBar,
+		rcMDIChildWnd, rcDialog, rcCommonDialog, rcPrintDialog, rcControlBar, rcToolBar, rcDialogBar,
 		rcButton, rcMenu;
 
 	private static CRuntimeClass* RuntimeClass(ref CRuntimeClass* cache, string name, int size, delegate*<CRuntimeClass*> baseClass)
@@ -317,7 +317,6 @@ internal unsafe partial class Module1
 	private static CRuntimeClass* FrameWndClass() => RuntimeClass(ref rcFrameWnd, "CFrameWnd", 308, &WndClass);
 	private static CRuntimeClass* CommonDialogClass() => RuntimeClass(ref rcCommonDialog, "CCommonDialog", 116, &emf);
 	private static CRuntimeClass* ControlBarClass() => RuntimeClass(ref rcControlBar, "CControlBar", 164, &WndClass);
-	private static CRuntimeClass* StatusBarClass() => RuntimeClass(ref rcStatusBar, "CStatusBar", 168, &ControlBarClass);
 	private static CRuntimeClass* MenuClass() => RuntimeClass(ref rcMenu, "CMenu", 8, &ObjectGetThisClass);
 	/// <summary>CDocument.</summary>
 	internal static CRuntimeClass* eiw() => RuntimeClass(ref rcDocument, "CDocument", 84, &CmdTargetClass);
@@ -368,7 +367,6 @@ internal unsafe partial class Module1
 	private static CRuntimeClass* RcDialog(void* o) => emf();
 	private static CRuntimeClass* RcPrintDialog(void* o) => emb();
 	private static CRuntimeClass* RcToolBar(void* o) => ela();
-	private static CRuntimeClass* RcStatusBar(void* o) => StatusBarClass();
 	private static CRuntimeClass* RcDialogBar(void* o) => egv();
 	private static CRuntimeClass* RcButton(void* o) => end();
 	private static CRuntimeClass* RcMenu(void* o) => MenuClass();
@@ -532,13 +530,6 @@ internal unsafe partial class Module1
 	{
 		ConstructWnd((CWnd*)bar);
 		*(void***)bar = ClassTable(ref vtToolBar, WndTable(), &RcToolBar);
-		return bar;
-	}
-
-	internal static CControlBar* ConstructStatusBar(CControlBar* bar)
-	{
-		ConstructWnd((CWnd*)bar);
-		*(void***)bar = ClassTable(ref vtStatusBar, WndTable(), &RcStatusBar);
 		return bar;
 	}
 

@@ -182,11 +182,6 @@ internal unsafe partial class Module1
 		return SendMessageA(hWnd, 13u, (uint)nMaxCount, lpString);
 	}
 
-	internal static int GetWindowTextLengthA(HWND__* hWnd)
-	{
-		return SendMessageA(hWnd, 14u, 0u, 0);
-	}
-
 	/// <summary>Returns nonzero when the window was disabled before; WM_ENABLE goes out on a change.</summary>
 	internal static int EnableWindow(HWND__* hWnd, int bEnable)
 	{
