@@ -10,18 +10,10 @@ internal unsafe partial class Module1
 {
 	private const uint WM_SETFOCUS = 7, WM_CLOSE = 16, WM_CTLCOLOR = 25, WM_DRAWITEM = 43, WM_COMMAND = 273;
 
-	private static AFX_MSGMAP* dialogBaseMap, aboutMap, calDlgMap, calLevelMap, fftOptsMap, themesMap,
+	private static AFX_MSGMAP* aboutMap, calDlgMap, calLevelMap, fftOptsMap, themesMap,
 		messageBoxMap, techSupportMap, titleMap, printMap, processSelectMap, faderMap;
 	private static nint aboutVt, calDlgVt, calLevelVt, fftOptsVt, themesVt, messageBoxVt, techSupportVt,
 		titleVt, printVt, processSelectVt, faderVt;
-
-	/// <summary>CDialog's own commands: OK and Cancel end the dialog when a class has no handler.</summary>
-	internal static AFX_MSGMAP* DialogCommandsMessageMap()
-	{
-		return dialogBaseMap != null ? dialogBaseMap : (dialogBaseMap = NewMessageMap(null,
-			MapEntry(WM_COMMAND, 1, AfxSig.vv, (void*)(delegate*<CDialog*, void>)&DialogOnOK),
-			MapEntry(WM_COMMAND, 2, AfxSig.vv, (void*)(delegate*<CDialog*, void>)&DialogOnCancel)));
-	}
 
 	private static AFX_MSGMAP* DialogMap(ref AFX_MSGMAP* map, void* ctlColor, void* drawItem, params AFX_MSGMAP_ENTRY[] commands)
 	{
@@ -31,7 +23,7 @@ internal unsafe partial class Module1
 			commands.CopyTo(entries, 0);
 			entries[commands.Length] = MapEntry(WM_CTLCOLOR, 0, AfxSig.hctl, ctlColor);
 			entries[commands.Length + 1] = MapEntry(WM_DRAWITEM, 0, AfxSig.vip, drawItem);
-			map = NewMessageMap(&DialogCommandsMessageMap, entries);
+			map = NewMessageMap(&DialogGetThisMessageMap, entries);
 		}
 		return map;
 	}
@@ -103,7 +95,7 @@ internal unsafe partial class Module1
 	{
 		if (messageBoxMap == null)
 		{
-			messageBoxMap = NewMessageMap(&DialogCommandsMessageMap,
+			messageBoxMap = NewMessageMap(&DialogGetThisMessageMap,
 				Command(6, (delegate*<CMessageBox*, void>)&dhw), Command(7, (delegate*<CMessageBox*, void>)&dhx),
 				Command(2, (delegate*<CMessageBox*, void>)&dhy), MapEntry(WM_CLOSE, 0, AfxSig.vv, (delegate*<CMessageBox*, void>)&dhv),
 				MapEntry(WM_DRAWITEM, 0, AfxSig.vip, (delegate*<CMessageBox*, int, tagDRAWITEMSTRUCT*, void>)&dhu));

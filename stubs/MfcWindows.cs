@@ -168,22 +168,9 @@ internal unsafe partial class Module1
 		bool dialog = IsKindOf(wnd, emf());
 		if (msg == 273u)
 		{
-			bool update = (wParam >> 16) == 0xFFFFu;
 			if (dialog)
 			{
-				uint id = wParam & 0xFFFFu;
-				if (!update && (id == 1u || id == 2u))
-				{
-					if (id == 1u)
-					{
-						DialogOnOK((CDialog*)wnd);
-					}
-					else
-					{
-						DialogOnCancel((CDialog*)wnd);
-					}
-					return true;
-				}
+				// OK and Cancel are entries of CDialog's map, the base of every dialog map.
 				return false;
 			}
 			void* view = null;
@@ -387,7 +374,10 @@ internal unsafe partial class Module1
 	private static void NoDataExchange(void* wnd, CDataExchange* pDX) { }
 	private static void ViewOnInitialUpdate(void* view) { }
 	private static int DialogOnInitDialog(void* dlg) => ege((CDialog*)dlg);
-	private static AFX_MSGMAP* DialogGetMessageMap(void* dlg)
+	private static AFX_MSGMAP* DialogGetMessageMap(void* dlg) => DialogGetThisMessageMap();
+
+	/// <summary>CDialog's map: OK and Cancel end the dialog; every dialog map has it as its base.</summary>
+	internal static AFX_MSGMAP* DialogGetThisMessageMap()
 	{
 		return dialogMfcMap != null ? dialogMfcMap : (dialogMfcMap = NewMessageMap(null,
 			MapEntry(273u, 1u, AfxSig.vv, (delegate*<CDialog*, void>)&DialogOnOK),

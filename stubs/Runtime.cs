@@ -58,7 +58,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	/// <summary>Copies n bytes; overlapping ranges are handled like memmove.</summary>
+	/// <summary>Copies n bytes; overlapping ranges are handled like memmove (Mono's Buffer.MemoryCopy does not).</summary>
 	private static void RtMove(byte* d, byte* s, uint n)
 	{
 		if (d < s)
