@@ -227,8 +227,12 @@ internal unsafe partial class Module1
 	internal static AFX_MSGMAP* dve()
 	{
 		return splashMap != null ? splashMap : (splashMap = NewMessageMap(null,
-			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CSplashWnd*, tagCREATESTRUCTA*, int>)&SplashWnd_OnCreate)));
+			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CSplashWnd*, tagCREATESTRUCTA*, int>)&SplashWnd_OnCreate),
+			MapEntry(275u, 0u, AfxSig.vi, (void*)(delegate*<CSplashWnd*, int, void>)&SplashWndOnTimer)));
 	}
+
+	/// <summary>WM_TIMER: the timer SplashWnd_OnCreate set hides the splash.</summary>
+	static void SplashWndOnTimer(CSplashWnd* splash, int nIDEvent) => HideSplashScreen();
 
 	// CMainFrame (700 bytes: CMDIFrameWnd base; control bars at +316, +480, +664 with their window
 	// handles at +348, +512, +696, read by the handlers).

@@ -28,6 +28,7 @@ internal unsafe partial class Module1
 	static HDC__* BcmMeasureDc;
 	static readonly Dictionary<uint, nint> BcmBrushes = new Dictionary<uint, nint>();
 	static AFX_MSGMAP* TbMap, ControlBarsMap, CoolBtnMap;
+	static void** TbVtable, ControlBarsVtable, CoolBtnVtable, StatusBarVtable;
 
 	const uint MF_POPUP = 0x10, MF_END = 0x80, MF_OWNERDRAW = 0x100, MF_SEPARATOR = 0x800;
 	// The stand-in has no system colours: the Windows defaults of the classic and XP schemes.
@@ -492,7 +493,47 @@ internal unsafe partial class Module1
 		mis->itemHeight = (uint)(Math.Max(height, *(int*)((nint)menu + 92)) + (xp ? 6 : 4));
 	}
 
-	// ---- toolbar ----
+	// ---- toolbar, control bars, cool button, status bar ----
+
+	/// <summary>A class table: the base's (already at +0) with the class's message map.</summary>
+	static void** MapTable(ref void** cache, void* wnd, void* map)
+	{
+		if (cache == null)
+		{
+			cache = NewVtable(VtableOf(wnd));
+			cache[VtGetMessageMap] = map;
+		}
+		return cache;
+	}
+
+	internal static COOExToolBar* ConstructOOExToolBar(COOExToolBar* bar)
+	{
+		ConstructToolBar((CToolBar*)bar);
+		*(void***)bar = MapTable(ref TbVtable, bar, (delegate*<COOExToolBar*, AFX_MSGMAP*>)&dif);
+		return bar;
+	}
+
+	internal static CControlBars* ConstructControlBars(CControlBars* bars)
+	{
+		ConstructDialogBar((CControlBar*)bars);
+		*(void***)bars = MapTable(ref ControlBarsVtable, bars, (delegate*<CControlBars*, AFX_MSGMAP*>)&GetMessageMap);
+		return bars;
+	}
+
+	internal static BXCoolBtn* ConstructCoolBtn(BXCoolBtn* button)
+	{
+		ConstructButton((CButton*)button);
+		*(void***)button = MapTable(ref CoolBtnVtable, button, (delegate*<BXCoolBtn*, AFX_MSGMAP*>)&GetMessageMap);
+		return button;
+	}
+
+	/// <summary>CSystemStatusBar: a CStatusBar, a plain window in the stand-in.</summary>
+	internal static CSystemStatusBar* ConstructSystemStatusBar(CSystemStatusBar* bar)
+	{
+		ConstructWnd((CWnd*)bar);
+		*(void***)bar = MapTable(ref StatusBarVtable, bar, (delegate*<CSystemStatusBar*, AFX_MSGMAP*>)&SystemStatusBar_GetMessageMap);
+		return bar;
+	}
 
 	internal static AFX_MSGMAP* dig()
 	{

@@ -5,7 +5,7 @@ internal partial class Module1
     internal unsafe static double CalcThd(CDSPData* data, double dRefFreq)
     {
         int fundamentalBin;
-        if (dRefFreq == 1.0) {
+        if (dRefFreq == 0.0) {
             fundamentalBin = MaxValueIndex(data);
         }
         else {
@@ -115,10 +115,9 @@ internal partial class Module1
         }
         double tone1Power = PowInt(spectrum[FundFreqIndex(data, freq1)], 2);
         double tone2Power = PowInt(spectrum[FundFreqIndex(data, freq2)], 2);
-        // The numerator is the root of the summed product powers, and the denominator is the
-        // summed tone powers without a root. Products totalling 0.01 in amplitude with two tones
-        // of 1.0 give 0.01 / 2 * 100 = 0.5.
-        return Math.Sqrt(sum) / (tone2Power + tone1Power) * 100.0;
+        // The root of the summed product powers over the root of the summed tone powers.
+        // Products totalling 0.01 in amplitude with two tones of 1.0 give 0.01 / sqrt(2) * 100.
+        return Math.Sqrt(sum) / Math.Sqrt(tone2Power + tone1Power) * 100.0;
     }
 
     internal unsafe static double CalcImd3(CDSPData* data, double dFreq1, double dFreq2)
@@ -183,7 +182,7 @@ internal partial class Module1
         }
         double tone1Power = PowInt(spectrum[FundFreqIndex(data, freq1)], 2);
         double tone2Power = PowInt(spectrum[FundFreqIndex(data, freq2)], 2);
-        return Math.Sqrt(sum) / (tone2Power + tone1Power) * 100.0;
+        return Math.Sqrt(sum) / Math.Sqrt(tone2Power + tone1Power) * 100.0;
     }
 
     internal unsafe static double CalcImd4(CDSPData* data, double dFreq1, double dFreq2)
@@ -252,7 +251,7 @@ internal partial class Module1
         }
         double tone1Power = PowInt(spectrum[FundFreqIndex(data, freq1)], 2);
         double tone2Power = PowInt(spectrum[FundFreqIndex(data, freq2)], 2);
-        return Math.Sqrt(sum) / (tone2Power + tone1Power) * 100.0;
+        return Math.Sqrt(sum) / Math.Sqrt(tone2Power + tone1Power) * 100.0;
     }
 
     internal static double PowInt(double _X, int _Y)

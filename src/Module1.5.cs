@@ -737,13 +737,12 @@ internal partial class Module1
 	{
 		if (che((CMenu*)pMenu) == 0 && che((CMenu*)pMenu) == 0)
 		{
-			eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
+			return eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
 		}
 		else
 		{
-			cih(nChar, nFlags, (CMenu*)pMenu);
+			return cih(nChar, nFlags, (CMenu*)pMenu);
 		}
-		return eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
 	}
 
 	internal static unsafe void dgv(CMainFrame* pThis, CCmdUI* pCmdUI)

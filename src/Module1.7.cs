@@ -291,10 +291,8 @@ internal partial class Module1
         {
             byte* data = (byte*)new IntPtr(*(int*)pRecHdr).ToPointer();
             uint bytesRecorded = (uint)(*(int*)((IntPtr)pRecHdr + 8));
-            uint bufferLength = (uint)(*(int*)((IntPtr)pRecHdr + 4));
-            // The scan length is the larger of bytes recorded (+8) and buffer length (+4), so it
-            // reaches the end of the buffer even when fewer bytes were recorded.
-            for (int i = 1; i <= (int)Math.Max(bytesRecorded, bufferLength); i++)
+            // The +8 field is the count of bytes recorded, so an unfilled tail is not scanned.
+            for (int i = 1; i <= (int)bytesRecorded; i++)
             {
                 // Example: byte 255 gives 100, and byte 0 gives -100.79, which the int cast makes
                 // -100.
@@ -311,8 +309,7 @@ internal partial class Module1
             short* data = (short*)new IntPtr(*(int*)pRecHdr).ToPointer();
             int index = 1;
             uint bytesRecorded = (uint)(*(int*)((IntPtr)pRecHdr + 8));
-            uint bufferLength = (uint)(*(int*)((IntPtr)pRecHdr + 4));
-            while (index <= (int)(Math.Max(bytesRecorded, bufferLength) >> 1))
+            while (index <= (int)(bytesRecorded >> 1))
             {
                 // Example: -32768 gives -100.003, which is returned as -100.
                 level = (iChan != 0) ? 0.0 : (*data / 32767.0 * 100.0);
@@ -329,8 +326,7 @@ internal partial class Module1
             byte* data = (byte*)new IntPtr(*(int*)pRecHdr).ToPointer();
             int index = 1;
             uint bytesRecorded = (uint)(*(int*)((IntPtr)pRecHdr + 8));
-            uint bufferLength = (uint)(*(int*)((IntPtr)pRecHdr + 4));
-            while (index <= (int)(Math.Max(bytesRecorded, bufferLength) >> 1))
+            while (index <= (int)(bytesRecorded >> 1))
             {
                 level = ((iChan != 0) ? ((iChan != 1) ? 0.0 : ((*(byte*)((IntPtr)data + 1) - 128.0) / 127.0 * 100.0)) : ((*data - 128.0) / 127.0 * 100.0));
                 if (Math.Abs(level) > Math.Abs(peak))
@@ -346,8 +342,7 @@ internal partial class Module1
             short* data = (short*)new IntPtr(*(int*)pRecHdr).ToPointer();
             int index = 1;
             uint bytesRecorded = (uint)(*(int*)((IntPtr)pRecHdr + 8));
-            uint bufferLength = (uint)(*(int*)((IntPtr)pRecHdr + 4));
-            while (index <= (int)(Math.Max(bytesRecorded, bufferLength) >> 2))
+            while (index <= (int)(bytesRecorded >> 2))
             {
                 level = ((iChan != 0) ? ((iChan != 1) ? 0.0 : ((double)(*(short*)((IntPtr)data + 2)) / 32767.0 * 100.0)) : ((double)(*data) / 32767.0 * 100.0));
                 if (Math.Abs(level) > Math.Abs(peak))

@@ -205,7 +205,7 @@ internal partial class Module1
 	}
 
 	// Convention of cym/cyn: magnitudes are the unscaled |X[k]| for all N bins and the inverse
-	// divides by N, so a unit impulse has magnitude 1 everywhere and multiplying the spectra of
+	// divides by N (type 1, real samples, reads bins 0..N/2 only, as the spectrum functions keep), so a unit impulse has magnitude 1 everywhere and multiplying the spectra of
 	// ArbFilterProcess filters by the filter's impulse response; phases are in degrees (atan2 *
 	// 180/π), as dbr adds gain*step*360 and ArbFilterProcess adds phases.
 	private static unsafe bool FftReady(CDSPFFTData* a, out int n)
@@ -245,8 +245,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The inverse of cym: time samples (+16) from magnitude and phase over all N bins, taking
-	/// the real part when the spectrum is not symmetric.
+	/// The inverse of cym: time samples (+16) from magnitude and phase, taking the real part. Type 1
+	/// reads bins 0..N/2, the upper bins being their mirror (conjugate); other types all N bins.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool cyn(CDSPFFTData* a)
@@ -259,10 +259,12 @@ internal partial class Module1
 		double* phase = FFTDataSamples(a, 24);
 		double[] re = new double[n];
 		double[] im = new double[n];
+		bool real = GetFftDataType(a) == 1;
 		for (int k = 0; k < n; k++)
 		{
-			double amplitude = magnitude[k] / n;
-			double angle = phase[k] * (Math.PI / 180d);
+			int bin = real && k > n / 2 ? n - k : k;
+			double amplitude = magnitude[bin] / n;
+			double angle = phase[bin] * (Math.PI / 180d) * (bin != k ? -1 : 1);
 			re[k] = amplitude * Math.Cos(angle);
 			im[k] = amplitude * Math.Sin(angle);
 		}
@@ -375,14 +377,10 @@ internal partial class Module1
 		return FftListBuffer(a, iChan, 20);
 	}
 
-	internal static unsafe void* czh(int a, int iChan) => czh((CDSPFFTDataList*)a, iChan);
-
 	internal static unsafe void* czj(CDSPFFTDataList* a, int iChan)
 	{
 		return FftListBuffer(a, iChan, 24);
 	}
-
-	internal static unsafe void* czj(int a, int iChan) => czj((CDSPFFTDataList*)a, iChan);
 
 	internal static unsafe double dae(CDSPFFTDataList* a, int iChan)
 	{

@@ -5,7 +5,7 @@
 //   CDspDoc 288: CDocument base; +152 data type (1), +156 size (4096), +160 sample rate (96000.0),
 //     +168 channels (2), +172 running, +176 stop requested, +180 continuous, +196 working list.
 //   CDspView 1120: CView base (document +84); +672 output list, +676 second list, +1100 CChannelList*.
-//   CChannelList 32: CObList at +4. CChannel 424, CCalibration 216: no fields read, left zero.
+//   CChannelList 32: CObList at +4. CChannel 424, CCalibration 216: class table at +0, no fields read.
 //   CArbFilterView 1952: +1644 filter channel count, +1660/+1664 filter channels for outputs 0/1,
 //     +1668 rule kind (0 = multiply spectra, 1 = convolve), +1752 the filter list (flat response,
 //     made by its OnInitialUpdate).
@@ -20,11 +20,11 @@ internal unsafe partial class Module1
 	internal const uint DspDocCmdStop = 32771, DspDocCmdActionPrimary = 32772, DspDocCmdActionSecondary = 32773;
 
 	static void** s_dspDocVt, s_dspViewVt, s_arbFilterVt, s_oscVt, s_soundIoVt, s_specVt, s_waveInVt, s_wavSaveVt,
-		s_dataLoggerVt, s_sigGenVt, s_sigGenBarVt;
+		s_dataLoggerVt, s_sigGenVt, s_sigGenBarVt, s_channelVt, s_calibrationVt;
 	static AFX_MSGMAP* s_cwb, s_dcm, s_cdc, s_dkk, s_dro, s_dtv, s_dym, s_dzm, s_dataLoggerMap, s_dos;
 	static CRuntimeClass* s_dcf;
 	static nint s_rcDspDoc, s_rcArbFilter, s_rcOsc, s_rcSoundIo, s_rcSpec, s_rcWaveIn, s_rcWavSave, s_rcDataLogger,
-		s_rcSigGen, s_rcSigGenBar;
+		s_rcSigGen, s_rcSigGenBar, s_rcChannel, s_rcCalibration;
 
 	static CRuntimeClass* CachedClass(ref nint cache, string name, int size, delegate*<CObject*> create, delegate*<CRuntimeClass*> baseClass)
 	{
@@ -150,11 +150,6 @@ internal unsafe partial class Module1
 
 	static int DspViewClose(CDspView* view) => 1;
 
-	// The document's commands sent to a view window go on to its document (MFC's command routing).
-	static void DspViewCmdStop(CDspView* view) => OnDspDocStop(GetViewDocument(view));
-	static void DspViewCmdPrimary(CDspView* view) => OnDspDocActionPrimary(GetViewDocument(view));
-	static void DspViewCmdSecondary(CDspView* view) => OnDspDocActionSecondary(GetViewDocument(view));
-
 	internal static CDspView* dci(CDspView* view)
 	{
 		ConstructView((CView*)view);
@@ -164,6 +159,7 @@ internal unsafe partial class Module1
 			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
 			t[VtGetMessageMap] = (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl;
 			t[VtOnInitialUpdate] = (void*)(delegate*<CDspView*, void>)&dcn;
+			t[VtOnUpdate] = (void*)(delegate*<CDspView*, CView*, int, CObject*, void>)&dcp;
 			t[VtIsValid] = (void*)(delegate*<CDspView*, bool>)&dcu;
 			t[VtPrepare] = (void*)(delegate*<CDspView*, int>)&dcv;
 			t[VtProcess] = (void*)(delegate*<CDspView*, int>)&dcw;
@@ -185,29 +181,22 @@ internal unsafe partial class Module1
 		return s_dcm != null ? s_dcm : (s_dcm = NewMessageMap(null,
 			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&dek),
 			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&dem),
-			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&deo),
-			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (void*)(delegate*<CDspView*, void>)&DspViewCmdStop),
-			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (void*)(delegate*<CDspView*, void>)&DspViewCmdPrimary),
-			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (void*)(delegate*<CDspView*, void>)&DspViewCmdSecondary)));
+			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&deo)));
 	}
 
-	/// <summary>OnInitialUpdate: CView's does nothing; then the two data lists and the channel list,
-	/// sized from the document, where still null.</summary>
+	/// <summary>OnInitialUpdate: the two data lists and the channel list, sized from the document,
+	/// where still null; then CView's (OnUpdate).</summary>
 	internal static void dcn(CDspView* view)
 	{
 		CDspDoc* d = GetViewDocument(view);
-		if (d == null)
-		{
-			return;
-		}
-		for (int offset = 672; offset <= 676; offset += 4)
+		for (int offset = 672; d != null && offset <= 676; offset += 4)
 		{
 			if (*(nint*)((nint)view + offset) == 0)
 			{
 				*(CDSPFFTDataList**)((nint)view + offset) = NewDocSizedList(d);
 			}
 		}
-		if (*(nint*)((nint)view + 1100) == 0)
+		if (d != null && *(nint*)((nint)view + 1100) == 0)
 		{
 			var channels = (CChannelList*)@new(32u);
 			if (channels != null)
@@ -217,6 +206,7 @@ internal unsafe partial class Module1
 			}
 			*(CChannelList**)((nint)view + 1100) = channels;
 		}
+		ViewOnInitialUpdate(view);
 	}
 
 	/// <summary>The class table of a view deriving from CDspView: CDspView's with the given slots.</summary>
@@ -476,7 +466,11 @@ internal unsafe partial class Module1
 		var handle = *(HMMIO__**)((nint)file + 20);
 		if (handle != null)
 		{
-			mmioAscend(handle, (_MMCKINFO*)((nint)file + 44), 0u);
+			// +44 is ascended only when a chunk was created or found there (its data offset set).
+			if (((_MMCKINFO*)((nint)file + 44))->dwDataOffset != 0)
+			{
+				mmioAscend(handle, (_MMCKINFO*)((nint)file + 44), 0u);
+			}
 			mmioAscend(handle, (_MMCKINFO*)((nint)file + 24), 0u);
 		}
 	}
@@ -493,7 +487,19 @@ internal unsafe partial class Module1
 
 	// ---- CChannel, CCalibration (no fields read by the callers) ----
 
-	internal static CChannel* ConstructChannel(CChannel* channel) => channel;
+	static CRuntimeClass* ChannelClassOf(void* obj) => CachedClass(ref s_rcChannel, "CChannel", 424, &CreateChannel, &ChannelGetBaseClass);
+	static CRuntimeClass* CalibrationClassOf(void* obj) => CachedClass(ref s_rcCalibration, "CCalibration", 216, &CreateCalibration, &CalibrationGetBaseClass);
 
-	internal static CCalibration* ConstructCalibration(CCalibration* calibration) => calibration;
+	/// <summary>CObject base: only the class table.</summary>
+	internal static CChannel* ConstructChannel(CChannel* channel)
+	{
+		*(void***)channel = ClassTable(ref s_channelVt, null, &ChannelClassOf);
+		return channel;
+	}
+
+	internal static CCalibration* ConstructCalibration(CCalibration* calibration)
+	{
+		*(void***)calibration = ClassTable(ref s_calibrationVt, null, &CalibrationClassOf);
+		return calibration;
+	}
 }

@@ -17,6 +17,7 @@
 //  10 Finish            int            f(void* obj)
 //  11 Close             int            f(void* obj)
 //  12 ExitInstance      int            f(void* obj)
+//  13 OnUpdate          void           f(void* obj, CView* pSender, int lHint, CObject* pHint)
 // A slot holds null where the class has no function of that kind.
 using System.Runtime.InteropServices;
 
@@ -59,10 +60,10 @@ internal unsafe struct AFX_MSGMAP_ENTRY
 
 internal unsafe partial class Module1
 {
-	internal const int VtSlots = 13;
+	internal const int VtSlots = 14;
 	internal const int VtGetRuntimeClass = 0, VtGetMessageMap = 1, VtDoDataExchange = 2, VtOnInitDialog = 3,
 		VtOnInitialUpdate = 4, VtInitInstance = 5, VtPreTranslateMessage = 6, VtIsValid = 7, VtPrepare = 8,
-		VtProcess = 9, VtFinish = 10, VtClose = 11, VtExitInstance = 12;
+		VtProcess = 9, VtFinish = 10, VtClose = 11, VtExitInstance = 12, VtOnUpdate = 13;
 
 	/// <summary>A new class table: a copy of the base class's table, or all null.</summary>
 	internal static void** NewVtable(void** baseTable)

@@ -122,8 +122,6 @@ internal unsafe partial class Module1
 	internal static int Compare(ATL.CString* str, sbyte* psz) => MfcCompare(str, psz);
 	internal static int Compare(ATL.bb* str, sbyte* psz) => MfcCompare(str, psz);
 	internal static sbyte* GetString(ATL.CSimpleString* str) => MfcText(str);
-	internal static sbyte* GetString(ATL.CString* str) => MfcText(str);
-	internal static sbyte* GetString(ATL.bb* str) => MfcText(str);
 	internal static sbyte* GetString(ATL.be* str) => MfcText(str);
 	internal static int GetLength(ATL.CSimpleString* str) => MfcStrLen(MfcText(str));
 	internal static bool ecb(ATL.be* str) => *(sbyte**)str == null || **(sbyte**)str == 0;

@@ -372,7 +372,15 @@ internal unsafe partial class Module1
 	}
 
 	private static void NoDataExchange(void* wnd, CDataExchange* pDX) { }
-	private static void ViewOnInitialUpdate(void* view) { }
+	/// <summary>CView::OnInitialUpdate: OnUpdate(null, 0, null).</summary>
+	private static void ViewOnInitialUpdate(void* view)
+	{
+		void** vt = VtableOf(view);
+		if (vt[VtOnUpdate] != null)
+		{
+			((delegate*<void*, CView*, int, CObject*, void>)vt[VtOnUpdate])(view, null, 0, null);
+		}
+	}
 	private static int DialogOnInitDialog(void* dlg) => ege((CDialog*)dlg);
 	private static AFX_MSGMAP* DialogGetMessageMap(void* dlg) => DialogGetThisMessageMap();
 

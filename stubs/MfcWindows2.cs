@@ -89,8 +89,6 @@ internal unsafe partial class Module1
 		return 1;
 	}
 
-	internal static int efc(CDC* dc, int hDC) => efc(dc, (void*)hDC);
-
 	/// <summary>CGdiObject::Attach: 0 for a null handle.</summary>
 	internal static int GdiObjectAttach(CGdiObject* obj, void* hObject)
 	{
@@ -101,8 +99,6 @@ internal unsafe partial class Module1
 		obj->m_hObject = (HGDIOBJ__*)hObject;
 		return 1;
 	}
-
-	internal static int GdiObjectAttach(CGdiObject* obj, int hObject) => GdiObjectAttach(obj, (void*)hObject);
 
 	private static CGdiObject* GdiFromHandle(nint h)
 	{

@@ -258,7 +258,7 @@ internal unsafe partial class Module1
 			int start = (int)wParam, end = lParam;
 			if (start == -1)
 			{
-				w.SelStart = w.SelEnd = w.SelEnd;
+				w.SelStart = w.SelEnd;
 				return 1;
 			}
 			end = end < 0 || end > w.Text.Length ? w.Text.Length : end;

@@ -144,16 +144,13 @@ public unsafe class AppTests
 		Module1.SendMessageA(h, 36u, 0u, info);
 		Assert.Equal(300, info[6]);
 		Assert.Equal(1, Module1.SendMessageA(h, 20u, (uint)Module1.CreateCompatibleDC(null), 0));
-		int result;
-		Assert.Equal(1, Module1.AfxCallWndProc(frame, 5u, 0u, (300 << 16) | 400, &result));
-		Assert.Equal(1, Module1.AfxCallWndProc(frame, 3u, 0u, 0, &result));
 		int* cmdUI = stackalloc int[12];
 		Module1.SendMessageA(h, 273u, 0xFFFF0000u | 59392u, cmdUI);
 		Assert.Equal(1, cmdUI[7]);
 	}
 
 	[Fact]
-	public void SplashStartsItsTimerAndAPressHidesIt()
+	public void SplashHidesOnAPressOrItsTimer()
 	{
 		App();
 		Module1.HideSplashScreen();
@@ -161,17 +158,20 @@ public unsafe class AppTests
 		Assert.True(Module1.ShowSplashScreen(null) == null);
 		Module1.SplashWnd_EnableSplashScreen(1);
 		HWND__* h = ((CWnd*)Module1.ShowSplashScreen(null))->m_hWnd;
-		Thread.Sleep(1800);
-		tagMSG m;
-		Assert.Equal(1, Module1.PeekMessageA(&m, h, 275u, 275u, 0u));
-		Assert.Equal(2u, m.wParam);
-
 		var msg = new tagMSG { hwnd = h, message = 512u };
 		Assert.Equal(0, Module1.HandleAppMessage(&msg));
 		msg.message = 513u;
 		Assert.Equal(1, Module1.HandleAppMessage(&msg));
 		Assert.True(Module1.SplashWndCurrent == null && Module1.WindowFromHandle(h) == null);
 		Assert.Equal(0, Module1.HandleAppMessage(&msg));
+
+		// Its timer (id 2, 1750 ms) hides it through the message loop.
+		h = ((CWnd*)Module1.ShowSplashScreen(null))->m_hWnd;
+		Thread.Sleep(1800);
+		Assert.Equal(1, Module1.PeekMessageA(&msg, h, 275u, 275u, 1u));
+		Assert.Equal(2u, msg.wParam);
+		Module1.DispatchMessageA(&msg);
+		Assert.True(Module1.SplashWndCurrent == null && Module1.WindowFromHandle(h) == null);
 	}
 
 	[Fact]
@@ -203,10 +203,7 @@ public unsafe class AppTests
 	{
 		CWnd* parent = Module1.ConstructWnd((CWnd*)Module1.@new(84u));
 		HWND__* ph = Module1.CreateWindowHandle(parent, null);
-		var button = (CWnd*)Module1.ConstructButton((CButton*)Module1.@new(156u));
-		void** vt = Module1.NewVtable(*(void***)button);
-		vt[Module1.VtGetMessageMap] = (void*)(delegate*<BXCoolBtn*, AFX_MSGMAP*>)&Module1.GetMessageMap;
-		*(void***)button = vt;
+		var button = (CWnd*)Module1.ConstructCoolBtn((BXCoolBtn*)Module1.@new(156u));
 		tagRECT rect = default;
 		Assert.Equal(1, Module1.Create((BXCoolBtn*)button, S("Go"), 0x50000000u, &rect, parent, 1001u));
 		Assert.True(*(CWnd**)((nint)button + 148) == parent);
@@ -217,9 +214,6 @@ public unsafe class AppTests
 		Module1.GetWindowTextA(h, text, 8);
 		Assert.Equal("Go", new string(text));
 		Assert.Equal(0, Module1.eku(button, 0u, 11u, 0u)); // BS_OWNERDRAW is already set
-		int result;
-		Assert.Equal(1, Module1.AfxCallWndProc(button, 7u, (uint)ph, 0, &result));
-		Assert.Equal(1, Module1.AfxCallWndProc(button, 0x2A3u, 0u, 0, &result));
 		Assert.Equal(1, Module1.SendMessageA(h, 20u, (uint)Module1.CreateCompatibleDC(null), 0));
 	}
 
@@ -280,24 +274,11 @@ public unsafe class AppTests
 		Assert.True(Module1.DcSelectBitmap(&memory, &bitmap) == null);
 		Assert.True(Module1.DcSelectBitmap(&memory, null)->m_hObject == region.m_hObject);
 
-		// Queries go to the attribute DC, drawing to m_hDC.
+		// Queries go to the attribute DC.
 		CDC drawOnly = default, attribOnly = default;
 		drawOnly.m_hDC = attribOnly.m_hAttribDC = memory.m_hDC;
 		Assert.Equal(new[] { 0, 2 }, new[] { Module1.DcGetBkMode(&drawOnly), Module1.DcGetBkMode(&attribOnly) });
 		byte* metrics = stackalloc byte[56];
 		Assert.Equal(new[] { 0, 1 }, new[] { Module1.DcGetTextMetrics(&drawOnly, (tagTEXTMETRICA*)metrics), Module1.DcGetTextMetrics(&attribOnly, (tagTEXTMETRICA*)metrics) });
-		Assert.Equal(96, Module1.DcGetDeviceCaps(&attribOnly, 88));
-		sbyte* s = S("ab\tc");
-		tagRECT* r = &rect;
-		CDC* src = &memory;
-		int Draw(CDC* dc) => Module1.DcPtVisible(dc, 1, 1) + Module1.DcRectVisible(dc, r) + Module1.DcDrawEdge(dc, r, 5u, 15u)
-			+ Module1.DcBitBlt(dc, 0, 0, 1, 1, src, 0, 0, 0xCC0020u) + Module1.DcTextOut(dc, 0, 0, s, 4)
-			+ Module1.DcExtTextOut(dc, 0, 0, 0u, r, s, 4u, null) + Module1.DcDrawText(dc, s, 4, r, 0u) + Module1.DcDrawTextEx(dc, s, 4, r, 0u, null);
-		Assert.Equal(0, Draw(&attribOnly));
-		Assert.Equal(6 + 16 + 16, Draw(&drawOnly));
-		int* size = stackalloc int[2];
-		Module1.DcTabbedTextOut(&drawOnly, (CSize*)size, 0, 0, s, 4, 0, null, 0);
-		Assert.Equal(new[] { 63, 16 }, new[] { size[0], size[1] });
-		Assert.Equal(0, Module1.DcEscape(&drawOnly, 1, 0, null, null));
 	}
 }

@@ -144,8 +144,8 @@ public unsafe class ArchiveTests
 		Assert.Equal(0, Module1.Add(a, Ansi("one")));
 		Assert.Equal(1, Module1.Add(a, text));
 		Module1.StringSet(text, Ansi("changed"));
-		Assert.Equal("one", new string(Module1.GetString(Module1.GetAt(a, 0))));
-		Assert.Equal("two", new string(Module1.GetString(Module1.GetAt(a, 1))));
+		Assert.Equal("one", new string(Module1.GetString((ATL.CSimpleString*)Module1.GetAt(a, 0))));
+		Assert.Equal("two", new string(Module1.GetString((ATL.CSimpleString*)Module1.GetAt(a, 1))));
 		Assert.Throws<CInvalidArgException>(() => Module1.GetAt(a, 2));
 		Module1.RemoveAll(a);
 		Assert.Throws<CInvalidArgException>(() => Module1.GetAt(a, 0));

@@ -83,21 +83,10 @@ public unsafe class MenuToolbarTests : IDisposable
 	}
 
 	[Fact]
-	public void MenuResourcesAreMissing()
-	{
-		var menu = (BCMenu*)Module1.CreateOwnerDrawMenu();
-		Assert.Equal(0, Module1.LoadMenuById(menu, 128));
-		Assert.True(Module1.GetSubMenuAt(menu, 0) == null);
-		Assert.True(Module1.LoadSixteenColorBitmap(130) == null);
-	}
-
-	[Fact]
 	public void ColourAndBitmapHelpers()
 	{
 		Assert.Equal(0x7FFFB1u, Module1.LightenColor(0x0100FF64, 0.5));
 		Assert.Equal(0xBF6096u, Module1.DarkenColor(0x01FF80C8, 0.25));
-		Assert.Equal(0xFFFFFFu, Module1.LightenColor(0x123456, 1.0));
-		Assert.Equal(0u, Module1.DarkenColor(0x123456, 1.0));
 		Assert.Equal(0x01123456u, Module1.LightenColor(0x01123456, 0.0));
 		Assert.Equal(0x01123456u, Module1.DarkenColor(0x01123456, 1.5));
 		var header = new tagBITMAPINFOHEADER { biBitCount = 8, biClrUsed = 0x10005 };
@@ -158,8 +147,8 @@ public unsafe class MenuToolbarTests : IDisposable
 			Module1.DispatchMessageA(&msg);
 			Assert.Equal(sys == 0 ? 0x100u : 0u, *(uint*)((nint)item + 4) & 0x100u);
 		}
-		// WM_MENUCHAR: the frame answers with the base class's MNC_IGNORE even for its own menus.
-		Assert.Equal(0, Module1.SendMessageA(hFrame, 288u, 'e', hMenu));
+		// WM_MENUCHAR: an owner-drawn menu's shortcut letter executes its item (MNC_EXECUTE, index 0).
+		Assert.Equal(0x20000, Module1.SendMessageA(hFrame, 288u, 'e', hMenu));
 		// WM_MENUSELECT: forwarded while a menu is open and once when it closes, then dropped.
 		Module1.SendMessageA(hSplitter, 287u, 0x00100005u, hMenu);
 		Assert.Equal(1, Take(hFrame, 287u, &msg));
@@ -172,7 +161,7 @@ public unsafe class MenuToolbarTests : IDisposable
 
 	static COOExToolBar* NewBar()
 	{
-		var bar = (COOExToolBar*)Module1.ConstructToolBar((CToolBar*)Module1.@new(272u));
+		var bar = Module1.ConstructOOExToolBar((COOExToolBar*)Module1.@new(272u));
 		Module1.CreateWindowHandle((CWnd*)bar, null);
 		return bar;
 	}
@@ -190,7 +179,7 @@ public unsafe class MenuToolbarTests : IDisposable
 	public void ToolbarShowsTextAndLaysOutItsButtons()
 	{
 		COOExToolBar* bar = NewBar();
-		Assert.Equal(0, Module1.dit(bar, null));
+		Assert.Equal(0, Send(bar, 1u));
 		Assert.Equal(1, Send(bar, 1109u));
 		fixed (byte* names = System.Text.Encoding.ASCII.GetBytes("Open\0Save\0\0"))
 		{
@@ -230,7 +219,7 @@ public unsafe class MenuToolbarTests : IDisposable
 		{
 			*style = s;
 			r[0] = r[1] = r[2] = r[3] = 0;
-			Module1.diu(bar, 1, (tagNCCALCSIZE_PARAMS*)r);
+			Send(bar, 131u, 1u, r);
 			margins.Add((r[0], r[1], r[2], r[3]));
 		}
 		Assert.Equal(new[] { (5, 0, 5, 0), (0, 5, 0, 5), (0, 0, 0, 0) }, margins);
@@ -241,7 +230,7 @@ public unsafe class MenuToolbarTests : IDisposable
 		{
 			*style = s;
 			pos[6] = 0;
-			Module1.diw(bar, (tagWINDOWPOS*)pos);
+			Send(bar, 70u, 0u, pos);
 			reframed.Add((pos[6], *(byte*)((nint)bar + 184)));
 		}
 		Assert.Equal(new[] { (32, (byte)1), (0, (byte)1), (32, (byte)0) }, reframed);

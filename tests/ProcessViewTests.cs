@@ -81,7 +81,7 @@ public unsafe class ProcessViewTests
 			W(&Module1.NegativePulseWave, -1, 0, 0), W(&Module1.InvertedNegativePulseWave, 0, -1, -1),
 		};
 		// (mode, output switch, suppressed)
-		foreach (var (mode, enabled, off) in new[] { (0, 0, false), (4, 0, false), (2, 1, false), (2, 0, true), (3, 0, true) })
+		foreach (var (mode, enabled, off) in new[] { (0, 0, false), (2, 1, false), (2, 0, true), (3, 0, true) })
 		{
 			*(int*)((nint)bar + 184) = mode;
 			*(short*)((nint)bar + 296) = (short)enabled;

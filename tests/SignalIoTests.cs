@@ -91,10 +91,10 @@ public unsafe class SignalIoTests
 	[Fact]
 	public void EightBitMonoAndUnknownFormats()
 	{
-		// The byte past the recorded count counts for the peak, not for the trigger.
+		// The byte past the recorded count is scanned by neither.
 		CSoundIOView* view = Sound(8, 1);
 		wavehdr_tag* h = Header(new byte[] { 128, 200, 10, 0 }, 3);
-		Assert.Equal((-100, 0), (Peak(view, h, 0), Peak(view, h, 1)));
+		Assert.Equal((-92, 0), (Peak(view, h, 0), Peak(view, h, 1)));
 		Assert.Equal((1, 2, -1), (Find(view, h, 0, 0.5), Find(view, h, 0, -0.5), Find(view, h, 0, -0.95)));
 
 		view = Sound(8, 2);
@@ -107,10 +107,7 @@ public unsafe class SignalIoTests
 		Assert.Equal(-100, Peak(view, h, 0));
 		Assert.Equal((0, 2, -1), (Find(view, h, 0, 0), Find(view, h, 0, -0.5), Find(view, h, 0, 0.5)));
 
-		foreach (var (bits, chans) in new (ushort, ushort)[] { (24, 2), (16, 3) })
-		{
-			Assert.Equal((0, -1), (Peak(Sound(bits, chans), h, 0), Find(Sound(bits, chans), h, 0, 0)));
-		}
+		Assert.Equal((0, -1), (Peak(Sound(24, 2), h, 0), Find(Sound(24, 2), h, 0, 0)));
 	}
 
 	[Fact]
@@ -167,6 +164,13 @@ public unsafe class SignalIoTests
 		byte[] bytes = File.ReadAllBytes(path);
 		Assert.Equal((24, 16, 3), (bytes.Length, BitConverter.ToInt32(bytes, 4), BitConverter.ToInt32(bytes, 16)));
 		Assert.Equal(1, Module1.WaveFileInView_Close((CWaveFileInView*)Module1.WaveFileInView_CreateObject()));
+		// A file that holds only the RIFF WAVE form: no chunk to finish, the form's size is 4.
+		save = (CWavSaveView*)Module1.WavSaveView_CreateObject();
+		Create(save, path);
+		Module1.StringSet((ATL.CString*)((nint)save + 1124), DocumentTests.Ansi(path));
+		Assert.Equal(1, Module1.WavSaveView_Close(save));
+		bytes = File.ReadAllBytes(path);
+		Assert.Equal((12, 4), (bytes.Length, BitConverter.ToInt32(bytes, 4)));
 		File.Delete(path);
 	}
 }

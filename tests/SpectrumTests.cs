@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 /// <summary>J1: spectrum measurements through CDSPData.</summary>
@@ -28,7 +29,7 @@ public unsafe class SpectrumTests
 		Assert.Equal(5.0, Module1.DistortionTHD(data, 1000), 9);
 		Assert.Equal(5.0, Module1.DistortionTHD(data, 0), 9);
 		Assert.Equal(5.0, Module1.CalcThd(data, 1000), 9);
-		Assert.Equal(5.0, Module1.CalcThd(data, 1.0), 9);
+		Assert.Equal(5.0, Module1.CalcThd(data, 0), 9);
 	}
 
 	[Fact]
@@ -36,12 +37,17 @@ public unsafe class SpectrumTests
 	{
 		// Tones at bins 10 and 13; f1 + f2 (bin 23) is second order, 2f1 - f2 (bin 7) third,
 		// 2f2 - 2f1 (bin 6) fourth.
+		// Each is the products' root-sum-square over the tones' root-sum-square, at any level.
 		CDSPData* data = NewData(256, 25600, (10, 1.0), (13, 1.0), (23, 0.01), (7, 0.02), (6, 0.02));
-		Assert.Equal(0.5, Module1.CalcImd2(data, 1000, 1300), 9);
-		Assert.Equal(1.0, Module1.CalcImd3(data, 1000, 1300), 9);
-		Assert.Equal(1.0, Module1.CalcImd4(data, 1000, 1300), 9);
+		for (int half = 0; half < 2; half++)
+		{
+			Assert.Equal(Math.Sqrt(0.5), Module1.CalcImd2(data, 1000, 1300), 9);
+			Assert.Equal(Math.Sqrt(2), Module1.CalcImd3(data, 1000, 1300), 9);
+			Assert.Equal(Math.Sqrt(2), Module1.CalcImd4(data, 1000, 1300), 9);
+			for (int bin = 0; bin < 128; bin++) ((double*)Module1.GetDataStore(data))[bin] /= 2;
+		}
 		// A zero frequency finds both tones from the spectrum.
-		Assert.Equal(0.5, Module1.CalcImd2(data, 0, 1300), 9);
+		Assert.Equal(Math.Sqrt(0.5), Module1.CalcImd2(data, 0, 1300), 9);
 	}
 
 	[Fact]

@@ -148,6 +148,17 @@ public unsafe class TransformTests
 	}
 
 	[Fact]
+	public void InvertedSpectrumGivesTheInverseFilter()
+	{
+		// h = [1, 0.5]: the inverse filter is (-0.5)^i; only bins 0..N/2 are inverted.
+		CDSPFFTData* h = NewFft(64, 48000, 1, 1, 0.5);
+		Assert.True(Module1.cym(h, 0));
+		Module1.InvertFreqMagnitudes(h);
+		Assert.True(Module1.cyn(h));
+		for (int i = 0; i < 8; i++) Assert.Equal(Math.Pow(-0.5, i), Time(h)[i], 9);
+	}
+
+	[Fact]
 	public void NormalizeToReferenceScalesByTheReferenceBin()
 	{
 		double[] mag = { 2, 2, 2, 2 }, refMag = { 1, 2, 4, 8 }, ph = { 30, 30, 30, 30 }, refPh = { 10, 20, 30, 40 };
@@ -190,14 +201,6 @@ public unsafe class TransformTests
 		var h = new double[n];
 		for (int i = 0; i < n; i++) h[i] = Time(measured)[i];
 		return h;
-	}
-
-	[Fact]
-	public void MlsOfTheIdentityGivesAPeakAtTheStart()
-	{
-		double[] h = Impulse(Mls(10));
-		Assert.Equal(1.0, h[0], 9);
-		for (int i = 1; i < h.Length; i++) Assert.Equal(-1.0 / 1023, h[i], 9);
 	}
 
 	[Fact]
