@@ -80,6 +80,13 @@ internal unsafe partial class Module1
 		// CWinThread::m_pMainWnd.
 		*(CMainFrame**)((nint)app + 28) = frame;
 		ShowSplashScreen((CWnd*)frame);
+		// The document's menu (the template's id) is loaded owner-drawn and shown by the frame in the
+		// template's place.
+		var menu = (BCMenu*)CreateOwnerDrawMenu();
+		if (LoadMenuById(menu, 129) != 0)
+		{
+			SetMenu(((CWnd*)frame)->m_hWnd, ((CMenu*)menu)->m_hMenu);
+		}
 		void* template = NewMultiDocTemplate(129u, DspDocGetThisClass(), SplitterGetThisClass(), dcf());
 		WinAppAddDocTemplate((CWinApp*)app, template);
 		// The new document becomes the app's active one (ctt).

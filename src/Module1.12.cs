@@ -41,6 +41,8 @@ internal unsafe partial class Module1
 		{
 			BcmVtable = NewVtable(VtableOf(p));
 			BcmVtable[VtGetRuntimeClass] = (delegate*<void*, CRuntimeClass*>)&BcmGetRuntimeClass;
+			BcmVtable[VtMeasureItem] = (delegate*<COwnerDrawMenu*, tagMEASUREITEMSTRUCT*, void>)&OwnerDrawMenuMeasureItem;
+			BcmVtable[VtDrawItem] = (delegate*<BCMenu*, tagDRAWITEMSTRUCT*, void>)&DrawMenuItem;
 		}
 		*(void***)p = BcmVtable;
 		for (int offset = 8; offset < 120; offset += 4)
@@ -269,7 +271,6 @@ internal unsafe partial class Module1
 		sbyte* name = (sbyte*)(nuint)nID;
 		HINSTANCE__* module = AfxFindResourceHandle(name, 4u);
 		HRSRC__* res = FindResourceA(module, name, (sbyte*)4);
-		// The stand-in holds no resources: this fails as Windows' LoadMenu does.
 		if (res == null)
 		{
 			return 0;
@@ -282,12 +283,14 @@ internal unsafe partial class Module1
 		}
 		// MENUITEMTEMPLATEHEADER: version, offset of the items.
 		p = (ushort*)((byte*)p + 4 + p[1]);
+		MenuCreate((CMenu*)menu, 0);
 		BcmLoadItems(menu, &p);
 		FreeResource(hRes);
 		return 1;
 	}
 
-	/// <summary>One level of a MENUITEMTEMPLATE list (ends at the item flagged MF_END); popups recurse.</summary>
+	/// <summary>One level of a MENUITEMTEMPLATE list (ends at the item flagged MF_END); popups recurse.
+	/// Each item is also appended owner-drawn to the menu's handle, a popup as its sub-menu's handle.</summary>
 	static void BcmLoadItems(BCMenu* menu, ushort** pp)
 	{
 		uint flags;
@@ -309,13 +312,17 @@ internal unsafe partial class Module1
 			*(int*)((nint)data + 8) = id;
 			*(int*)((nint)data + 12) = -1;
 			BcmAppend((nint)menu + 8, data);
+			uint item = id;
 			if ((flags & MF_POPUP) != 0)
 			{
 				var sub = (BCMenu*)dmb((COwnerDrawMenu*)@new(120u));
+				MenuCreate((CMenu*)sub, 1);
 				BcmLoadItems(sub, pp);
 				*(int*)((nint)data + 8) = ((de*)((nint)menu + 28))->m_nSize;
 				BcmAppend((nint)menu + 28, sub);
+				item = (uint)((CMenu*)sub)->m_hMenu;
 			}
+			AppendMenuA(((CMenu*)menu)->m_hMenu, *(uint*)((nint)data + 4), item, (sbyte*)data);
 		}
 		while ((flags & MF_END) == 0);
 	}

@@ -18,6 +18,8 @@
 //  11 Close             int            f(void* obj)
 //  12 ExitInstance      int            f(void* obj)
 //  13 OnUpdate          void           f(void* obj, CView* pSender, int lHint, CObject* pHint)
+//  14 MeasureItem       void           f(void* obj, tagMEASUREITEMSTRUCT* mis)   (menus)
+//  15 DrawItem          void           f(void* obj, tagDRAWITEMSTRUCT* dis)      (menus)
 // A slot holds null where the class has no function of that kind.
 using System.Runtime.InteropServices;
 
@@ -60,10 +62,11 @@ internal unsafe struct AFX_MSGMAP_ENTRY
 
 internal unsafe partial class Module1
 {
-	internal const int VtSlots = 14;
+	internal const int VtSlots = 16;
 	internal const int VtGetRuntimeClass = 0, VtGetMessageMap = 1, VtDoDataExchange = 2, VtOnInitDialog = 3,
 		VtOnInitialUpdate = 4, VtInitInstance = 5, VtPreTranslateMessage = 6, VtIsValid = 7, VtPrepare = 8,
-		VtProcess = 9, VtFinish = 10, VtClose = 11, VtExitInstance = 12, VtOnUpdate = 13;
+		VtProcess = 9, VtFinish = 10, VtClose = 11, VtExitInstance = 12, VtOnUpdate = 13,
+		VtMeasureItem = 14, VtDrawItem = 15;
 
 	/// <summary>A new class table: a copy of the base class's table, or all null.</summary>
 	internal static void** NewVtable(void** baseTable)

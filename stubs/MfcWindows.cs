@@ -194,6 +194,11 @@ internal unsafe partial class Module1
 			CloseByDefault(wnd);
 			return true;
 		}
+		if (msg == 43u || msg == 44u) // WM_DRAWITEM, WM_MEASUREITEM: CWnd::OnDrawItem / OnMeasureItem
+		{
+			if (msg == 43u) WndOnDrawItem(wnd, (int)wParam, (tagDRAWITEMSTRUCT*)lParam); else WndOnMeasureItem(wnd, (tagMEASUREITEMSTRUCT*)lParam);
+			return true;
+		}
 		return false;
 	}
 

@@ -42,7 +42,7 @@ internal unsafe partial class Module1
 
 	internal static CWnd* een(int hWnd) => een((HWND__*)hWnd);
 
-	/// <summary>CMenu::FromHandle.</summary>
+	/// <summary>CMenu::FromHandle: the menu attached to the handle (MenuCreate), else a temporary one.</summary>
 	internal static CMenu* eew(HMENU__* hMenu)
 	{
 		if (hMenu == null)
@@ -129,11 +129,21 @@ internal unsafe partial class Module1
 	/// <summary>CWnd::CenterWindow: no geometry is kept, nothing to move.</summary>
 	internal static void ehy(CWnd* wnd, int pAlternateOwner) { }
 
-	/// <summary>CWnd::OnDrawItem: a control's item is reflected to the control (WM_REFLECT_BASE +
-	/// WM_DRAWITEM); menus are drawn by nobody here.</summary>
+	/// <summary>CWnd::OnDrawItem: a menu item is drawn by the menu of its handle (hwndItem; its
+	/// DrawItem, slot 15); a control's item is reflected to the control (WM_REFLECT_BASE + WM_DRAWITEM).</summary>
 	internal static void WndOnDrawItem(CWnd* wnd, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
-		if (lpDrawItemStruct == null || lpDrawItemStruct->CtlType == 1u || lpDrawItemStruct->hwndItem == 0)
+		if (lpDrawItemStruct != null && lpDrawItemStruct->CtlType == 1u)
+		{
+			CMenu* menu = eew(lpDrawItemStruct->hwndItem);
+			void** vt = VtableOf(menu);
+			if (vt != null && vt[VtDrawItem] != null)
+			{
+				((delegate*<void*, tagDRAWITEMSTRUCT*, void>)vt[VtDrawItem])(menu, lpDrawItemStruct);
+			}
+			return;
+		}
+		if (lpDrawItemStruct == null || lpDrawItemStruct->hwndItem == 0)
 		{
 			return;
 		}

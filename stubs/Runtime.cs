@@ -215,20 +215,9 @@ internal unsafe partial class Module1
 	/// <summary>Managed exceptions need no exception-link cleanup.</summary>
 	internal static void AfxTryCleanup() { }
 
-	// No DLLs and no version resources exist.
+	// No DLLs exist.
 	internal static HINSTANCE__* GetModuleHandleA(sbyte* name) => null;
 	internal static HINSTANCE__* LoadLibraryA(sbyte* name) => null;
-
-	internal static uint GetFileVersionInfoSizeA(int fileName, uint* handle)
-	{
-		if (handle != null)
-		{
-			*handle = 0;
-		}
-		return 0;
-	}
-
-	internal static int GetFileVersionInfoA(int fileName, uint handle, uint len, void* data) => 0;
 
 	/// <summary>The program's entry: module start, AfxWinMain, then the exit work.</summary>
 	internal static int Main()

@@ -1,6 +1,6 @@
 // Stand-in: Win32 (window handles, messages, control states, GDI, resources, mmio RIFF files).
 // Handles are small integers from one table (never 0). Windows keep the control state the callers
-// read back; drawing calls succeed and draw nothing; no resources exist; mmio* work on real files.
+// read back; drawing calls succeed and draw nothing; mmio* work on real files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 internal unsafe partial class Module1
 {
-	private enum W32Kind { Window, Pen, Brush, Region, Dc, Module, File }
+	private enum W32Kind { Window, Pen, Brush, Region, Dc, Module, File, Resource, Menu, Bitmap }
 
 	/// <summary>One entry of the handle table.</summary>
 	private sealed class W32Object
@@ -28,6 +28,9 @@ internal unsafe partial class Module1
 		public readonly Dictionary<uint, int> ImageLists = new();
 		public int ExtendedStyle;
 		public FileStream File;
+		public nint Data;                // resource: its bytes
+		public int Size, Menu;           // resource: byte count; window: its menu
+		public readonly List<W32MenuItem> MenuItems = new();
 	}
 
 	private sealed class W32Timer { public int Window; public uint Id, Elapse; public int Proc, Due; }
@@ -526,12 +529,6 @@ internal unsafe partial class Module1
 	}
 	internal static uint SetTimer(int hWnd, uint nIDEvent, uint uElapse, int lpTimerFunc) => SetTimer((HWND__*)hWnd, nIDEvent, uElapse, (void*)lpTimerFunc);
 
-	/// <summary>No menus exist (no resources), so no popup is found.</summary>
-	internal static HMENU__* GetSubMenu(HMENU__* hMenu, int nPos)
-	{
-		return null;
-	}
-
 	// ---- GDI: objects get handles, drawing draws nothing ----
 
 	internal static HGDIOBJ__* CreatePen(int iStyle, int cWidth, uint color) => (HGDIOBJ__*)W32New(W32Kind.Pen);
@@ -685,7 +682,7 @@ internal unsafe partial class Module1
 		return 1;
 	}
 
-	// ---- resources: none exist ----
+	// ---- resources (the loader is in stubs/Resources.cs) ----
 
 	/// <summary>The module's instance handle (the only resource module).</summary>
 	internal static HINSTANCE__* AfxFindResourceHandle(sbyte* lpszName, uint lpszType)
@@ -696,13 +693,6 @@ internal unsafe partial class Module1
 		}
 		return (HINSTANCE__*)W32ModuleHandle;
 	}
-
-	internal static HRSRC__* FindResourceA(HINSTANCE__* hModule, sbyte* lpName, sbyte* lpType) => null;
-	internal static void* LoadResource(HINSTANCE__* hModule, HRSRC__* hResInfo) => null;
-	internal static void* LockResource(void* hResData) => hResData;
-	internal static int FreeResource(void* hResData) => 0;
-	internal static HBITMAP__* LoadBitmapA(HINSTANCE__* hInstance, sbyte* lpBitmapName) => null;
-	internal static HBITMAP__* AfxLoadSysColorBitmap(HINSTANCE__* hInst, HRSRC__* hRsrc, int bMono) => null;
 
 	// ---- mmio: RIFF files ----
 

@@ -69,7 +69,7 @@ public unsafe class AppTests
 	}
 
 	[Fact]
-	public void NoDllAndNoVersionInfoAreFound()
+	public void NoDllIsFoundAndTheVersionBlockIsRead()
 	{
 		byte* w = stackalloc byte[16];
 		Module1.StringSet((ATL.CString*)(w + 12), S("plugin.dll"));
@@ -88,9 +88,10 @@ public unsafe class AppTests
 		*(int*)(v + 4) = (int)S("Dsp.exe");
 		*(int*)(v + 12) = 77;
 		Module1.dew((CExecImageVersion*)v);
-		Assert.Equal(new[] { 0, 0, 80 }, new[] { *(int*)(v + 12), *(int*)(v + 16), *(int*)(v + 28) });
-		Assert.NotEqual(0, *(int*)(v + 24));
-		Assert.NotEqual(0, *(int*)(v + 20));
+		// The program's version block: its own length, then "VS_VERSION_INFO".
+		byte* block = *(byte**)(v + 20);
+		Assert.Equal((0, 80, *(int*)(v + 16)), (*(int*)(v + 12), *(int*)(v + 28), (int)*(ushort*)block));
+		Assert.Equal("VS_VERSION_INFO", new string((char*)(block + 6)));
 	}
 
 	[Fact]

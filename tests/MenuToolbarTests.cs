@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Xunit;
 
@@ -83,6 +84,44 @@ public unsafe class MenuToolbarTests : IDisposable
 	}
 
 	[Fact]
+	public void StartShowsTheDocumentMenuOwnerDrawnAndItsMessagesReachIt()
+	{
+		// Main's start and message loop, without the exit that releases the menus.
+		int block = 0;
+		Module1.LanguageSupport_Construct((e.LanguageSupport*)&block);
+		Module1.LanguageSupport_Initialize((e.LanguageSupport*)&block);
+		Assert.Equal(0, Module1.AfxWinMain());
+		var frame = *(CWnd**)(*(nint*)((nint)Module1.AfxGetModuleState() + 4) + 28);
+		HWND__* h = frame->m_hWnd;
+		HMENU__* bar = Module1.GetMenu(h), popup = Module1.GetSubMenu(bar, 0);
+		var menu = (BCMenu*)Module1.eew(popup);
+		Assert.Equal(1, Module1.che(Module1.eew(bar)));
+		Assert.True(Module1.GetSubMenuAt((BCMenu*)Module1.eew(bar), 0) == menu);
+		Assert.Equal(new[] { 32772u, 32773u, 0u, 32771u }, new[] { 0, 1, 2, 3 }.Select(i => Module1.GetMenuItemID(popup, i)));
+		var items = (dd*)((nint)menu + 8);
+		BCMenuData* stop = items->m_pData[3];
+		Assert.Equal("S&top", new string(*(char**)stop));
+
+		// WM_INITMENUPOPUP (dgr) marks the popup's items owner-drawn.
+		*(uint*)((nint)stop + 4) &= ~0x100u;
+		Module1.SendMessageA(h, 279u, (uint)popup, 0);
+		Assert.Equal(0x100u, *(uint*)((nint)stop + 4) & 0x100u);
+		// WM_MEASUREITEM and WM_DRAWITEM reach the popup's measure and DrawMenuItem.
+		var mis = new tagMEASUREITEMSTRUCT { CtlType = 1, itemID = 32771, itemData = (uint)stop };
+		Module1.SendMessageA(h, 44u, 0u, &mis);
+		Assert.Equal(Measure(menu, stop), new[] { mis.itemWidth, mis.itemHeight });
+		var dis = new tagDRAWITEMSTRUCT { CtlType = 1, hwndItem = (int)popup, hDC = (int)Module1.CreateCompatibleDC(null), itemData = (uint)stop };
+		Brushes.Clear();
+		Module1.SendMessageA(h, 43u, 0u, &dis);
+		Assert.NotEmpty(Brushes);
+		// WM_MENUCHAR (dgs): a shortcut letter of the popup executes its item (MNC_EXECUTE, index 3).
+		Assert.Equal(0x20003, Module1.SendMessageA(h, 288u, 't' | (0x10u << 16), popup));
+
+		Assert.True(Module1.LoadSixteenColorBitmap(128) != null);
+		Assert.True(Module1.LoadSixteenColorBitmap(130) == null);
+	}
+
+	[Fact]
 	public void ColourAndBitmapHelpers()
 	{
 		Assert.Equal(0x7FFFB1u, Module1.LightenColor(0x0100FF64, 0.5));
@@ -147,8 +186,6 @@ public unsafe class MenuToolbarTests : IDisposable
 			Module1.DispatchMessageA(&msg);
 			Assert.Equal(sys == 0 ? 0x100u : 0u, *(uint*)((nint)item + 4) & 0x100u);
 		}
-		// WM_MENUCHAR: an owner-drawn menu's shortcut letter executes its item (MNC_EXECUTE, index 0).
-		Assert.Equal(0x20000, Module1.SendMessageA(hFrame, 288u, 'e', hMenu));
 		// WM_MENUSELECT: forwarded while a menu is open and once when it closes, then dropped.
 		Module1.SendMessageA(hSplitter, 287u, 0x00100005u, hMenu);
 		Assert.Equal(1, Take(hFrame, 287u, &msg));
