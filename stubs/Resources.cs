@@ -157,7 +157,15 @@ internal unsafe partial class Module1
 			return null;
 		}
 		using var pe = new PEReader(File.OpenRead(path));
-		DirectoryEntry table = pe.PEHeaders.PEHeader.ResourceTableDirectory;
+		DirectoryEntry table;
+		try
+		{
+			table = pe.PEHeaders.PEHeader?.ResourceTableDirectory ?? default;
+		}
+		catch (BadImageFormatException)
+		{
+			return null;   // not a PE file: no version information, as on Windows
+		}
 		if (table.Size == 0)
 		{
 			return null;
