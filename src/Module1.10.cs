@@ -178,12 +178,7 @@ internal unsafe partial class Module1
 			return null;
 		}
 		ConstructWnd((CWnd*)splash);
-		if (splashVtable == null)
-		{
-			splashVtable = NewVtable(VtableOf(splash));
-			splashVtable[VtGetMessageMap] = (void*)(delegate*<CSplashWnd*, AFX_MSGMAP*>)&SplashWnd_GetMessageMap;
-		}
-		*(void***)splash = splashVtable;
+		*(void***)splash = DerivedTable(ref splashVtable, splash, null, (void*)(delegate*<CSplashWnd*, AFX_MSGMAP*>)&SplashWnd_GetMessageMap);
 		HWND__* hwnd = CreateWindowHandle((CWnd*)splash, parent == null ? null : parent->m_hWnd);
 		((CWnd*)splash)->m_hWnd = hwnd;
 		SplashWndCurrent = splash;
@@ -248,12 +243,7 @@ internal unsafe partial class Module1
 	internal static CMainFrame* ConstructMainFrame(CMainFrame* frame)
 	{
 		ConstructMDIFrameWnd((CMDIFrameWnd*)frame);
-		if (mainFrameVtable == null)
-		{
-			mainFrameVtable = NewVtable(VtableOf(frame));
-			mainFrameVtable[VtGetMessageMap] = (void*)(delegate*<CMainFrame*, AFX_MSGMAP*>)&dgb;
-		}
-		*(void***)frame = mainFrameVtable;
+		*(void***)frame = DerivedTable(ref mainFrameVtable, frame, null, (void*)(delegate*<CMainFrame*, AFX_MSGMAP*>)&dgb);
 		return frame;
 	}
 
@@ -274,12 +264,7 @@ internal unsafe partial class Module1
 	internal static CSplitter* dvs(CSplitter* splitter)
 	{
 		ConstructMDIChildWnd((CMDIChildWnd*)splitter);
-		if (splitterVtable == null)
-		{
-			splitterVtable = NewVtable(VtableOf(splitter));
-			splitterVtable[VtGetMessageMap] = (void*)(delegate*<CSplitter*, AFX_MSGMAP*>)&Splitter_GetMessageMap;
-		}
-		*(void***)splitter = splitterVtable;
+		*(void***)splitter = DerivedTable(ref splitterVtable, splitter, null, (void*)(delegate*<CSplitter*, AFX_MSGMAP*>)&Splitter_GetMessageMap);
 		return splitter;
 	}
 
@@ -302,12 +287,7 @@ internal unsafe partial class Module1
 		{
 			ConstructButton((CButton*)((nint)preview + offset));
 		}
-		if (previewVtable == null)
-		{
-			previewVtable = NewVtable(VtableOf(preview));
-			previewVtable[VtGetMessageMap] = (void*)(delegate*<CSystemPrintPreview*, AFX_MSGMAP*>)&SystemPrintPreview_GetMessageMap;
-		}
-		*(void***)preview = previewVtable;
+		*(void***)preview = DerivedTable(ref previewVtable, preview, null, (void*)(delegate*<CSystemPrintPreview*, AFX_MSGMAP*>)&SystemPrintPreview_GetMessageMap);
 		return preview;
 	}
 

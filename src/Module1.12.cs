@@ -502,35 +502,24 @@ internal unsafe partial class Module1
 
 	// ---- toolbar, control bars, cool button, status bar ----
 
-	/// <summary>A class table: the base's (already at +0) with the class's message map.</summary>
-	static void** MapTable(ref void** cache, void* wnd, void* map)
-	{
-		if (cache == null)
-		{
-			cache = NewVtable(VtableOf(wnd));
-			cache[VtGetMessageMap] = map;
-		}
-		return cache;
-	}
-
 	internal static COOExToolBar* ConstructOOExToolBar(COOExToolBar* bar)
 	{
 		ConstructToolBar((CToolBar*)bar);
-		*(void***)bar = MapTable(ref TbVtable, bar, (delegate*<COOExToolBar*, AFX_MSGMAP*>)&dif);
+		*(void***)bar = DerivedTable(ref TbVtable, bar, null, (delegate*<COOExToolBar*, AFX_MSGMAP*>)&dif);
 		return bar;
 	}
 
 	internal static CControlBars* ConstructControlBars(CControlBars* bars)
 	{
 		ConstructDialogBar((CControlBar*)bars);
-		*(void***)bars = MapTable(ref ControlBarsVtable, bars, (delegate*<CControlBars*, AFX_MSGMAP*>)&GetMessageMap);
+		*(void***)bars = DerivedTable(ref ControlBarsVtable, bars, null, (delegate*<CControlBars*, AFX_MSGMAP*>)&GetMessageMap);
 		return bars;
 	}
 
 	internal static BXCoolBtn* ConstructCoolBtn(BXCoolBtn* button)
 	{
 		ConstructButton((CButton*)button);
-		*(void***)button = MapTable(ref CoolBtnVtable, button, (delegate*<BXCoolBtn*, AFX_MSGMAP*>)&GetMessageMap);
+		*(void***)button = DerivedTable(ref CoolBtnVtable, button, null, (delegate*<BXCoolBtn*, AFX_MSGMAP*>)&GetMessageMap);
 		return button;
 	}
 
@@ -538,7 +527,7 @@ internal unsafe partial class Module1
 	internal static CSystemStatusBar* ConstructSystemStatusBar(CSystemStatusBar* bar)
 	{
 		ConstructWnd((CWnd*)bar);
-		*(void***)bar = MapTable(ref StatusBarVtable, bar, (delegate*<CSystemStatusBar*, AFX_MSGMAP*>)&SystemStatusBar_GetMessageMap);
+		*(void***)bar = DerivedTable(ref StatusBarVtable, bar, null, (delegate*<CSystemStatusBar*, AFX_MSGMAP*>)&SystemStatusBar_GetMessageMap);
 		return bar;
 	}
 

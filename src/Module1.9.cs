@@ -58,14 +58,7 @@ internal unsafe partial class Module1
 	internal static CDspDoc* cwc(CDspDoc* d)
 	{
 		ConstructDocument((CDocument*)d);
-		if (s_dspDocVt == null)
-		{
-			void** t = NewVtable(VtableOf(d));
-			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspDocClassOf;
-			t[VtGetMessageMap] = (void*)(delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap;
-			s_dspDocVt = t;
-		}
-		*(void***)d = s_dspDocVt;
+		*(void***)d = DerivedTable(ref s_dspDocVt, d, &DspDocClassOf, (void*)(delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap);
 		*(int*)((nint)d + 152) = 1;
 		*(int*)((nint)d + 156) = 4096;
 		*(double*)((nint)d + 160) = 96000.0;
@@ -209,14 +202,15 @@ internal unsafe partial class Module1
 		ViewOnInitialUpdate(view);
 	}
 
-	/// <summary>The class table of a view deriving from CDspView: CDspView's with the given slots.</summary>
-	static void** DerivedViewTable(ref void** cache, void* view, delegate*<void*, CRuntimeClass*> classOf, void* map,
+	/// <summary>A derived class's table: a copy of the base table obj holds, with the class's own
+	/// slots (a null runtime class keeps the base's).</summary>
+	static void** DerivedTable(ref void** cache, void* obj, delegate*<void*, CRuntimeClass*> classOf, void* map,
 		void* prepare = null, void* process = null, void* finish = null, void* close = null)
 	{
 		if (cache == null)
 		{
-			void** t = NewVtable(VtableOf(view));
-			t[VtGetRuntimeClass] = classOf;
+			void** t = NewVtable(VtableOf(obj));
+			if (classOf != null) t[VtGetRuntimeClass] = classOf;
 			t[VtGetMessageMap] = map;
 			if (prepare != null) t[VtPrepare] = prepare;
 			if (process != null) t[VtProcess] = process;
@@ -234,7 +228,7 @@ internal unsafe partial class Module1
 	internal static CArbFilterView* ccy(CArbFilterView* view)
 	{
 		dci((CDspView*)view);
-		void** t = DerivedViewTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (void*)(delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
+		void** t = DerivedTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (void*)(delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
 			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterPrepare, (void*)(delegate*<CArbFilterView*, int>)&ArbFilterProcess,
 			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterFinish);
 		t[VtOnInitialUpdate] = (void*)(delegate*<CArbFilterView*, void>)&ArbFilterViewOnInitialUpdate;
@@ -290,7 +284,7 @@ internal unsafe partial class Module1
 	internal static COscView* dkg(COscView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedViewTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&dkj,
+		*(void***)view = DerivedTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&dkj,
 			(void*)(delegate*<COscView*, int>)&dko, (void*)(delegate*<COscView*, int>)&dkq);
 		return view;
 	}
@@ -304,7 +298,7 @@ internal unsafe partial class Module1
 	internal static CSoundIOView* drk(CSoundIOView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedViewTable(ref s_soundIoVt, view, &SoundIoClassOf, (void*)(delegate*<CSoundIOView*, AFX_MSGMAP*>)&SoundIOView_GetMessageMap);
+		*(void***)view = DerivedTable(ref s_soundIoVt, view, &SoundIoClassOf, (void*)(delegate*<CSoundIOView*, AFX_MSGMAP*>)&SoundIOView_GetMessageMap);
 		*(ushort*)((nint)view + 1332) = 16;
 		*(ushort*)((nint)view + 1340) = 2;
 		return view;
@@ -319,7 +313,7 @@ internal unsafe partial class Module1
 	internal static CSpecView* dtr(CSpecView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedViewTable(ref s_specVt, view, &SpecClassOf, (void*)(delegate*<CSpecView*, AFX_MSGMAP*>)&SpecView_GetMessageMap,
+		*(void***)view = DerivedTable(ref s_specVt, view, &SpecClassOf, (void*)(delegate*<CSpecView*, AFX_MSGMAP*>)&SpecView_GetMessageMap,
 			close: (void*)(delegate*<CSpecView*, int>)&SpecView_Close);
 		return view;
 	}
@@ -333,7 +327,7 @@ internal unsafe partial class Module1
 	internal static CWaveFileInView* dyi(CWaveFileInView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedViewTable(ref s_waveInVt, view, &WaveInClassOf, (void*)(delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
+		*(void***)view = DerivedTable(ref s_waveInVt, view, &WaveInClassOf, (void*)(delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
 			close: (void*)(delegate*<CWaveFileInView*, int>)&WaveFileInView_Close);
 		*(nint*)((nint)view + 1128 + 20) = 0;
 		return view;
@@ -348,7 +342,7 @@ internal unsafe partial class Module1
 	internal static CWavSaveView* dzi(CWavSaveView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedViewTable(ref s_wavSaveVt, view, &WavSaveClassOf, (void*)(delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
+		*(void***)view = DerivedTable(ref s_wavSaveVt, view, &WavSaveClassOf, (void*)(delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
 			close: (void*)(delegate*<CWavSaveView*, int>)&WavSaveView_Close);
 		*(nint*)((nint)view + 1124) = 0;
 		*(nint*)((nint)view + 1132 + 20) = 0;
@@ -365,7 +359,7 @@ internal unsafe partial class Module1
 	internal static CDataLoggerView* ConstructDataLoggerView(CDataLoggerView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedViewTable(ref s_dataLoggerVt, view, &DataLoggerClassOf, (void*)(delegate*<CDataLoggerView*, AFX_MSGMAP*>)&GetMessageMap);
+		*(void***)view = DerivedTable(ref s_dataLoggerVt, view, &DataLoggerClassOf, (void*)(delegate*<CDataLoggerView*, AFX_MSGMAP*>)&GetMessageMap);
 		return view;
 	}
 
@@ -380,7 +374,7 @@ internal unsafe partial class Module1
 	internal static CSigGenView* ConstructSigGenView(CSigGenView* view)
 	{
 		dci((CDspView*)view);
-		void** t = DerivedViewTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl);
+		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl);
 		t[VtIsValid] = (void*)(delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
 		t[VtOnInitialUpdate] = (void*)(delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
 		*(void***)view = t;
@@ -424,14 +418,7 @@ internal unsafe partial class Module1
 	internal static CSigGenChanDlgBar* doo(CSigGenChanDlgBar* bar)
 	{
 		ConstructDialogBar((CControlBar*)bar);
-		if (s_sigGenBarVt == null)
-		{
-			void** t = NewVtable(VtableOf(bar));
-			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&SigGenBarClassOf;
-			t[VtGetMessageMap] = (void*)(delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap;
-			s_sigGenBarVt = t;
-		}
-		*(void***)bar = s_sigGenBarVt;
+		*(void***)bar = DerivedTable(ref s_sigGenBarVt, bar, &SigGenBarClassOf, (void*)(delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap);
 		nint p = (nint)bar;
 		*(int*)(p + 184) = 0;
 		*(double*)(p + 216) = 0.0;

@@ -196,7 +196,14 @@ internal unsafe partial class Module1
 		}
 		if (msg == 43u || msg == 44u) // WM_DRAWITEM, WM_MEASUREITEM: CWnd::OnDrawItem / OnMeasureItem
 		{
-			if (msg == 43u) WndOnDrawItem(wnd, (int)wParam, (tagDRAWITEMSTRUCT*)lParam); else WndOnMeasureItem(wnd, (tagMEASUREITEMSTRUCT*)lParam);
+			if (msg == 43u)
+			{
+				WndOnDrawItem(wnd, (int)wParam, (tagDRAWITEMSTRUCT*)lParam);
+			}
+			else
+			{
+				WndOnMeasureItem(wnd, (tagMEASUREITEMSTRUCT*)lParam);
+			}
 			return true;
 		}
 		return false;
