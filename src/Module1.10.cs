@@ -77,6 +77,8 @@ internal unsafe partial class Module1
 		{
 			return 0;
 		}
+		// WM_CREATE runs MainFrameOnCreate through the map.
+		SendMessageA(((CWnd*)frame)->m_hWnd, 1u, 0u, 0);
 		// CWinThread::m_pMainWnd.
 		*(CMainFrame**)((nint)app + 28) = frame;
 		ShowSplashScreen((CWnd*)frame);
@@ -236,9 +238,9 @@ internal unsafe partial class Module1
 	/// <summary>WM_TIMER: the timer SplashWnd_OnCreate set hides the splash.</summary>
 	static void SplashWndOnTimer(CSplashWnd* splash, int nIDEvent) => HideSplashScreen();
 
-	// CMainFrame (700 bytes: CMDIFrameWnd base; control bars at +316, +480, +664 with their window
-	// handles at +348, +512, +696, read by the handlers).
-	internal const uint MainFrameSize = 700u;
+	// CMainFrame (936 bytes: CMDIFrameWnd base; the status bar at +316, the dialog bar at +480 and the
+	// 272-byte toolbar at +664, with their window handles at +348, +512, +696, read by the handlers).
+	internal const uint MainFrameSize = 936u;
 
 	internal static CMainFrame* ConstructMainFrame(CMainFrame* frame)
 	{
@@ -250,6 +252,7 @@ internal unsafe partial class Module1
 	internal static AFX_MSGMAP* dgc()
 	{
 		return mainFrameMap != null ? mainFrameMap : (mainFrameMap = NewMessageMap(null,
+			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&MainFrameOnCreate),
 			MapEntry(36u, 0u, AfxSig.vp, (void*)(delegate*<CMainFrame*, tagMINMAXINFO*, void>)&dgi),
 			MapEntry(5u, 0u, AfxSig.vuii, (void*)(delegate*<CMainFrame*, uint, int, int, void>)&dgy),
 			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CMainFrame*, int, int, void>)&dgz),
@@ -258,6 +261,20 @@ internal unsafe partial class Module1
 			MapEntry(288u, 0u, AfxSig.iuup, (void*)(delegate*<CMainFrame*, uint, uint, CMenu*, int>)&dgs),
 			// Update-command UI of ID_VIEW_TOOLBAR (0xE800): dgv ends in CFrameWnd::OnUpdateControlBarMenu.
 			MapEntry(273u, 59392u, AfxSig.vp, (void*)(delegate*<CMainFrame*, CCmdUI*, void>)&dgv)));
+	}
+
+	/// <summary>WM_CREATE: the three control bars are made in place as the frame's child windows, and
+	/// each bar's own map handles its WM_CREATE.</summary>
+	static int MainFrameOnCreate(CMainFrame* frame, tagCREATESTRUCTA* lpCreateStruct)
+	{
+		ConstructSystemStatusBar((CSystemStatusBar*)((nint)frame + 316));
+		ConstructControlBars((CControlBars*)((nint)frame + 480));
+		ConstructOOExToolBar((COOExToolBar*)((nint)frame + 664));
+		foreach (int offset in new[] { 316, 480, 664 })
+		{
+			SendMessageA(CreateWindowHandle((CWnd*)((nint)frame + offset), ((CWnd*)frame)->m_hWnd), 1u, 0u, 0);
+		}
+		return 0;
 	}
 
 	// CSplitter (932 bytes: CMDIChildWnd base).

@@ -69,6 +69,26 @@ public unsafe class AppTests
 	}
 
 	[Fact]
+	public void StartMakesTheFramesBarsAsChildWindowsThatRunTheirMaps()
+	{
+		nint app = App();
+		Assert.Equal(1, Module1.InitInstance((CDspApp*)app));
+		nint frame = *(nint*)(app + 28);
+		var maps = new[] { (nint)Module1.dxb(), (nint)Module1.ControlBarsGetThisMessageMap(), (nint)Module1.dig() };
+		for (int i = 0; i < 3; i++)
+		{
+			var h = *(HWND__**)(frame + new[] { 348, 512, 696 }[i]);
+			var bar = Module1.WindowFromHandle(h);
+			Assert.True(bar != null && Module1.GetParent(h) == ((CWnd*)frame)->m_hWnd);
+			Assert.Equal(maps[i], (nint)((delegate*<void*, AFX_MSGMAP*>)(*(void***)bar)[1])(bar));
+		}
+		// The toolbar's WM_CREATE (dit) set drop-down arrows; the dialog bar colours in the app's theme.
+		Assert.Equal(1, Module1.SendMessageA(*(int*)(frame + 696), 1109u, 0u, 0));
+		int brush = Module1.SendMessageA(*(int*)(frame + 512), 25u, 0u, 0);
+		Assert.True(brush != 0 && brush == *(int*)(app + 408));
+	}
+
+	[Fact]
 	public void NoDllIsFoundAndTheVersionBlockIsRead()
 	{
 		byte* w = stackalloc byte[16];
