@@ -574,6 +574,7 @@ internal partial class Module1 {
         void* oldBuffer = *(void**)((nint)cthis + 24);
         if (oldBuffer != null) {
             FreeBlock(oldBuffer);
+            *(void**)((nint)cthis + 24) = null;
         }
         int allocated = 0;
         if (iType > 0 && iType <= 2) {

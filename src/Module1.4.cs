@@ -505,7 +505,7 @@ internal partial class Module1
 			total = SetFftData(target, GetFftDataSize(source), real, magnitude, phase) + total;
 			count = count + 1;
 		}
-		return total * count;
+		return total;
 	}
 
 	internal static unsafe int IsEmpty(CDSPFFTDataList* a)

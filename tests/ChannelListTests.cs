@@ -88,9 +88,9 @@ public unsafe class ChannelListTests
 		Assert.Equal(17.0, Mag(copy, 1)[7]);
 		Assert.Equal(5.0, ((double*)Module1.czf(copy, 1))[5]);
 
-		// Three target channels, two sources: two channels of 8 lines, 16 * 2.
+		// Three target channels, two sources: two channels of 8 lines, 8 + 8.
 		CDSPFFTDataList* target = NewList(3, 1, 8, 8000);
-		Assert.Equal(32, Module1.TransformFrom(target, src));
+		Assert.Equal(16, Module1.TransformFrom(target, src));
 		Assert.Equal(6.0, ((double*)Module1.czf(target, 1))[6]);
 		Assert.Equal(16.0, Mag(target, 1)[6]);
 		Assert.Equal(26.0, Phase(target, 1)[6]);
@@ -186,8 +186,8 @@ public unsafe class ChannelListTests
 			}
 		var log = (CDSPFFTDataLogList*)Module1.dam();
 		Assert.Equal(1, Module1.dbj(log));
-		Assert.Equal(32, Module1.dbd(log, lower));
-		Assert.Equal(32, Module1.dbd(log, upper));
+		Assert.Equal(16, Module1.dbd(log, lower));
+		Assert.Equal(16, Module1.dbd(log, upper));
 		Assert.Equal(2, Module1.dbi(log));
 		Assert.Equal(0, Module1.dbj(log));
 		Assert.Equal(2.0, Module1.dbw(log, 0, 0, 2.0));

@@ -59,6 +59,9 @@ public unsafe class SpectrumTests
 		Assert.Equal(96000.0, Module1.GetSampRate(data));
 		Assert.Equal(8, Module1.AllocData(data, 8, 1));
 		Assert.False(Module1.AllocNewData(data, 0, 8, 48000));
+		// Reallocating as another type frees the buffer and keeps no pointer to it.
+		Assert.Equal(0, Module1.AllocData(data, 8, 3));
+		Assert.True(Module1.GetDataStore(data) == null);
 
 		CDSPData* source = NewData(8, 48000, (1, 2.0), (5, -3.0));
 		var copy = (CDSPData*)Module1.@new(32u);
