@@ -485,7 +485,6 @@ internal partial class Module1
 		__POSITION* sourcePosition = FirstPosition(pSrcCDSPFFTDataList);
 		__POSITION* targetPosition = FirstPosition(a);
 		int total = 0;
-		int count = 0;
 		// This walks both lists in step and stops at the end of the shorter one.
 		while (sourcePosition != null && targetPosition != null)
 		{
@@ -503,7 +502,6 @@ internal partial class Module1
 			double* magnitude = FFTDataSamples(source, 20);
 			double* phase = FFTDataSamples(source, 24);
 			total = SetFftData(target, GetFftDataSize(source), real, magnitude, phase) + total;
-			count = count + 1;
 		}
 		return total;
 	}
