@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
-/// <summary>J20 frames and controls, J21 application and module.</summary>
+/// <summary>Frames and controls, application and module.</summary>
 public unsafe class AppTests
 {
 	static int exitRuns;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Xunit;
 
-/// <summary>J19: archives and arrays.</summary>
+/// <summary>Archives and arrays.</summary>
 public unsafe class ArchiveTests
 {
 	static CArchive* Open(Stream stream, uint mode)

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Xunit;
 
-/// <summary>J5: channel lists (CDSPFFTDataList); J6: the data log (CDSPFFTDataLogList).</summary>
+/// <summary>Channel lists (CDSPFFTDataList); the data log (CDSPFFTDataLogList).</summary>
 public unsafe class ChannelListTests
 {
 	static CDSPFFTDataList* NewList(int chans, int type, int size, double rate)

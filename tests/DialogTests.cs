@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Xunit;
 
-/// <summary>J15 calibration and J16 dialogs and fading.</summary>
+/// <summary>Calibration, dialogs and fading.</summary>
 public unsafe class DialogTests
 {
 	/// <summary>The current application (made once), with fading (20 ms) and themes on or off.</summary>

@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using Xunit;
 
-/// <summary>J12 document and processing chain, J13 channels and colours, J14 complex numbers.</summary>
+/// <summary>Document and processing chain, channels and colours, complex numbers.</summary>
 public unsafe class DocumentTests
 {
 	internal static CDspDoc* NewDoc()

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Xunit;
 
-/// <summary>J17 menus, J18 toolbar.</summary>
+/// <summary>Menus and the toolbar.</summary>
 public unsafe class MenuToolbarTests : IDisposable
 {
 	// The brushes the menu drawing asked for, by colour: tells which look drew an item.

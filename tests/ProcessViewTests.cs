@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-/// <summary>J7 signal generator, J8 arbitrary filter, J9 oscilloscope: the processing views.</summary>
+/// <summary>Signal generator, arbitrary filter, oscilloscope: the processing views.</summary>
 public unsafe class ProcessViewTests
 {
 	/// <summary>A document from the program's create function, shaped by the test, with the view

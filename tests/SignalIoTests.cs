@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Xunit;
 
-/// <summary>J10 sound input levels, J11 WAV files.</summary>
+/// <summary>Sound input levels, WAV files.</summary>
 public unsafe class SignalIoTests
 {
 	const uint Fmt = 0x20746D66, Data = 0x61746164, Wave = 0x45564157;

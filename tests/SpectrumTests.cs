@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-/// <summary>J1: spectrum measurements through CDSPData.</summary>
+/// <summary>Spectrum measurements through CDSPData.</summary>
 public unsafe class SpectrumTests
 {
 	/// <summary>A data part as CDSPFFTData's allocation makes one: a 32-byte object and AllocNewData.</summary>

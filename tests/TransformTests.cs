@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-/// <summary>J2 transform data, J3 MLS impulse response, J4 time-domain operations.</summary>
+/// <summary>Transform data, MLS impulse response, time-domain operations.</summary>
 public unsafe class TransformTests
 {
 	static CDSPFFTData* NewFft(int size, double rate = 48000, int type = 1, params double[] time)
