@@ -245,7 +245,7 @@ internal unsafe partial class Module1
 	internal static CMainFrame* ConstructMainFrame(CMainFrame* frame)
 	{
 		ConstructMDIFrameWnd((CMDIFrameWnd*)frame);
-		*(void***)frame = DerivedTable(ref mainFrameVtable, frame, null, (void*)(delegate*<CMainFrame*, AFX_MSGMAP*>)&dgb);
+		*(void***)frame = DerivedTable(ref mainFrameVtable, frame, null, (void*)(delegate*<CMainFrame*, AFX_MSGMAP*>)&MainFrameGetMessageMap);
 		return frame;
 	}
 
@@ -253,14 +253,14 @@ internal unsafe partial class Module1
 	{
 		return mainFrameMap != null ? mainFrameMap : (mainFrameMap = NewMessageMap(null,
 			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&MainFrameOnCreate),
-			MapEntry(36u, 0u, AfxSig.vp, (void*)(delegate*<CMainFrame*, tagMINMAXINFO*, void>)&dgi),
-			MapEntry(5u, 0u, AfxSig.vuii, (void*)(delegate*<CMainFrame*, uint, int, int, void>)&dgy),
-			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CMainFrame*, int, int, void>)&dgz),
-			MapEntry(20u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, CDC*, int>)&dha),
-			MapEntry(279u, 0u, AfxSig.vpui, (void*)(delegate*<CMainFrame*, CMenu*, uint, int, void>)&dgr),
-			MapEntry(288u, 0u, AfxSig.iuup, (void*)(delegate*<CMainFrame*, uint, uint, CMenu*, int>)&dgs),
-			// Update-command UI of ID_VIEW_TOOLBAR (0xE800): dgv ends in CFrameWnd::OnUpdateControlBarMenu.
-			MapEntry(273u, 59392u, AfxSig.vp, (void*)(delegate*<CMainFrame*, CCmdUI*, void>)&dgv)));
+			MapEntry(36u, 0u, AfxSig.vp, (void*)(delegate*<CMainFrame*, tagMINMAXINFO*, void>)&MainFrameOnGetMinMaxInfo),
+			MapEntry(5u, 0u, AfxSig.vuii, (void*)(delegate*<CMainFrame*, uint, int, int, void>)&MainFrameOnSize),
+			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CMainFrame*, int, int, void>)&MainFrameOnMove),
+			MapEntry(20u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, CDC*, int>)&MainFrameOnEraseBkgnd),
+			MapEntry(279u, 0u, AfxSig.vpui, (void*)(delegate*<CMainFrame*, CMenu*, uint, int, void>)&MainFrameOnInitMenuPopup),
+			MapEntry(288u, 0u, AfxSig.iuup, (void*)(delegate*<CMainFrame*, uint, uint, CMenu*, int>)&MainFrameOnMenuChar),
+			// Update-command UI of ID_VIEW_TOOLBAR (0xE800): MainFrameOnUpdateControlBarMenu ends in CFrameWnd::OnUpdateControlBarMenu.
+			MapEntry(273u, 59392u, AfxSig.vp, (void*)(delegate*<CMainFrame*, CCmdUI*, void>)&MainFrameOnUpdateControlBarMenu)));
 	}
 
 	/// <summary>WM_CREATE: the three control bars are made in place as the frame's child windows, and

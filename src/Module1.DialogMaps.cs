@@ -77,28 +77,28 @@ internal unsafe partial class Module1
 	/// <summary>FFT options.</summary>
 	internal static AFX_MSGMAP* dfk()
 	{
-		return DialogMap(ref fftOptsMap, (delegate*<CFFTOptsDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&dfp,
-			(delegate*<CFFTOptsDlg*, int, tagDRAWITEMSTRUCT*, void>)&dfq,
-			Command(1, (delegate*<CFFTOptsDlg*, void>)&dfs), Command(2, (delegate*<CFFTOptsDlg*, void>)&dfr));
+		return DialogMap(ref fftOptsMap, (delegate*<CFFTOptsDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&FFTOptsDlgOnCtlColor,
+			(delegate*<CFFTOptsDlg*, int, tagDRAWITEMSTRUCT*, void>)&FFTOptsDlgOnDrawItem,
+			Command(1, (delegate*<CFFTOptsDlg*, void>)&FFTOptsDlgOnOK), Command(2, (delegate*<CFFTOptsDlg*, void>)&FFTOptsDlgOnCancel));
 	}
 
 	/// <summary>Options/themes.</summary>
 	internal static AFX_MSGMAP* dju()
 	{
-		return DialogMap(ref themesMap, (delegate*<COptionsThemesDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&djw,
-			(delegate*<COptionsThemesDlg*, int, tagDRAWITEMSTRUCT*, void>)&djx,
-			Command(1, (delegate*<COptionsThemesDlg*, void>)&djz), Command(2, (delegate*<COptionsThemesDlg*, void>)&djy));
+		return DialogMap(ref themesMap, (delegate*<COptionsThemesDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&OptionsThemesDlgOnCtlColor,
+			(delegate*<COptionsThemesDlg*, int, tagDRAWITEMSTRUCT*, void>)&OptionsThemesDlgOnDrawItem,
+			Command(1, (delegate*<COptionsThemesDlg*, void>)&OptionsThemesDlgOnOK), Command(2, (delegate*<COptionsThemesDlg*, void>)&OptionsThemesDlgOnCancel));
 	}
 
-	/// <summary>Message box: Yes 6, No 7, Cancel 2; closing the window (dhv, OnCancel) cancels too.</summary>
+	/// <summary>Message box: Yes 6, No 7, Cancel 2; closing the window (MessageBoxOnClose, OnCancel) cancels too.</summary>
 	internal static AFX_MSGMAP* dhr()
 	{
 		if (messageBoxMap == null)
 		{
 			messageBoxMap = NewMessageMap(&DialogGetThisMessageMap,
-				Command(6, (delegate*<CMessageBox*, void>)&dhw), Command(7, (delegate*<CMessageBox*, void>)&dhx),
-				Command(2, (delegate*<CMessageBox*, void>)&dhy), MapEntry(WM_CLOSE, 0, AfxSig.vv, (delegate*<CMessageBox*, void>)&dhv),
-				MapEntry(WM_DRAWITEM, 0, AfxSig.vip, (delegate*<CMessageBox*, int, tagDRAWITEMSTRUCT*, void>)&dhu));
+				Command(6, (delegate*<CMessageBox*, void>)&MessageBoxOnYes), Command(7, (delegate*<CMessageBox*, void>)&MessageBoxOnNo),
+				Command(2, (delegate*<CMessageBox*, void>)&MessageBoxOnCancel), MapEntry(WM_CLOSE, 0, AfxSig.vv, (delegate*<CMessageBox*, void>)&MessageBoxOnClose),
+				MapEntry(WM_DRAWITEM, 0, AfxSig.vip, (delegate*<CMessageBox*, int, tagDRAWITEMSTRUCT*, void>)&MessageBoxOnDrawItem));
 		}
 		return messageBoxMap;
 	}
@@ -178,8 +178,8 @@ internal unsafe partial class Module1
 	internal static CFFTOptsDlg* ConstructFFTOptsDlg(CFFTOptsDlg* dlg, CWnd* parent)
 	{
 		ConstructDialog((CDialog*)dlg, 103u, parent);
-		SetClassVtable(ref fftOptsVt, dlg, (delegate*<CFFTOptsDlg*, AFX_MSGMAP*>)&dfj,
-			(delegate*<CFFTOptsDlg*, CDataExchange*, void>)&dfi, (delegate*<CFFTOptsDlg*, int>)&dfl);
+		SetClassVtable(ref fftOptsVt, dlg, (delegate*<CFFTOptsDlg*, AFX_MSGMAP*>)&FFTOptsDlgGetMessageMap,
+			(delegate*<CFFTOptsDlg*, CDataExchange*, void>)&FFTOptsDlgDoDataExchange, (delegate*<CFFTOptsDlg*, int>)&FFTOptsDlgOnInitDialog);
 		for (int offset = 116; offset <= 132; offset += 4)
 		{
 			*(int*)((nint)dlg + offset) = 0;
@@ -191,8 +191,8 @@ internal unsafe partial class Module1
 	internal static COptionsThemesDlg* ConstructOptionsThemesDlg(COptionsThemesDlg* dlg, CWnd* parent)
 	{
 		ConstructDialog((CDialog*)dlg, 104u, parent);
-		SetClassVtable(ref themesVt, dlg, (delegate*<COptionsThemesDlg*, AFX_MSGMAP*>)&djt,
-			(delegate*<COptionsThemesDlg*, CDataExchange*, void>)&djs, (delegate*<COptionsThemesDlg*, int>)&djv);
+		SetClassVtable(ref themesVt, dlg, (delegate*<COptionsThemesDlg*, AFX_MSGMAP*>)&OptionsThemesDlgGetMessageMap,
+			(delegate*<COptionsThemesDlg*, CDataExchange*, void>)&OptionsThemesDlgDoDataExchange, (delegate*<COptionsThemesDlg*, int>)&OptionsThemesDlgOnInitDialog);
 		for (int offset = 116; offset <= 144; offset += 4)
 		{
 			*(int*)((nint)dlg + offset) = 0;
@@ -205,8 +205,8 @@ internal unsafe partial class Module1
 	internal static CMessageBox* ConstructMessageBox(CMessageBox* dlg, sbyte* text, CWnd* parent)
 	{
 		ConstructDialog((CDialog*)dlg, 105u, parent);
-		SetClassVtable(ref messageBoxVt, dlg, (delegate*<CMessageBox*, AFX_MSGMAP*>)&dhq,
-			(delegate*<CMessageBox*, CDataExchange*, void>)&dhp, null);
+		SetClassVtable(ref messageBoxVt, dlg, (delegate*<CMessageBox*, AFX_MSGMAP*>)&MessageBoxGetMessageMap,
+			(delegate*<CMessageBox*, CDataExchange*, void>)&MessageBoxDoDataExchange, null);
 		*(int*)((nint)dlg + 740) = 0;
 		if (text != null)
 		{
@@ -269,7 +269,7 @@ internal unsafe partial class Module1
 	internal static AFX_MSGMAP* dfd()
 	{
 		return faderMap != null ? faderMap : (faderMap = NewMessageMap(null,
-			MapEntry(WM_SETFOCUS, 0, AfxSig.vp, (delegate*<CFaderWnd*, CWnd*, void>)&dff)));
+			MapEntry(WM_SETFOCUS, 0, AfxSig.vp, (delegate*<CFaderWnd*, CWnd*, void>)&FaderWndOnSetFocus)));
 	}
 
 	/// <summary>CFaderWnd (104 bytes: target +84, alpha +88, alpha steps +92, fade time +96). Fades the
@@ -278,7 +278,7 @@ internal unsafe partial class Module1
 	internal static CFaderWnd* ConstructFaderWnd(CFaderWnd* fader, CWnd* target, uint fadeTime, byte startAlpha)
 	{
 		ConstructWnd((CWnd*)fader);
-		SetClassVtable(ref faderVt, fader, (delegate*<CFaderWnd*, AFX_MSGMAP*>)&dfc, null, null);
+		SetClassVtable(ref faderVt, fader, (delegate*<CFaderWnd*, AFX_MSGMAP*>)&FaderWndGetMessageMap, null, null);
 		*(CWnd**)((nint)fader + 84) = target;
 		*(int*)((nint)fader + 88) = startAlpha;
 		*(uint*)((nint)fader + 96) = fadeTime;

@@ -136,7 +136,7 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* dcf()
 	{
-		return s_dcf != null ? s_dcf : (s_dcf = NewRuntimeClass("CDspView", 1120, &dcd, &dce));
+		return s_dcf != null ? s_dcf : (s_dcf = NewRuntimeClass("CDspView", 1120, &CreateDspView, &DspViewGetBaseClass));
 	}
 
 	static CRuntimeClass* DspViewClassOf(void* obj) => dcf();
@@ -150,13 +150,13 @@ internal unsafe partial class Module1
 		{
 			void** t = NewVtable(VtableOf(view));
 			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
-			t[VtGetMessageMap] = (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl;
+			t[VtGetMessageMap] = (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap;
 			t[VtOnInitialUpdate] = (void*)(delegate*<CDspView*, void>)&dcn;
-			t[VtOnUpdate] = (void*)(delegate*<CDspView*, CView*, int, CObject*, void>)&dcp;
-			t[VtIsValid] = (void*)(delegate*<CDspView*, bool>)&dcu;
-			t[VtPrepare] = (void*)(delegate*<CDspView*, int>)&dcv;
-			t[VtProcess] = (void*)(delegate*<CDspView*, int>)&dcw;
-			t[VtFinish] = (void*)(delegate*<CDspView*, int>)&dcx;
+			t[VtOnUpdate] = (void*)(delegate*<CDspView*, CView*, int, CObject*, void>)&DspViewOnUpdate;
+			t[VtIsValid] = (void*)(delegate*<CDspView*, bool>)&DspViewIsValid;
+			t[VtPrepare] = (void*)(delegate*<CDspView*, int>)&DspViewPrepare;
+			t[VtProcess] = (void*)(delegate*<CDspView*, int>)&DspViewProcess;
+			t[VtFinish] = (void*)(delegate*<CDspView*, int>)&DspViewFinish;
 			t[VtClose] = (void*)(delegate*<CDspView*, int>)&DspViewClose;
 			s_dspViewVt = t;
 		}
@@ -169,12 +169,12 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* dcm()
 	{
-		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (deo calls Default). dei (calls a CView base
+		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (DspViewOnMove calls Default). DspViewOnDestroy (calls a CView base
 		// member, meaning unclear) is not mapped.
 		return s_dcm != null ? s_dcm : (s_dcm = NewMessageMap(null,
-			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&dek),
-			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&dem),
-			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&deo)));
+			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
+			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
+			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&DspViewOnMove)));
 	}
 
 	/// <summary>OnInitialUpdate: the two data lists and the channel list, sized from the document,
@@ -279,13 +279,13 @@ internal unsafe partial class Module1
 
 	// ---- COscView ----
 
-	static CRuntimeClass* OscClassOf(void* obj) => CachedClass(ref s_rcOsc, "COscView", 1520, &dkb, &dkc);
+	static CRuntimeClass* OscClassOf(void* obj) => CachedClass(ref s_rcOsc, "COscView", 1520, &CreateOscView, &OscViewGetBaseClass);
 
 	internal static COscView* dkg(COscView* view)
 	{
 		dci((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&dkj,
-			(void*)(delegate*<COscView*, int>)&dko, (void*)(delegate*<COscView*, int>)&dkq);
+		*(void***)view = DerivedTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&OscViewGetMessageMap,
+			(void*)(delegate*<COscView*, int>)&OscViewPrepare, (void*)(delegate*<COscView*, int>)&OscViewProcess);
 		return view;
 	}
 
@@ -374,7 +374,7 @@ internal unsafe partial class Module1
 	internal static CSigGenView* ConstructSigGenView(CSigGenView* view)
 	{
 		dci((CDspView*)view);
-		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&dcl);
+		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap);
 		t[VtIsValid] = (void*)(delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
 		t[VtOnInitialUpdate] = (void*)(delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
 		*(void***)view = t;

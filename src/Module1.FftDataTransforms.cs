@@ -207,7 +207,7 @@ internal partial class Module1
 	// Convention of cym/cyn: magnitudes are the unscaled |X[k]| for all N bins and the inverse
 	// divides by N (type 1, real samples, reads bins 0..N/2 only, as the spectrum functions keep), so a unit impulse has magnitude 1 everywhere and multiplying the spectra of
 	// ArbFilterProcess filters by the filter's impulse response; phases are in degrees (atan2 *
-	// 180/π), as dbr adds gain*step*360 and ArbFilterProcess adds phases.
+	// 180/π), as DspFftDataLogListSpliceAtCrossover adds gain*step*360 and ArbFilterProcess adds phases.
 	private static unsafe bool FftReady(CDSPFFTData* a, out int n)
 	{
 		n = FFTDataLength(a);

@@ -7,7 +7,7 @@ internal partial class Module1
 	/// If the constructor throws, flag is still false and the finally block frees the raw 72-byte
 	/// block through cbd. A null result from new just returns null.
 	/// </summary>
-	internal static unsafe CObject* dam()
+	internal static unsafe CObject* CreateDspFftDataLogList()
 	{
 		CDSPFFTDataLogList* p = (CDSPFFTDataLogList*)@new(72u);
 		bool flag = false;
@@ -35,16 +35,16 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe CRuntimeClass* dan()
+	internal static unsafe CRuntimeClass* DspFftDataLogListGetBaseClass()
 	{
 		return ObjectGetThisClass();
 	}
 
 	/// <summary>
-	/// A missing index returns null, as do daw and dax. daw returns the buffer dbr scales by gain
-	/// and dax the buffer it shifts by phase.
+	/// A missing index returns null, as do DspFftDataLogListGetMagnitudeSamples and DspFftDataLogListGetPhaseSamples. DspFftDataLogListGetMagnitudeSamples returns the buffer DspFftDataLogListSpliceAtCrossover scales by gain
+	/// and DspFftDataLogListGetPhaseSamples the buffer it shifts by phase.
 	/// </summary>
-	internal static unsafe void* dav(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe void* DspFftDataLogListGetTimeSamples(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		void* result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -59,7 +59,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void* daw(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe void* DspFftDataLogListGetMagnitudeSamples(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		void* result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -74,7 +74,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void* dax(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe void* DspFftDataLogListGetPhaseSamples(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		void* result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -93,7 +93,7 @@ internal partial class Module1
 	/// Appends a copy of the source list. It returns czk's count only when both the copy and the
 	/// append succeed, and 0 otherwise.
 	/// </summary>
-	internal static unsafe int dbd(CDSPFFTDataLogList* pThis, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	internal static unsafe int DspFftDataLogListAppendCopy(CDSPFFTDataLogList* pThis, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
 		CDSPFFTDataList* p = (CDSPFFTDataList*)@new(72u);
 		bool flag = false;
@@ -142,7 +142,7 @@ internal partial class Module1
 	/// <summary>
 	/// Returns the stored pointer itself, not a copy.
 	/// </summary>
-	internal static unsafe CDSPFFTDataList* dbe(CDSPFFTDataLogList* pThis, int iIndex)
+	internal static unsafe CDSPFFTDataList* DspFftDataLogListGetEntry(CDSPFFTDataLogList* pThis, int iIndex)
 	{
 		CDSPFFTDataList* result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -157,7 +157,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int dbf(CDSPFFTDataLogList* pThis, int iIndex, CDSPFFTDataList* pCDSPFFTDataList)
+	internal static unsafe int DspFftDataLogListTransformEntryFrom(CDSPFFTDataLogList* pThis, int iIndex, CDSPFFTDataList* pCDSPFFTDataList)
 	{
 		int result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -175,7 +175,7 @@ internal partial class Module1
 	/// <summary>
 	/// Reads the element count of the CObList embedded at offset 4.
 	/// </summary>
-	internal static unsafe int dbi(CDSPFFTDataLogList* pThis)
+	internal static unsafe int DspFftDataLogListGetCount(CDSPFFTDataLogList* pThis)
 	{
 		return *(int*)((nint)pThis + 16);
 	}
@@ -183,7 +183,7 @@ internal partial class Module1
 	/// <summary>
 	/// Returns 1 when the log is empty and 0 otherwise.
 	/// </summary>
-	internal static unsafe int dbj(CDSPFFTDataLogList* pThis)
+	internal static unsafe int DspFftDataLogListIsEmpty(CDSPFFTDataLogList* pThis)
 	{
 		int result;
 		if (*(int*)((nint)pThis + 16) == 0)
@@ -201,7 +201,7 @@ internal partial class Module1
 	/// Builds a new list from two logged entries split at dFrequency, applying each entry's gain.
 	/// It returns null if either index is missing or the allocation fails.
 	/// </summary>
-	internal static unsafe CDSPFFTDataList* dbr(CDSPFFTDataLogList* pThis, int iLowerIndex, int iUpperIndex, double dFrequency)
+	internal static unsafe CDSPFFTDataList* DspFftDataLogListSpliceAtCrossover(CDSPFFTDataLogList* pThis, int iLowerIndex, int iUpperIndex, double dFrequency)
 	{
 		CObList* pList = (CObList*)((nint)pThis + 4);
 		__POSITION* pos = ObListFindIndex(pList, iLowerIndex);
@@ -306,7 +306,7 @@ internal partial class Module1
 	/// Like the other indexed getters, this returns 0 for a missing index, which looks the same as
 	/// a real 0.
 	/// </summary>
-	internal static unsafe int dbs(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe int DspFftDataLogListGetChannelSize(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		int result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -321,7 +321,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int dbt(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe int DspFftDataLogListGetChannelType(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		int result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -336,7 +336,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe double dbu(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe double DspFftDataLogListGetChannelSampleRate(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		double result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -351,7 +351,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe double dbv(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe double DspFftDataLogListGetGain(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		double result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -369,7 +369,7 @@ internal partial class Module1
 	/// <summary>
 	/// The setter's result is passed through from dac, and 0.0 means the index was missing.
 	/// </summary>
-	internal static unsafe double dbw(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dGain)
+	internal static unsafe double DspFftDataLogListSetGain(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dGain)
 	{
 		double result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -384,7 +384,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe double dbx(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
+	internal static unsafe double DspFftDataLogListGetDelay(CDSPFFTDataLogList* pThis, int iIndex, int iChan)
 	{
 		double result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -399,7 +399,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe double dby(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dDelay)
+	internal static unsafe double DspFftDataLogListSetDelay(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dDelay)
 	{
 		double result;
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
@@ -414,7 +414,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe CObject* dcd()
+	internal static unsafe CObject* CreateDspView()
 	{
 		CDspView* p = (CDspView*)@new(1120u);
 		bool flag = false;
@@ -442,12 +442,12 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe CRuntimeClass* dce()
+	internal static unsafe CRuntimeClass* DspViewGetBaseClass()
 	{
 		return ejj();
 	}
 
-	internal static unsafe AFX_MSGMAP* dcl(CDspView* pThis)
+	internal static unsafe AFX_MSGMAP* DspViewGetMessageMap(CDspView* pThis)
 	{
 		return dcm();
 	}
@@ -456,7 +456,7 @@ internal partial class Module1
 	/// Only a null hint triggers a repaint. The background is not erased, and any other hint is
 	/// ignored.
 	/// </summary>
-	internal static unsafe void dcp(CDspView* pThis, CView* pSender, int lHint, CObject* pHint)
+	internal static unsafe void DspViewOnUpdate(CDspView* pThis, CView* pSender, int lHint, CObject* pHint)
 	{
 		if (pHint == null)
 		{
@@ -465,27 +465,27 @@ internal partial class Module1
 	}
 
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-	internal static unsafe bool dcu(CDspView* pThis)
+	internal static unsafe bool DspViewIsValid(CDspView* pThis)
 	{
 		return true;
 	}
 
-	internal static unsafe int dcv(CDspView* pThis)
+	internal static unsafe int DspViewPrepare(CDspView* pThis)
 	{
 		return 1;
 	}
 
-	internal static unsafe int dcw(CDspView* pThis)
+	internal static unsafe int DspViewProcess(CDspView* pThis)
 	{
 		return 1;
 	}
 
-	internal static unsafe int dcx(CDspView* pThis)
+	internal static unsafe int DspViewFinish(CDspView* pThis)
 	{
 		return 1;
 	}
 
-	internal static unsafe CChannel* ddb(CDspView* pThis, int iIndex)
+	internal static unsafe CChannel* DspViewGetChannel(CDspView* pThis, int iIndex)
 	{
 		CChannel* result;
 		uint channelList = (uint)(*(int*)((nint)pThis + 1100));
@@ -500,7 +500,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int ddi(CDspView* pThis, double dNumber)
+	internal static unsafe int DspViewRound(CDspView* pThis, double dNumber)
 	{
 		double dFloor = System.Math.Floor(dNumber);
 		int result;
@@ -517,12 +517,12 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void dei(CDspView* pThis)
+	internal static unsafe void DspViewOnDestroy(CDspView* pThis)
 	{
 		ejo((CView*)pThis);
 	}
 
-	internal static unsafe HBRUSH__* dek(CDspView* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	internal static unsafe HBRUSH__* DspViewOnCtlColor(CDspView* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
 		return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
 	}
@@ -531,7 +531,7 @@ internal partial class Module1
 	/// Control 58116 is always drawn by the application object. Other controls go to the default
 	/// handler.
 	/// </summary>
-	internal static unsafe void dem(CDspView* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	internal static unsafe void DspViewOnDrawItem(CDspView* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
 		if (nIDCtl == 58116)
 		{
@@ -543,12 +543,12 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void deo(CDspView* pThis, int x, int y)
+	internal static unsafe void DspViewOnMove(CDspView* pThis, int x, int y)
 	{
 		ehb((CWnd*)pThis);
 	}
 
-	internal static unsafe void dew(CExecImageVersion* pThis)
+	internal static unsafe void ExecImageVersionCreateVersionInfo(CExecImageVersion* pThis)
 	{
 		// The handle is zeroed before the size query. The buffer at 24 is paired with its size of
 		// 80 at 28.
@@ -566,9 +566,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Returns null for a null window instead of reading through it. dlw does the same for a DC.
+	/// Returns null for a null window instead of reading through it. DcGetSafeHdc does the same for a DC.
 	/// </summary>
-	internal static unsafe HWND__* dex(CWnd* pThis)
+	internal static unsafe HWND__* WndGetSafeHwnd(CWnd* pThis)
 	{
 		HWND__* result;
 		if (pThis == null)
@@ -582,12 +582,12 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe AFX_MSGMAP* dfc(CFaderWnd* pThis)
+	internal static unsafe AFX_MSGMAP* FaderWndGetMessageMap(CFaderWnd* pThis)
 	{
 		return dfd();
 	}
 
-	internal static unsafe void dff(CFaderWnd* pThis, CWnd* pOldWnd)
+	internal static unsafe void FaderWndOnSetFocus(CFaderWnd* pThis, CWnd* pOldWnd)
 	{
 		if (pOldWnd != null)
 		{
@@ -595,7 +595,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void dfi(CFFTOptsDlg* pThis, CDataExchange* pDX)
+	internal static unsafe void FFTOptsDlgDoDataExchange(CFFTOptsDlg* pThis, CDataExchange* pDX)
 	{
 		DDX_CBString(pDX, 11001, (ATL.bb*)((nint)pThis + 116));
 		DDX_CBString(pDX, 11017, (ATL.bb*)((nint)pThis + 120));
@@ -604,23 +604,23 @@ internal partial class Module1
 		DDX_Check(pDX, 11015, (int*)((nint)pThis + 132));
 	}
 
-	internal static unsafe AFX_MSGMAP* dfj(CFFTOptsDlg* pThis)
+	internal static unsafe AFX_MSGMAP* FFTOptsDlgGetMessageMap(CFFTOptsDlg* pThis)
 	{
 		return dfk();
 	}
 
-	internal static unsafe int dfl(CFFTOptsDlg* pThis)
+	internal static unsafe int FFTOptsDlgOnInitDialog(CFFTOptsDlg* pThis)
 	{
 		dfo(pThis);
 		return ege((CDialog*)pThis);
 	}
 
-	internal static unsafe HBRUSH__* dfp(CFFTOptsDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	internal static unsafe HBRUSH__* FFTOptsDlgOnCtlColor(CFFTOptsDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
 		return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
 	}
 
-	internal static unsafe void dfq(CFFTOptsDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	internal static unsafe void FFTOptsDlgOnDrawItem(CFFTOptsDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
 		// The application object gets the first chance to draw, and the default handler runs only
 		// when it declines.
@@ -630,7 +630,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void dfr(CFFTOptsDlg* pThis)
+	internal static unsafe void FFTOptsDlgOnCancel(CFFTOptsDlg* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -666,7 +666,7 @@ internal partial class Module1
 		DialogOnCancel((CDialog*)pThis);
 	}
 
-	internal static unsafe void dfs(CFFTOptsDlg* pThis)
+	internal static unsafe void FFTOptsDlgOnOK(CFFTOptsDlg* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -698,33 +698,33 @@ internal partial class Module1
 		DialogOnOK((CDialog*)pThis);
 	}
 
-	internal static unsafe CRuntimeClass* dfz()
+	internal static unsafe CRuntimeClass* MainFrameGetBaseClass()
 	{
 		return ekb();
 	}
 
-	internal static unsafe AFX_MSGMAP* dgb(CMainFrame* pThis)
+	internal static unsafe AFX_MSGMAP* MainFrameGetMessageMap(CMainFrame* pThis)
 	{
 		return dgc();
 	}
 
-	internal static unsafe void dgf(CMDIFrameWnd* pThis)
+	internal static unsafe void MDIFrameWndForwardToFrame(CMDIFrameWnd* pThis)
 	{
 		eki((CFrameWnd*)pThis);
 	}
 
-	internal static unsafe void dgi(CMainFrame* pThis, tagMINMAXINFO* lpMMI)
+	internal static unsafe void MainFrameOnGetMinMaxInfo(CMainFrame* pThis, tagMINMAXINFO* lpMMI)
 	{
 		*(int*)((nint)lpMMI + 24) = 300;
 		ehb((CWnd*)pThis);
 	}
 
-	internal static unsafe void dgm(CTechnicalSupportDlg* pThis)
+	internal static unsafe void DestructTechnicalSupportDlg(CTechnicalSupportDlg* pThis)
 	{
 		DestructDialog((CDialog*)pThis);
 	}
 
-	internal static unsafe void dgr(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
+	internal static unsafe void MainFrameOnInitMenuPopup(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
 	{
 		ekk((CFrameWnd*)pThis, pPopupMenu, nIndex, bSysMenu);
 		if (bSysMenu == 0 && (che((CMenu*)pPopupMenu) != 0 || che((CMenu*)pPopupMenu) != 0))
@@ -733,7 +733,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe int dgs(CMainFrame* pThis, uint nChar, uint nFlags, CMenu* pMenu)
+	internal static unsafe int MainFrameOnMenuChar(CMainFrame* pThis, uint nChar, uint nFlags, CMenu* pMenu)
 	{
 		if (che((CMenu*)pMenu) == 0 && che((CMenu*)pMenu) == 0)
 		{
@@ -745,13 +745,13 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void dgv(CMainFrame* pThis, CCmdUI* pCmdUI)
+	internal static unsafe void MainFrameOnUpdateControlBarMenu(CMainFrame* pThis, CCmdUI* pCmdUI)
 	{
 		InvalidateRect(*(int*)((nint)pThis + 348), null, 0);
 		ekm((CFrameWnd*)pThis, pCmdUI);
 	}
 
-	internal static unsafe void dgy(CMainFrame* pThis, uint nType, int cx, int cy)
+	internal static unsafe void MainFrameOnSize(CMainFrame* pThis, uint nType, int cx, int cy)
 	{
 		// The base handler runs first so the child windows have their new size. The two children
 		// are then repainted without erase and the frame with erase.
@@ -761,14 +761,14 @@ internal partial class Module1
 		InvalidateRect(*(int*)((nint)pThis + 32), null, 1);
 	}
 
-	internal static unsafe void dgz(CMainFrame* pThis, int x, int y)
+	internal static unsafe void MainFrameOnMove(CMainFrame* pThis, int x, int y)
 	{
 		ehb((CWnd*)pThis);
 		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
 		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
 	}
 
-	internal static unsafe int dha(CMainFrame* pThis, CDC* pDC)
+	internal static unsafe int MainFrameOnEraseBkgnd(CMainFrame* pThis, CDC* pDC)
 	{
 		ekl((CFrameWnd*)pThis, pDC);
 		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
@@ -776,22 +776,22 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe CRuntimeClass* dhh()
+	internal static unsafe CRuntimeClass* UnidentifiedObjectClassGetBaseClass()
 	{
 		return ObjectGetThisClass();
 	}
 
-	internal static unsafe void dhp(CMessageBox* pThis, CDataExchange* pDX)
+	internal static unsafe void MessageBoxDoDataExchange(CMessageBox* pThis, CDataExchange* pDX)
 	{
 		DDX_Text(pDX, 14035, (ATL.bb*)((nint)pThis + 740));
 	}
 
-	internal static unsafe AFX_MSGMAP* dhq(CMessageBox* pThis)
+	internal static unsafe AFX_MSGMAP* MessageBoxGetMessageMap(CMessageBox* pThis)
 	{
 		return dhr();
 	}
 
-	internal static unsafe void dhu(CMessageBox* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	internal static unsafe void MessageBoxOnDrawItem(CMessageBox* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
 		if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
 		{
@@ -799,7 +799,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void dhv(CMessageBox* pThis)
+	internal static unsafe void MessageBoxOnClose(CMessageBox* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -831,7 +831,7 @@ internal partial class Module1
 		DialogOnCancel((CDialog*)pThis);
 	}
 
-	internal static unsafe void dhw(CMessageBox* pThis)
+	internal static unsafe void MessageBoxOnYes(CMessageBox* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -860,11 +860,11 @@ internal partial class Module1
 				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		// The Win32 value passed is IDYES (6). dhx passes IDNO (7) and dhy passes IDCANCEL (2).
+		// The Win32 value passed is IDYES (6). MessageBoxOnNo passes IDNO (7) and MessageBoxOnCancel passes IDCANCEL (2).
 		egd((CDialog*)pThis, 6);
 	}
 
-	internal static unsafe void dhx(CMessageBox* pThis)
+	internal static unsafe void MessageBoxOnNo(CMessageBox* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -896,7 +896,7 @@ internal partial class Module1
 		egd((CDialog*)pThis, 7);
 	}
 
-	internal static unsafe void dhy(CMessageBox* pThis)
+	internal static unsafe void MessageBoxOnCancel(CMessageBox* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -928,23 +928,23 @@ internal partial class Module1
 		egd((CDialog*)pThis, 2);
 	}
 
-	internal static unsafe CRuntimeClass* did()
+	internal static unsafe CRuntimeClass* OOExToolBarGetBaseClass()
 	{
 		return ela();
 	}
 
-	internal static unsafe AFX_MSGMAP* dif(COOExToolBar* pThis)
+	internal static unsafe AFX_MSGMAP* OOExToolBarGetMessageMap(COOExToolBar* pThis)
 	{
 		return dig();
 	}
 
-	internal static unsafe void dik(COOExToolBar* pThis, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _bShowIconText)
+	internal static unsafe void OOExToolBarSetShowIconText(COOExToolBar* pThis, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _bShowIconText)
 	{
 		*(bool*)((nint)pThis + 192) = _bShowIconText;
 		dip((COOExToolBar*)pThis);
 	}
 
-	internal static unsafe void dim(COOExToolBar* pThis)
+	internal static unsafe void OOExToolBarApplyImageLists(COOExToolBar* pThis)
 	{
 		CImageList* pHotList = null;
 		CImageList* pNormalList = null;
@@ -969,7 +969,7 @@ internal partial class Module1
 		SendMessageA(*(int*)((nint)pThis + 32), 1078u, 0u, *(int*)((nint)pDisabledList + 4));
 	}
 
-	internal static unsafe int dit(COOExToolBar* pThis, tagCREATESTRUCTA* lpCreateStruct)
+	internal static unsafe int OOExToolBarOnCreate(COOExToolBar* pThis, tagCREATESTRUCTA* lpCreateStruct)
 	{
 		if (ell((CControlBar*)pThis, lpCreateStruct) == -1)
 		{
@@ -981,7 +981,7 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe void diu(COOExToolBar* pThis, int bCalcValidRects, tagNCCALCSIZE_PARAMS* lpncsp)
+	internal static unsafe void OOExToolBarOnNcCalcSize(COOExToolBar* pThis, int bCalcValidRects, tagNCCALCSIZE_PARAMS* lpncsp)
 	{
 		uint nStyle = (uint)(*(int*)((nint)pThis + 128));
 		// Margins are added only when style bit 1 is clear. Bars aligned top or bottom (0xA000)
@@ -1003,12 +1003,12 @@ internal partial class Module1
 		elf((CToolBar*)pThis, bCalcValidRects, lpncsp);
 	}
 
-	internal static unsafe void div(COOExToolBar* pThis)
+	internal static unsafe void OOExToolBarOnNcPaint(COOExToolBar* pThis)
 	{
 		elh((CToolBar*)pThis);
 	}
 
-	internal static unsafe void diw(COOExToolBar* pThis, tagWINDOWPOS* lpwndpos)
+	internal static unsafe void OOExToolBarOnWindowPosChanging(COOExToolBar* pThis, tagWINDOWPOS* lpwndpos)
 	{
 		int iFloating;
 		if (elj((CControlBar*)pThis) == 0)
@@ -1022,7 +1022,7 @@ internal partial class Module1
 		bool isFloating = iFloating != 0;
 		byte state = *(byte*)((nint)pThis + 184);
 		// Byte 184 holds the floating state seen last time. When it changes, SWP_FRAMECHANGED (32)
-		// is added so that the non-client size is worked out again and diu can add or drop its
+		// is added so that the non-client size is worked out again and OOExToolBarOnNcCalcSize can add or drop its
 		// docked margins.
 		if (state != (isFloating ? 1 : 0))
 		{
@@ -1032,7 +1032,7 @@ internal partial class Module1
 		elg((CToolBar*)pThis, lpwndpos);
 	}
 
-	internal static unsafe void dix(CCoolCmdUI* pThis, int bOn)
+	internal static unsafe void CoolCmdUIEnable(CCoolCmdUI* pThis, int bOn)
 	{
 		*(int*)((nint)pThis + 24) = 1;
 		CToolBar* pToolBar = (CToolBar*)(*(int*)((nint)pThis + 20));
@@ -1047,7 +1047,7 @@ internal partial class Module1
 		eld(pToolBar, *(int*)((nint)pThis + 8), nStyle);
 	}
 
-	internal static unsafe void diy(CCoolCmdUI* pThis, int nCheck)
+	internal static unsafe void CoolCmdUISetCheck(CCoolCmdUI* pThis, int nCheck)
 	{
 		CToolBar* pToolBar = (CToolBar*)(*(int*)((nint)pThis + 20));
 		uint nOldStyle = elc(pToolBar, *(int*)((nint)pThis + 8));
@@ -1072,13 +1072,13 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void djb(COOExToolBar* pThis, int nIndex, _TBBUTTON* pButton)
+	internal static unsafe void OOExToolBarGetButton(COOExToolBar* pThis, int nIndex, _TBBUTTON* pButton)
 	{
 		SendMessageA(*(int*)((nint)pThis + 32), 1047u, (uint)nIndex, pButton);
 		*(sbyte*)((nint)pButton + 8) = (sbyte)(*(byte*)((nint)pButton + 8) ^ 4);
 	}
 
-	internal static unsafe CSize* djh(COOExToolBar* pThis, CSize* pSize, int bStretch, int bHorz)
+	internal static unsafe CSize* OOExToolBarCalcFixedLayout(COOExToolBar* pThis, CSize* pSize, int bStretch, int bHorz)
 	{
 		int iStretch;
 		if (bStretch == 0)
@@ -1104,7 +1104,7 @@ internal partial class Module1
 		return pSize;
 	}
 
-	internal static unsafe void djs(COptionsThemesDlg* pThis, CDataExchange* pDX)
+	internal static unsafe void OptionsThemesDlgDoDataExchange(COptionsThemesDlg* pThis, CDataExchange* pDX)
 	{
 		DDX_Check(pDX, 14123, (int*)((nint)pThis + 116));
 		DDX_Check(pDX, 14132, (int*)((nint)pThis + 120));
@@ -1119,22 +1119,22 @@ internal partial class Module1
 		DDX_Check(pDX, 14130, (int*)((nint)pThis + 144));
 	}
 
-	internal static unsafe AFX_MSGMAP* djt(COptionsThemesDlg* pThis)
+	internal static unsafe AFX_MSGMAP* OptionsThemesDlgGetMessageMap(COptionsThemesDlg* pThis)
 	{
 		return dju();
 	}
 
-	internal static unsafe int djv(COptionsThemesDlg* pThis)
+	internal static unsafe int OptionsThemesDlgOnInitDialog(COptionsThemesDlg* pThis)
 	{
 		return ege((CDialog*)pThis);
 	}
 
-	internal static unsafe HBRUSH__* djw(COptionsThemesDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+	internal static unsafe HBRUSH__* OptionsThemesDlgOnCtlColor(COptionsThemesDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
 	{
 		return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
 	}
 
-	internal static unsafe void djx(COptionsThemesDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
+	internal static unsafe void OptionsThemesDlgOnDrawItem(COptionsThemesDlg* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
 	{
 		if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
 		{
@@ -1142,7 +1142,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void djy(COptionsThemesDlg* pThis)
+	internal static unsafe void OptionsThemesDlgOnCancel(COptionsThemesDlg* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -1174,7 +1174,7 @@ internal partial class Module1
 		DialogOnCancel((CDialog*)pThis);
 	}
 
-	internal static unsafe void djz(COptionsThemesDlg* pThis)
+	internal static unsafe void OptionsThemesDlgOnOK(COptionsThemesDlg* pThis)
 	{
 		CFaderWnd* p = (CFaderWnd*)@new(104u);
 		bool flag = false;
@@ -1206,7 +1206,7 @@ internal partial class Module1
 		DialogOnOK((CDialog*)pThis);
 	}
 
-	internal static unsafe CObject* dkb()
+	internal static unsafe CObject* CreateOscView()
 	{
 		COscView* p = (COscView*)@new(1520u);
 		bool flag = false;
@@ -1234,12 +1234,12 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe CRuntimeClass* dkc()
+	internal static unsafe CRuntimeClass* OscViewGetBaseClass()
 	{
 		return dcf();
 	}
 
-	internal static unsafe AFX_MSGMAP* dkj(COscView* pThis)
+	internal static unsafe AFX_MSGMAP* OscViewGetMessageMap(COscView* pThis)
 	{
 		return dkk();
 	}
@@ -1249,7 +1249,7 @@ internal partial class Module1
 	/// a rate of 48000 the period is about 20.8e-6, and a rate of 0 gives infinity. Both lists'
 	/// buffers are then zeroed.
 	/// </summary>
-	internal static unsafe int dko(COscView* pThis)
+	internal static unsafe int OscViewPrepare(COscView* pThis)
 	{
 		*(int*)((nint)pThis + 1424) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		*(int*)((nint)pThis + 1424 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
@@ -1283,12 +1283,12 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int dkq(COscView* pThis)
+	internal static unsafe int OscViewProcess(COscView* pThis)
 	{
 		return 1;
 	}
 
-	internal static unsafe HDC__* dlw(CDC* pThis)
+	internal static unsafe HDC__* DcGetSafeHdc(CDC* pThis)
 	{
 		HDC__* result;
 		if (pThis == null)

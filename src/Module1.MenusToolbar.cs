@@ -505,7 +505,7 @@ internal unsafe partial class Module1
 	internal static COOExToolBar* ConstructOOExToolBar(COOExToolBar* bar)
 	{
 		ConstructToolBar((CToolBar*)bar);
-		*(void***)bar = DerivedTable(ref TbVtable, bar, null, (delegate*<COOExToolBar*, AFX_MSGMAP*>)&dif);
+		*(void***)bar = DerivedTable(ref TbVtable, bar, null, (delegate*<COOExToolBar*, AFX_MSGMAP*>)&OOExToolBarGetMessageMap);
 		return bar;
 	}
 
@@ -536,10 +536,10 @@ internal unsafe partial class Module1
 		if (TbMap == null)
 		{
 			TbMap = NewMessageMap(null,
-				MapEntry(1u, 0u, AfxSig.ip, (delegate*<COOExToolBar*, tagCREATESTRUCTA*, int>)&dit),
-				MapEntry(131u, 0u, AfxSig.vip, (delegate*<COOExToolBar*, int, tagNCCALCSIZE_PARAMS*, void>)&diu),
-				MapEntry(133u, 0u, AfxSig.vv, (delegate*<COOExToolBar*, void>)&div),
-				MapEntry(70u, 0u, AfxSig.vp, (delegate*<COOExToolBar*, tagWINDOWPOS*, void>)&diw));
+				MapEntry(1u, 0u, AfxSig.ip, (delegate*<COOExToolBar*, tagCREATESTRUCTA*, int>)&OOExToolBarOnCreate),
+				MapEntry(131u, 0u, AfxSig.vip, (delegate*<COOExToolBar*, int, tagNCCALCSIZE_PARAMS*, void>)&OOExToolBarOnNcCalcSize),
+				MapEntry(133u, 0u, AfxSig.vv, (delegate*<COOExToolBar*, void>)&OOExToolBarOnNcPaint),
+				MapEntry(70u, 0u, AfxSig.vp, (delegate*<COOExToolBar*, tagWINDOWPOS*, void>)&OOExToolBarOnWindowPosChanging));
 		}
 		return TbMap;
 	}
@@ -583,7 +583,7 @@ internal unsafe partial class Module1
 		int hWnd = *(int*)((nint)bar + 32);
 		// TB_SETMAXTEXTROWS: 0 hides the button text.
 		SendMessageA(hWnd, 1084u, *(bool*)((nint)bar + 192) ? 1u : 0u, 0);
-		dim(bar);
+		OOExToolBarApplyImageLists(bar);
 		int cx, cy;
 		TbButtonSize(bar, &cx, &cy);
 		// TB_SETBUTTONSIZE, TB_AUTOSIZE

@@ -82,7 +82,7 @@ public unsafe class AppTests
 			Assert.True(bar != null && Module1.GetParent(h) == ((CWnd*)frame)->m_hWnd);
 			Assert.Equal(maps[i], (nint)((delegate*<void*, AFX_MSGMAP*>)(*(void***)bar)[1])(bar));
 		}
-		// The toolbar's WM_CREATE (dit) set drop-down arrows; the dialog bar colours in the app's theme.
+		// The toolbar's WM_CREATE (OOExToolBarOnCreate) set drop-down arrows; the dialog bar colours in the app's theme.
 		Assert.Equal(1, Module1.SendMessageA(*(int*)(frame + 696), 1109u, 0u, 0));
 		int brush = Module1.SendMessageA(*(int*)(frame + 512), 25u, 0u, 0);
 		Assert.True(brush != 0 && brush == *(int*)(app + 408));
@@ -107,7 +107,7 @@ public unsafe class AppTests
 		byte* v = stackalloc byte[32];
 		*(int*)(v + 4) = (int)S("Dsp.exe");
 		*(int*)(v + 12) = 77;
-		Module1.dew((CExecImageVersion*)v);
+		Module1.ExecImageVersionCreateVersionInfo((CExecImageVersion*)v);
 		// The program's version block: its own length, then "VS_VERSION_INFO".
 		byte* block = *(byte**)(v + 20);
 		Assert.Equal((0, 80, *(int*)(v + 16)), (*(int*)(v + 12), *(int*)(v + 28), (int)*(ushort*)block));

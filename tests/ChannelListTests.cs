@@ -184,18 +184,18 @@ public unsafe class ChannelListTests
 				Mag(upper, ch)[i] = 10 * (i + 1);
 				Phase(upper, ch)[i] = 100 + i;
 			}
-		var log = (CDSPFFTDataLogList*)Module1.dam();
-		Assert.Equal(1, Module1.dbj(log));
-		Assert.Equal(16, Module1.dbd(log, lower));
-		Assert.Equal(16, Module1.dbd(log, upper));
-		Assert.Equal(2, Module1.dbi(log));
-		Assert.Equal(0, Module1.dbj(log));
-		Assert.Equal(2.0, Module1.dbw(log, 0, 0, 2.0));
-		Assert.Equal(0.5, Module1.dbw(log, 1, -1, 0.5));
-		Assert.Equal(0.5, Module1.dbv(log, 1, 1));
+		var log = (CDSPFFTDataLogList*)Module1.CreateDspFftDataLogList();
+		Assert.Equal(1, Module1.DspFftDataLogListIsEmpty(log));
+		Assert.Equal(16, Module1.DspFftDataLogListAppendCopy(log, lower));
+		Assert.Equal(16, Module1.DspFftDataLogListAppendCopy(log, upper));
+		Assert.Equal(2, Module1.DspFftDataLogListGetCount(log));
+		Assert.Equal(0, Module1.DspFftDataLogListIsEmpty(log));
+		Assert.Equal(2.0, Module1.DspFftDataLogListSetGain(log, 0, 0, 2.0));
+		Assert.Equal(0.5, Module1.DspFftDataLogListSetGain(log, 1, -1, 0.5));
+		Assert.Equal(0.5, Module1.DspFftDataLogListGetGain(log, 1, 1));
 
 		// 3000 Hz is line 3. The phase shift is gain * line step (4000 / 8) * 360.
-		CDSPFFTDataList* spliced = Module1.dbr(log, 0, 1, 3000);
+		CDSPFFTDataList* spliced = Module1.DspFftDataLogListSpliceAtCrossover(log, 0, 1, 3000);
 		double[] lowerGain = { 2.0, 1.0 };
 		for (int ch = 0; ch < 2; ch++)
 			for (int i = 0; i < 8; i++)
@@ -206,8 +206,8 @@ public unsafe class ChannelListTests
 			}
 
 		// 0 Hz takes every line from the upper entry; beyond half the rate the crossover is line 4.
-		Assert.Equal(5.0, Mag(Module1.dbr(log, 0, 1, 0), 0)[0]);
-		CDSPFFTDataList* high = Module1.dbr(log, 0, 1, 1e6);
+		Assert.Equal(5.0, Mag(Module1.DspFftDataLogListSpliceAtCrossover(log, 0, 1, 0), 0)[0]);
+		CDSPFFTDataList* high = Module1.DspFftDataLogListSpliceAtCrossover(log, 0, 1, 1e6);
 		Assert.Equal(8.0, Mag(high, 0)[3]);
 		Assert.Equal(25.0, Mag(high, 0)[4]);
 	}
@@ -218,32 +218,32 @@ public unsafe class ChannelListTests
 		CDSPFFTDataList* src = NewList(1, 1, 4, 4000);
 		double* time = (double*)Module1.czf(src, 0);
 		time[2] = 7;
-		var log = (CDSPFFTDataLogList*)Module1.dam();
-		Assert.Equal(4, Module1.dbd(log, src));
-		CDSPFFTDataList* entry = Module1.dbe(log, 0);
+		var log = (CDSPFFTDataLogList*)Module1.CreateDspFftDataLogList();
+		Assert.Equal(4, Module1.DspFftDataLogListAppendCopy(log, src));
+		CDSPFFTDataList* entry = Module1.DspFftDataLogListGetEntry(log, 0);
 		Assert.True(entry != src && Module1.IsEqualFormat(entry, src));
-		Assert.True(Module1.dav(log, 0, 0) == Module1.czf(entry, 0));
+		Assert.True(Module1.DspFftDataLogListGetTimeSamples(log, 0, 0) == Module1.czf(entry, 0));
 		time[2] = 9;
 		Mag(src, 0)[1] = 3;
-		Assert.Equal(7.0, ((double*)Module1.dav(log, 0, 0))[2]);
-		Assert.Equal(4, Module1.dbf(log, 0, src));
-		Assert.Equal(9.0, ((double*)Module1.dav(log, 0, 0))[2]);
-		Assert.Equal(3.0, ((double*)Module1.daw(log, 0, 0))[1]);
-		Assert.True(Module1.dax(log, 0, 0) == Module1.czj(entry, 0));
+		Assert.Equal(7.0, ((double*)Module1.DspFftDataLogListGetTimeSamples(log, 0, 0))[2]);
+		Assert.Equal(4, Module1.DspFftDataLogListTransformEntryFrom(log, 0, src));
+		Assert.Equal(9.0, ((double*)Module1.DspFftDataLogListGetTimeSamples(log, 0, 0))[2]);
+		Assert.Equal(3.0, ((double*)Module1.DspFftDataLogListGetMagnitudeSamples(log, 0, 0))[1]);
+		Assert.True(Module1.DspFftDataLogListGetPhaseSamples(log, 0, 0) == Module1.czj(entry, 0));
 
-		Assert.Equal(4, Module1.dbs(log, 0, 0));
-		Assert.Equal(1, Module1.dbt(log, 0, 0));
-		Assert.Equal(4000.0, Module1.dbu(log, 0, 0));
-		Assert.Equal(0.25, Module1.dby(log, 0, 0, 0.25));
-		Assert.Equal(0.25, Module1.dbx(log, 0, 0));
-		Assert.Equal(1.0, Module1.dbv(log, 0, 0));
+		Assert.Equal(4, Module1.DspFftDataLogListGetChannelSize(log, 0, 0));
+		Assert.Equal(1, Module1.DspFftDataLogListGetChannelType(log, 0, 0));
+		Assert.Equal(4000.0, Module1.DspFftDataLogListGetChannelSampleRate(log, 0, 0));
+		Assert.Equal(0.25, Module1.DspFftDataLogListSetDelay(log, 0, 0, 0.25));
+		Assert.Equal(0.25, Module1.DspFftDataLogListGetDelay(log, 0, 0));
+		Assert.Equal(1.0, Module1.DspFftDataLogListGetGain(log, 0, 0));
 
-		Assert.True(Module1.dav(log, 0, 1) == null);
-		Assert.True(Module1.dav(log, 1, 0) == null && Module1.daw(log, 1, 0) == null && Module1.dax(log, 1, 0) == null);
-		Assert.True(Module1.dbe(log, 1) == null && Module1.dbe(log, -1) == null);
-		Assert.True(Module1.dbr(log, 0, 1, 100) == null && Module1.dbr(log, 1, 0, 100) == null);
-		Assert.Equal(0, Module1.dbf(log, 1, src) + Module1.dbs(log, 1, 0) + Module1.dbt(log, 1, 0));
-		Assert.Equal(0.0, Module1.dbu(log, 1, 0) + Module1.dbv(log, 1, 0) + Module1.dbx(log, 1, 0));
-		Assert.Equal(0.0, Module1.dbw(log, 1, 0, 2) + Module1.dby(log, 1, 0, 2));
+		Assert.True(Module1.DspFftDataLogListGetTimeSamples(log, 0, 1) == null);
+		Assert.True(Module1.DspFftDataLogListGetTimeSamples(log, 1, 0) == null && Module1.DspFftDataLogListGetMagnitudeSamples(log, 1, 0) == null && Module1.DspFftDataLogListGetPhaseSamples(log, 1, 0) == null);
+		Assert.True(Module1.DspFftDataLogListGetEntry(log, 1) == null && Module1.DspFftDataLogListGetEntry(log, -1) == null);
+		Assert.True(Module1.DspFftDataLogListSpliceAtCrossover(log, 0, 1, 100) == null && Module1.DspFftDataLogListSpliceAtCrossover(log, 1, 0, 100) == null);
+		Assert.Equal(0, Module1.DspFftDataLogListTransformEntryFrom(log, 1, src) + Module1.DspFftDataLogListGetChannelSize(log, 1, 0) + Module1.DspFftDataLogListGetChannelType(log, 1, 0));
+		Assert.Equal(0.0, Module1.DspFftDataLogListGetChannelSampleRate(log, 1, 0) + Module1.DspFftDataLogListGetGain(log, 1, 0) + Module1.DspFftDataLogListGetDelay(log, 1, 0));
+		Assert.Equal(0.0, Module1.DspFftDataLogListSetGain(log, 1, 0, 2) + Module1.DspFftDataLogListSetDelay(log, 1, 0, 2));
 	}
 }

@@ -256,7 +256,7 @@ public unsafe class DialogTests
 			Assert.Equal(windows, Windows(() => Module1.ConstructFaderWnd((CFaderWnd*)Module1.@new(104u), (CWnd*)wnd, time, 255)));
 		}
 		var other = (CWnd*)Window(Module1.ConstructWnd((CWnd*)Module1.@new(84u)));
-		Module1.dff(null, target);
+		Module1.FaderWndOnSetFocus(null, target);
 		Assert.True(Module1.eju(other) == target);
 	}
 }

@@ -43,7 +43,7 @@ public unsafe class DocumentTests
 		Assert.Equal("Take 1", new string(Module1.GetString((ATL.CSimpleString*)Module1.GetTitle((CDocument*)doc))));
 		Assert.Equal("/tmp/take1.dsp", new string(Module1.GetString((ATL.CSimpleString*)Module1.GetPathName((CDocument*)doc))));
 
-		var osc = AddView<COscView>(doc, Module1.dkb());
+		var osc = AddView<COscView>(doc, Module1.CreateOscView());
 		var arb = AddView<CArbFilterView>(doc, Module1.CreateArbFilterView());
 		Time(osc, 672, 0)[7] = 5.0;
 		Time(doc, 196, 0)[3] = 0.25;
@@ -62,7 +62,7 @@ public unsafe class DocumentTests
 	public void SecondaryRunsUntilTheStopCommandOrAFailingStage()
 	{
 		CDspDoc* doc = NewDoc();
-		var osc = AddView<COscView>(doc, Module1.dkb());
+		var osc = AddView<COscView>(doc, Module1.CreateOscView());
 		Module1.PostMessageA(((CWnd*)osc)->m_hWnd, 273u, Module1.DspDocCmdStop, 0);
 		Assert.True(Module1.DspDocActionSecondary(doc));
 		Assert.Equal(1, *(int*)((nint)osc + 1188));
@@ -70,11 +70,11 @@ public unsafe class DocumentTests
 
 		// A failing Process ends the pass before the later view, and the run without a stop.
 		CDspDoc* failing = NewDoc();
-		var bad = AddView<CDspView>(failing, Module1.dcd());
+		var bad = AddView<CDspView>(failing, Module1.CreateDspView());
 		void** table = Module1.NewVtable(Module1.VtableOf(bad));
 		table[Module1.VtProcess] = (void*)(delegate*<void*, int>)&Fail;
 		*(void***)bad = table;
-		var later = AddView<COscView>(failing, Module1.dkb());
+		var later = AddView<COscView>(failing, Module1.CreateOscView());
 		Module1.PostMessageA(((CWnd*)bad)->m_hWnd, 273u, Module1.DspDocCmdStop, 0);
 		Assert.False(Module1.DspDocActionSecondary(failing));
 		Assert.False(Module1.DspDocActionPrimary(failing));
@@ -87,7 +87,7 @@ public unsafe class DocumentTests
 	public void StopRequestsAreKeptOnlyWhileRunning()
 	{
 		CDspDoc* doc = NewDoc();
-		HWND__* wnd = ((CWnd*)AddView<CDspView>(doc, Module1.dcd()))->m_hWnd;
+		HWND__* wnd = ((CWnd*)AddView<CDspView>(doc, Module1.CreateDspView()))->m_hWnd;
 		*(int*)((nint)doc + 172) = 1;
 		Assert.True(Module1.RequestDspDocStop(doc));
 		Flags(doc, 1, 1, 0);
@@ -109,17 +109,17 @@ public unsafe class DocumentTests
 	[Fact]
 	public void ViewChannelsComeFromTheDocumentAndGrowOnRequest()
 	{
-		var view = AddView<CDspView>(NewDoc(), Module1.dcd());
+		var view = AddView<CDspView>(NewDoc(), Module1.CreateDspView());
 		var list = *(CChannelList**)((nint)view + 1100);
-		CChannel* first = Module1.ddb(view, 0);
-		Assert.True(first != null && Module1.ddb(view, 1) != null && Module1.ddb(view, 1) != first);
-		Assert.True(Module1.ddb(view, 2) == null);
+		CChannel* first = Module1.DspViewGetChannel(view, 0);
+		Assert.True(first != null && Module1.DspViewGetChannel(view, 1) != null && Module1.DspViewGetChannel(view, 1) != first);
+		Assert.True(Module1.DspViewGetChannel(view, 2) == null);
 		Assert.Equal(1, Module1.AllocNewChannels(list, 0));
-		Assert.True(Module1.ddb(view, 2) == null);
+		Assert.True(Module1.DspViewGetChannel(view, 2) == null);
 		Assert.Equal(1, Module1.AllocNewChannels(list, 2));
-		Assert.True(Module1.ddb(view, 3) != null && Module1.GetChannelAt(list, 3) == Module1.ddb(view, 3));
+		Assert.True(Module1.DspViewGetChannel(view, 3) != null && Module1.GetChannelAt(list, 3) == Module1.DspViewGetChannel(view, 3));
 		Assert.True(Module1.GetChannelAt(list, 4) == null && Module1.GetChannelAt(list, -1) == null);
-		Assert.True(Module1.ddb((CDspView*)Module1.dcd(), 0) == null);
+		Assert.True(Module1.DspViewGetChannel((CDspView*)Module1.CreateDspView(), 0) == null);
 	}
 
 	[Fact]
@@ -137,7 +137,7 @@ public unsafe class DocumentTests
 		foreach (var (x, expected) in new[] { (2.5, 3), (-2.5, -2), (2.4, 2) })
 		{
 			Assert.Equal(expected, Module1.Round(ch, x));
-			Assert.Equal(expected, Module1.ddi(null, x));
+			Assert.Equal(expected, Module1.DspViewRound(null, x));
 		}
 	}
 

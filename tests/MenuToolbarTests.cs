@@ -102,7 +102,7 @@ public unsafe class MenuToolbarTests : IDisposable
 		BCMenuData* stop = items->m_pData[3];
 		Assert.Equal("S&top", new string(*(char**)stop));
 
-		// WM_INITMENUPOPUP (dgr) marks the popup's items owner-drawn.
+		// WM_INITMENUPOPUP (MainFrameOnInitMenuPopup) marks the popup's items owner-drawn.
 		*(uint*)((nint)stop + 4) &= ~0x100u;
 		Module1.SendMessageA(h, 279u, (uint)popup, 0);
 		Assert.Equal(0x100u, *(uint*)((nint)stop + 4) & 0x100u);
@@ -114,7 +114,7 @@ public unsafe class MenuToolbarTests : IDisposable
 		Brushes.Clear();
 		Module1.SendMessageA(h, 43u, 0u, &dis);
 		Assert.NotEmpty(Brushes);
-		// WM_MENUCHAR (dgs): a shortcut letter of the popup executes its item (MNC_EXECUTE, index 3).
+		// WM_MENUCHAR (MainFrameOnMenuChar): a shortcut letter of the popup executes its item (MNC_EXECUTE, index 3).
 		Assert.Equal(0x20003, Module1.SendMessageA(h, 288u, 't' | (0x10u << 16), popup));
 
 		Assert.True(Module1.LoadSixteenColorBitmap(128) != null);
@@ -208,7 +208,7 @@ public unsafe class MenuToolbarTests : IDisposable
 	static (int, int) Layout(COOExToolBar* bar, int horizontal)
 	{
 		int* size = stackalloc int[2];
-		Assert.True(Module1.djh(bar, (CSize*)size, 0, horizontal) == size);
+		Assert.True(Module1.OOExToolBarCalcFixedLayout(bar, (CSize*)size, 0, horizontal) == size);
 		return (size[0], size[1]);
 	}
 
@@ -234,13 +234,13 @@ public unsafe class MenuToolbarTests : IDisposable
 			*(int*)((nint)bar + 228 + 8 * i) = 0x500 + i;
 		}
 		*(int*)((nint)bar + 188) = 1;
-		Module1.dik(bar, true);
+		Module1.OOExToolBarSetShowIconText(bar, true);
 		// Each button widens by the longest text (4 × 7); image lists are those of mode 1.
 		Assert.Equal((51 + 8 + 51, 22), Layout(bar, 1));
 		Assert.Equal((51, 22 + 8 + 22), Layout(bar, 0));
 		Assert.Equal((0x503, 0x504, 0x505), (Send(bar, 1077u), Send(bar, 1073u), Send(bar, 1079u)));
 		*(int*)((nint)bar + 188) = 0;
-		Module1.dik(bar, false);
+		Module1.OOExToolBarSetShowIconText(bar, false);
 		Assert.Equal((23 + 8 + 23, 22), Layout(bar, 1));
 		Assert.Equal((0x500, 0x501, 0x502), (Send(bar, 1077u), Send(bar, 1073u), Send(bar, 1079u)));
 	}
@@ -282,26 +282,26 @@ public unsafe class MenuToolbarTests : IDisposable
 		*(int*)((nint)ui + 20) = (int)bar;
 		Module1.eld((CToolBar*)bar, 2, 0x60008u);
 		var styles = new List<uint>();
-		Module1.dix(ui, 1);
+		Module1.CoolCmdUIEnable(ui, 1);
 		styles.Add(Module1.elc((CToolBar*)bar, 2));
-		Module1.dix(ui, 0);
+		Module1.CoolCmdUIEnable(ui, 0);
 		styles.Add(Module1.elc((CToolBar*)bar, 2));
 		foreach (int check in new[] { 1, 2, 3 })
 		{
-			Module1.diy(ui, check);
+			Module1.CoolCmdUISetCheck(ui, check);
 			styles.Add(Module1.elc((CToolBar*)bar, 2));
 		}
 		// Enabled drops the disabled bit; disabled drops pressed; checks 1 and 2 press or gray it.
 		Assert.Equal(new uint[] { 0x20008, 0x40008, 0x60008, 0x140008, 0x40008 }, styles);
 		Assert.Equal(1, *(int*)((nint)ui + 24));
-		// djb reports TBSTATE_ENABLED (4) inverted.
+		// OOExToolBarGetButton reports TBSTATE_ENABLED (4) inverted.
 		var buttons = (int*)Module1.@new(40u);
 		(buttons[1], buttons[2], buttons[6]) = (1, 5, 2);
 		Send(bar, 1044u, 2u, buttons);
 		byte* got = stackalloc byte[20];
-		Module1.djb(bar, 0, (_TBBUTTON*)got);
+		Module1.OOExToolBarGetButton(bar, 0, (_TBBUTTON*)got);
 		Assert.Equal(1, got[8]);
-		Module1.djb(bar, 1, (_TBBUTTON*)got);
+		Module1.OOExToolBarGetButton(bar, 1, (_TBBUTTON*)got);
 		Assert.Equal(4, got[8]);
 		Assert.Equal(2, got[4]);
 	}

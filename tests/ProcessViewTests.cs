@@ -219,14 +219,14 @@ public unsafe class ProcessViewTests
 	[Fact]
 	public void OscilloscopePrepareClearsBuffersAndStoresSamplePeriods()
 	{
-		var view = (COscView*)Module1.dkb();
+		var view = (COscView*)Module1.CreateOscView();
 		Attach((CObject*)view, 2, 256, 48000);
 		CDSPFFTDataList* first = Field<CDSPFFTDataList>(view, 672), second = Field<CDSPFFTDataList>(view, 676);
 		for (int i = 0; i < 256; i++)
 		{
 			Time(first, 0)[i] = Time(first, 1)[i] = Time(second, 0)[i] = Time(second, 1)[i] = i + 1;
 		}
-		// dko is the view's Prepare.
+		// OscViewPrepare is the view's Prepare.
 		Assert.Equal(1, ((delegate*<void*, int>)Module1.VtableOf(view)[Module1.VtPrepare])(view));
 		for (int ch = 0; ch < 2; ch++)
 		{
