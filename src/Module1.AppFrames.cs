@@ -20,10 +20,10 @@ internal unsafe partial class Module1
 	internal static CSplashWnd* SplashWndCurrent;
 
 	/// <summary>The splash's enable flag.</summary>
-	internal static int bsv = 1;
+	internal static int SplashWndEnabled = 1;
 
 	/// <summary>Set while a menu is open in a splitter frame (see Splitter_OnMenuSelect).</summary>
-	internal static int btk;
+	internal static int SplitterMenuOpen;
 
 	internal static CDspApp* ConstructDspApp(CDspApp* app)
 	{
@@ -89,9 +89,9 @@ internal unsafe partial class Module1
 		{
 			SetMenu(((CWnd*)frame)->m_hWnd, ((CMenu*)menu)->m_hMenu);
 		}
-		void* template = NewMultiDocTemplate(129u, DspDocGetThisClass(), SplitterGetThisClass(), dcf());
+		void* template = NewMultiDocTemplate(129u, DspDocGetThisClass(), SplitterGetThisClass(), DspViewGetThisClass());
 		WinAppAddDocTemplate((CWinApp*)app, template);
-		// The new document becomes the app's active one (ctt).
+		// The new document becomes the app's active one (DspAppSetActiveDocument).
 		PassDocToApp((CDspDoc*)WinAppOpenNewDocument((CWinApp*)app));
 		return 1;
 	}
@@ -107,12 +107,12 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Remembers the active document.</summary>
-	internal static void ctt(CWinApp* app, CDocument* doc)
+	internal static void DspAppSetActiveDocument(CWinApp* app, CDocument* doc)
 	{
 		*(CDocument**)((nint)app + 400) = doc;
 	}
 
-	internal static void ctt(int app, CDocument* doc) => ctt((CWinApp*)app, doc);
+	internal static void DspAppSetActiveDocument(int app, CDocument* doc) => DspAppSetActiveDocument((CWinApp*)app, doc);
 
 	private static HBRUSH__* ThemeBrush(CWinApp* app)
 	{
@@ -167,10 +167,10 @@ internal unsafe partial class Module1
 
 	// CSplashWnd (92 bytes: CWnd base, bitmap at +84).
 
-	/// <summary>Shows the splash window when enabled (bsv) and not shown yet.</summary>
+	/// <summary>Shows the splash window when enabled (SplashWndEnabled) and not shown yet.</summary>
 	internal static CSplashWnd* ShowSplashScreen(CWnd* parent)
 	{
-		if (bsv == 0 || SplashWndCurrent != null)
+		if (SplashWndEnabled == 0 || SplashWndCurrent != null)
 		{
 			return SplashWndCurrent;
 		}
@@ -208,7 +208,7 @@ internal unsafe partial class Module1
 	/// <summary>The splash's PreTranslateAppMessage: a key or mouse press hides it and is consumed.</summary>
 	internal static int HandleAppMessage(tagMSG* pMsg)
 	{
-		if (SplashWndCurrent == null || bsv == 0 || pMsg == null)
+		if (SplashWndCurrent == null || SplashWndEnabled == 0 || pMsg == null)
 		{
 			return 0;
 		}
@@ -228,7 +228,7 @@ internal unsafe partial class Module1
 		return 0;
 	}
 
-	internal static AFX_MSGMAP* dve()
+	internal static AFX_MSGMAP* SplashWndGetThisMessageMap()
 	{
 		return splashMap != null ? splashMap : (splashMap = NewMessageMap(null,
 			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CSplashWnd*, tagCREATESTRUCTA*, int>)&SplashWnd_OnCreate),
@@ -249,7 +249,7 @@ internal unsafe partial class Module1
 		return frame;
 	}
 
-	internal static AFX_MSGMAP* dgc()
+	internal static AFX_MSGMAP* MainFrameGetThisMessageMap()
 	{
 		return mainFrameMap != null ? mainFrameMap : (mainFrameMap = NewMessageMap(null,
 			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&MainFrameOnCreate),
@@ -278,14 +278,14 @@ internal unsafe partial class Module1
 	}
 
 	// CSplitter (932 bytes: CMDIChildWnd base).
-	internal static CSplitter* dvs(CSplitter* splitter)
+	internal static CSplitter* ConstructSplitter(CSplitter* splitter)
 	{
 		ConstructMDIChildWnd((CMDIChildWnd*)splitter);
 		*(void***)splitter = DerivedTable(ref splitterVtable, splitter, null, (void*)(delegate*<CSplitter*, AFX_MSGMAP*>)&Splitter_GetMessageMap);
 		return splitter;
 	}
 
-	internal static AFX_MSGMAP* dvy()
+	internal static AFX_MSGMAP* SplitterGetThisMessageMap()
 	{
 		return splitterMap != null ? splitterMap : (splitterMap = NewMessageMap(null,
 			MapEntry(279u, 0u, AfxSig.vpui, (void*)(delegate*<CSplitter*, CMenu*, uint, int, void>)&Splitter_OnInitMenuPopup),
@@ -297,7 +297,7 @@ internal unsafe partial class Module1
 
 	// CSystemPrintPreview (668 bytes: CPreviewView base; four CPrintPreviewButton of 84 bytes at
 	// +332, +416, +500, +584).
-	internal static CSystemPrintPreview* dwo(CSystemPrintPreview* preview)
+	internal static CSystemPrintPreview* ConstructSystemPrintPreview(CSystemPrintPreview* preview)
 	{
 		ConstructPreviewView((CPreviewView*)preview);
 		for (int offset = 332; offset <= 584; offset += 84)
@@ -308,7 +308,7 @@ internal unsafe partial class Module1
 		return preview;
 	}
 
-	internal static AFX_MSGMAP* dws()
+	internal static AFX_MSGMAP* SystemPrintPreviewGetThisMessageMap()
 	{
 		return previewMap != null ? previewMap : (previewMap = NewMessageMap(null,
 			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CSystemPrintPreview*, tagCREATESTRUCTA*, int>)&SystemPrintPreview_OnCreate),
@@ -318,7 +318,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CSystemStatusBar holds no handlers of its own.</summary>
-	internal static AFX_MSGMAP* dxb()
+	internal static AFX_MSGMAP* SystemStatusBarGetThisMessageMap()
 	{
 		return statusBarMap != null ? statusBarMap : (statusBarMap = NewMessageMap(null));
 	}

@@ -474,7 +474,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* DataLoggerViewGetBaseClass() {
-        return dcf();
+        return DspViewGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CDataLoggerView* cthis) {

@@ -75,7 +75,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>FFT options.</summary>
-	internal static AFX_MSGMAP* dfk()
+	internal static AFX_MSGMAP* FFTOptsDlgGetThisMessageMap()
 	{
 		return DialogMap(ref fftOptsMap, (delegate*<CFFTOptsDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&FFTOptsDlgOnCtlColor,
 			(delegate*<CFFTOptsDlg*, int, tagDRAWITEMSTRUCT*, void>)&FFTOptsDlgOnDrawItem,
@@ -83,7 +83,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Options/themes.</summary>
-	internal static AFX_MSGMAP* dju()
+	internal static AFX_MSGMAP* OptionsThemesDlgGetThisMessageMap()
 	{
 		return DialogMap(ref themesMap, (delegate*<COptionsThemesDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&OptionsThemesDlgOnCtlColor,
 			(delegate*<COptionsThemesDlg*, int, tagDRAWITEMSTRUCT*, void>)&OptionsThemesDlgOnDrawItem,
@@ -91,7 +91,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Message box: Yes 6, No 7, Cancel 2; closing the window (MessageBoxOnClose, OnCancel) cancels too.</summary>
-	internal static AFX_MSGMAP* dhr()
+	internal static AFX_MSGMAP* MessageBoxGetThisMessageMap()
 	{
 		if (messageBoxMap == null)
 		{
@@ -104,7 +104,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Technical support.</summary>
-	internal static AFX_MSGMAP* dxl()
+	internal static AFX_MSGMAP* TechnicalSupportDlgGetThisMessageMap()
 	{
 		return DialogMap(ref techSupportMap, (delegate*<CTechnicalSupportDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&TechnicalSupportDlg_OnCtlColor,
 			(delegate*<CTechnicalSupportDlg*, int, tagDRAWITEMSTRUCT*, void>)&TechnicalSupportDlg_OnDrawItem,
@@ -112,7 +112,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Title.</summary>
-	internal static AFX_MSGMAP* dxv()
+	internal static AFX_MSGMAP* TitleOptGetThisMessageMap()
 	{
 		return DialogMap(ref titleMap, (delegate*<CTitleOpt*, CDC*, CWnd*, uint, HBRUSH__*>)&TitleOpt_OnCtlColor,
 			(delegate*<CTitleOpt*, int, tagDRAWITEMSTRUCT*, void>)&TitleOpt_OnDrawItem,
@@ -121,7 +121,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Print: OK and Cancel fade the parent, so does closing the window.</summary>
-	internal static AFX_MSGMAP* dms()
+	internal static AFX_MSGMAP* PrintSystemDialogGetThisMessageMap()
 	{
 		return DialogMap(ref printMap, (delegate*<CPrintSystemDialog*, CDC*, CWnd*, uint, HBRUSH__*>)&PrintSystemDialogOnCtlColor,
 			(delegate*<CPrintSystemDialog*, int, tagDRAWITEMSTRUCT*, void>)&PrintSystemDialogOnDrawItem,
@@ -131,7 +131,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Process select: OK fades and accepts; Cancel is CDialog's.</summary>
-	internal static AFX_MSGMAP* dng()
+	internal static AFX_MSGMAP* ProcessSelectDlgGetThisMessageMap()
 	{
 		return DialogMap(ref processSelectMap, (delegate*<CProcessSelectDlg*, CDC*, CWnd*, uint, HBRUSH__*>)&ProcessSelectDlgOnCtlColor,
 			(delegate*<CProcessSelectDlg*, int, tagDRAWITEMSTRUCT*, void>)&ProcessSelectDlgOnDrawItem,
@@ -139,7 +139,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CProcessSelectDlg (208 bytes).</summary>
-	internal static CProcessSelectDlg* dnc(CProcessSelectDlg* dlg, CWnd* parent)
+	internal static CProcessSelectDlg* ConstructProcessSelectDlg(CProcessSelectDlg* dlg, CWnd* parent)
 	{
 		ConstructDialog((CDialog*)dlg, 108u, parent);
 		SetClassVtable(ref processSelectVt, dlg, (delegate*<CProcessSelectDlg*, AFX_MSGMAP*>)&GetProcessSelectDlgMessageMap, null, null);
@@ -245,7 +245,7 @@ internal unsafe partial class Module1
 
 	/// <summary>Fills the FFT-options combo boxes: window types (11001: "None" then the six
 	/// WINDOW_TYPE members in value order), FFT sizes (11017: 256..65536) and sample rates (11002).</summary>
-	internal static void dfo(CFFTOptsDlg* dlg)
+	internal static void FFTOptsDlgFillComboBoxes(CFFTOptsDlg* dlg)
 	{
 		HWND__* hWnd = ((CWnd*)dlg)->m_hWnd;
 		FillCombo(hWnd, 11001, "None", "Cosine Taper", "Triangle", "Hanning", "Hamming", "Blackman", "Blackman-Harris");
@@ -266,7 +266,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Fader map: focus goes back to the window that had it.</summary>
-	internal static AFX_MSGMAP* dfd()
+	internal static AFX_MSGMAP* FaderWndGetThisMessageMap()
 	{
 		return faderMap != null ? faderMap : (faderMap = NewMessageMap(null,
 			MapEntry(WM_SETFOCUS, 0, AfxSig.vp, (delegate*<CFaderWnd*, CWnd*, void>)&FaderWndOnSetFocus)));

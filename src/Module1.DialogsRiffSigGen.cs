@@ -108,7 +108,7 @@ internal unsafe partial class Module1
         bool constructed = false;
         try
         {
-            menu = dmb(memory);
+            menu = ConstructOwnerDrawMenu(memory);
             constructed = true;
         }
         finally
@@ -120,12 +120,12 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetOwnerDrawMenuClass()
     {
-        return cgu();
+        return OwnerDrawMenuGetThisClass();
     }
 
     internal static void OwnerDrawMenuMeasureItem(COwnerDrawMenu* menu, tagMEASUREITEMSTRUCT* lpMIS)
     {
-        chm((BCMenu*)menu, lpMIS);
+        MeasureMenuItem((BCMenu*)menu, lpMIS);
     }
 
     internal static int GetPlugInCount(CPlugInManager* manager)
@@ -140,7 +140,7 @@ internal unsafe partial class Module1
 
     internal static AFX_MSGMAP* GetPrintSystemDialogMessageMap(CPrintSystemDialog* dialog)
     {
-        return dms();
+        return PrintSystemDialogGetThisMessageMap();
     }
 
     internal static HBRUSH__* PrintSystemDialogOnCtlColor(CPrintSystemDialog* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
@@ -187,7 +187,7 @@ internal unsafe partial class Module1
         bool constructed = false;
         try
         {
-            dialog = dnc(memory, null);
+            dialog = ConstructProcessSelectDlg(memory, null);
             constructed = true;
         }
         finally
@@ -204,7 +204,7 @@ internal unsafe partial class Module1
 
     internal static AFX_MSGMAP* GetProcessSelectDlgMessageMap(CProcessSelectDlg* dialog)
     {
-        return dng();
+        return ProcessSelectDlgGetThisMessageMap();
     }
 
     internal static void ProcessSelectDlgDismiss(CProcessSelectDlg* dialog)
@@ -317,7 +317,7 @@ internal unsafe partial class Module1
         bool constructed = false;
         try
         {
-            bar = doo(memory);
+            bar = ConstructSigGenChanDlgBar(memory);
             constructed = true;
         }
         finally
@@ -334,7 +334,7 @@ internal unsafe partial class Module1
 
     internal static AFX_MSGMAP* GetSigGenChanDlgBarMessageMap(CSigGenChanDlgBar* bar)
     {
-        return dos();
+        return SigGenChanDlgBarGetThisMessageMap();
     }
 
     internal static HBRUSH__* SigGenChanDlgBarOnCtlColor(CSigGenChanDlgBar* bar, CDC* pDC, CWnd* pWnd, uint nCtlColor)
@@ -352,7 +352,7 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetSigGenViewClass()
     {
-        return dcf();
+        return DspViewGetThisClass();
     }
 
     private static CDspDoc* DocumentOf(CSigGenView* view)
@@ -362,7 +362,7 @@ internal unsafe partial class Module1
 
     internal static void SigGenViewOnInitialUpdate(CSigGenView* view)
     {
-        dcn((CDspView*)view);
+        DspViewOnInitialUpdate((CDspView*)view);
 
         // The channel list is created only once. A failed allocation leaves it null.
         if (*(CObList**)((nint)view + ViewChannelListOffset) == null)
@@ -396,7 +396,7 @@ internal unsafe partial class Module1
             }
         }
 
-        // The document is read after dcn has run.
+        // The document is read after DspViewOnInitialUpdate has run.
         CDspDoc* document = DocumentOf(view);
         // The FFT data list is also created only once. It is set up only if construction returned
         // non-null.
@@ -409,7 +409,7 @@ internal unsafe partial class Module1
                 bool fftConstructed = false;
                 try
                 {
-                    fftData = cyy(fftMemory);
+                    fftData = ConstructFFTDataList(fftMemory);
                     fftConstructed = true;
                 }
                 finally

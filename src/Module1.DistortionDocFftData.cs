@@ -326,7 +326,7 @@ internal partial class Module1
 
     internal unsafe static bool DspDocActionPrimary(CDspDoc* doc)
     {
-        return cwu(doc);
+        return DspDocProcessOnePass(doc);
     }
 
     internal unsafe static bool RequestDspDocStop(CDspDoc* doc)
@@ -346,7 +346,7 @@ internal partial class Module1
 
     internal unsafe static bool DspDocActionSecondary(CDspDoc* doc)
     {
-        return cwt(doc);
+        return DspDocProcessUntilStopped(doc);
     }
 
     internal unsafe static int GetDspDocState(CDspDoc* doc)
@@ -364,7 +364,7 @@ internal partial class Module1
         CDspDoc* result;
         try {
             if (memory != null) {
-                result = cwc(memory);
+                result = ConstructDspDoc(memory);
                 constructed = true;
             }
             else {
@@ -387,12 +387,12 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetDspDocMessageMap(CDspDoc* doc)
     {
-        return cwb();
+        return DspDocGetThisMessageMap();
     }
 
     internal unsafe static void PassDocToApp(CDspDoc* doc)
     {
-        ctt(*(int*)((uint)AfxGetModuleState() + 4u), (CDocument*)doc);
+        DspAppSetActiveDocument(*(int*)((uint)AfxGetModuleState() + 4u), (CDocument*)doc);
     }
 
     internal unsafe static void OnDspDocStop(CDspDoc* doc)
@@ -409,12 +409,12 @@ internal partial class Module1
 
     internal unsafe static void OnDspDocActionSecondary(CDspDoc* doc)
     {
-        cwt(doc);
+        DspDocProcessUntilStopped(doc);
     }
 
     internal unsafe static void OnDspDocActionPrimary(CDspDoc* doc)
     {
-        cwu(doc);
+        DspDocProcessOnePass(doc);
     }
 
     internal unsafe static CDSPData* GetTimeDataObject(CDSPFFTData* fftData)
@@ -451,7 +451,7 @@ internal partial class Module1
         CDSPFFTData* result;
         try {
             if (memory != null) {
-                result = cxl(memory);
+                result = ConstructFftData(memory);
                 constructed = true;
             }
             else {

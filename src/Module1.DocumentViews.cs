@@ -13,7 +13,7 @@
 //   CWaveFileInView 1416: CRiffFile at +1128. CWavSaveView 1264: CString +1124, CRiffFile +1132,
 //     buffer +1212. CSigGenView 1132: +1112 current channel, +1124 channel bars, +1128 data list.
 //   CRiffFile 80 (embedded, zero = closed): HMMIO +20, RIFF chunk +24, current chunk +44.
-//   CSigGenChanDlgBar 416: CDialogBar base; see doo.
+//   CSigGenChanDlgBar 416: CDialogBar base; see ConstructSigGenChanDlgBar.
 internal unsafe partial class Module1
 {
 	/// <summary>Command ids of the document's Stop / Primary / Secondary actions.</summary>
@@ -21,8 +21,8 @@ internal unsafe partial class Module1
 
 	static void** s_dspDocVt, s_dspViewVt, s_arbFilterVt, s_oscVt, s_soundIoVt, s_specVt, s_waveInVt, s_wavSaveVt,
 		s_dataLoggerVt, s_sigGenVt, s_sigGenBarVt, s_channelVt, s_calibrationVt;
-	static AFX_MSGMAP* s_cwb, s_dcm, s_cdc, s_dkk, s_dro, s_dtv, s_dym, s_dzm, s_dataLoggerMap, s_dos;
-	static CRuntimeClass* s_dcf;
+	static AFX_MSGMAP* s_dspDocMap, s_dspViewMap, s_arbFilterMap, s_oscMap, s_soundIoMap, s_specMap, s_waveInMap, s_wavSaveMap, s_dataLoggerMap, s_sigGenBarMap;
+	static CRuntimeClass* s_rcDspView;
 	static nint s_rcDspDoc, s_rcArbFilter, s_rcOsc, s_rcSoundIo, s_rcSpec, s_rcWaveIn, s_rcWavSave, s_rcDataLogger,
 		s_rcSigGen, s_rcSigGenBar, s_rcChannel, s_rcCalibration;
 
@@ -55,7 +55,7 @@ internal unsafe partial class Module1
 
 	static CRuntimeClass* DspDocClassOf(void* obj) => DspDocGetThisClass();
 
-	internal static CDspDoc* cwc(CDspDoc* d)
+	internal static CDspDoc* ConstructDspDoc(CDspDoc* d)
 	{
 		ConstructDocument((CDocument*)d);
 		*(void***)d = DerivedTable(ref s_dspDocVt, d, &DspDocClassOf, (void*)(delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap);
@@ -70,9 +70,9 @@ internal unsafe partial class Module1
 		return d;
 	}
 
-	internal static AFX_MSGMAP* cwb()
+	internal static AFX_MSGMAP* DspDocGetThisMessageMap()
 	{
-		return s_cwb != null ? s_cwb : (s_cwb = NewMessageMap(null,
+		return s_dspDocMap != null ? s_dspDocMap : (s_dspDocMap = NewMessageMap(null,
 			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocStop),
 			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocActionPrimary),
 			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocActionSecondary)));
@@ -80,7 +80,7 @@ internal unsafe partial class Module1
 
 	/// <summary>One pass: Prepare, Process, Finish of each view in list order; false at the first
 	/// stage that returns 0.</summary>
-	internal static bool cwu(CDspDoc* d)
+	internal static bool DspDocProcessOnePass(CDspDoc* d)
 	{
 		nint node = *(nint*)((nint)d + 48);
 		while (node != 0)
@@ -101,7 +101,7 @@ internal unsafe partial class Module1
 
 	/// <summary>Passes until a stop request (+176) or a failing stage; waiting messages are handled
 	/// between passes. True when stopped by request, false on failure or when already running.</summary>
-	internal static bool cwt(CDspDoc* d)
+	internal static bool DspDocProcessUntilStopped(CDspDoc* d)
 	{
 		if (*(int*)((nint)d + 172) != 0)
 		{
@@ -115,7 +115,7 @@ internal unsafe partial class Module1
 		{
 			while (*(int*)((nint)d + 176) == 0)
 			{
-				if (!cwu(d))
+				if (!DspDocProcessOnePass(d))
 				{
 					ok = false;
 					break;
@@ -134,16 +134,16 @@ internal unsafe partial class Module1
 
 	// ---- CDspView ----
 
-	internal static CRuntimeClass* dcf()
+	internal static CRuntimeClass* DspViewGetThisClass()
 	{
-		return s_dcf != null ? s_dcf : (s_dcf = NewRuntimeClass("CDspView", 1120, &CreateDspView, &DspViewGetBaseClass));
+		return s_rcDspView != null ? s_rcDspView : (s_rcDspView = NewRuntimeClass("CDspView", 1120, &CreateDspView, &DspViewGetBaseClass));
 	}
 
-	static CRuntimeClass* DspViewClassOf(void* obj) => dcf();
+	static CRuntimeClass* DspViewClassOf(void* obj) => DspViewGetThisClass();
 
 	static int DspViewClose(CDspView* view) => 1;
 
-	internal static CDspView* dci(CDspView* view)
+	internal static CDspView* ConstructDspView(CDspView* view)
 	{
 		ConstructView((CView*)view);
 		if (s_dspViewVt == null)
@@ -151,7 +151,7 @@ internal unsafe partial class Module1
 			void** t = NewVtable(VtableOf(view));
 			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
 			t[VtGetMessageMap] = (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap;
-			t[VtOnInitialUpdate] = (void*)(delegate*<CDspView*, void>)&dcn;
+			t[VtOnInitialUpdate] = (void*)(delegate*<CDspView*, void>)&DspViewOnInitialUpdate;
 			t[VtOnUpdate] = (void*)(delegate*<CDspView*, CView*, int, CObject*, void>)&DspViewOnUpdate;
 			t[VtIsValid] = (void*)(delegate*<CDspView*, bool>)&DspViewIsValid;
 			t[VtPrepare] = (void*)(delegate*<CDspView*, int>)&DspViewPrepare;
@@ -167,11 +167,11 @@ internal unsafe partial class Module1
 		return view;
 	}
 
-	internal static AFX_MSGMAP* dcm()
+	internal static AFX_MSGMAP* DspViewGetThisMessageMap()
 	{
 		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (DspViewOnMove calls Default). DspViewOnDestroy (calls a CView base
 		// member, meaning unclear) is not mapped.
-		return s_dcm != null ? s_dcm : (s_dcm = NewMessageMap(null,
+		return s_dspViewMap != null ? s_dspViewMap : (s_dspViewMap = NewMessageMap(null,
 			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
 			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
 			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&DspViewOnMove)));
@@ -179,7 +179,7 @@ internal unsafe partial class Module1
 
 	/// <summary>OnInitialUpdate: the two data lists and the channel list, sized from the document,
 	/// where still null; then CView's (OnUpdate).</summary>
-	internal static void dcn(CDspView* view)
+	internal static void DspViewOnInitialUpdate(CDspView* view)
 	{
 		CDspDoc* d = GetViewDocument(view);
 		for (int offset = 672; d != null && offset <= 676; offset += 4)
@@ -225,9 +225,9 @@ internal unsafe partial class Module1
 
 	static CRuntimeClass* ArbFilterClassOf(void* obj) => CachedClass(ref s_rcArbFilter, "CArbFilterView", 1952, &CreateArbFilterView, &GetArbFilterViewRuntimeClass);
 
-	internal static CArbFilterView* ccy(CArbFilterView* view)
+	internal static CArbFilterView* ConstructArbFilterView(CArbFilterView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		void** t = DerivedTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (void*)(delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
 			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterPrepare, (void*)(delegate*<CArbFilterView*, int>)&ArbFilterProcess,
 			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterFinish);
@@ -241,11 +241,11 @@ internal unsafe partial class Module1
 		return view;
 	}
 
-	/// <summary>dcn, then the filter list (+1752) where still null: the document's shape with a flat
+	/// <summary>DspViewOnInitialUpdate, then the filter list (+1752) where still null: the document's shape with a flat
 	/// response (magnitude 1, phase 0, a unit impulse in time); +1644 its channel count.</summary>
 	internal static void ArbFilterViewOnInitialUpdate(CArbFilterView* view)
 	{
-		dcn((CDspView*)view);
+		DspViewOnInitialUpdate((CDspView*)view);
 		CDspDoc* d = GetViewDocument((CDspView*)view);
 		if (d == null || *(nint*)((nint)view + 1752) != 0)
 		{
@@ -275,73 +275,73 @@ internal unsafe partial class Module1
 		*(int*)((nint)view + 1644) = channels;
 	}
 
-	internal static AFX_MSGMAP* cdc() => s_cdc != null ? s_cdc : (s_cdc = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* ArbFilterViewGetThisMessageMap() => s_arbFilterMap != null ? s_arbFilterMap : (s_arbFilterMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- COscView ----
 
 	static CRuntimeClass* OscClassOf(void* obj) => CachedClass(ref s_rcOsc, "COscView", 1520, &CreateOscView, &OscViewGetBaseClass);
 
-	internal static COscView* dkg(COscView* view)
+	internal static COscView* ConstructOscView(COscView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&OscViewGetMessageMap,
 			(void*)(delegate*<COscView*, int>)&OscViewPrepare, (void*)(delegate*<COscView*, int>)&OscViewProcess);
 		return view;
 	}
 
-	internal static AFX_MSGMAP* dkk() => s_dkk != null ? s_dkk : (s_dkk = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* OscViewGetThisMessageMap() => s_oscMap != null ? s_oscMap : (s_oscMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- CSoundIOView ----
 
 	static CRuntimeClass* SoundIoClassOf(void* obj) => CachedClass(ref s_rcSoundIo, "CSoundIOView", 1400, &SoundIOView_CreateObject, &SoundIOView_GetRuntimeClass);
 
-	internal static CSoundIOView* drk(CSoundIOView* view)
+	internal static CSoundIOView* ConstructSoundIOView(CSoundIOView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_soundIoVt, view, &SoundIoClassOf, (void*)(delegate*<CSoundIOView*, AFX_MSGMAP*>)&SoundIOView_GetMessageMap);
 		*(ushort*)((nint)view + 1332) = 16;
 		*(ushort*)((nint)view + 1340) = 2;
 		return view;
 	}
 
-	internal static AFX_MSGMAP* dro() => s_dro != null ? s_dro : (s_dro = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* SoundIOViewGetThisMessageMap() => s_soundIoMap != null ? s_soundIoMap : (s_soundIoMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- CSpecView ----
 
 	static CRuntimeClass* SpecClassOf(void* obj) => CachedClass(ref s_rcSpec, "CSpecView", 1408, &SpecView_CreateObject, &SpecView_GetRuntimeClass);
 
-	internal static CSpecView* dtr(CSpecView* view)
+	internal static CSpecView* ConstructSpecView(CSpecView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_specVt, view, &SpecClassOf, (void*)(delegate*<CSpecView*, AFX_MSGMAP*>)&SpecView_GetMessageMap,
 			close: (void*)(delegate*<CSpecView*, int>)&SpecView_Close);
 		return view;
 	}
 
-	internal static AFX_MSGMAP* dtv() => s_dtv != null ? s_dtv : (s_dtv = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* SpecViewGetThisMessageMap() => s_specMap != null ? s_specMap : (s_specMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- CWaveFileInView ----
 
 	static CRuntimeClass* WaveInClassOf(void* obj) => CachedClass(ref s_rcWaveIn, "CWaveFileInView", 1416, &WaveFileInView_CreateObject, &WaveFileInView_GetRuntimeClass);
 
-	internal static CWaveFileInView* dyi(CWaveFileInView* view)
+	internal static CWaveFileInView* ConstructWaveFileInView(CWaveFileInView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_waveInVt, view, &WaveInClassOf, (void*)(delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
 			close: (void*)(delegate*<CWaveFileInView*, int>)&WaveFileInView_Close);
 		*(nint*)((nint)view + 1128 + 20) = 0;
 		return view;
 	}
 
-	internal static AFX_MSGMAP* dym() => s_dym != null ? s_dym : (s_dym = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* WaveFileInViewGetThisMessageMap() => s_waveInMap != null ? s_waveInMap : (s_waveInMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- CWavSaveView ----
 
 	static CRuntimeClass* WavSaveClassOf(void* obj) => CachedClass(ref s_rcWavSave, "CWavSaveView", 1264, &WavSaveView_CreateObject, &WavSaveView_GetRuntimeClass);
 
-	internal static CWavSaveView* dzi(CWavSaveView* view)
+	internal static CWavSaveView* ConstructWavSaveView(CWavSaveView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_wavSaveVt, view, &WavSaveClassOf, (void*)(delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
 			close: (void*)(delegate*<CWavSaveView*, int>)&WavSaveView_Close);
 		*(nint*)((nint)view + 1124) = 0;
@@ -350,7 +350,7 @@ internal unsafe partial class Module1
 		return view;
 	}
 
-	internal static AFX_MSGMAP* dzm() => s_dzm != null ? s_dzm : (s_dzm = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* WavSaveViewGetThisMessageMap() => s_wavSaveMap != null ? s_wavSaveMap : (s_wavSaveMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- CDataLoggerView ----
 
@@ -358,12 +358,12 @@ internal unsafe partial class Module1
 
 	internal static CDataLoggerView* ConstructDataLoggerView(CDataLoggerView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_dataLoggerVt, view, &DataLoggerClassOf, (void*)(delegate*<CDataLoggerView*, AFX_MSGMAP*>)&GetMessageMap);
 		return view;
 	}
 
-	internal static AFX_MSGMAP* DataLoggerViewGetThisMessageMap() => s_dataLoggerMap != null ? s_dataLoggerMap : (s_dataLoggerMap = NewMessageMap(&dcm));
+	internal static AFX_MSGMAP* DataLoggerViewGetThisMessageMap() => s_dataLoggerMap != null ? s_dataLoggerMap : (s_dataLoggerMap = NewMessageMap(&DspViewGetThisMessageMap));
 
 	// ---- CSigGenView ----
 
@@ -373,7 +373,7 @@ internal unsafe partial class Module1
 
 	internal static CSigGenView* ConstructSigGenView(CSigGenView* view)
 	{
-		dci((CDspView*)view);
+		ConstructDspView((CDspView*)view);
 		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap);
 		t[VtIsValid] = (void*)(delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
 		t[VtOnInitialUpdate] = (void*)(delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
@@ -415,7 +415,7 @@ internal unsafe partial class Module1
 	/// +224, +232), sweep step 0 of 1 (+280, +288), and a maximal-length 16-bit pseudo-random
 	/// sequence: register bits 0..15 (+300), tap mask 0xB400 (table +312, index +304 = 0), seed 1
 	/// (+308), output bit mask 1 (+408), 65535 samples (+256).</summary>
-	internal static CSigGenChanDlgBar* doo(CSigGenChanDlgBar* bar)
+	internal static CSigGenChanDlgBar* ConstructSigGenChanDlgBar(CSigGenChanDlgBar* bar)
 	{
 		ConstructDialogBar((CControlBar*)bar);
 		*(void***)bar = DerivedTable(ref s_sigGenBarVt, bar, &SigGenBarClassOf, (void*)(delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap);
@@ -437,9 +437,9 @@ internal unsafe partial class Module1
 		return bar;
 	}
 
-	internal static AFX_MSGMAP* dos()
+	internal static AFX_MSGMAP* SigGenChanDlgBarGetThisMessageMap()
 	{
-		return s_dos != null ? s_dos : (s_dos = NewMessageMap(null,
+		return s_sigGenBarMap != null ? s_sigGenBarMap : (s_sigGenBarMap = NewMessageMap(null,
 			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CSigGenChanDlgBar*, CDC*, CWnd*, uint, HBRUSH__*>)&SigGenChanDlgBarOnCtlColor),
 			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CSigGenChanDlgBar*, int, tagDRAWITEMSTRUCT*, void>)&SigGenChanDlgBarOnDrawItem)));
 	}
@@ -448,7 +448,7 @@ internal unsafe partial class Module1
 
 	/// <summary>Finish: ascend out of the current (data) chunk and the RIFF chunk so that their sizes
 	/// are written.</summary>
-	internal static void doc(CRiffFile* file)
+	internal static void RiffFinish(CRiffFile* file)
 	{
 		var handle = *(HMMIO__**)((nint)file + 20);
 		if (handle != null)
@@ -462,7 +462,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void doj(CRiffFile* file)
+	internal static void RiffClose(CRiffFile* file)
 	{
 		var handle = *(HMMIO__**)((nint)file + 20);
 		if (handle != null)

@@ -34,7 +34,7 @@ internal partial class Module1
 		{
 			if (memory != null)
 			{
-				item = cxl(memory);
+				item = ConstructFftData(memory);
 			}
 			constructed = true;
 		}
@@ -401,7 +401,7 @@ internal partial class Module1
 		{
 			if (memory != null)
 			{
-				list = cyy(memory);
+				list = ConstructFFTDataList(memory);
 			}
 			constructed = true;
 		}
@@ -428,7 +428,7 @@ internal partial class Module1
 			CDSPFFTData* item = NewFFTData();
 			if (item != null)
 			{
-				total = cxp(item, lSize, iType) + total;
+				total = AllocFftData(item, lSize, iType) + total;
 				ObListAddTail(ChannelList(a), (CObject*)item);
 			}
 		}
@@ -446,7 +446,7 @@ internal partial class Module1
 			CDSPFFTData* item = NewFFTData();
 			if (item != null)
 			{
-				cxp(item, iType, lSize, dSampRate);
+				AllocFftData(item, iType, lSize, dSampRate);
 				ObListAddTail(ChannelList(a), (CObject*)item);
 			}
 		}
@@ -467,9 +467,9 @@ internal partial class Module1
 			if (item != null)
 			{
 				__POSITION* position = ObListFindIndex(ChannelList(pSrcCDSPFFTDataList), index);
-				// A missing source position passes null to cxq.
+				// A missing source position passes null to CopyFftData.
 				CDSPFFTData* source = position != null ? NodeData(position) : null;
-				cxq(item, source);
+				CopyFftData(item, source);
 				ObListAddTail(ChannelList(a), (CObject*)item);
 			}
 		}
@@ -593,7 +593,7 @@ internal partial class Module1
 		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			return cym(NodeData(position), iWndType) ? 1 : 0;
+			return WindowedForwardFft(NodeData(position), iWndType) ? 1 : 0;
 		}
 		return 0;
 	}
@@ -603,7 +603,7 @@ internal partial class Module1
 		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
 		if (position != null)
 		{
-			return cyn(NodeData(position)) ? 1 : 0;
+			return InverseFft(NodeData(position)) ? 1 : 0;
 		}
 		return 0;
 	}
@@ -623,7 +623,7 @@ internal partial class Module1
 		__POSITION* position = ObListFindIndex(ChannelList(a), iChan);
 		if (position != null)
 		{
-			return cxz(NodeData(position), pFile, pszPlotTitle, dRefLevel);
+			return WriteLevelPlot(NodeData(position), pFile, pszPlotTitle, dRefLevel);
 		}
 		return 0;
 	}
@@ -636,7 +636,7 @@ internal partial class Module1
 		{
 			CDSPFFTData* item = NodeData(position);
 			position = NextPosition(position);
-			total = cxy(item, pFile) + total;
+			total = WriteTimeSamples(item, pFile) + total;
 		}
 		return total;
 	}

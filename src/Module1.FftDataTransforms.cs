@@ -6,7 +6,7 @@ internal partial class Module1
 {
 	// CDSPFFTData (72 bytes): +4 time, +8 magnitude, +12 phase CDSPData* parts; +16/+20/+24 their
 	// buffers; +28, +32 ints; +40 rate copy; +48 gain; +56 delay.
-	internal static unsafe CDSPFFTData* cxl(CDSPFFTData* a)
+	internal static unsafe CDSPFFTData* ConstructFftData(CDSPFFTData* a)
 	{
 		// CObject base: no vtable is needed, so +0 stays null.
 		for (int offset = 0; offset < 72; offset += 4)
@@ -60,7 +60,7 @@ internal partial class Module1
 	/// Allocates the three parts with AllocData (rate 96000). Returns the time part's element
 	/// count, 0 when nothing was allocated.
 	/// </summary>
-	internal static unsafe int cxp(CDSPFFTData* a, int lSize, int iType)
+	internal static unsafe int AllocFftData(CDSPFFTData* a, int lSize, int iType)
 	{
 		int allocated = AllocData(FftPart(a, 0), lSize, iType);
 		AllocData(FftPart(a, 1), lSize, iType);
@@ -71,7 +71,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cxp(CDSPFFTData* a, int iType, int lSize, double dSampRate)
+	internal static unsafe bool AllocFftData(CDSPFFTData* a, int iType, int lSize, double dSampRate)
 	{
 		bool ok = true;
 		for (int index = 0; index < 3; index++)
@@ -96,7 +96,7 @@ internal partial class Module1
 	/// source leaves a empty (no parts).
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cxq(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
+	internal static unsafe bool CopyFftData(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
 	{
 		FftReleaseParts(a);
 		if (pSrcCDSPFFTData == null)
@@ -204,7 +204,7 @@ internal partial class Module1
 		Array.Copy(outIm, im, n);
 	}
 
-	// Convention of cym/cyn: magnitudes are the unscaled |X[k]| for all N bins and the inverse
+	// Convention of WindowedForwardFft/InverseFft: magnitudes are the unscaled |X[k]| for all N bins and the inverse
 	// divides by N (type 1, real samples, reads bins 0..N/2 only, as the spectrum functions keep), so a unit impulse has magnitude 1 everywhere and multiplying the spectra of
 	// ArbFilterProcess filters by the filter's impulse response; phases are in degrees (atan2 *
 	// 180/π), as DspFftDataLogListSpliceAtCrossover adds gain*step*360 and ArbFilterProcess adds phases.
@@ -219,7 +219,7 @@ internal partial class Module1
 	/// Window type 0 (or any unknown type) leaves the samples unchanged.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cym(CDSPFFTData* a, int iWndType)
+	internal static unsafe bool WindowedForwardFft(CDSPFFTData* a, int iWndType)
 	{
 		if (!FftReady(a, out int n))
 		{
@@ -245,11 +245,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The inverse of cym: time samples (+16) from magnitude and phase, taking the real part. Type 1
+	/// The inverse of WindowedForwardFft: time samples (+16) from magnitude and phase, taking the real part. Type 1
 	/// reads bins 0..N/2, the upper bins being their mirror (conjugate); other types all N bins.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cyn(CDSPFFTData* a)
+	internal static unsafe bool InverseFft(CDSPFFTData* a)
 	{
 		if (!FftReady(a, out int n))
 		{
@@ -293,7 +293,7 @@ internal partial class Module1
 	/// <summary>
 	/// Writes every time sample, one per line. Returns the lines written.
 	/// </summary>
-	internal static unsafe int cxy(CDSPFFTData* a, CStdioFile* pFile)
+	internal static unsafe int WriteTimeSamples(CDSPFFTData* a, CStdioFile* pFile)
 	{
 		double* time = FFTDataSamples(a, 16);
 		if (pFile == null || time == null)
@@ -313,7 +313,7 @@ internal partial class Module1
 	/// half, the level in dB: 20*log10(magnitude/dRefLevel). A reference of 0 or less counts as 1;
 	/// a zero magnitude is written as -999. Returns the lines written.
 	/// </summary>
-	internal static unsafe int cxz(CDSPFFTData* a, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
+	internal static unsafe int WriteLevelPlot(CDSPFFTData* a, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
 	{
 		double* magnitude = FFTDataSamples(a, 20);
 		if (pFile == null || magnitude == null)
@@ -339,7 +339,7 @@ internal partial class Module1
 	}
 
 	// CDSPFFTDataList (72 bytes): +8 chans, +12 type, +16 size, +24 rate, CObList at +32.
-	internal static unsafe CDSPFFTDataList* cyy(CDSPFFTDataList* a)
+	internal static unsafe CDSPFFTDataList* ConstructFFTDataList(CDSPFFTDataList* a)
 	{
 		for (int offset = 0; offset < 32; offset += 4)
 		{
@@ -359,43 +359,43 @@ internal partial class Module1
 		return position != null ? FFTDataSamples(NodeData(position), offset) : null;
 	}
 
-	internal static unsafe void* czf(CDSPFFTDataList* a, int iChan)
+	internal static unsafe void* GetChannelTimeData(CDSPFFTDataList* a, int iChan)
 	{
 		return FftListBuffer(a, iChan, 16);
 	}
 
-	internal static unsafe void* czf(int a, int iChan) => czf((CDSPFFTDataList*)a, iChan);
+	internal static unsafe void* GetChannelTimeData(int a, int iChan) => GetChannelTimeData((CDSPFFTDataList*)a, iChan);
 
-	internal static unsafe CDSPData* czg(CDSPFFTDataList* a, int iChan)
+	internal static unsafe CDSPData* GetChannelFreqDataObject(CDSPFFTDataList* a, int iChan)
 	{
 		__POSITION* position = a != null ? ObListFindIndex(ChannelList(a), iChan) : null;
 		return position != null ? *(CDSPData**)((byte*)NodeData(position) + 8) : null;
 	}
 
-	internal static unsafe void* czh(CDSPFFTDataList* a, int iChan)
+	internal static unsafe void* GetChannelMagnitudeData(CDSPFFTDataList* a, int iChan)
 	{
 		return FftListBuffer(a, iChan, 20);
 	}
 
-	internal static unsafe void* czj(CDSPFFTDataList* a, int iChan)
+	internal static unsafe void* GetChannelPhaseData(CDSPFFTDataList* a, int iChan)
 	{
 		return FftListBuffer(a, iChan, 24);
 	}
 
-	internal static unsafe double dae(CDSPFFTDataList* a, int iChan)
+	internal static unsafe double GetGain(CDSPFFTDataList* a, int iChan)
 	{
 		__POSITION* position = a != null ? ObListFindIndex(ChannelList(a), iChan) : null;
 		return position != null ? *(double*)((byte*)NodeData(position) + 48) : 0d;
 	}
 
-	internal static unsafe double daf(CDSPFFTDataList* a, int iChan)
+	internal static unsafe double GetDelay(CDSPFFTDataList* a, int iChan)
 	{
 		__POSITION* position = a != null ? ObListFindIndex(ChannelList(a), iChan) : null;
 		return position != null ? *(double*)((byte*)NodeData(position) + 56) : 0d;
 	}
 
 	// CDSPFFTDataLogList (72 bytes): CObList at +4, so its count is at +16.
-	internal static unsafe CDSPFFTDataLogList* daq(CDSPFFTDataLogList* a)
+	internal static unsafe CDSPFFTDataLogList* ConstructFFTDataLogList(CDSPFFTDataLogList* a)
 	{
 		*(int*)a = 0;
 		egr((CObList*)((nint)a + 4), 10);

@@ -16,7 +16,7 @@ internal partial class Module1
 		{
 			if (p != null)
 			{
-				result = (CObject*)daq(p);
+				result = (CObject*)ConstructFFTDataLogList(p);
 				flag = true;
 			}
 			else
@@ -50,7 +50,7 @@ internal partial class Module1
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = czf((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -65,7 +65,7 @@ internal partial class Module1
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = czh((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetChannelMagnitudeData((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -80,7 +80,7 @@ internal partial class Module1
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = czj((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetChannelPhaseData((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -102,7 +102,7 @@ internal partial class Module1
 		{
 			if (p != null)
 			{
-				pCopy = cyy(p);
+				pCopy = ConstructFFTDataList(p);
 				flag = true;
 			}
 			else
@@ -223,7 +223,7 @@ internal partial class Module1
 		{
 			if (p != null)
 			{
-				pResult = cyy(p);
+				pResult = ConstructFFTDataList(p);
 				flag = true;
 			}
 			else
@@ -248,25 +248,25 @@ internal partial class Module1
 		CopyFrom(pResult, pLower);
 		for (int iChan = 0; iChan < *(int*)((nint)pLower + 44); iChan++)
 		{
-			double* pMag = (double*)czh(pResult, iChan);
-			double* pPhase = (double*)czj(pResult, iChan);
-			double* pLowerMag = (double*)czh(pLower, iChan);
-			double* pLowerPhase = (double*)czj(pLower, iChan);
-			double dLowerGain = dae(pLower, iChan);
+			double* pMag = (double*)GetChannelMagnitudeData(pResult, iChan);
+			double* pPhase = (double*)GetChannelPhaseData(pResult, iChan);
+			double* pLowerMag = (double*)GetChannelMagnitudeData(pLower, iChan);
+			double* pLowerPhase = (double*)GetChannelPhaseData(pLower, iChan);
+			double dLowerGain = GetGain(pLower, iChan);
 			double dLowerHalfRate = GetChannelSampleRate(pLower, 0) * 0.5;
 			// This is the spacing between lines: half the sample rate divided by the line count.
 			// For example, 48000 gives 24000, and 24000 over 1024 lines gives 23.4375 per line.
 			double dLowerStep = dLowerHalfRate / GetChannelSize(pLower, 0);
-			// This is dae's value times the line spacing times 360. With a value of 0.001 and
+			// This is GetGain's value times the line spacing times 360. With a value of 0.001 and
 			// 23.4375 per line it is about 8.44, and it is added to every phase taken from the
 			// lower log.
-			double dLowerPhaseShift = dae(pLower, iChan) * dLowerStep * 360.0;
-			double* pUpperMag = (double*)czh(pUpper, iChan);
-			double* pUpperPhase = (double*)czj(pUpper, iChan);
-			double dUpperGain = dae(pUpper, iChan);
+			double dLowerPhaseShift = GetGain(pLower, iChan) * dLowerStep * 360.0;
+			double* pUpperMag = (double*)GetChannelMagnitudeData(pUpper, iChan);
+			double* pUpperPhase = (double*)GetChannelPhaseData(pUpper, iChan);
+			double dUpperGain = GetGain(pUpper, iChan);
 			double dUpperHalfRate = GetChannelSampleRate(pUpper, 0) * 0.5;
 			double dUpperStep = dUpperHalfRate / GetChannelSize(pUpper, 0);
-			double dUpperPhaseShift = dae(pUpper, iChan) * dUpperStep * 360.0;
+			double dUpperPhaseShift = GetGain(pUpper, iChan) * dUpperStep * 360.0;
 			// Every channel uses the line count, sample rate and line spacing of channel 0 of its
 			// list, and pUpper must hold at least as many lines and channels as pLower, because
 			// its buffers are read without a bound check.
@@ -275,7 +275,7 @@ internal partial class Module1
 				// Lines below the crossover index come from the lower log and the rest from the
 				// upper one. The index is computed from pResult's channel data and the same
 				// dFrequency on every pass.
-				if (iLine < FundFreqIndex(czg(pResult, iChan), dFrequency))
+				if (iLine < FundFreqIndex(GetChannelFreqDataObject(pResult, iChan), dFrequency))
 				{
 					*pMag = *pLowerMag * dLowerGain;
 					pMag++;
@@ -357,7 +357,7 @@ internal partial class Module1
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = dae((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetGain((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -390,7 +390,7 @@ internal partial class Module1
 		__POSITION* pos = ObListFindIndex((CObList*)((nint)pThis + 4), iIndex);
 		if (pos != null)
 		{
-			result = daf((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
+			result = GetDelay((CDSPFFTDataList*)(*(int*)((nint)pos + 8)), iChan);
 		}
 		else
 		{
@@ -423,7 +423,7 @@ internal partial class Module1
 		{
 			if (p != null)
 			{
-				result = (CObject*)dci(p);
+				result = (CObject*)ConstructDspView(p);
 				flag = true;
 			}
 			else
@@ -449,7 +449,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* DspViewGetMessageMap(CDspView* pThis)
 	{
-		return dcm();
+		return DspViewGetThisMessageMap();
 	}
 
 	/// <summary>
@@ -584,7 +584,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* FaderWndGetMessageMap(CFaderWnd* pThis)
 	{
-		return dfd();
+		return FaderWndGetThisMessageMap();
 	}
 
 	internal static unsafe void FaderWndOnSetFocus(CFaderWnd* pThis, CWnd* pOldWnd)
@@ -606,12 +606,12 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* FFTOptsDlgGetMessageMap(CFFTOptsDlg* pThis)
 	{
-		return dfk();
+		return FFTOptsDlgGetThisMessageMap();
 	}
 
 	internal static unsafe int FFTOptsDlgOnInitDialog(CFFTOptsDlg* pThis)
 	{
-		dfo(pThis);
+		FFTOptsDlgFillComboBoxes(pThis);
 		return ege((CDialog*)pThis);
 	}
 
@@ -705,7 +705,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* MainFrameGetMessageMap(CMainFrame* pThis)
 	{
-		return dgc();
+		return MainFrameGetThisMessageMap();
 	}
 
 	internal static unsafe void MDIFrameWndForwardToFrame(CMDIFrameWnd* pThis)
@@ -727,21 +727,21 @@ internal partial class Module1
 	internal static unsafe void MainFrameOnInitMenuPopup(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
 	{
 		ekk((CFrameWnd*)pThis, pPopupMenu, nIndex, bSysMenu);
-		if (bSysMenu == 0 && (che((CMenu*)pPopupMenu) != 0 || che((CMenu*)pPopupMenu) != 0))
+		if (bSysMenu == 0 && (IsOwnerDrawMenu((CMenu*)pPopupMenu) != 0 || IsOwnerDrawMenu((CMenu*)pPopupMenu) != 0))
 		{
-			cig((CMenu*)pPopupMenu);
+			UpdatePopupMenu((CMenu*)pPopupMenu);
 		}
 	}
 
 	internal static unsafe int MainFrameOnMenuChar(CMainFrame* pThis, uint nChar, uint nFlags, CMenu* pMenu)
 	{
-		if (che((CMenu*)pMenu) == 0 && che((CMenu*)pMenu) == 0)
+		if (IsOwnerDrawMenu((CMenu*)pMenu) == 0 && IsOwnerDrawMenu((CMenu*)pMenu) == 0)
 		{
 			return eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
 		}
 		else
 		{
-			return cih(nChar, nFlags, (CMenu*)pMenu);
+			return FindKeyboardShortcut(nChar, nFlags, (CMenu*)pMenu);
 		}
 	}
 
@@ -788,7 +788,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* MessageBoxGetMessageMap(CMessageBox* pThis)
 	{
-		return dhr();
+		return MessageBoxGetThisMessageMap();
 	}
 
 	internal static unsafe void MessageBoxOnDrawItem(CMessageBox* pThis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
@@ -935,13 +935,13 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* OOExToolBarGetMessageMap(COOExToolBar* pThis)
 	{
-		return dig();
+		return OOExToolBarGetThisMessageMap();
 	}
 
 	internal static unsafe void OOExToolBarSetShowIconText(COOExToolBar* pThis, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _bShowIconText)
 	{
 		*(bool*)((nint)pThis + 192) = _bShowIconText;
-		dip((COOExToolBar*)pThis);
+		OOExToolBarApplyIconTextLayout((COOExToolBar*)pThis);
 	}
 
 	internal static unsafe void OOExToolBarApplyImageLists(COOExToolBar* pThis)
@@ -1100,7 +1100,7 @@ internal partial class Module1
 		}
 		// Bit 1 requests stretching and bit 2 horizontal layout, with a length of -1. pSize is
 		// filled in and returned.
-		djg((COOExToolBar*)pThis, (CSize*)pSize, (uint)(iHorz | iStretch), -1);
+		OOExToolBarCalcLayout((COOExToolBar*)pThis, (CSize*)pSize, (uint)(iHorz | iStretch), -1);
 		return pSize;
 	}
 
@@ -1121,7 +1121,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* OptionsThemesDlgGetMessageMap(COptionsThemesDlg* pThis)
 	{
-		return dju();
+		return OptionsThemesDlgGetThisMessageMap();
 	}
 
 	internal static unsafe int OptionsThemesDlgOnInitDialog(COptionsThemesDlg* pThis)
@@ -1215,7 +1215,7 @@ internal partial class Module1
 		{
 			if (p != null)
 			{
-				result = (CObject*)dkg(p);
+				result = (CObject*)ConstructOscView(p);
 				flag = true;
 			}
 			else
@@ -1236,12 +1236,12 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* OscViewGetBaseClass()
 	{
-		return dcf();
+		return DspViewGetThisClass();
 	}
 
 	internal static unsafe AFX_MSGMAP* OscViewGetMessageMap(COscView* pThis)
 	{
-		return dkk();
+		return OscViewGetThisMessageMap();
 	}
 
 	/// <summary>
@@ -1251,11 +1251,11 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int OscViewPrepare(COscView* pThis)
 	{
-		*(int*)((nint)pThis + 1424) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		*(int*)((nint)pThis + 1424) = (int)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		*(int*)((nint)pThis + 1424 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		*(double*)((nint)pThis + 1424 + 8) = 1.0 / GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
-		double* pFirst = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
-		double* pSecond = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 0);
+		double* pFirst = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		double* pSecond = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 0);
 		double dCount = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		// The list at 676 must hold at least as many points as channel 0 of the list at 672,
 		// because it is written with the same count.
@@ -1267,11 +1267,11 @@ internal partial class Module1
 			pSecond++;
 		}
 		*(int*)((nint)pThis + 1188) = 1;
-		*(int*)((nint)pThis + 1472) = (int)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		*(int*)((nint)pThis + 1472) = (int)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
 		*(int*)((nint)pThis + 1472 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
 		*(double*)((nint)pThis + 1472 + 8) = 1.0 / GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
-		double* pFirst2 = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
-		double* pSecond2 = (double*)czf((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 1);
+		double* pFirst2 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		double* pSecond2 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 1);
 		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)
 		{
 			*pFirst2 = 0.0;

@@ -14,14 +14,14 @@ using System.Runtime.InteropServices;
 
 internal unsafe partial class Module1
 {
-	internal static Win32Type og;
+	internal static Win32Type ShellType;
 	/// <summary>XP drawing on XP (1) or classic (0).</summary>
-	internal static int oi = 1;
+	internal static int MenuDrawModeOnXp = 1;
 	/// <summary>XP drawing on the other shells.</summary>
-	internal static int qn;
-	/// <summary>The XP look switched off (civ).</summary>
+	internal static int MenuDrawModeOnOtherShells;
+	/// <summary>The XP look switched off (IsMenuXpLookOff).</summary>
 	internal static int MenuXpLookOff;
-	/// <summary>Every BCMenu dmb built (a de array); released by cgl.</summary>
+	/// <summary>Every BCMenu ConstructOwnerDrawMenu built (a de array); released by ReleaseMenuList.</summary>
 	static de* BcmAllMenus;
 	static void** BcmVtable;
 	static CRuntimeClass* BcmClass;
@@ -34,7 +34,7 @@ internal unsafe partial class Module1
 	// The stand-in has no system colours: the Windows defaults of the classic and XP schemes.
 	const uint ClassicMenuColor = 0xC0C0C0, ClassicHighlight = 0x800000, XpFace = 0xC8D0D4, XpHighlight = 0x6A240A;
 
-	internal static COwnerDrawMenu* dmb(COwnerDrawMenu* p)
+	internal static COwnerDrawMenu* ConstructOwnerDrawMenu(COwnerDrawMenu* p)
 	{
 		ConstructMenu((CMenu*)p);
 		if (BcmVtable == null)
@@ -61,10 +61,10 @@ internal unsafe partial class Module1
 
 	static CRuntimeClass* BcmGetRuntimeClass(void* obj)
 	{
-		return cgu();
+		return OwnerDrawMenuGetThisClass();
 	}
 
-	internal static CRuntimeClass* cgu()
+	internal static CRuntimeClass* OwnerDrawMenuGetThisClass()
 	{
 		if (BcmClass == null)
 		{
@@ -74,7 +74,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Exit handler: releases the list of menus.</summary>
-	internal static void cgl()
+	internal static void ReleaseMenuList()
 	{
 		if (BcmAllMenus != null)
 		{
@@ -84,7 +84,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static int civ()
+	internal static int IsMenuXpLookOff()
 	{
 		return MenuXpLookOff;
 	}
@@ -175,17 +175,17 @@ internal unsafe partial class Module1
 		(*(void***)((nint)a + 4))[n] = item;
 	}
 
-	internal static void cjp(bf* a, int nNewSize, int nGrowBy)
+	internal static void IntArraySetSize(bf* a, int nNewSize, int nGrowBy)
 	{
 		BcmArraySetSize(a, nNewSize, nGrowBy);
 	}
 
-	internal static void cjr(de* a, int nNewSize, int nGrowBy)
+	internal static void MenuArraySetSize(de* a, int nNewSize, int nGrowBy)
 	{
 		BcmArraySetSize(a, nNewSize, nGrowBy);
 	}
 
-	internal static void cjt(dg* a, int nNewSize, int nGrowBy)
+	internal static void ValueArraySetSize(dg* a, int nNewSize, int nGrowBy)
 	{
 		BcmArraySetSize(a, nNewSize, nGrowBy);
 	}
@@ -210,12 +210,12 @@ internal unsafe partial class Module1
 		return null;
 	}
 
-	internal static int che(CMenu* pMenu)
+	internal static int IsOwnerDrawMenu(CMenu* pMenu)
 	{
 		return BcmFind(pMenu) != null ? 1 : 0;
 	}
 
-	internal static void cig(CMenu* pMenu)
+	internal static void UpdatePopupMenu(CMenu* pMenu)
 	{
 		BCMenu* menu = BcmFind(pMenu);
 		if (menu == null)
@@ -233,7 +233,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>WM_MENUCHAR: MAKELONG(index, MNC_EXECUTE) for the item whose text has "&amp;" + nChar, else 0.</summary>
-	internal static int cih(uint nChar, uint nFlags, CMenu* pMenu)
+	internal static int FindKeyboardShortcut(uint nChar, uint nFlags, CMenu* pMenu)
 	{
 		BCMenu* menu = BcmFind(pMenu);
 		if (menu == null)
@@ -266,7 +266,7 @@ internal unsafe partial class Module1
 
 	// ---- loading ----
 
-	internal static int chu(BCMenu* menu, ushort nID)
+	internal static int LoadMenuResource(BCMenu* menu, ushort nID)
 	{
 		sbyte* name = (sbyte*)(nuint)nID;
 		HINSTANCE__* module = AfxFindResourceHandle(name, 4u);
@@ -315,7 +315,7 @@ internal unsafe partial class Module1
 			uint item = id;
 			if ((flags & MF_POPUP) != 0)
 			{
-				var sub = (BCMenu*)dmb((COwnerDrawMenu*)@new(120u));
+				var sub = (BCMenu*)ConstructOwnerDrawMenu((COwnerDrawMenu*)@new(120u));
 				MenuCreate((CMenu*)sub, 1);
 				BcmLoadItems(sub, pp);
 				*(int*)((nint)data + 8) = ((de*)((nint)menu + 28))->m_nSize;
@@ -347,7 +347,7 @@ internal unsafe partial class Module1
 
 	static bool BcmXpLook()
 	{
-		return og == Win32Type.WinXP && civ() == 0 ? oi == 1 : qn == 1;
+		return ShellType == Win32Type.WinXP && IsMenuXpLookOff() == 0 ? MenuDrawModeOnXp == 1 : MenuDrawModeOnOtherShells == 1;
 	}
 
 	static void BcmDrawString(CDC* dc, string s, tagRECT* r, uint format)
@@ -377,7 +377,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Classic look.</summary>
-	internal static void chh(BCMenu* menu, tagDRAWITEMSTRUCT* dis)
+	internal static void DrawMenuItemClassic(BCMenu* menu, tagDRAWITEMSTRUCT* dis)
 	{
 		var data = (BCMenuData*)dis->itemData;
 		if (data == null)
@@ -406,7 +406,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>XP look: a face-coloured icon strip, a light body, a framed highlight.</summary>
-	internal static void chk(BCMenu* menu, tagDRAWITEMSTRUCT* dis)
+	internal static void DrawMenuItemXp(BCMenu* menu, tagDRAWITEMSTRUCT* dis)
 	{
 		var data = (BCMenuData*)dis->itemData;
 		if (data == null)
@@ -471,7 +471,7 @@ internal unsafe partial class Module1
 		*cy = Math.Max(r.bottom - r.top, height > 0 ? height : 16);
 	}
 
-	internal static void chm(BCMenu* menu, tagMEASUREITEMSTRUCT* mis)
+	internal static void MeasureMenuItem(BCMenu* menu, tagMEASUREITEMSTRUCT* mis)
 	{
 		var data = (BCMenuData*)mis->itemData;
 		if (data == null)
@@ -531,7 +531,7 @@ internal unsafe partial class Module1
 		return bar;
 	}
 
-	internal static AFX_MSGMAP* dig()
+	internal static AFX_MSGMAP* OOExToolBarGetThisMessageMap()
 	{
 		if (TbMap == null)
 		{
@@ -578,7 +578,7 @@ internal unsafe partial class Module1
 		*cx += textWidth;
 	}
 
-	internal static void dip(COOExToolBar* bar)
+	internal static void OOExToolBarApplyIconTextLayout(COOExToolBar* bar)
 	{
 		int hWnd = *(int*)((nint)bar + 32);
 		// TB_SETMAXTEXTROWS: 0 hides the button text.
@@ -594,7 +594,7 @@ internal unsafe partial class Module1
 
 	/// <summary>The layout size: buttons (separators 8 pixels) along the bar, horizontal when mode has
 	/// LM_HORZ (2); a positive length wraps them into rows of that length.</summary>
-	internal static void djg(COOExToolBar* bar, CSize* size, uint mode, int length)
+	internal static void OOExToolBarCalcLayout(COOExToolBar* bar, CSize* size, uint mode, int length)
 	{
 		int hWnd = *(int*)((nint)bar + 32);
 		int count = (int)SendMessageA(hWnd, 1048u, 0u, 0);

@@ -130,7 +130,7 @@ internal partial class Module1
         CSoundIOView* view = (CSoundIOView*)new IntPtr(@new(1400u)).ToPointer();
         try
         {
-            return view == null ? null : ((CObject*)drk(view));
+            return view == null ? null : ((CObject*)ConstructSoundIOView(view));
         }
         catch
         {
@@ -143,12 +143,12 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* SoundIOView_GetRuntimeClass()
     {
-        return dcf();
+        return DspViewGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* SoundIOView_GetMessageMap(CSoundIOView* view)
     {
-        return dro();
+        return SoundIOViewGetThisMessageMap();
     }
 
     /// <summary>
@@ -157,8 +157,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void SoundIOView_ClearBuffers(CSoundIOView* view)
     {
-        double* left = (double*)czf(*(int*)((IntPtr)view + 672), 0);
-        double* right = (double*)czf(*(int*)((IntPtr)view + 672), 1);
+        double* left = (double*)GetChannelTimeData(*(int*)((IntPtr)view + 672), 0);
+        double* right = (double*)GetChannelTimeData(*(int*)((IntPtr)view + 672), 1);
         int count = GetChannelSize((CDSPFFTDataList*)*(int*)((IntPtr)view + 672), 0);
         // Without this early return, the do/while would write one element into each empty buffer.
         if (count == 0)
@@ -361,7 +361,7 @@ internal partial class Module1
         CSpecView* view = (CSpecView*)new IntPtr(@new(1408u)).ToPointer();
         try
         {
-            return view == null ? null : ((CObject*)dtr(view));
+            return view == null ? null : ((CObject*)ConstructSpecView(view));
         }
         catch
         {
@@ -372,12 +372,12 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* SpecView_GetRuntimeClass()
     {
-        return dcf();
+        return DspViewGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* SpecView_GetMessageMap(CSpecView* view)
     {
-        return dtv();
+        return SpecViewGetThisMessageMap();
     }
 
     internal static unsafe int SpecView_Close(CSpecView* view)
@@ -387,12 +387,12 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* SplashWnd_GetMessageMap(CSplashWnd* splash)
     {
-        return dve();
+        return SplashWndGetThisMessageMap();
     }
 
     internal static void SplashWnd_EnableSplashScreen(int bEnable)
     {
-        bsv = bEnable;
+        SplashWndEnabled = bEnable;
     }
 
     internal static unsafe int SplashWnd_OnCreate(CSplashWnd* splash, tagCREATESTRUCTA* lpCreateStruct)
@@ -412,7 +412,7 @@ internal partial class Module1
         CSplitter* splitter = (CSplitter*)new IntPtr(@new(932u)).ToPointer();
         try
         {
-            return splitter == null ? null : ((CObject*)dvs(splitter));
+            return splitter == null ? null : ((CObject*)ConstructSplitter(splitter));
         }
         catch
         {
@@ -433,7 +433,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* Splitter_GetMessageMap(CSplitter* splitter)
     {
-        return dvy();
+        return SplitterGetThisMessageMap();
     }
 
     internal static unsafe void Splitter_OnInitMenuPopup(CSplitter* splitter, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
@@ -448,20 +448,20 @@ internal partial class Module1
     internal static unsafe void Splitter_OnMenuSelect(CSplitter* splitter, uint nItemID, uint nFlags, HMENU__* hSysMenu)
     {
         emw(((CFrameWnd*)splitter), nItemID, nFlags, hSysMenu);
-        // btk stays set while a menu is present, so the first WM_MENUSELECT (287) with a null menu
-        // is still forwarded once before btk is cleared. Later selections with a null menu are
+        // SplitterMenuOpen stays set while a menu is present, so the first WM_MENUSELECT (287) with a null menu
+        // is still forwarded once before SplitterMenuOpen is cleared. Later selections with a null menu are
         // then dropped.
-        if (btk != 0 || hSysMenu != null)
+        if (SplitterMenuOpen != 0 || hSysMenu != null)
         {
             // wParam packs the item ID in the low word and the flags in the high word.
             PostMessageA(*(int*)((IntPtr)ehk(((CWnd*)splitter)) + 32), 287u, ((uint)(ushort)nFlags << 16) | (ushort)nItemID, hSysMenu);
             if (hSysMenu != null)
             {
-                btk = 1;
+                SplitterMenuOpen = 1;
                 return;
             }
         }
-        btk = 0;
+        SplitterMenuOpen = 0;
     }
 
     /// <summary>
@@ -542,7 +542,7 @@ internal partial class Module1
         CSystemPrintPreview* preview = (CSystemPrintPreview*)new IntPtr(@new(668u)).ToPointer();
         try
         {
-            return preview == null ? null : ((CObject*)dwo(preview));
+            return preview == null ? null : ((CObject*)ConstructSystemPrintPreview(preview));
         }
         catch
         {
@@ -558,7 +558,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* SystemPrintPreview_GetMessageMap(CSystemPrintPreview* preview)
     {
-        return dws();
+        return SystemPrintPreviewGetThisMessageMap();
     }
 
     internal static unsafe int SystemPrintPreview_OnCreate(CSystemPrintPreview* preview, tagCREATESTRUCTA* lpCreateStruct)
@@ -627,7 +627,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* SystemStatusBar_GetMessageMap(CSystemStatusBar* statusBar)
     {
-        return dxb();
+        return SystemStatusBarGetThisMessageMap();
     }
 
     internal static unsafe void TechnicalSupportDlg_DoDataExchange(CTechnicalSupportDlg* dialog, CDataExchange* pDX)
@@ -636,7 +636,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* TechnicalSupportDlg_GetMessageMap(CTechnicalSupportDlg* dialog)
     {
-        return dxl();
+        return TechnicalSupportDlgGetThisMessageMap();
     }
 
     internal static unsafe int TechnicalSupportDlg_OnInitDialog(CTechnicalSupportDlg* dialog)
@@ -688,7 +688,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* TitleOpt_GetMessageMap(CTitleOpt* dialog)
     {
-        return dxv();
+        return TitleOptGetThisMessageMap();
     }
 
     internal static unsafe void TitleOpt_FadeOutAndCancel(CTitleOpt* dialog)
@@ -757,7 +757,7 @@ internal partial class Module1
         CWaveFileInView* view = (CWaveFileInView*)new IntPtr(@new(1416u)).ToPointer();
         try
         {
-            return view == null ? null : ((CObject*)dyi(view));
+            return view == null ? null : ((CObject*)ConstructWaveFileInView(view));
         }
         catch
         {
@@ -768,17 +768,17 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* WaveFileInView_GetRuntimeClass()
     {
-        return dcf();
+        return DspViewGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* WaveFileInView_GetMessageMap(CWaveFileInView* view)
     {
-        return dym();
+        return WaveFileInViewGetThisMessageMap();
     }
 
     internal static unsafe int WaveFileInView_Close(CWaveFileInView* view)
     {
-        doj((CRiffFile*)((IntPtr)view + 1128));
+        RiffClose((CRiffFile*)((IntPtr)view + 1128));
         return 1;
     }
 
@@ -787,7 +787,7 @@ internal partial class Module1
         CWavSaveView* view = (CWavSaveView*)new IntPtr(@new(1264u)).ToPointer();
         try
         {
-            return view == null ? null : ((CObject*)dzi(view));
+            return view == null ? null : ((CObject*)ConstructWavSaveView(view));
         }
         catch
         {
@@ -798,12 +798,12 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* WavSaveView_GetRuntimeClass()
     {
-        return dcf();
+        return DspViewGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* WavSaveView_GetMessageMap(CWavSaveView* view)
     {
-        return dzm();
+        return WavSaveViewGetThisMessageMap();
     }
 
     internal static unsafe int WavSaveView_Close(CWavSaveView* view)
@@ -815,8 +815,8 @@ internal partial class Module1
             CWavSaveView* riffFile = (CWavSaveView*)((IntPtr)view + 1132);
             if (RiffIsOpen((CRiffFile*)riffFile) != 0)
             {
-                doc((CRiffFile*)riffFile);
-                doj((CRiffFile*)riffFile);
+                RiffFinish((CRiffFile*)riffFile);
+                RiffClose((CRiffFile*)riffFile);
             }
         }
         // The buffer pointer is zeroed after free, so a second Close does not free it again.

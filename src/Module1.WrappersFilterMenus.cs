@@ -205,7 +205,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// The flag becomes true only after the constructor returns. If ccy throws, the finally block
+	/// The flag becomes true only after the constructor returns. If ConstructArbFilterView throws, the finally block
 	/// releases the raw 1952-byte block through OperatorDelete.
 	/// </summary>
 	internal static CObject* CreateArbFilterView()
@@ -217,7 +217,7 @@ internal unsafe partial class Module1
 		{
 			if (value != null)
 			{
-				result = ccy(value);
+				result = ConstructArbFilterView(value);
 			}
 			else
 			{
@@ -237,12 +237,12 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* GetArbFilterViewRuntimeClass()
 	{
-		return dcf();
+		return DspViewGetThisClass();
 	}
 
 	internal static AFX_MSGMAP* GetArbFilterViewMessageMap(CArbFilterView* a)
 	{
-		return cdc();
+		return ArbFilterViewGetThisMessageMap();
 	}
 
 	/// <summary>
@@ -284,10 +284,10 @@ internal unsafe partial class Module1
 		// The sample count of working channel 0 bounds the copy of both channels. With a count of
 		// zero or less, nothing is copied.
 		int num = GetChannelSize(workData, 0);
-		double* ptr = (double*)czf(workData, 0);
-		double* ptr2 = (double*)czf(workData, 1);
-		double* ptr3 = (double*)czf(outData, 0);
-		double* ptr4 = (double*)czf(outData, 1);
+		double* ptr = (double*)GetChannelTimeData(workData, 0);
+		double* ptr2 = (double*)GetChannelTimeData(workData, 1);
+		double* ptr3 = (double*)GetChannelTimeData(outData, 0);
+		double* ptr4 = (double*)GetChannelTimeData(outData, 1);
 		if (0 < num)
 		{
 			uint num2 = (uint)num;
@@ -310,10 +310,10 @@ internal unsafe partial class Module1
 		if (m_rule_kind == 0)
 		{
 			ApplyWindow(outData, 0, 0);
-			double* ptr5 = (double*)czh(outData, 0);
-			double* ptr6 = (double*)czj(outData, 0);
-			double* ptr7 = (double*)czh(filterData, nCh1);
-			double* ptr8 = (double*)czj(filterData, nCh1);
+			double* ptr5 = (double*)GetChannelMagnitudeData(outData, 0);
+			double* ptr6 = (double*)GetChannelPhaseData(outData, 0);
+			double* ptr7 = (double*)GetChannelMagnitudeData(filterData, nCh1);
+			double* ptr8 = (double*)GetChannelPhaseData(filterData, nCh1);
 			int num3 = 0;
 			// The bound is re-read through cck on every pass. The filter channel must hold at
 			// least that many elements.
@@ -333,10 +333,10 @@ internal unsafe partial class Module1
 			}
 			UpdateChannel(outData, 0);
 			ApplyWindow(outData, 1, 0);
-			double* ptr9 = (double*)czh(outData, 1);
-			double* ptr10 = (double*)czj(outData, 1);
-			double* ptr11 = (double*)czh(filterData, nCh2);
-			double* ptr12 = (double*)czj(filterData, nCh2);
+			double* ptr9 = (double*)GetChannelMagnitudeData(outData, 1);
+			double* ptr10 = (double*)GetChannelPhaseData(outData, 1);
+			double* ptr11 = (double*)GetChannelMagnitudeData(filterData, nCh2);
+			double* ptr12 = (double*)GetChannelPhaseData(filterData, nCh2);
 			int num4 = 0;
 			if (0 < GetChannelSize(outData, 1))
 			{
@@ -620,13 +620,13 @@ internal unsafe partial class Module1
 
 	internal static void RegisterExitHandler()
 	{
-		// cgl is registered to run when the process exits.
-		_atexit_m((delegate*<void>)(delegate* managed<void>)(&cgl));
+		// ReleaseMenuList is registered to run when the process exits.
+		_atexit_m((delegate*<void>)(delegate* managed<void>)(&ReleaseMenuList));
 	}
 
 	internal static void InitShellType()
 	{
-		og = IsShellType();
+		ShellType = IsShellType();
 	}
 
 	internal static void DestroyArray(db* a)
@@ -648,7 +648,7 @@ internal unsafe partial class Module1
 	{
 		int result;
 		// Shell type values of 2 and above count as modern.
-		if ((int)og < 2)
+		if ((int)ShellType < 2)
 		{
 			result = 0;
 		}
@@ -661,10 +661,10 @@ internal unsafe partial class Module1
 
 	internal static int IsXpStyleShell()
 	{
-		if (og == (Win32Type)7)
+		if (ShellType == (Win32Type)7)
 		{
 			int result;
-			if (civ() != 0)
+			if (IsMenuXpLookOff() != 0)
 			{
 				result = 0;
 			}
@@ -722,31 +722,31 @@ internal unsafe partial class Module1
 
 	internal static void DrawMenuItem(BCMenu* a, tagDRAWITEMSTRUCT* b)
 	{
-		// When the device capability bit is set, chh is used whatever the shell type. Otherwise oi
-		// or qn chooses between chk and chh.
+		// When the device capability bit is set, DrawMenuItemClassic is used whatever the shell type. Otherwise MenuDrawModeOnXp
+		// or MenuDrawModeOnOtherShells chooses between DrawMenuItemXp and DrawMenuItemClassic.
 		HDC__* m_hAttribDC = efb(b->hDC)->m_hAttribDC;
 		if ((GetDeviceCaps(m_hAttribDC, 38) & 256) != 0)
 		{
-			chh(a, b);
+			DrawMenuItemClassic(a, b);
 		}
-		else if (og == (Win32Type)7 && civ() == 0)
+		else if (ShellType == (Win32Type)7 && IsMenuXpLookOff() == 0)
 		{
-			if (oi == 1)
+			if (MenuDrawModeOnXp == 1)
 			{
-				chk(a, b);
+				DrawMenuItemXp(a, b);
 			}
 			else
 			{
-				chh(a, b);
+				DrawMenuItemClassic(a, b);
 			}
 		}
-		else if (qn == 1)
+		else if (MenuDrawModeOnOtherShells == 1)
 		{
-			chk(a, b);
+			DrawMenuItemXp(a, b);
 		}
 		else
 		{
-			chh(a, b);
+			DrawMenuItemClassic(a, b);
 		}
 	}
 
@@ -780,7 +780,7 @@ internal unsafe partial class Module1
 
 	internal static int LoadMenuById(BCMenu* a, int nResource)
 	{
-		return chu(a, (ushort)nResource);
+		return LoadMenuResource(a, (ushort)nResource);
 	}
 
 	internal static void DestroyArray(df* a)
@@ -894,7 +894,7 @@ internal unsafe partial class Module1
 		else
 		{
 			uint nNewSize = eel(b);
-			cjp(a, (int)nNewSize, -1);
+			IntArraySetSize(a, (int)nNewSize, -1);
 		}
 		SerializeIntElements(b, a->m_pData, a->m_nSize);
 	}
@@ -918,7 +918,7 @@ internal unsafe partial class Module1
 		else
 		{
 			uint nNewSize = eel(b);
-			cjr(a, (int)nNewSize, -1);
+			MenuArraySetSize(a, (int)nNewSize, -1);
 		}
 		SerializeMenuElements(b, a->m_pData, a->m_nSize);
 	}
@@ -957,7 +957,7 @@ internal unsafe partial class Module1
 		else
 		{
 			uint nNewSize = eel(b);
-			cjt(a, (int)nNewSize, -1);
+			ValueArraySetSize(a, (int)nNewSize, -1);
 		}
 		SerializeIntElements(b, a->m_pData, a->m_nSize);
 	}

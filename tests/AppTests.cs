@@ -74,7 +74,7 @@ public unsafe class AppTests
 		nint app = App();
 		Assert.Equal(1, Module1.InitInstance((CDspApp*)app));
 		nint frame = *(nint*)(app + 28);
-		var maps = new[] { (nint)Module1.dxb(), (nint)Module1.ControlBarsGetThisMessageMap(), (nint)Module1.dig() };
+		var maps = new[] { (nint)Module1.SystemStatusBarGetThisMessageMap(), (nint)Module1.ControlBarsGetThisMessageMap(), (nint)Module1.OOExToolBarGetThisMessageMap() };
 		for (int i = 0; i < 3; i++)
 		{
 			var h = *(HWND__**)(frame + new[] { 348, 512, 696 }[i]);

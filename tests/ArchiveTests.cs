@@ -26,9 +26,9 @@ public unsafe class ArchiveTests
 		var ids = (bf*)(menu + 48);
 		var subs = (de*)(menu + 28);
 		var values = (dg*)Module1.@new(20u);
-		Module1.cjp(ids, 3, -1);
-		Module1.cjr(subs, 2, -1);
-		Module1.cjt(values, 2, -1);
+		Module1.IntArraySetSize(ids, 3, -1);
+		Module1.MenuArraySetSize(subs, 2, -1);
+		Module1.ValueArraySetSize(values, 2, -1);
 		(ids->m_pData[0], ids->m_pData[1], ids->m_pData[2]) = (7, -1, 1 << 30);
 		subs->m_pData[0] = (BCMenu*)menu;
 		(values->m_pData[0], values->m_pData[1]) = (5, 6);
@@ -96,7 +96,7 @@ public unsafe class ArchiveTests
 	public void RemoveElementsAtShiftsTheRestOrRejects()
 	{
 		var a = (dg*)Module1.@new(20u);
-		Module1.cjt(a, 10, -1);
+		Module1.ValueArraySetSize(a, 10, -1);
 		for (int i = 0; i < 10; i++)
 		{
 			a->m_pData[i] = i;
@@ -121,9 +121,9 @@ public unsafe class ArchiveTests
 		var items = (dd*)(menu + 8);
 		var subs = (de*)(menu + 28);
 		var ids = (bf*)(menu + 48);
-		Module1.cjp((bf*)items, 1, -1);
-		Module1.cjr(subs, 1, -1);
-		Module1.cjp(ids, 2, -1);
+		Module1.IntArraySetSize((bf*)items, 1, -1);
+		Module1.MenuArraySetSize(subs, 1, -1);
+		Module1.IntArraySetSize(ids, 2, -1);
 		Assert.True(Module1.GetIntAt(ids, 1) == ids->m_pData + 1);
 		Assert.True(Module1.GetMenuAt(subs, 0) == subs->m_pData);
 		Assert.True(Module1.GetMenuDataAt(items, 0) == items->m_pData);

@@ -15,8 +15,8 @@ public unsafe class ChannelListTests
 		return list;
 	}
 
-	static double* Mag(CDSPFFTDataList* list, int ch) => (double*)Module1.czh(list, ch);
-	static double* Phase(CDSPFFTDataList* list, int ch) => (double*)Module1.czj(list, ch);
+	static double* Mag(CDSPFFTDataList* list, int ch) => (double*)Module1.GetChannelMagnitudeData(list, ch);
+	static double* Phase(CDSPFFTDataList* list, int ch) => (double*)Module1.GetChannelPhaseData(list, ch);
 
 	/// <summary>Runs write on a CStdioFile opened for create+write, then reads the file's lines back.</summary>
 	static string[] WriteFile(Func<IntPtr, int> write, int expected)
@@ -41,7 +41,7 @@ public unsafe class ChannelListTests
 	{
 		// 8 points at 8000 Hz: 1000 Hz a bin; channel 1 holds a 1000 Hz cosine of amplitude 2.
 		CDSPFFTDataList* list = NewList(2, 1, 8, 8000);
-		double* time = (double*)Module1.czf(list, 1);
+		double* time = (double*)Module1.GetChannelTimeData(list, 1);
 		for (int i = 0; i < 8; i++)
 			time[i] = 2 * Math.Cos(2 * Math.PI * i / 8);
 		Assert.Equal(1, Module1.ApplyWindow(list, 1, 0));
@@ -73,7 +73,7 @@ public unsafe class ChannelListTests
 		CDSPFFTDataList* src = NewList(2, 1, 8, 8000);
 		for (int i = 0; i < 8; i++)
 		{
-			((double*)Module1.czf(src, 1))[i] = i;
+			((double*)Module1.GetChannelTimeData(src, 1))[i] = i;
 			Mag(src, 1)[i] = 10 + i;
 			Phase(src, 1)[i] = 20 + i;
 		}
@@ -83,15 +83,15 @@ public unsafe class ChannelListTests
 		Assert.True(Module1.CopyFrom(copy, src));
 		Assert.Equal(0, Module1.IsEmpty(copy));
 		Assert.True(Module1.IsEqualFormat(copy, src));
-		Assert.Equal(3.0, Module1.dae(copy, 1));
+		Assert.Equal(3.0, Module1.GetGain(copy, 1));
 		Assert.True(Mag(copy, 1) != Mag(src, 1));
 		Assert.Equal(17.0, Mag(copy, 1)[7]);
-		Assert.Equal(5.0, ((double*)Module1.czf(copy, 1))[5]);
+		Assert.Equal(5.0, ((double*)Module1.GetChannelTimeData(copy, 1))[5]);
 
 		// Three target channels, two sources: two channels of 8 lines, 8 + 8.
 		CDSPFFTDataList* target = NewList(3, 1, 8, 8000);
 		Assert.Equal(16, Module1.TransformFrom(target, src));
-		Assert.Equal(6.0, ((double*)Module1.czf(target, 1))[6]);
+		Assert.Equal(6.0, ((double*)Module1.GetChannelTimeData(target, 1))[6]);
 		Assert.Equal(16.0, Mag(target, 1)[6]);
 		Assert.Equal(26.0, Phase(target, 1)[6]);
 		Assert.Equal(0.0, Mag(target, 2)[6]);
@@ -140,15 +140,15 @@ public unsafe class ChannelListTests
 	{
 		CDSPFFTDataList* list = NewList(3, 1, 8, 8000);
 		Assert.Equal(2.5, Module1.SetGain(list, 1, 2.5));
-		Assert.Equal(new[] { 1.0, 2.5, 1.0 }, new[] { Module1.dae(list, 0), Module1.dae(list, 1), Module1.dae(list, 2) });
+		Assert.Equal(new[] { 1.0, 2.5, 1.0 }, new[] { Module1.GetGain(list, 0), Module1.GetGain(list, 1), Module1.GetGain(list, 2) });
 		Assert.Equal(0.5, Module1.SetGain(list, -1, 0.5));
 		Assert.Equal(0.0, Module1.SetGain(list, 3, 9));
-		Assert.Equal(new[] { 0.5, 0.5, 0.5 }, new[] { Module1.dae(list, 0), Module1.dae(list, 1), Module1.dae(list, 2) });
+		Assert.Equal(new[] { 0.5, 0.5, 0.5 }, new[] { Module1.GetGain(list, 0), Module1.GetGain(list, 1), Module1.GetGain(list, 2) });
 		Assert.Equal(0.01, Module1.SetDelay(list, 2, 0.01));
-		Assert.Equal(new[] { 0.0, 0.0, 0.01 }, new[] { Module1.daf(list, 0), Module1.daf(list, 1), Module1.daf(list, 2) });
+		Assert.Equal(new[] { 0.0, 0.0, 0.01 }, new[] { Module1.GetDelay(list, 0), Module1.GetDelay(list, 1), Module1.GetDelay(list, 2) });
 		Assert.Equal(0.02, Module1.SetDelay(list, -1, 0.02));
 		Assert.Equal(0.0, Module1.SetDelay(list, 3, 1));
-		Assert.Equal(new[] { 0.02, 0.02, 0.02 }, new[] { Module1.daf(list, 0), Module1.daf(list, 1), Module1.daf(list, 2) });
+		Assert.Equal(new[] { 0.02, 0.02, 0.02 }, new[] { Module1.GetDelay(list, 0), Module1.GetDelay(list, 1), Module1.GetDelay(list, 2) });
 		var empty = (CDSPFFTDataList*)Module1.CreateFFTDataList();
 		Assert.Equal(0.0, Module1.SetGain(empty, -1, 4));
 		Assert.Equal(0.0, Module1.SetDelay(empty, -1, 4));
@@ -216,20 +216,20 @@ public unsafe class ChannelListTests
 	public void LogEntriesAreCopiesAndMissingIndexesGiveNothing()
 	{
 		CDSPFFTDataList* src = NewList(1, 1, 4, 4000);
-		double* time = (double*)Module1.czf(src, 0);
+		double* time = (double*)Module1.GetChannelTimeData(src, 0);
 		time[2] = 7;
 		var log = (CDSPFFTDataLogList*)Module1.CreateDspFftDataLogList();
 		Assert.Equal(4, Module1.DspFftDataLogListAppendCopy(log, src));
 		CDSPFFTDataList* entry = Module1.DspFftDataLogListGetEntry(log, 0);
 		Assert.True(entry != src && Module1.IsEqualFormat(entry, src));
-		Assert.True(Module1.DspFftDataLogListGetTimeSamples(log, 0, 0) == Module1.czf(entry, 0));
+		Assert.True(Module1.DspFftDataLogListGetTimeSamples(log, 0, 0) == Module1.GetChannelTimeData(entry, 0));
 		time[2] = 9;
 		Mag(src, 0)[1] = 3;
 		Assert.Equal(7.0, ((double*)Module1.DspFftDataLogListGetTimeSamples(log, 0, 0))[2]);
 		Assert.Equal(4, Module1.DspFftDataLogListTransformEntryFrom(log, 0, src));
 		Assert.Equal(9.0, ((double*)Module1.DspFftDataLogListGetTimeSamples(log, 0, 0))[2]);
 		Assert.Equal(3.0, ((double*)Module1.DspFftDataLogListGetMagnitudeSamples(log, 0, 0))[1]);
-		Assert.True(Module1.DspFftDataLogListGetPhaseSamples(log, 0, 0) == Module1.czj(entry, 0));
+		Assert.True(Module1.DspFftDataLogListGetPhaseSamples(log, 0, 0) == Module1.GetChannelPhaseData(entry, 0));
 
 		Assert.Equal(4, Module1.DspFftDataLogListGetChannelSize(log, 0, 0));
 		Assert.Equal(1, Module1.DspFftDataLogListGetChannelType(log, 0, 0));

@@ -24,7 +24,7 @@ public unsafe class DocumentTests
 
 	internal static sbyte* Ansi(string s) => (sbyte*)Marshal.StringToHGlobalAnsi(s);
 
-	static double* Time(void* obj, int offset, int ch) => (double*)Module1.czf(*(int*)((nint)obj + offset), ch);
+	static double* Time(void* obj, int offset, int ch) => (double*)Module1.GetChannelTimeData(*(int*)((nint)obj + offset), ch);
 
 	static void Flags(CDspDoc* d, int running, int stop, int continuous) =>
 		Assert.Equal(new[] { running, stop, continuous }, new[] { *(int*)((nint)d + 172), *(int*)((nint)d + 176), *(int*)((nint)d + 180) });

@@ -9,13 +9,13 @@ public unsafe class MenuToolbarTests : IDisposable
 {
 	// The brushes the menu drawing asked for, by colour: tells which look drew an item.
 	static readonly Dictionary<uint, nint> Brushes = (Dictionary<uint, nint>)typeof(Module1).GetField("BcmBrushes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	readonly Win32Type shell = Module1.og;
+	readonly Win32Type shell = Module1.ShellType;
 
 	public void Dispose()
 	{
-		Module1.og = shell;
-		Module1.oi = 1;
-		Module1.qn = Module1.MenuXpLookOff = 0;
+		Module1.ShellType = shell;
+		Module1.MenuDrawModeOnXp = 1;
+		Module1.MenuDrawModeOnOtherShells = Module1.MenuXpLookOff = 0;
 	}
 
 	static BCMenuData* Item(string text)
@@ -49,14 +49,14 @@ public unsafe class MenuToolbarTests : IDisposable
 		var menu = (BCMenu*)Module1.CreateOwnerDrawMenu();
 		BCMenuData* open = Item("&Open\tCtrl+O");
 		Module1.InitShellType();
-		Assert.Equal(Win32Type.WinXP, Module1.og);
+		Assert.Equal(Win32Type.WinXP, Module1.ShellType);
 		Assert.Equal("xp", Drawn(menu, open));
 		// Icon 16 + 8, gap 6, "&Open" 5 × 7, accelerator 6 × 7 + 12, margin 12; text 16 high + 6.
 		Assert.Equal(new[] { 131u, 22u }, Measure(menu, open));
 		BCMenuData* separator = Item("");
 		*(uint*)((nint)separator + 4) = 0x800;
 		Assert.Equal(new[] { 0u, 3u }, Measure(menu, separator));
-		Module1.oi = 0;
+		Module1.MenuDrawModeOnXp = 0;
 		Assert.Equal("classic", Drawn(menu, open));
 		Assert.Equal(new[] { 127u, 20u }, Measure(menu, open));
 		Assert.Equal(new[] { 0u, 8u }, Measure(menu, separator));
@@ -68,7 +68,7 @@ public unsafe class MenuToolbarTests : IDisposable
 	{
 		var menu = (BCMenu*)Module1.CreateOwnerDrawMenu();
 		BCMenuData* item = Item("Save");
-		// (shell, oi, qn, XP look off) → look: on XP oi decides, else (or with the XP look off) qn.
+		// (shell, XP mode, other mode, XP look off) → look: on XP the XP mode decides, else (or with the XP look off) the other.
 		var cases = new (Win32Type, int, int, int, string, int, int)[]
 		{
 			(Win32Type.WinXP, 1, 0, 0, "xp", 1, 1), (Win32Type.WinXP, 0, 1, 0, "classic", 1, 1),
@@ -76,9 +76,9 @@ public unsafe class MenuToolbarTests : IDisposable
 			(Win32Type.Win2000, 0, 1, 0, "xp", 1, 0), (Win32Type.Win95, 1, 0, 0, "classic", 1, 0),
 			(Win32Type.WinNT3, 1, 0, 0, "classic", 0, 0),
 		};
-		foreach (var (os, oi, qn, off, look, modern, xpStyle) in cases)
+		foreach (var (os, xp, other, off, look, modern, xpStyle) in cases)
 		{
-			(Module1.og, Module1.oi, Module1.qn, Module1.MenuXpLookOff) = (os, oi, qn, off);
+			(Module1.ShellType, Module1.MenuDrawModeOnXp, Module1.MenuDrawModeOnOtherShells, Module1.MenuXpLookOff) = (os, xp, other, off);
 			Assert.Equal((look, modern, xpStyle), (Drawn(menu, item), Module1.IsModernShell(), Module1.IsXpStyleShell()));
 		}
 	}
@@ -95,7 +95,7 @@ public unsafe class MenuToolbarTests : IDisposable
 		HWND__* h = frame->m_hWnd;
 		HMENU__* bar = Module1.GetMenu(h), popup = Module1.GetSubMenu(bar, 0);
 		var menu = (BCMenu*)Module1.eew(popup);
-		Assert.Equal(1, Module1.che(Module1.eew(bar)));
+		Assert.Equal(1, Module1.IsOwnerDrawMenu(Module1.eew(bar)));
 		Assert.True(Module1.GetSubMenuAt((BCMenu*)Module1.eew(bar), 0) == menu);
 		Assert.Equal(new[] { 32772u, 32773u, 0u, 32771u }, new[] { 0, 1, 2, 3 }.Select(i => Module1.GetMenuItemID(popup, i)));
 		var items = (dd*)((nint)menu + 8);
@@ -173,7 +173,7 @@ public unsafe class MenuToolbarTests : IDisposable
 		var menu = (BCMenu*)Module1.CreateOwnerDrawMenu();
 		const int hMenu = 0x4D454E55;
 		*(int*)((nint)menu + 4) = hMenu;
-		Module1.cjp((bf*)((nint)menu + 8), 1, -1);
+		Module1.IntArraySetSize((bf*)((nint)menu + 8), 1, -1);
 		BCMenuData* item = Item("&Edit");
 		((dd*)((nint)menu + 8))->m_pData[0] = item;
 		tagMSG msg;

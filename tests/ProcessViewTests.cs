@@ -19,7 +19,7 @@ public unsafe class ProcessViewTests
 
 	static T* Field<T>(void* obj, int offset) where T : unmanaged => *(T**)((nint)obj + offset);
 
-	static double* Time(CDSPFFTDataList* list, int ch) => (double*)Module1.czf(list, ch);
+	static double* Time(CDSPFFTDataList* list, int ch) => (double*)Module1.GetChannelTimeData(list, ch);
 
 	static CSigGenView* SigGen(int chans) { var v = (CSigGenView*)Module1.CreateSigGenView(); Attach((CObject*)v, chans, 512, 48000); return v; }
 
@@ -182,8 +182,8 @@ public unsafe class ProcessViewTests
 		// Output 0: gain 2; output 1: a linear phase that delays by one sample (circular).
 		for (int k = 0; k < 4096; k++)
 		{
-			((double*)Module1.czh(filter, 0))[k] = 2;
-			((double*)Module1.czj(filter, 1))[k] = -360.0 * k / 4096;
+			((double*)Module1.GetChannelMagnitudeData(filter, 0))[k] = 2;
+			((double*)Module1.GetChannelPhaseData(filter, 1))[k] = -360.0 * k / 4096;
 		}
 		Assert.Equal(1, Module1.ArbFilterPrepare(view));
 		// Rule 0 does not rebuild the filter's time samples (still the flat response's impulse).
@@ -201,9 +201,9 @@ public unsafe class ProcessViewTests
 		// Spectra of the kernels 2δ[n] and δ[n-1] (phases in degrees) for Prepare to invert.
 		for (int k = 0; k < 4096; k++)
 		{
-			((double*)Module1.czh(filter, 0))[k] = 2;
-			((double*)Module1.czh(filter, 1))[k] = 1;
-			((double*)Module1.czj(filter, 1))[k] = -360.0 * k / 4096;
+			((double*)Module1.GetChannelMagnitudeData(filter, 0))[k] = 2;
+			((double*)Module1.GetChannelMagnitudeData(filter, 1))[k] = 1;
+			((double*)Module1.GetChannelPhaseData(filter, 1))[k] = -360.0 * k / 4096;
 		}
 		Assert.Equal(1, Module1.ArbFilterPrepare(view));
 		Assert.Equal(1, Module1.ArbFilterProcess(view));

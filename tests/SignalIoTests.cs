@@ -81,8 +81,8 @@ public unsafe class SignalIoTests
 		Assert.Equal(8, Find(view, h, 0, 0.5));
 		Assert.Equal(4, Find(view, h, 1, -0.5));
 		Assert.Equal(-1, Find(view, h, 0, 0.95));
-		double* left = (double*)Module1.czf(*(int*)((nint)view + 672), 0);
-		double* right = (double*)Module1.czf(*(int*)((nint)view + 672), 1);
+		double* left = (double*)Module1.GetChannelTimeData(*(int*)((nint)view + 672), 0);
+		double* right = (double*)Module1.GetChannelTimeData(*(int*)((nint)view + 672), 1);
 		left[0] = right[4095] = 1.0;
 		Module1.SoundIOView_ClearBuffers(view);
 		Assert.Equal((0.0, 0.0), (left[0], right[4095]));

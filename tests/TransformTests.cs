@@ -8,7 +8,7 @@ public unsafe class TransformTests
 	static CDSPFFTData* NewFft(int size, double rate = 48000, int type = 1, params double[] time)
 	{
 		var item = (CDSPFFTData*)Module1.CreateFftDataObject();
-		Assert.True(Module1.cxp(item, type, size, rate));
+		Assert.True(Module1.AllocFftData(item, type, size, rate));
 		fixed (double* t = time) Module1.SetFftData(item, time.Length, t, null, null);
 		return item;
 	}
@@ -24,11 +24,11 @@ public unsafe class TransformTests
 		var sine = new double[n];
 		for (int i = 0; i < n; i++) sine[i] = 0.8 * Math.Sin(2 * Math.PI * k * i / n);
 		CDSPFFTData* item = NewFft(n, 48000, 1, sine);
-		Assert.True(Module1.cym(item, 0));
+		Assert.True(Module1.WindowedForwardFft(item, 0));
 		Assert.Equal(k, Module1.MaxValueIndex(Module1.GetFreqDataObject(item)));
 		Assert.Equal(0.8 * n / 2, Freq(item)[k], 9);
 		for (int i = 0; i < n; i++) Time(item)[i] = 0;
-		Assert.True(Module1.cyn(item));
+		Assert.True(Module1.InverseFft(item));
 		for (int i = 0; i < n; i++) Assert.Equal(sine[i], Time(item)[i], 9);
 	}
 
@@ -39,16 +39,16 @@ public unsafe class TransformTests
 		var sine = new double[n];
 		for (int i = 0; i < n; i++) sine[i] = Math.Cos(2 * Math.PI * k * i / n);
 		CDSPFFTData* item = NewFft(n, 48000, 1, sine);
-		Assert.True(Module1.cym(item, (int)CDSPFFTData.WINDOW_TYPE.WND_HANNING));
+		Assert.True(Module1.WindowedForwardFft(item, (int)CDSPFFTData.WINDOW_TYPE.WND_HANNING));
 		Assert.Equal(0.0, Time(item)[0], 12);
 		Assert.Equal(k, Module1.MaxValueIndex(Module1.GetFreqDataObject(item)));
 		var windowed = new double[n];
 		for (int i = 0; i < n; i++) { windowed[i] = Time(item)[i]; Time(item)[i] = 0; }
-		Assert.True(Module1.cyn(item));
+		Assert.True(Module1.InverseFft(item));
 		for (int i = 0; i < n; i++) Assert.Equal(windowed[i], Time(item)[i], 9);
 		var empty = (CDSPFFTData*)Module1.CreateFftDataObject();
-		Assert.False(Module1.cym(empty, 0));
-		Assert.False(Module1.cyn(empty));
+		Assert.False(Module1.WindowedForwardFft(empty, 0));
+		Assert.False(Module1.InverseFft(empty));
 	}
 
 	[Fact]
@@ -65,7 +65,7 @@ public unsafe class TransformTests
 			Assert.Equal(new[] { 0.0, 8.0, 4.0 }, new[] { Time(t2)[0], Freq(t2)[3], Phase(t2)[3] });
 			var t3 = (CDSPFFTData*)Module1.CreateFftDataObject();
 			Assert.Equal(0, Module1.SetFftData(t3, 4, pa, pb, pa));
-			Assert.Equal(0, Module1.cxp(t3, 4, 3));
+			Assert.Equal(0, Module1.AllocFftData(t3, 4, 3));
 			Assert.Equal(3, Module1.GetFftDataType(t3));
 			Assert.Equal(0, Module1.SetFftData(t3, 4, pa, pb, pa));
 		}
@@ -78,7 +78,7 @@ public unsafe class TransformTests
 		Module1.SetGain(source, 0.5);
 		Module1.SetDelay(source, 2.5);
 		var copy = (CDSPFFTData*)Module1.CreateFftDataObject();
-		Assert.True(Module1.cxq(copy, source));
+		Assert.True(Module1.CopyFftData(copy, source));
 		Assert.True(Module1.FftDataSettingsMatch(copy, source));
 		Assert.Equal(0.5, *(double*)((byte*)copy + 48));
 		Assert.Equal(2.5, *(double*)((byte*)copy + 56));
@@ -89,11 +89,11 @@ public unsafe class TransformTests
 		Assert.Equal(-2.0, Time(copy)[1]);
 
 		var shapeOnly = (CDSPFFTData*)Module1.CreateFftDataObject();
-		Module1.cxp(shapeOnly, 16, 3);
-		Assert.True(Module1.cxq(copy, shapeOnly));
+		Module1.AllocFftData(shapeOnly, 16, 3);
+		Assert.True(Module1.CopyFftData(copy, shapeOnly));
 		Assert.Equal(3, Module1.GetFftDataType(copy));
 		Assert.Equal(16, Module1.GetFftDataSize(copy));
-		Assert.False(Module1.cxq(copy, null));
+		Assert.False(Module1.CopyFftData(copy, null));
 		Assert.Equal(0, Module1.GetFftDataType(copy));
 	}
 
@@ -152,9 +152,9 @@ public unsafe class TransformTests
 	{
 		// h = [1, 0.5]: the inverse filter is (-0.5)^i; only bins 0..N/2 are inverted.
 		CDSPFFTData* h = NewFft(64, 48000, 1, 1, 0.5);
-		Assert.True(Module1.cym(h, 0));
+		Assert.True(Module1.WindowedForwardFft(h, 0));
 		Module1.InvertFreqMagnitudes(h);
-		Assert.True(Module1.cyn(h));
+		Assert.True(Module1.InverseFft(h));
 		for (int i = 0; i < 8; i++) Assert.Equal(Math.Pow(-0.5, i), Time(h)[i], 9);
 	}
 
