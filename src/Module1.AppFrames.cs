@@ -138,7 +138,7 @@ internal unsafe partial class Module1
 		{
 			return false;
 		}
-		CDC* dc = efb(lpDrawItemStruct->hDC);
+		CDC* dc = DcFromHandle(lpDrawItemStruct->hDC);
 		if (dc == null)
 		{
 			return false;

@@ -94,7 +94,7 @@ internal unsafe partial class Module1
 
     private static CWnd* ParentOf(CWnd* window)
     {
-        return een(GetParent(*(HWND__**)((nint)window + WndHandleOffset)));
+        return WndFromHandle(GetParent(*(HWND__**)((nint)window + WndHandleOffset)));
     }
 
     internal static CObject* CreateOwnerDrawMenu()
@@ -135,7 +135,7 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetPrintSystemDialogClass()
     {
-        return emb();
+        return PrintDialogGetThisClass();
     }
 
     internal static AFX_MSGMAP* GetPrintSystemDialogMessageMap(CPrintSystemDialog* dialog)
@@ -161,19 +161,19 @@ internal unsafe partial class Module1
     {
         // The parent window fades, not the dialog. The fade is started before the dialog ends.
         FadeOut(ParentOf((CWnd*)dialog));
-        ehb((CWnd*)dialog);
+        WndDefault((CWnd*)dialog);
     }
 
     internal static void PrintSystemDialogOnOK(CPrintSystemDialog* dialog)
     {
         FadeOut(ParentOf((CWnd*)dialog));
-        emc((CCommonDialog*)dialog);
+        CommonDialogOnOK((CCommonDialog*)dialog);
     }
 
     internal static void PrintSystemDialogOnCancel(CPrintSystemDialog* dialog)
     {
         FadeOut(ParentOf((CWnd*)dialog));
-        emd((CCommonDialog*)dialog);
+        CommonDialogOnCancel((CCommonDialog*)dialog);
     }
 
     internal static CObject* CreateProcessSelectDlg()
@@ -199,7 +199,7 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetProcessSelectDlgClass()
     {
-        return emf();
+        return DialogGetThisClass();
     }
 
     internal static AFX_MSGMAP* GetProcessSelectDlgMessageMap(CProcessSelectDlg* dialog)
@@ -329,7 +329,7 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetSigGenChanDlgBarClass()
     {
-        return egv();
+        return DialogBarGetThisClass();
     }
 
     internal static AFX_MSGMAP* GetSigGenChanDlgBarMessageMap(CSigGenChanDlgBar* bar)
@@ -374,7 +374,7 @@ internal unsafe partial class Module1
                 bool listConstructed = false;
                 try
                 {
-                    channelList = egr(listMemory, 10);
+                    channelList = ConstructObList(listMemory, 10);
                     listConstructed = true;
                 }
                 finally

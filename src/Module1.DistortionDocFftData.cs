@@ -299,7 +299,7 @@ internal partial class Module1
     {
         // tagSIZE is two 32-bit ints, or 8 bytes. A short read throws cause 3, which is end of
         // file in CArchiveException's codes.
-        if (eej(ar, size, 8u) != 8u) {
+        if (ArchiveRead(ar, size, 8u) != 8u) {
             AfxThrowArchiveException(3, 0);
         }
         return ar;
@@ -308,7 +308,7 @@ internal partial class Module1
     internal unsafe static CArchive* ReadFromArchive(CArchive* ar, tagRECT* rect)
     {
         // tagRECT is four 32-bit ints, or 16 bytes. A short read throws in the same way.
-        if (eej(ar, rect, 16u) != 16u) {
+        if (ArchiveRead(ar, rect, 16u) != 16u) {
             AfxThrowArchiveException(3, 0);
         }
         return ar;
@@ -382,7 +382,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetDspDocRuntimeClass()
     {
-        return eiw();
+        return DocumentGetThisClass();
     }
 
     internal unsafe static AFX_MSGMAP* GetDspDocMessageMap(CDspDoc* doc)

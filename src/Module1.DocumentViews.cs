@@ -169,8 +169,7 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* DspViewGetThisMessageMap()
 	{
-		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (DspViewOnMove calls Default). DspViewOnDestroy (calls a CView base
-		// member, meaning unclear) is not mapped.
+		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (DspViewOnMove calls Default).
 		return s_dspViewMap != null ? s_dspViewMap : (s_dspViewMap = NewMessageMap(null,
 			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
 			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
@@ -194,7 +193,7 @@ internal unsafe partial class Module1
 			var channels = (CChannelList*)@new(32u);
 			if (channels != null)
 			{
-				egr((CObList*)((nint)channels + 4), 10);
+				ConstructObList((CObList*)((nint)channels + 4), 10);
 				AllocNewChannels(channels, *(int*)((nint)d + 168));
 			}
 			*(CChannelList**)((nint)view + 1100) = channels;

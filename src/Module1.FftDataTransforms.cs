@@ -345,7 +345,7 @@ internal partial class Module1
 		{
 			*(int*)((byte*)a + offset) = 0;
 		}
-		egr((CObList*)((nint)a + 32), 10);
+		ConstructObList((CObList*)((nint)a + 32), 10);
 		return a;
 	}
 
@@ -398,7 +398,7 @@ internal partial class Module1
 	internal static unsafe CDSPFFTDataLogList* ConstructFFTDataLogList(CDSPFFTDataLogList* a)
 	{
 		*(int*)a = 0;
-		egr((CObList*)((nint)a + 4), 10);
+		ConstructObList((CObList*)((nint)a + 4), 10);
 		return a;
 	}
 }

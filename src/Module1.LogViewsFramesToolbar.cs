@@ -444,7 +444,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* DspViewGetBaseClass()
 	{
-		return ejj();
+		return ViewGetThisClass();
 	}
 
 	internal static unsafe AFX_MSGMAP* DspViewGetMessageMap(CDspView* pThis)
@@ -517,9 +517,9 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void DspViewOnDestroy(CDspView* pThis)
+	internal static unsafe void DestructDspView(CDspView* pThis)
 	{
-		ejo((CView*)pThis);
+		DestructView((CView*)pThis);
 	}
 
 	internal static unsafe HBRUSH__* DspViewOnCtlColor(CDspView* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
@@ -545,7 +545,7 @@ internal partial class Module1
 
 	internal static unsafe void DspViewOnMove(CDspView* pThis, int x, int y)
 	{
-		ehb((CWnd*)pThis);
+		WndDefault((CWnd*)pThis);
 	}
 
 	internal static unsafe void ExecImageVersionCreateVersionInfo(CExecImageVersion* pThis)
@@ -591,16 +591,16 @@ internal partial class Module1
 	{
 		if (pOldWnd != null)
 		{
-			eju(pOldWnd);
+			WndSetFocus(pOldWnd);
 		}
 	}
 
 	internal static unsafe void FFTOptsDlgDoDataExchange(CFFTOptsDlg* pThis, CDataExchange* pDX)
 	{
-		DDX_CBString(pDX, 11001, (ATL.bb*)((nint)pThis + 116));
-		DDX_CBString(pDX, 11017, (ATL.bb*)((nint)pThis + 120));
-		DDX_Text(pDX, 11005, (ATL.bb*)((nint)pThis + 124));
-		DDX_CBString(pDX, 11002, (ATL.bb*)((nint)pThis + 128));
+		DDX_CBString(pDX, 11001, (ATL.CString*)((nint)pThis + 116));
+		DDX_CBString(pDX, 11017, (ATL.CString*)((nint)pThis + 120));
+		DDX_Text(pDX, 11005, (ATL.CString*)((nint)pThis + 124));
+		DDX_CBString(pDX, 11002, (ATL.CString*)((nint)pThis + 128));
 		DDX_Check(pDX, 11015, (int*)((nint)pThis + 132));
 	}
 
@@ -612,7 +612,7 @@ internal partial class Module1
 	internal static unsafe int FFTOptsDlgOnInitDialog(CFFTOptsDlg* pThis)
 	{
 		FFTOptsDlgFillComboBoxes(pThis);
-		return ege((CDialog*)pThis);
+		return DialogOnInitDialog((CDialog*)pThis);
 	}
 
 	internal static unsafe HBRUSH__* FFTOptsDlgOnCtlColor(CFFTOptsDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)
@@ -700,7 +700,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* MainFrameGetBaseClass()
 	{
-		return ekb();
+		return MDIFrameWndGetThisClass();
 	}
 
 	internal static unsafe AFX_MSGMAP* MainFrameGetMessageMap(CMainFrame* pThis)
@@ -710,13 +710,13 @@ internal partial class Module1
 
 	internal static unsafe void MDIFrameWndForwardToFrame(CMDIFrameWnd* pThis)
 	{
-		eki((CFrameWnd*)pThis);
+		DestructFrameWnd((CFrameWnd*)pThis);
 	}
 
 	internal static unsafe void MainFrameOnGetMinMaxInfo(CMainFrame* pThis, tagMINMAXINFO* lpMMI)
 	{
 		*(int*)((nint)lpMMI + 24) = 300;
-		ehb((CWnd*)pThis);
+		WndDefault((CWnd*)pThis);
 	}
 
 	internal static unsafe void DestructTechnicalSupportDlg(CTechnicalSupportDlg* pThis)
@@ -726,7 +726,7 @@ internal partial class Module1
 
 	internal static unsafe void MainFrameOnInitMenuPopup(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
 	{
-		ekk((CFrameWnd*)pThis, pPopupMenu, nIndex, bSysMenu);
+		FrameWndOnInitMenuPopup((CFrameWnd*)pThis, pPopupMenu, nIndex, bSysMenu);
 		if (bSysMenu == 0 && (IsOwnerDrawMenu((CMenu*)pPopupMenu) != 0 || IsOwnerDrawMenu((CMenu*)pPopupMenu) != 0))
 		{
 			UpdatePopupMenu((CMenu*)pPopupMenu);
@@ -737,7 +737,7 @@ internal partial class Module1
 	{
 		if (IsOwnerDrawMenu((CMenu*)pMenu) == 0 && IsOwnerDrawMenu((CMenu*)pMenu) == 0)
 		{
-			return eke((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
+			return MDIFrameWndOnMenuChar((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
 		}
 		else
 		{
@@ -748,14 +748,14 @@ internal partial class Module1
 	internal static unsafe void MainFrameOnUpdateControlBarMenu(CMainFrame* pThis, CCmdUI* pCmdUI)
 	{
 		InvalidateRect(*(int*)((nint)pThis + 348), null, 0);
-		ekm((CFrameWnd*)pThis, pCmdUI);
+		FrameWndOnUpdateControlBarMenu((CFrameWnd*)pThis, pCmdUI);
 	}
 
 	internal static unsafe void MainFrameOnSize(CMainFrame* pThis, uint nType, int cx, int cy)
 	{
 		// The base handler runs first so the child windows have their new size. The two children
 		// are then repainted without erase and the frame with erase.
-		ekd((CMDIFrameWnd*)pThis, nType, cx, cy);
+		MDIFrameWndOnSize((CMDIFrameWnd*)pThis, nType, cx, cy);
 		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
 		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
 		InvalidateRect(*(int*)((nint)pThis + 32), null, 1);
@@ -763,14 +763,14 @@ internal partial class Module1
 
 	internal static unsafe void MainFrameOnMove(CMainFrame* pThis, int x, int y)
 	{
-		ehb((CWnd*)pThis);
+		WndDefault((CWnd*)pThis);
 		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
 		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
 	}
 
 	internal static unsafe int MainFrameOnEraseBkgnd(CMainFrame* pThis, CDC* pDC)
 	{
-		ekl((CFrameWnd*)pThis, pDC);
+		FrameWndOnEraseBkgnd((CFrameWnd*)pThis, pDC);
 		InvalidateRect(*(int*)((nint)pThis + 696), null, 0);
 		InvalidateRect(*(int*)((nint)pThis + 512), null, 0);
 		return 1;
@@ -783,7 +783,7 @@ internal partial class Module1
 
 	internal static unsafe void MessageBoxDoDataExchange(CMessageBox* pThis, CDataExchange* pDX)
 	{
-		DDX_Text(pDX, 14035, (ATL.bb*)((nint)pThis + 740));
+		DDX_Text(pDX, 14035, (ATL.CString*)((nint)pThis + 740));
 	}
 
 	internal static unsafe AFX_MSGMAP* MessageBoxGetMessageMap(CMessageBox* pThis)
@@ -861,7 +861,7 @@ internal partial class Module1
 			}
 		}
 		// The Win32 value passed is IDYES (6). MessageBoxOnNo passes IDNO (7) and MessageBoxOnCancel passes IDCANCEL (2).
-		egd((CDialog*)pThis, 6);
+		DialogEndDialog((CDialog*)pThis, 6);
 	}
 
 	internal static unsafe void MessageBoxOnNo(CMessageBox* pThis)
@@ -893,7 +893,7 @@ internal partial class Module1
 				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		egd((CDialog*)pThis, 7);
+		DialogEndDialog((CDialog*)pThis, 7);
 	}
 
 	internal static unsafe void MessageBoxOnCancel(CMessageBox* pThis)
@@ -925,12 +925,12 @@ internal partial class Module1
 				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
 			}
 		}
-		egd((CDialog*)pThis, 2);
+		DialogEndDialog((CDialog*)pThis, 2);
 	}
 
 	internal static unsafe CRuntimeClass* OOExToolBarGetBaseClass()
 	{
-		return ela();
+		return ToolBarGetThisClass();
 	}
 
 	internal static unsafe AFX_MSGMAP* OOExToolBarGetMessageMap(COOExToolBar* pThis)
@@ -971,11 +971,11 @@ internal partial class Module1
 
 	internal static unsafe int OOExToolBarOnCreate(COOExToolBar* pThis, tagCREATESTRUCTA* lpCreateStruct)
 	{
-		if (ell((CControlBar*)pThis, lpCreateStruct) == -1)
+		if (ControlBarOnCreate((CControlBar*)pThis, lpCreateStruct) == -1)
 		{
 			return -1;
 		}
-		eku((CWnd*)pThis, 0u, 2048u, 0u);
+		WndModifyStyle((CWnd*)pThis, 0u, 2048u, 0u);
 		// TB_SETEXTENDEDSTYLE with 1 turns on drop-down arrows for buttons.
 		SendMessageA(*(int*)((nint)pThis + 32), 1108u, 0u, 1);
 		return 0;
@@ -1000,18 +1000,18 @@ internal partial class Module1
 				*(int*)((nint)lpncsp + 12) = *(int*)((nint)lpncsp + 12) + 5;
 			}
 		}
-		elf((CToolBar*)pThis, bCalcValidRects, lpncsp);
+		ToolBarOnNcCalcSize((CToolBar*)pThis, bCalcValidRects, lpncsp);
 	}
 
 	internal static unsafe void OOExToolBarOnNcPaint(COOExToolBar* pThis)
 	{
-		elh((CToolBar*)pThis);
+		ToolBarOnNcPaint((CToolBar*)pThis);
 	}
 
 	internal static unsafe void OOExToolBarOnWindowPosChanging(COOExToolBar* pThis, tagWINDOWPOS* lpwndpos)
 	{
 		int iFloating;
-		if (elj((CControlBar*)pThis) == 0)
+		if (ControlBarIsFloating((CControlBar*)pThis) == 0)
 		{
 			iFloating = 0;
 		}
@@ -1029,7 +1029,7 @@ internal partial class Module1
 			*(sbyte*)((nint)pThis + 184) = (sbyte)(state == 0 ? 1 : 0);
 			*(int*)((nint)lpwndpos + 24) = *(int*)((nint)lpwndpos + 24) | 32;
 		}
-		elg((CToolBar*)pThis, lpwndpos);
+		ToolBarOnWindowPosChanging((CToolBar*)pThis, lpwndpos);
 	}
 
 	internal static unsafe void CoolCmdUIEnable(CCoolCmdUI* pThis, int bOn)
@@ -1039,18 +1039,18 @@ internal partial class Module1
 		// The disabled bit (0x40000) is always cleared first. When the button is disabled it is
 		// set again and the pressed bit (0x20000) is dropped, so a disabled button never shows as
 		// pressed.
-		uint nStyle = elc(pToolBar, *(int*)((nint)pThis + 8)) & 0xFFFBFFFFu;
+		uint nStyle = ToolBarGetButtonStyle(pToolBar, *(int*)((nint)pThis + 8)) & 0xFFFBFFFFu;
 		if (bOn == 0)
 		{
 			nStyle = (nStyle & 0xFFFDFFFFu) | 0x40000u;
 		}
-		eld(pToolBar, *(int*)((nint)pThis + 8), nStyle);
+		ToolBarSetButtonStyle(pToolBar, *(int*)((nint)pThis + 8), nStyle);
 	}
 
 	internal static unsafe void CoolCmdUISetCheck(CCoolCmdUI* pThis, int nCheck)
 	{
 		CToolBar* pToolBar = (CToolBar*)(*(int*)((nint)pThis + 20));
-		uint nOldStyle = elc(pToolBar, *(int*)((nint)pThis + 8));
+		uint nOldStyle = ToolBarGetButtonStyle(pToolBar, *(int*)((nint)pThis + 8));
 		// This clears the pressed (0x20000) and indeterminate (0x100000) bits. A check value of 1
 		// shows as pressed and 2 as indeterminate; any other value leaves both cleared.
 		uint nStyle = nOldStyle & 0xFFEDFFFFu;
@@ -1067,7 +1067,7 @@ internal partial class Module1
 		// a redraw on every UI update pass.
 		if (nStyle != nOldStyle)
 		{
-			eld(pToolBar, *(int*)((nint)pThis + 8), nStyle);
+			ToolBarSetButtonStyle(pToolBar, *(int*)((nint)pThis + 8), nStyle);
 			InvalidateRect(*(int*)((nint)pToolBar + 32), null, 1);
 		}
 	}
@@ -1126,7 +1126,7 @@ internal partial class Module1
 
 	internal static unsafe int OptionsThemesDlgOnInitDialog(COptionsThemesDlg* pThis)
 	{
-		return ege((CDialog*)pThis);
+		return DialogOnInitDialog((CDialog*)pThis);
 	}
 
 	internal static unsafe HBRUSH__* OptionsThemesDlgOnCtlColor(COptionsThemesDlg* pThis, CDC* pDC, CWnd* pWnd, uint nCtlColor)

@@ -2,9 +2,9 @@
 //
 // BCMenu / COwnerDrawMenu (120 bytes):
 //   +0 vtable, +4 m_hMenu (CMenu)
-//   +8  dd  item data (BCMenuData*), one per item in menu order: +12 m_pData, +16 m_nSize, +20 m_nMaxSize, +24 m_nGrowBy
-//   +28 de  submenus (BCMenu*) of the popup items: +32 m_pData, +36 m_nSize, +40 m_nMaxSize, +44 m_nGrowBy
-//   +48 bf  icon command ids, +68 bf icon image indexes (same array layout)
+//   +8  MenuDataArray item data (BCMenuData*), one per item in menu order: +12 m_pData, +16 m_nSize, +20 m_nMaxSize, +24 m_nGrowBy
+//   +28 MenuArray submenus (BCMenu*) of the popup items: +32 m_pData, +36 m_nSize, +40 m_nMaxSize, +44 m_nGrowBy
+//   +48 IntArray icon command ids, +68 IntArray icon image indexes (same array layout)
 //   +88 icon width (16), +92 icon height (15), +96..+119 zero
 // BCMenuData (16 bytes): +0 text (wide, SetMenuDataWideString), +4 MF_ flags, +8 command id (popup:
 // index in the submenu array), +12 image index (-1 none). Owner-draw items carry it as itemData.
@@ -21,8 +21,8 @@ internal unsafe partial class Module1
 	internal static int MenuDrawModeOnOtherShells;
 	/// <summary>The XP look switched off (IsMenuXpLookOff).</summary>
 	internal static int MenuXpLookOff;
-	/// <summary>Every BCMenu ConstructOwnerDrawMenu built (a de array); released by ReleaseMenuList.</summary>
-	static de* BcmAllMenus;
+	/// <summary>Every BCMenu ConstructOwnerDrawMenu built (a MenuArray); released by ReleaseMenuList.</summary>
+	static MenuArray* BcmAllMenus;
 	static void** BcmVtable;
 	static CRuntimeClass* BcmClass;
 	static HDC__* BcmMeasureDc;
@@ -53,7 +53,7 @@ internal unsafe partial class Module1
 		*(int*)((nint)p + 92) = 15;
 		if (BcmAllMenus == null)
 		{
-			BcmAllMenus = (de*)@new(20u);
+			BcmAllMenus = (MenuArray*)@new(20u);
 		}
 		BcmAppend(BcmAllMenus, p);
 		return p;
@@ -175,17 +175,17 @@ internal unsafe partial class Module1
 		(*(void***)((nint)a + 4))[n] = item;
 	}
 
-	internal static void IntArraySetSize(bf* a, int nNewSize, int nGrowBy)
+	internal static void IntArraySetSize(IntArray* a, int nNewSize, int nGrowBy)
 	{
 		BcmArraySetSize(a, nNewSize, nGrowBy);
 	}
 
-	internal static void MenuArraySetSize(de* a, int nNewSize, int nGrowBy)
+	internal static void MenuArraySetSize(MenuArray* a, int nNewSize, int nGrowBy)
 	{
 		BcmArraySetSize(a, nNewSize, nGrowBy);
 	}
 
-	internal static void ValueArraySetSize(dg* a, int nNewSize, int nGrowBy)
+	internal static void ValueArraySetSize(ValueArray* a, int nNewSize, int nGrowBy)
 	{
 		BcmArraySetSize(a, nNewSize, nGrowBy);
 	}
@@ -222,7 +222,7 @@ internal unsafe partial class Module1
 		{
 			return;
 		}
-		dd* items = (dd*)((nint)menu + 8);
+		MenuDataArray* items = (MenuDataArray*)((nint)menu + 8);
 		for (int i = 0; i < items->m_nSize; i++)
 		{
 			if (items->m_pData[i] != null)
@@ -241,7 +241,7 @@ internal unsafe partial class Module1
 			return 0;
 		}
 		char key = char.ToLowerInvariant((char)nChar);
-		dd* items = (dd*)((nint)menu + 8);
+		MenuDataArray* items = (MenuDataArray*)((nint)menu + 8);
 		for (int i = 0; i < items->m_nSize; i++)
 		{
 			char* text = items->m_pData[i] == null ? null : *(char**)items->m_pData[i];
@@ -318,7 +318,7 @@ internal unsafe partial class Module1
 				var sub = (BCMenu*)ConstructOwnerDrawMenu((COwnerDrawMenu*)@new(120u));
 				MenuCreate((CMenu*)sub, 1);
 				BcmLoadItems(sub, pp);
-				*(int*)((nint)data + 8) = ((de*)((nint)menu + 28))->m_nSize;
+				*(int*)((nint)data + 8) = ((MenuArray*)((nint)menu + 28))->m_nSize;
 				BcmAppend((nint)menu + 28, sub);
 				item = (uint)((CMenu*)sub)->m_hMenu;
 			}
@@ -384,7 +384,7 @@ internal unsafe partial class Module1
 		{
 			return;
 		}
-		CDC* dc = efb(dis->hDC);
+		CDC* dc = DcFromHandle(dis->hDC);
 		tagRECT r = dis->rcItem;
 		if ((*(uint*)((nint)data + 4) & MF_SEPARATOR) != 0)
 		{
@@ -413,7 +413,7 @@ internal unsafe partial class Module1
 		{
 			return;
 		}
-		CDC* dc = efb(dis->hDC);
+		CDC* dc = DcFromHandle(dis->hDC);
 		tagRECT r = dis->rcItem;
 		int stripWidth = *(int*)((nint)menu + 88) + 8;
 		tagRECT strip = new tagRECT { left = r.left, top = r.top, right = r.left + stripWidth, bottom = r.bottom };

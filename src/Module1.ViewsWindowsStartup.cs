@@ -397,11 +397,11 @@ internal partial class Module1
 
     internal static unsafe int SplashWnd_OnCreate(CSplashWnd* splash, tagCREATESTRUCTA* lpCreateStruct)
     {
-        if (ehb(((CWnd*)splash)) == -1)
+        if (WndDefault(((CWnd*)splash)) == -1)
         {
             return -1;
         }
-        ehy(((CWnd*)splash), 0);
+        WndCenterWindow(((CWnd*)splash), 0);
         // Timer ID 2 fires after 1750 ms.
         SetTimer(*(int*)((IntPtr)splash + 32), 2u, 1750u, 0);
         return 0;
@@ -423,12 +423,12 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* Splitter_GetRuntimeClass()
     {
-        return emn();
+        return MDIChildWndGetThisClass();
     }
 
     internal static unsafe void MDIChildWnd_ForwardToFrame(CMDIChildWnd* frame)
     {
-        eki(((CFrameWnd*)frame));
+        DestructFrameWnd(((CFrameWnd*)frame));
     }
 
     internal static unsafe AFX_MSGMAP* Splitter_GetMessageMap(CSplitter* splitter)
@@ -438,23 +438,23 @@ internal partial class Module1
 
     internal static unsafe void Splitter_OnInitMenuPopup(CSplitter* splitter, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
     {
-        ekk(((CFrameWnd*)splitter), pPopupMenu, nIndex, bSysMenu);
+        FrameWndOnInitMenuPopup(((CFrameWnd*)splitter), pPopupMenu, nIndex, bSysMenu);
         HMENU__* hMenu = pPopupMenu == null ? null : (HMENU__*)(*(int*)((IntPtr)pPopupMenu + 4));
         // 279 is WM_INITMENUPOPUP, with the menu handle in wParam and index | (bSysMenu << 16) in
         // lParam. It is posted, so the target handles it after this returns.
-        PostMessageA(*(int*)((IntPtr)ehk(((CWnd*)splitter)) + 32), 279u, hMenu, ((ushort)bSysMenu << 16) | (ushort)nIndex);
+        PostMessageA(*(int*)((IntPtr)WndGetParentFrame(((CWnd*)splitter)) + 32), 279u, hMenu, ((ushort)bSysMenu << 16) | (ushort)nIndex);
     }
 
     internal static unsafe void Splitter_OnMenuSelect(CSplitter* splitter, uint nItemID, uint nFlags, HMENU__* hSysMenu)
     {
-        emw(((CFrameWnd*)splitter), nItemID, nFlags, hSysMenu);
+        FrameWndOnMenuSelect(((CFrameWnd*)splitter), nItemID, nFlags, hSysMenu);
         // SplitterMenuOpen stays set while a menu is present, so the first WM_MENUSELECT (287) with a null menu
         // is still forwarded once before SplitterMenuOpen is cleared. Later selections with a null menu are
         // then dropped.
         if (SplitterMenuOpen != 0 || hSysMenu != null)
         {
             // wParam packs the item ID in the low word and the flags in the high word.
-            PostMessageA(*(int*)((IntPtr)ehk(((CWnd*)splitter)) + 32), 287u, ((uint)(ushort)nFlags << 16) | (ushort)nItemID, hSysMenu);
+            PostMessageA(*(int*)((IntPtr)WndGetParentFrame(((CWnd*)splitter)) + 32), 287u, ((uint)(ushort)nFlags << 16) | (ushort)nItemID, hSysMenu);
             if (hSysMenu != null)
             {
                 SplitterMenuOpen = 1;
@@ -492,7 +492,7 @@ internal partial class Module1
             throw;
         }
         // Runs after the fader has been set up on the window, so the fade is started first.
-        emv(((CFrameWnd*)splitter));
+        FrameWndOnClose(((CFrameWnd*)splitter));
     }
 
     internal static unsafe void Splitter_FadeOutChildFrame(CSplitter* splitter)
@@ -516,24 +516,24 @@ internal partial class Module1
             ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
-        emp(((CMDIChildWnd*)splitter));
+        MDIChildWndOnDestroy(((CMDIChildWnd*)splitter));
     }
 
     internal static unsafe void PrintPreviewButton_ForwardToButton(CPrintPreviewButton* button)
     {
-        ehf(((CButton*)button));
+        DestructButton(((CButton*)button));
     }
 
     internal static unsafe CRuntimeClass* PrintPreviewButton_GetRuntimeClass()
     {
-        return end();
+        return ButtonGetThisClass();
     }
 
     internal static unsafe void PrintPreviewButton_DrawItem(CPrintPreviewButton* button, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
         if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), 0, lpDrawItemStruct))
         {
-            ene(((CButton*)button), lpDrawItemStruct);
+            ButtonDrawItem(((CButton*)button), lpDrawItemStruct);
         }
     }
 
@@ -553,7 +553,7 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* SystemPrintPreview_GetRuntimeClass()
     {
-        return emy();
+        return PreviewViewGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* SystemPrintPreview_GetMessageMap(CSystemPrintPreview* preview)
@@ -563,17 +563,17 @@ internal partial class Module1
 
     internal static unsafe int SystemPrintPreview_OnCreate(CSystemPrintPreview* preview, tagCREATESTRUCTA* lpCreateStruct)
     {
-        if (enb(((CPreviewView*)preview), lpCreateStruct) == -1)
+        if (PreviewViewOnCreate(((CPreviewView*)preview), lpCreateStruct) == -1)
         {
             return -1;
         }
         // The four buttons are embedded 84 bytes apart from +332. They get IDs 0xE304, 0xE305,
         // 0xE306 and 0xE300, and the parent handle is the int at +172. The base OnCreate must
         // succeed first.
-        emx(((CWnd*)((IntPtr)preview + 332)), 58116u, *(int*)((IntPtr)preview + 172));
-        emx(((CWnd*)((IntPtr)preview + 416)), 58117u, *(int*)((IntPtr)preview + 172));
-        emx(((CWnd*)((IntPtr)preview + 500)), 58118u, *(int*)((IntPtr)preview + 172));
-        emx(((CWnd*)((IntPtr)preview + 584)), 58112u, *(int*)((IntPtr)preview + 172));
+        WndSubclassDlgItem(((CWnd*)((IntPtr)preview + 332)), 58116u, *(int*)((IntPtr)preview + 172));
+        WndSubclassDlgItem(((CWnd*)((IntPtr)preview + 416)), 58117u, *(int*)((IntPtr)preview + 172));
+        WndSubclassDlgItem(((CWnd*)((IntPtr)preview + 500)), 58118u, *(int*)((IntPtr)preview + 172));
+        WndSubclassDlgItem(((CWnd*)((IntPtr)preview + 584)), 58112u, *(int*)((IntPtr)preview + 172));
         return 0;
     }
 
@@ -598,7 +598,7 @@ internal partial class Module1
             ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
-        enc(((CView*)preview));
+        PreviewViewOnPreviewClose(((CView*)preview));
     }
 
     internal static unsafe void SystemPrintPreview_FadeOutWindow(CSystemPrintPreview* preview)
@@ -622,7 +622,7 @@ internal partial class Module1
             ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             throw;
         }
-        ehb(((CWnd*)preview));
+        WndDefault(((CWnd*)preview));
     }
 
     internal static unsafe AFX_MSGMAP* SystemStatusBar_GetMessageMap(CSystemStatusBar* statusBar)
@@ -641,7 +641,7 @@ internal partial class Module1
 
     internal static unsafe int TechnicalSupportDlg_OnInitDialog(CTechnicalSupportDlg* dialog)
     {
-        return ege(((CDialog*)dialog));
+        return DialogOnInitDialog(((CDialog*)dialog));
     }
 
     internal static unsafe HBRUSH__* TechnicalSupportDlg_OnCtlColor(CTechnicalSupportDlg* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
@@ -683,7 +683,7 @@ internal partial class Module1
 
     internal static unsafe void TitleOpt_DoDataExchange(CTitleOpt* dialog, CDataExchange* pDX)
     {
-        DDX_Text(pDX, 13000, (ATL.bb*)((IntPtr)dialog + 116));
+        DDX_Text(pDX, 13000, (ATL.CString*)((IntPtr)dialog + 116));
     }
 
     internal static unsafe AFX_MSGMAP* TitleOpt_GetMessageMap(CTitleOpt* dialog)
@@ -808,9 +808,9 @@ internal partial class Module1
 
     internal static unsafe int WavSaveView_Close(CWavSaveView* view)
     {
-        // The RIFF file at +1132 is finished only when the string at +1124 passes ecb and dnx
+        // The RIFF file at +1132 is finished only when the string at +1124 passes StringIsEmpty and dnx
         // reports nonzero.
-        if (!ecb(((ATL.be*)((IntPtr)view + 1124))))
+        if (!StringIsEmpty(((ATL.CSimpleString*)((IntPtr)view + 1124))))
         {
             CWavSaveView* riffFile = (CWavSaveView*)((IntPtr)view + 1132);
             if (RiffIsOpen((CRiffFile*)riffFile) != 0)
@@ -855,55 +855,55 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool NeedsManagedInitialization()
     {
-        return (eaf() && !cag) || (eag() && !cai && __native_startup_state == __enative_startup_state.__uninitialized);
+        return (DefaultDomain_HasPerProcess() && !DefaultDomainInitializedPerProcess) || (DefaultDomain_HasNative() && !DefaultDomainInitializedNative && __native_startup_state == __enative_startup_state.__uninitialized);
     }
 
     internal static void ResetInitializedFlag()
     {
-        bzy = 0;
+        ModuleInitialized = 0;
     }
 
     internal static void ResetUninitializedFlag()
     {
-        bzo = 0;
+        ModuleUninitialized = 0;
     }
 
-    internal static void ResetStartedFlag()
+    internal static void ResetIsDefaultDomainFlag()
     {
-        bzt = false;
+        IsDefaultDomain = false;
     }
 
     internal static void ResetVtableProgress()
     {
-        cab = e.Progress.State.NotStarted;
+        InitializedVtables = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     internal static void ResetNativeProgress()
     {
-        bzw = e.Progress.State.NotStarted;
+        InitializedNative = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     internal static void ResetPerProcessProgress()
     {
-        cae = e.Progress.State.NotStarted;
+        InitializedPerProcess = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     internal static void ResetPerAppDomainProgress()
     {
-        bzr = e.Progress.State.NotStarted;
+        InitializedPerAppDomain = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
-    internal static unsafe void LanguageSupport_InitializeDefaultAppDomain(e.LanguageSupport* support)
+    internal static unsafe void LanguageSupport_InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* support)
     {
-        GcRoot_Assign((iv*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        eai();
+        GcRoot_Assign((GcRootString*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        DefaultDomain_Initialize();
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void LanguageSupport_InitializeUninitializer(e.LanguageSupport* support)
+    internal static unsafe void LanguageSupport_InitializeUninitializer(CrtImplementationDetails.LanguageSupport* support)
     {
-        GcRoot_Assign((iv*)support, "The C++ module failed to load during registration for the unload events.\n");
-        enr(new EventHandler(OnDomainUnload));
+        GcRoot_Assign((GcRootString*)support, "The C++ module failed to load during registration for the unload events.\n");
+        ModuleUninitializer_AddHandler(new EventHandler(OnDomainUnload));
     }
 
     internal static void InvokeAppExitCallback()
@@ -913,19 +913,19 @@ internal partial class Module1
 
     /// <summary>
     /// Clears the startup flags so that a later load can initialise again. _cexit runs only when
-    /// cam shows it has not run yet.
+    /// DefaultDomainInitializedNativeFromCctor shows it has not run yet.
     /// </summary>
     internal static unsafe int NativeExitCallback(void* cookie)
     {
         _exit_callback();
-        cag = false;
-        if (cam)
+        DefaultDomainInitializedPerProcess = false;
+        if (DefaultDomainInitializedNativeFromCctor)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            cam = false;
+            DefaultDomainInitializedNativeFromCctor = false;
         }
-        cai = false;
+        DefaultDomainInitializedNative = false;
         return 0;
     }
 
@@ -933,50 +933,50 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     internal static void OnDomainUnload(object source, EventArgs arguments)
     {
-        // Interlocked.Exchange on bzo lets only the first unload run the exit work, and only once
-        // bzy shows initialisation happened. caj counts live initialisations, and the last one to
-        // reach zero also runs eaz.
-        if (bzy != 0 && Interlocked.Exchange(ref bzo, 1) == 0)
+        // Interlocked.Exchange on ModuleUninitialized lets only the first unload run the exit work, and only once
+        // ModuleInitialized shows initialisation happened. AllDomainsCount counts live initialisations, and the last one to
+        // reach zero also runs LanguageSupport_UninitializeDefaultDomain.
+        if (ModuleInitialized != 0 && Interlocked.Exchange(ref ModuleUninitialized, 1) == 0)
         {
-            bool flag = Interlocked.Decrement(ref caj) == 0;
+            bool flag = Interlocked.Decrement(ref AllDomainsCount) == 0;
             _app_exit_callback();
             if (flag)
             {
-                eaz();
+                LanguageSupport_UninitializeDefaultDomain();
             }
         }
     }
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void LanguageSupport_Cleanup(e.LanguageSupport* support, Exception innerException)
+    internal static unsafe void LanguageSupport_Cleanup(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
     {
         try
         {
             // The decrement comes before the callback so the "last one" decision is fixed even if
             // the callback throws.
-            bool flag = Interlocked.Decrement(ref caj) == 0;
+            bool flag = Interlocked.Decrement(ref AllDomainsCount) == 0;
             InvokeAppExitCallback();
             if (flag)
             {
-                eaz();
+                LanguageSupport_UninitializeDefaultDomain();
             }
         }
         catch (Exception ex)
         {
             // Failures during cleanup are reported together with the exception that caused the
             // cleanup.
-            enq(innerException, ex);
+            ThrowModuleLoadExceptionHandlerException(innerException, ex);
         }
         catch
         {
-            enq(innerException, null);
+            ThrowModuleLoadExceptionHandlerException(innerException, null);
         }
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal static unsafe void LanguageSupport_Initialize(e.LanguageSupport* support)
+    internal static unsafe void LanguageSupport_Initialize(CrtImplementationDetails.LanguageSupport* support)
     {
         bool flag = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -984,7 +984,7 @@ internal partial class Module1
         {
             // The message in the handle is replaced before each stage, so the text held at failure
             // matches the last stage entered.
-            GcRoot_Assign((iv*)support, "The C++ module failed to load.\n");
+            GcRoot_Assign((GcRootString*)support, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment is placed in a finally of an empty try so it is not interrupted
             // partway. The flag then records whether it happened, and cleanup decrements only in
@@ -994,10 +994,10 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref caj);
+                Interlocked.Increment(ref AllDomainsCount);
                 flag = true;
             }
-            eaw(support);
+            LanguageSupport_InitializeCore(support);
         }
         catch (Exception ex)
         {
@@ -1005,7 +1005,7 @@ internal partial class Module1
             {
                 LanguageSupport_Cleanup(support, ex);
             }
-            eno(ebi((iv*)support), ex);
+            ThrowModuleLoadException(GcRoot_GetTarget((GcRootString*)support), ex);
         }
         catch
         {
@@ -1013,23 +1013,23 @@ internal partial class Module1
             {
                 LanguageSupport_Cleanup(support, null);
             }
-            eno(ebi((iv*)support), (Exception)null);
+            ThrowModuleLoadException(GcRoot_GetTarget((GcRootString*)support), (Exception)null);
         }
     }
 
-    internal static unsafe e.LanguageSupport* LanguageSupport_Construct(e.LanguageSupport* support)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* LanguageSupport_Construct(CrtImplementationDetails.LanguageSupport* support)
     {
-        GcRoot_Construct((iv*)support);
+        GcRoot_Construct((GcRootString*)support);
         return support;
     }
 
-    internal static unsafe void LanguageSupport_Destruct(e.LanguageSupport* support)
+    internal static unsafe void LanguageSupport_Destruct(CrtImplementationDetails.LanguageSupport* support)
     {
-        GcRoot_Destruct((iv*)support);
+        GcRoot_Destruct((GcRootString*)support);
     }
 
     [DebuggerStepThrough]
-    internal static unsafe iv* GcRoot_Construct(iv* gcRoot)
+    internal static unsafe GcRootString* GcRoot_Construct(GcRootString* gcRoot)
     {
         // The handle is stored as a 32-bit int, which assumes 32-bit pointers. It starts with a
         // null target, and GcRoot_Assign sets the target later.
@@ -1039,7 +1039,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void GcRoot_Destruct(iv* gcRoot)
+    internal static unsafe void GcRoot_Destruct(GcRootString* gcRoot)
     {
         IntPtr handleValue = new IntPtr((*(int*)gcRoot));
         GCHandle handle = (GCHandle)handleValue;
@@ -1049,7 +1049,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe iv* GcRoot_Assign(iv* gcRoot, string t)
+    internal static unsafe GcRootString* GcRoot_Assign(GcRootString* gcRoot, string t)
     {
         IntPtr handleValue = new IntPtr((*(int*)gcRoot));
         GCHandle handle = (GCHandle)handleValue;

@@ -150,7 +150,7 @@ internal unsafe partial class Module1
 
 	internal static CWaitCursor* InitWaitCursor(CWaitCursor* a)
 	{
-		eee(AfxGetApp());
+		WinAppBeginWaitCursor(AfxGetApp());
 		return a;
 	}
 
@@ -372,7 +372,7 @@ internal unsafe partial class Module1
 		return 1;
 	}
 
-	internal static void TempBufferRelease(ATL.bc* a)
+	internal static void TempBufferRelease(ATL.CTempBuffer* a)
 	{
 		// The first field points either at the inline storage right after it or at a malloc block.
 		// Only the second case is freed.
@@ -382,17 +382,17 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static bool StringNotEquals(ATL.bb* str1, sbyte* psz2)
+	internal static bool StringNotEquals(ATL.CString* str1, sbyte* psz2)
 	{
 		return Compare(str1, psz2) != 0;
 	}
 
-	internal static void TempBufferFreeHeap(ATL.bc* a)
+	internal static void TempBufferFreeHeap(ATL.CTempBuffer* a)
 	{
 		free((void*)(*(nuint*)a));
 	}
 
-	internal static void TempBufferAllocateHeap(ATL.bc* a, uint nBytes)
+	internal static void TempBufferAllocateHeap(ATL.CTempBuffer* a, uint nBytes)
 	{
 		// A failed malloc throws a memory exception through ThrowHResult, so the pointer is never
 		// stored as null.
@@ -467,7 +467,7 @@ internal unsafe partial class Module1
 		// cache null so the next call tries again.
 		if (*(HINSTANCE__**)((byte*)a + 4) == null)
 		{
-			ATL.be* moduleName = (ATL.be*)((byte*)a + 12);
+			ATL.CSimpleString* moduleName = (ATL.CSimpleString*)((byte*)a + 12);
 			HINSTANCE__* ptr = GetModuleHandleA(GetString(moduleName));
 			*(HINSTANCE__**)((byte*)a + 4) = ptr;
 			if (ptr == null)
@@ -527,7 +527,7 @@ internal unsafe partial class Module1
 		{
 			result = pDC->m_hDC;
 		}
-		return efc(a, CreateCompatibleDC(result));
+		return DcAttach(a, CreateCompatibleDC(result));
 	}
 
 	internal static int DcGetDeviceCaps(CDC* a, int nIndex)
@@ -546,7 +546,7 @@ internal unsafe partial class Module1
 		{
 			result = pBitmap->m_hObject;
 		}
-		return (CBitmap*)efk(a->m_hDC, result);
+		return (CBitmap*)DcSelectGdiObject(a->m_hDC, result);
 	}
 
 	internal static int DcGetBkMode(CDC* a)
@@ -629,17 +629,17 @@ internal unsafe partial class Module1
 		ShellType = IsShellType();
 	}
 
-	internal static void DestroyArray(db* a)
+	internal static void DestroyArray(UnknownTypedPtrArray1* a)
 	{
 		DestructPtrArray((CPtrArray*)a);
 	}
 
 	internal static CRuntimeClass* GetArrayRuntimeClass()
 	{
-		return eeu();
+		return PtrArrayGetThisClass();
 	}
 
-	internal static void DestroyArray(dd* a)
+	internal static void DestroyArray(MenuDataArray* a)
 	{
 		DestructPtrArray((CPtrArray*)a);
 	}
@@ -724,7 +724,7 @@ internal unsafe partial class Module1
 	{
 		// When the device capability bit is set, DrawMenuItemClassic is used whatever the shell type. Otherwise MenuDrawModeOnXp
 		// or MenuDrawModeOnOtherShells chooses between DrawMenuItemXp and DrawMenuItemClassic.
-		HDC__* m_hAttribDC = efb(b->hDC)->m_hAttribDC;
+		HDC__* m_hAttribDC = DcFromHandle(b->hDC)->m_hAttribDC;
 		if ((GetDeviceCaps(m_hAttribDC, 38) & 256) != 0)
 		{
 			DrawMenuItemClassic(a, b);
@@ -783,7 +783,7 @@ internal unsafe partial class Module1
 		return LoadMenuResource(a, (ushort)nResource);
 	}
 
-	internal static void DestroyArray(df* a)
+	internal static void DestroyArray(UnknownTypedPtrArray2* a)
 	{
 		DestructPtrArray((CPtrArray*)a);
 	}
@@ -854,15 +854,15 @@ internal unsafe partial class Module1
 
 	internal static CMenu* GetSubMenuAt(BCMenu* a, int nPos)
 	{
-		return eew(GetSubMenu(((CMenu*)a)->m_hMenu, nPos));
+		return MenuFromHandle(GetSubMenu(((CMenu*)a)->m_hMenu, nPos));
 	}
 
-	internal static bool StringEquals(ATL.bb* str1, sbyte* psz2)
+	internal static bool StringEquals(ATL.CString* str1, sbyte* psz2)
 	{
 		return Compare(str1, psz2) == 0;
 	}
 
-	internal static BCMenuData** GetMenuDataAt(dd* a, int nIndex)
+	internal static BCMenuData** GetMenuDataAt(MenuDataArray* a, int nIndex)
 	{
 		// Indexes outside [0, m_nSize) throw instead of returning a pointer.
 		if (nIndex >= 0 && nIndex < a->m_nSize)
@@ -873,7 +873,7 @@ internal unsafe partial class Module1
 		return null;
 	}
 
-	internal static int* GetIntAt(bf* a, int nIndex)
+	internal static int* GetIntAt(IntArray* a, int nIndex)
 	{
 		if (nIndex >= 0 && nIndex < a->m_nSize)
 		{
@@ -883,23 +883,23 @@ internal unsafe partial class Module1
 		return null;
 	}
 
-	internal static void SerializeIntArray(bf* a, CArchive* b)
+	internal static void SerializeIntArray(IntArray* a, CArchive* b)
 	{
 		// A clear mode bit 1 means storing the count. Otherwise the count is read and the array is
 		// resized with a grow-by of -1 before its elements are read.
 		if ((b->m_nMode & 1) == 0)
 		{
-			eem(b, (uint)a->m_nSize);
+			ArchiveWriteCount(b, (uint)a->m_nSize);
 		}
 		else
 		{
-			uint nNewSize = eel(b);
+			uint nNewSize = ArchiveReadCount(b);
 			IntArraySetSize(a, (int)nNewSize, -1);
 		}
 		SerializeIntElements(b, a->m_pData, a->m_nSize);
 	}
 
-	internal static BCMenu** GetMenuAt(de* a, int nIndex)
+	internal static BCMenu** GetMenuAt(MenuArray* a, int nIndex)
 	{
 		if (nIndex >= 0 && nIndex < a->m_nSize)
 		{
@@ -909,21 +909,21 @@ internal unsafe partial class Module1
 		return null;
 	}
 
-	internal static void SerializeMenuArray(de* a, CArchive* b)
+	internal static void SerializeMenuArray(MenuArray* a, CArchive* b)
 	{
 		if ((b->m_nMode & 1) == 0)
 		{
-			eem(b, (uint)a->m_nSize);
+			ArchiveWriteCount(b, (uint)a->m_nSize);
 		}
 		else
 		{
-			uint nNewSize = eel(b);
+			uint nNewSize = ArchiveReadCount(b);
 			MenuArraySetSize(a, (int)nNewSize, -1);
 		}
 		SerializeMenuElements(b, a->m_pData, a->m_nSize);
 	}
 
-	internal static void RemoveElementsAt(dg* a, int nIndex, int nCount)
+	internal static void RemoveElementsAt(ValueArray* a, int nIndex, int nCount)
 	{
 		// The checks num >= nIndex and num >= nCount catch int overflow in the sum. For example,
 		// with size 10, removing 2 at index 3 moves 5 ints from index 5 down to 3 and leaves size
@@ -948,15 +948,15 @@ internal unsafe partial class Module1
 		AfxThrowInvalidArgException();
 	}
 
-	internal static void SerializeValueArray(dg* a, CArchive* b)
+	internal static void SerializeValueArray(ValueArray* a, CArchive* b)
 	{
 		if ((b->m_nMode & 1) == 0)
 		{
-			eem(b, (uint)a->m_nSize);
+			ArchiveWriteCount(b, (uint)a->m_nSize);
 		}
 		else
 		{
-			uint nNewSize = eel(b);
+			uint nNewSize = ArchiveReadCount(b);
 			ValueArraySetSize(a, (int)nNewSize, -1);
 		}
 		SerializeIntElements(b, a->m_pData, a->m_nSize);
@@ -998,7 +998,7 @@ internal unsafe partial class Module1
 				uint num5 = num4 * 4u;
 				// A short read throws an archive exception rather than leaving part of the buffer
 				// stale.
-				if (eej(ar, ptr2, num5) != num5)
+				if (ArchiveRead(ar, ptr2, num5) != num5)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -1042,7 +1042,7 @@ internal unsafe partial class Module1
 			{
 				uint num4 = ((num3 >= 536870911) ? 536870911u : num3);
 				uint num5 = num4 * 4u;
-				if (eej(ar, ptr2, num5) != num5)
+				if (ArchiveRead(ar, ptr2, num5) != num5)
 				{
 					AfxThrowArchiveException(3, null);
 					break;

@@ -15,7 +15,7 @@ internal unsafe partial class Module1
 	internal static CRuntimeClass* ObjectGetThisClass() =>
 		mfcObjectClass != null ? mfcObjectClass : (mfcObjectClass = NewRuntimeClass("CObject", 4, null, null));
 
-	internal static CRuntimeClass* eeu() =>
+	internal static CRuntimeClass* PtrArrayGetThisClass() =>
 		mfcPtrArrayClass != null ? mfcPtrArrayClass : (mfcPtrArrayClass = NewRuntimeClass("CPtrArray", 20, null, &ObjectGetThisClass));
 
 	/// <summary>CPtrArray destructor: frees the pointer block (not the pointed-to objects).</summary>
@@ -27,7 +27,7 @@ internal unsafe partial class Module1
 	}
 
 	// CObList: head +4, tail +8, count +12, block size +24; a node: next +0, prev +4, data +8.
-	internal static CObList* egr(CObList* list, int nBlockSize)
+	internal static CObList* ConstructObList(CObList* list, int nBlockSize)
 	{
 		RtZero((byte*)list + 4, 24);
 		*(int*)((nint)list + 24) = nBlockSize;
@@ -120,11 +120,9 @@ internal unsafe partial class Module1
 	}
 
 	internal static int Compare(ATL.CString* str, sbyte* psz) => MfcCompare(str, psz);
-	internal static int Compare(ATL.bb* str, sbyte* psz) => MfcCompare(str, psz);
 	internal static sbyte* GetString(ATL.CSimpleString* str) => MfcText(str);
-	internal static sbyte* GetString(ATL.be* str) => MfcText(str);
 	internal static int GetLength(ATL.CSimpleString* str) => MfcStrLen(MfcText(str));
-	internal static bool ecb(ATL.be* str) => *(sbyte**)str == null || **(sbyte**)str == 0;
+	internal static bool StringIsEmpty(ATL.CSimpleString* str) => *(sbyte**)str == null || **(sbyte**)str == 0;
 	internal static void StringSet(ATL.CString* str, sbyte* text) => MfcSetText(str, text);
 
 	// CStringArray: m_pData +4 (4-byte CStrings), m_nSize +8, m_nMaxSize +12, m_nGrowBy +16.
@@ -220,7 +218,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CArchive::Read: the bytes read (fewer at the end of the stream).</summary>
-	internal static uint eej(CArchive* ar, void* buf, uint count)
+	internal static uint ArchiveRead(CArchive* ar, void* buf, uint count)
 	{
 		Stream stream = MfcArchiveStream(ar, true);
 		var bytes = new byte[count];
@@ -235,14 +233,14 @@ internal unsafe partial class Module1
 
 	private static void MfcReadExact(CArchive* ar, void* buf, uint count)
 	{
-		if (eej(ar, buf, count) != count)
+		if (ArchiveRead(ar, buf, count) != count)
 		{
 			AfxThrowArchiveException(3, null); // endOfFile
 		}
 	}
 
 	/// <summary>CArchive::ReadCount: a WORD, or 0xFFFF then a DWORD.</summary>
-	internal static uint eel(CArchive* ar)
+	internal static uint ArchiveReadCount(CArchive* ar)
 	{
 		ushort word;
 		MfcReadExact(ar, &word, 2);
@@ -256,7 +254,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CArchive::WriteCount.</summary>
-	internal static void eem(CArchive* ar, uint count)
+	internal static void ArchiveWriteCount(CArchive* ar, uint count)
 	{
 		ushort word = (ushort)(count < 0xFFFF ? count : 0xFFFF);
 		ArchiveWrite(ar, &word, 2);
@@ -406,7 +404,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void DDX_Text(CDataExchange* pDX, int id, ATL.bb* value)
+	internal static void DDX_Text(CDataExchange* pDX, int id, ATL.CString* value)
 	{
 		HWND__* hwnd = MfcDxControl(pDX, id, true);
 		if (pDX->m_bSaveAndValidate == 0)
@@ -420,7 +418,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Save: the selected item's text (else the window text); load: select it, else set the text.</summary>
-	internal static void DDX_CBString(CDataExchange* pDX, int id, ATL.bb* value)
+	internal static void DDX_CBString(CDataExchange* pDX, int id, ATL.CString* value)
 	{
 		HWND__* hwnd = MfcDxControl(pDX, id, false);
 		if (pDX->m_bSaveAndValidate == 0)
@@ -498,5 +496,5 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CWinApp::BeginWaitCursor: no cursor to show.</summary>
-	internal static void eee(CWinApp* app) { }
+	internal static void WinAppBeginWaitCursor(CWinApp* app) { }
 }

@@ -4,9 +4,10 @@
 // FromHandle gives a window's owner from the handle table, else one temporary object per handle
 // (CWnd, CMenu, CDC, CGdiObject), kept for the process (handles are never reused). Attached CDC and
 // GDI objects are not mapped back: without destructors a map would keep freed objects.
-// Toolbar button styles (elc/eld) are kept per toolbar and button index: MAKELONG(style, state).
-// Window styles changed by eku/ButtonCreate are kept per window handle. Focus (eju) is one handle.
-// A DC's selected object (efk) is one slot per HDC.
+// Toolbar button styles (ToolBarGetButtonStyle/ToolBarSetButtonStyle) are kept per toolbar and button
+// index: MAKELONG(style, state). Window styles changed by WndModifyStyle/ButtonCreate are kept per
+// window handle. Focus (WndSetFocus) is one handle.
+// A DC's selected object (DcSelectGdiObject) is one slot per HDC.
 using System.Collections.Generic;
 
 internal unsafe partial class Module1
@@ -20,7 +21,7 @@ internal unsafe partial class Module1
 	// ---- FromHandle ----
 
 	/// <summary>CWnd::FromHandle.</summary>
-	internal static CWnd* een(HWND__* hWnd)
+	internal static CWnd* WndFromHandle(HWND__* hWnd)
 	{
 		if (hWnd == null)
 		{
@@ -40,10 +41,10 @@ internal unsafe partial class Module1
 		return (CWnd*)temp;
 	}
 
-	internal static CWnd* een(int hWnd) => een((HWND__*)hWnd);
+	internal static CWnd* WndFromHandle(int hWnd) => WndFromHandle((HWND__*)hWnd);
 
 	/// <summary>CMenu::FromHandle: the menu attached to the handle (MenuCreate), else a temporary one.</summary>
-	internal static CMenu* eew(HMENU__* hMenu)
+	internal static CMenu* MenuFromHandle(HMENU__* hMenu)
 	{
 		if (hMenu == null)
 		{
@@ -58,10 +59,10 @@ internal unsafe partial class Module1
 		return (CMenu*)menu;
 	}
 
-	internal static CMenu* eew(int hMenu) => eew((HMENU__*)hMenu);
+	internal static CMenu* MenuFromHandle(int hMenu) => MenuFromHandle((HMENU__*)hMenu);
 
 	/// <summary>CDC::FromHandle.</summary>
-	internal static CDC* efb(HDC__* hDC)
+	internal static CDC* DcFromHandle(HDC__* hDC)
 	{
 		if (hDC == null)
 		{
@@ -76,10 +77,10 @@ internal unsafe partial class Module1
 		return (CDC*)dc;
 	}
 
-	internal static CDC* efb(int hDC) => efb((HDC__*)hDC);
+	internal static CDC* DcFromHandle(int hDC) => DcFromHandle((HDC__*)hDC);
 
 	/// <summary>CDC::Attach: 0 for a null handle.</summary>
-	internal static int efc(CDC* dc, void* hDC)
+	internal static int DcAttach(CDC* dc, void* hDC)
 	{
 		if (hDC == null)
 		{
@@ -117,7 +118,7 @@ internal unsafe partial class Module1
 
 	/// <summary>CDC::SelectGdiObject: selects the handle into the DC and returns the object that was
 	/// selected before (null the first time).</summary>
-	internal static CGdiObject* efk(HDC__* hDC, void* hObject)
+	internal static CGdiObject* DcSelectGdiObject(HDC__* hDC, void* hObject)
 	{
 		dcSelected.TryGetValue((nint)hDC, out nint old);
 		dcSelected[(nint)hDC] = (nint)hObject;
@@ -127,7 +128,7 @@ internal unsafe partial class Module1
 	// ---- CWnd ----
 
 	/// <summary>CWnd::CenterWindow: no geometry is kept, nothing to move.</summary>
-	internal static void ehy(CWnd* wnd, int pAlternateOwner) { }
+	internal static void WndCenterWindow(CWnd* wnd, int pAlternateOwner) { }
 
 	/// <summary>CWnd::OnDrawItem: a menu item is drawn by the menu of its handle (hwndItem; its
 	/// DrawItem, slot 15); a control's item is reflected to the control (WM_REFLECT_BASE + WM_DRAWITEM).</summary>
@@ -135,7 +136,7 @@ internal unsafe partial class Module1
 	{
 		if (lpDrawItemStruct != null && lpDrawItemStruct->CtlType == 1u)
 		{
-			CMenu* menu = eew(lpDrawItemStruct->hwndItem);
+			CMenu* menu = MenuFromHandle(lpDrawItemStruct->hwndItem);
 			void** vt = VtableOf(menu);
 			if (vt != null && vt[VtDrawItem] != null)
 			{
@@ -161,7 +162,7 @@ internal unsafe partial class Module1
 
 	/// <summary>CWnd::SetFocus: the window gets the focus (and WM_SETFOCUS with the old one); returns
 	/// the window that had it.</summary>
-	internal static CWnd* eju(CWnd* wnd)
+	internal static CWnd* WndSetFocus(CWnd* wnd)
 	{
 		HWND__* old = focusWindow;
 		HWND__* h = wnd != null ? wnd->m_hWnd : null;
@@ -170,11 +171,11 @@ internal unsafe partial class Module1
 		{
 			SendMessageA(h, 7u, (uint)old, 0);
 		}
-		return een(old);
+		return WndFromHandle(old);
 	}
 
 	/// <summary>CWnd::ModifyStyle: 1 when the style changed.</summary>
-	internal static int eku(CWnd* wnd, uint dwRemove, uint dwAdd, uint nFlags)
+	internal static int WndModifyStyle(CWnd* wnd, uint dwRemove, uint dwAdd, uint nFlags)
 	{
 		if (wnd == null || wnd->m_hWnd == null)
 		{
@@ -187,7 +188,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CWnd::GetParentFrame: the first frame among the parents, else the main frame.</summary>
-	internal static CFrameWnd* ehk(CWnd* wnd)
+	internal static CFrameWnd* WndGetParentFrame(CWnd* wnd)
 	{
 		HWND__* h = wnd != null && wnd->m_hWnd != null ? (HWND__*)GetParent(wnd->m_hWnd) : null;
 		for (int depth = 0; h != null && depth < 64; depth++, h = (HWND__*)GetParent(h))
@@ -219,7 +220,7 @@ internal unsafe partial class Module1
 
 	/// <summary>The preview's button (CWnd::SubclassDlgItem-like): gives the button a window that is
 	/// the parent's dialog item nID; 1 when it has one.</summary>
-	internal static int emx(CWnd* button, uint nID, int hParent)
+	internal static int WndSubclassDlgItem(CWnd* button, uint nID, int hParent)
 	{
 		if (button->m_hWnd == null)
 		{
@@ -230,22 +231,22 @@ internal unsafe partial class Module1
 
 	// ---- CFrameWnd, CMDIFrameWnd, CMDIChildWnd ----
 
-	/// <summary>CFrameWnd::OnClose: the frame's window is destroyed.</summary>
-	internal static void eki(CFrameWnd* frame) => DestroyWnd((CWnd*)frame);
-	internal static void emv(CFrameWnd* frame) => DestroyWnd((CWnd*)frame);
+	/// <summary>CFrameWnd's destructor and CFrameWnd::OnClose: the frame's window is destroyed.</summary>
+	internal static void DestructFrameWnd(CFrameWnd* frame) => DestroyWnd((CWnd*)frame);
+	internal static void FrameWndOnClose(CFrameWnd* frame) => DestroyWnd((CWnd*)frame);
 
 	/// <summary>CMDIChildWnd::OnDestroy: nothing left to do once the window goes.</summary>
-	internal static void emp(CMDIChildWnd* frame) { }
+	internal static void MDIChildWndOnDestroy(CMDIChildWnd* frame) { }
 
 	/// <summary>CFrameWnd::OnInitMenuPopup: no menu items to update here.</summary>
-	internal static void ekk(CFrameWnd* frame, CMenu* pPopupMenu, uint nIndex, int bSysMenu) { }
+	internal static void FrameWndOnInitMenuPopup(CFrameWnd* frame, CMenu* pPopupMenu, uint nIndex, int bSysMenu) { }
 
 	/// <summary>CFrameWnd::OnEraseBkgnd: erased.</summary>
-	internal static int ekl(CFrameWnd* frame, CDC* pDC) => 1;
+	internal static int FrameWndOnEraseBkgnd(CFrameWnd* frame, CDC* pDC) => 1;
 
 	/// <summary>CFrameWnd::OnUpdateControlBarMenu: no bar of that id here, so routing continues
 	/// (CCmdUI::m_bContinueRouting +28).</summary>
-	internal static void ekm(CFrameWnd* frame, CCmdUI* pCmdUI)
+	internal static void FrameWndOnUpdateControlBarMenu(CFrameWnd* frame, CCmdUI* pCmdUI)
 	{
 		if (pCmdUI != null)
 		{
@@ -254,51 +255,51 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CMDIFrameWnd::OnSize: no client area to lay out.</summary>
-	internal static void ekd(CMDIFrameWnd* frame, uint nType, int cx, int cy) { }
+	internal static void MDIFrameWndOnSize(CMDIFrameWnd* frame, uint nType, int cx, int cy) { }
 
 	/// <summary>CMDIFrameWnd::OnMenuChar: MNC_IGNORE (0).</summary>
-	internal static int eke(CMDIFrameWnd* frame, uint nChar, uint nFlags, CMenu* pMenu) => 0;
+	internal static int MDIFrameWndOnMenuChar(CMDIFrameWnd* frame, uint nChar, uint nFlags, CMenu* pMenu) => 0;
 
 	/// <summary>CFrameWnd::OnMenuSelect: no status-bar prompt to show.</summary>
-	internal static void emw(CFrameWnd* frame, uint nItemID, uint nFlags, HMENU__* hSysMenu) { }
+	internal static void FrameWndOnMenuSelect(CFrameWnd* frame, uint nItemID, uint nFlags, HMENU__* hSysMenu) { }
 
 	// ---- CControlBar, CToolBar ----
 
 	private static long ButtonKey(CToolBar* bar, int nIndex) => ((long)(nint)bar << 32) | (uint)nIndex;
 
 	/// <summary>CToolBar::GetButtonStyle: MAKELONG(style, state) of the button (0 when never set).</summary>
-	internal static uint elc(CToolBar* bar, int nIndex)
+	internal static uint ToolBarGetButtonStyle(CToolBar* bar, int nIndex)
 	{
 		toolBarButtonStyles.TryGetValue(ButtonKey(bar, nIndex), out uint style);
 		return style;
 	}
 
 	/// <summary>CToolBar::SetButtonStyle.</summary>
-	internal static void eld(CToolBar* bar, int nIndex, uint nStyle) => toolBarButtonStyles[ButtonKey(bar, nIndex)] = nStyle;
+	internal static void ToolBarSetButtonStyle(CToolBar* bar, int nIndex, uint nStyle) => toolBarButtonStyles[ButtonKey(bar, nIndex)] = nStyle;
 
 	/// <summary>CToolBar::OnNcCalcSize / OnWindowPosChanging / OnNcPaint: no frame to compute or paint.</summary>
-	internal static void elf(CToolBar* bar, int bCalcValidRects, tagNCCALCSIZE_PARAMS* lpncsp) { }
-	internal static void elg(CToolBar* bar, tagWINDOWPOS* lpWndPos) { }
-	internal static void elh(CToolBar* bar) { }
+	internal static void ToolBarOnNcCalcSize(CToolBar* bar, int bCalcValidRects, tagNCCALCSIZE_PARAMS* lpncsp) { }
+	internal static void ToolBarOnWindowPosChanging(CToolBar* bar, tagWINDOWPOS* lpWndPos) { }
+	internal static void ToolBarOnNcPaint(CToolBar* bar) { }
 
 	/// <summary>CControlBar::IsFloating: CBRS_FLOATING (bit 0) of m_dwStyle (+128).</summary>
-	internal static int elj(CControlBar* bar) => (*(uint*)((nint)bar + 128) & 1u) != 0 ? 1 : 0;
+	internal static int ControlBarIsFloating(CControlBar* bar) => (*(uint*)((nint)bar + 128) & 1u) != 0 ? 1 : 0;
 
 	/// <summary>CControlBar::OnCreate: 0.</summary>
-	internal static int ell(CControlBar* bar, tagCREATESTRUCTA* lpCreateStruct) => 0;
+	internal static int ControlBarOnCreate(CControlBar* bar, tagCREATESTRUCTA* lpCreateStruct) => 0;
 
 	// ---- CButton, CView, CPreviewView ----
 
-	/// <summary>CButton's base handler and DrawItem: nothing to draw in the base class.</summary>
-	internal static void ehf(CButton* button) { }
-	internal static void ene(CButton* button, tagDRAWITEMSTRUCT* lpDrawItemStruct) { }
+	/// <summary>CButton's destructor and DrawItem: nothing to draw in the base class.</summary>
+	internal static void DestructButton(CButton* button) { }
+	internal static void ButtonDrawItem(CButton* button, tagDRAWITEMSTRUCT* lpDrawItemStruct) { }
 
-	/// <summary>CView's base handler: nothing to do.</summary>
-	internal static void ejo(CView* view) { }
+	/// <summary>CView's destructor: nothing to do.</summary>
+	internal static void DestructView(CView* view) { }
 
 	/// <summary>CPreviewView::OnCreate: 0.</summary>
-	internal static int enb(CPreviewView* view, tagCREATESTRUCTA* lpCreateStruct) => 0;
+	internal static int PreviewViewOnCreate(CPreviewView* view, tagCREATESTRUCTA* lpCreateStruct) => 0;
 
 	/// <summary>CPreviewView::OnPreviewClose: the preview's window is destroyed.</summary>
-	internal static void enc(CView* view) => DestroyWnd((CWnd*)view);
+	internal static void PreviewViewOnPreviewClose(CView* view) => DestroyWnd((CWnd*)view);
 }

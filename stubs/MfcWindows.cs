@@ -62,7 +62,7 @@ internal unsafe partial class Module1
 
 	/// <summary>CWnd::Default: the default window procedure for the message being handled — WM_CLOSE
 	/// cancels a dialog and destroys other windows; every other message has nothing to do. 0.</summary>
-	internal static int ehb(CWnd* wnd)
+	internal static int WndDefault(CWnd* wnd)
 	{
 		if (wnd != null && wnd == currentWnd && currentMsg == 16u)
 		{
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
 
 	private static void CloseByDefault(CWnd* wnd)
 	{
-		if (IsKindOf(wnd, emf()))
+		if (IsKindOf(wnd, DialogGetThisClass()))
 		{
 			int result;
 			AfxCallWndProc(wnd, 273u, 2u, 0, &result);
@@ -126,18 +126,18 @@ internal unsafe partial class Module1
 				return 0;
 			case AfxSig.ip:
 				// WM_ERASEBKGND carries an HDC in wParam (else the CDC* in lParam).
-				return ((delegate*<void*, void*, int>)f)(obj, msg == 20u && wParam != 0 ? (void*)efb((int)wParam) : (void*)lParam);
+				return ((delegate*<void*, void*, int>)f)(obj, msg == 20u && wParam != 0 ? (void*)DcFromHandle((int)wParam) : (void*)lParam);
 			case AfxSig.vip:
 				((delegate*<void*, int, void*, void>)f)(obj, (int)wParam, (void*)lParam);
 				return 0;
 			case AfxSig.hctl:
 				// WM_CTLCOLOR: CDC*/CWnd* as given; WM_CTLCOLORxxx: HDC/HWND, kind from the message.
 				bool real = msg != 25u;
-				return (int)((delegate*<void*, CDC*, CWnd*, uint, HBRUSH__*>)f)(obj, real ? efb((int)wParam) : (CDC*)wParam,
-					real ? een(lParam) : (CWnd*)lParam, real ? msg - 0x132u : 0u);
+				return (int)((delegate*<void*, CDC*, CWnd*, uint, HBRUSH__*>)f)(obj, real ? DcFromHandle((int)wParam) : (CDC*)wParam,
+					real ? WndFromHandle(lParam) : (CWnd*)lParam, real ? msg - 0x132u : 0u);
 			case AfxSig.vp:
 				// WM_SETFOCUS/WM_KILLFOCUS carry the other window's handle in wParam.
-				((delegate*<void*, void*, void>)f)(obj, (msg == 7u || msg == 8u) && lParam == 0 ? (void*)een((int)wParam) : (void*)lParam);
+				((delegate*<void*, void*, void>)f)(obj, (msg == 7u || msg == 8u) && lParam == 0 ? (void*)WndFromHandle((int)wParam) : (void*)lParam);
 				return 0;
 			case AfxSig.vuii:
 				((delegate*<void*, uint, int, int, void>)f)(obj, wParam, lLo, lHi);
@@ -147,11 +147,11 @@ internal unsafe partial class Module1
 				return 0;
 			case AfxSig.vpui:
 				// WM_INITMENUPOPUP: the HMENU in wParam becomes a CMenu*.
-				((delegate*<void*, void*, uint, int, void>)f)(obj, msg == 279u ? (void*)eew((int)wParam) : (void*)wParam, (uint)lLo, lHi);
+				((delegate*<void*, void*, uint, int, void>)f)(obj, msg == 279u ? (void*)MenuFromHandle((int)wParam) : (void*)wParam, (uint)lLo, lHi);
 				return 0;
 			case AfxSig.iuup:
 				// WM_MENUCHAR: the HMENU in lParam becomes a CMenu*.
-				return ((delegate*<void*, uint, uint, void*, int>)f)(obj, lo, hi, msg == 288u ? (void*)eew(lParam) : (void*)lParam);
+				return ((delegate*<void*, uint, uint, void*, int>)f)(obj, lo, hi, msg == 288u ? (void*)MenuFromHandle(lParam) : (void*)lParam);
 			case AfxSig.vuup:
 				((delegate*<void*, uint, uint, void*, void>)f)(obj, lo, hi, (void*)lParam);
 				return 0;
@@ -165,7 +165,7 @@ internal unsafe partial class Module1
 	/// <summary>What the framework does with a message no map entry took.</summary>
 	private static bool DefaultHandling(CWnd* wnd, uint msg, uint wParam, int lParam, int* result)
 	{
-		bool dialog = IsKindOf(wnd, emf());
+		bool dialog = IsKindOf(wnd, DialogGetThisClass());
 		if (msg == 273u)
 		{
 			if (dialog)
@@ -174,7 +174,7 @@ internal unsafe partial class Module1
 				return false;
 			}
 			void* view = null;
-			if (IsKindOf(wnd, ejj()))
+			if (IsKindOf(wnd, ViewGetThisClass()))
 			{
 				view = wnd;
 			}
@@ -314,31 +314,31 @@ internal unsafe partial class Module1
 	private static CRuntimeClass* CmdTargetClass() => RuntimeClass(ref rcCmdTarget, "CCmdTarget", 32, &ObjectGetThisClass);
 	private static CRuntimeClass* WndClass() => RuntimeClass(ref rcWnd, "CWnd", 84, &CmdTargetClass);
 	private static CRuntimeClass* FrameWndClass() => RuntimeClass(ref rcFrameWnd, "CFrameWnd", 308, &WndClass);
-	private static CRuntimeClass* CommonDialogClass() => RuntimeClass(ref rcCommonDialog, "CCommonDialog", 116, &emf);
+	private static CRuntimeClass* CommonDialogClass() => RuntimeClass(ref rcCommonDialog, "CCommonDialog", 116, &DialogGetThisClass);
 	private static CRuntimeClass* ControlBarClass() => RuntimeClass(ref rcControlBar, "CControlBar", 164, &WndClass);
 	private static CRuntimeClass* MenuClass() => RuntimeClass(ref rcMenu, "CMenu", 8, &ObjectGetThisClass);
 	/// <summary>CDocument.</summary>
-	internal static CRuntimeClass* eiw() => RuntimeClass(ref rcDocument, "CDocument", 84, &CmdTargetClass);
+	internal static CRuntimeClass* DocumentGetThisClass() => RuntimeClass(ref rcDocument, "CDocument", 84, &CmdTargetClass);
 	/// <summary>CView.</summary>
-	internal static CRuntimeClass* ejj() => RuntimeClass(ref rcView, "CView", 92, &WndClass);
+	internal static CRuntimeClass* ViewGetThisClass() => RuntimeClass(ref rcView, "CView", 92, &WndClass);
 	/// <summary>CMDIFrameWnd.</summary>
-	internal static CRuntimeClass* ekb() => RuntimeClass(ref rcMDIFrameWnd, "CMDIFrameWnd", 316, &FrameWndClass);
+	internal static CRuntimeClass* MDIFrameWndGetThisClass() => RuntimeClass(ref rcMDIFrameWnd, "CMDIFrameWnd", 316, &FrameWndClass);
 	/// <summary>CMDIChildWnd.</summary>
-	internal static CRuntimeClass* emn() => RuntimeClass(ref rcMDIChildWnd, "CMDIChildWnd", 312, &FrameWndClass);
+	internal static CRuntimeClass* MDIChildWndGetThisClass() => RuntimeClass(ref rcMDIChildWnd, "CMDIChildWnd", 312, &FrameWndClass);
 	/// <summary>CDialog.</summary>
-	internal static CRuntimeClass* emf() => RuntimeClass(ref rcDialog, "CDialog", 116, &WndClass);
+	internal static CRuntimeClass* DialogGetThisClass() => RuntimeClass(ref rcDialog, "CDialog", 116, &WndClass);
 	/// <summary>CPrintDialog.</summary>
-	internal static CRuntimeClass* emb() => RuntimeClass(ref rcPrintDialog, "CPrintDialog", (int)PrintDialogSize, &CommonDialogClass);
+	internal static CRuntimeClass* PrintDialogGetThisClass() => RuntimeClass(ref rcPrintDialog, "CPrintDialog", (int)PrintDialogSize, &CommonDialogClass);
 	/// <summary>CPreviewView.</summary>
-	internal static CRuntimeClass* emy() => RuntimeClass(ref rcPreviewView, "CPreviewView", 332, &ejj);
+	internal static CRuntimeClass* PreviewViewGetThisClass() => RuntimeClass(ref rcPreviewView, "CPreviewView", 332, &ViewGetThisClass);
 	/// <summary>CToolBar.</summary>
-	internal static CRuntimeClass* ela() => RuntimeClass(ref rcToolBar, "CToolBar", 184, &ControlBarClass);
+	internal static CRuntimeClass* ToolBarGetThisClass() => RuntimeClass(ref rcToolBar, "CToolBar", 184, &ControlBarClass);
 	/// <summary>CDialogBar.</summary>
-	internal static CRuntimeClass* egv() => RuntimeClass(ref rcDialogBar, "CDialogBar", 172, &ControlBarClass);
+	internal static CRuntimeClass* DialogBarGetThisClass() => RuntimeClass(ref rcDialogBar, "CDialogBar", 172, &ControlBarClass);
 	/// <summary>CButton.</summary>
-	internal static CRuntimeClass* end() => RuntimeClass(ref rcButton, "CButton", 84, &WndClass);
+	internal static CRuntimeClass* ButtonGetThisClass() => RuntimeClass(ref rcButton, "CButton", 84, &WndClass);
 	/// <summary>The base class of CControlBars: CDialogBar.</summary>
-	internal static CRuntimeClass* ControlBarsParentGetThisClass() => egv();
+	internal static CRuntimeClass* ControlBarsParentGetThisClass() => DialogBarGetThisClass();
 
 	/// <summary>CObject::IsKindOf through the object's GetRuntimeClass (slot 0).</summary>
 	private static bool IsKindOf(void* obj, CRuntimeClass* target)
@@ -357,17 +357,17 @@ internal unsafe partial class Module1
 	}
 
 	private static CRuntimeClass* RcWnd(void* o) => WndClass();
-	private static CRuntimeClass* RcView(void* o) => ejj();
-	private static CRuntimeClass* RcPreviewView(void* o) => emy();
-	private static CRuntimeClass* RcDocument(void* o) => eiw();
+	private static CRuntimeClass* RcView(void* o) => ViewGetThisClass();
+	private static CRuntimeClass* RcPreviewView(void* o) => PreviewViewGetThisClass();
+	private static CRuntimeClass* RcDocument(void* o) => DocumentGetThisClass();
 	private static CRuntimeClass* RcFrameWnd(void* o) => FrameWndClass();
-	private static CRuntimeClass* RcMDIFrameWnd(void* o) => ekb();
-	private static CRuntimeClass* RcMDIChildWnd(void* o) => emn();
-	private static CRuntimeClass* RcDialog(void* o) => emf();
-	private static CRuntimeClass* RcPrintDialog(void* o) => emb();
-	private static CRuntimeClass* RcToolBar(void* o) => ela();
-	private static CRuntimeClass* RcDialogBar(void* o) => egv();
-	private static CRuntimeClass* RcButton(void* o) => end();
+	private static CRuntimeClass* RcMDIFrameWnd(void* o) => MDIFrameWndGetThisClass();
+	private static CRuntimeClass* RcMDIChildWnd(void* o) => MDIChildWndGetThisClass();
+	private static CRuntimeClass* RcDialog(void* o) => DialogGetThisClass();
+	private static CRuntimeClass* RcPrintDialog(void* o) => PrintDialogGetThisClass();
+	private static CRuntimeClass* RcToolBar(void* o) => ToolBarGetThisClass();
+	private static CRuntimeClass* RcDialogBar(void* o) => DialogBarGetThisClass();
+	private static CRuntimeClass* RcButton(void* o) => ButtonGetThisClass();
 	private static CRuntimeClass* RcMenu(void* o) => MenuClass();
 
 	// ---- class tables and base constructors ----
@@ -393,7 +393,7 @@ internal unsafe partial class Module1
 			((delegate*<void*, CView*, int, CObject*, void>)vt[VtOnUpdate])(view, null, 0, null);
 		}
 	}
-	private static int DialogOnInitDialog(void* dlg) => ege((CDialog*)dlg);
+	private static int DialogOnInitDialogSlot(void* dlg) => DialogOnInitDialog((CDialog*)dlg);
 	private static AFX_MSGMAP* DialogGetMessageMap(void* dlg) => DialogGetThisMessageMap();
 
 	/// <summary>CDialog's map: OK and Cancel end the dialog; every dialog map has it as its base.</summary>
@@ -457,7 +457,7 @@ internal unsafe partial class Module1
 	internal static CDocument* ConstructDocument(CDocument* doc)
 	{
 		*(void***)doc = ClassTable(ref vtDocument, null, &RcDocument);
-		egr((CObList*)((nint)doc + 44), 10);
+		ConstructObList((CObList*)((nint)doc + 44), 10);
 		*(int*)((nint)doc + 72) = 0;
 		*(int*)((nint)doc + 76) = 1;
 		return doc;
@@ -507,7 +507,7 @@ internal unsafe partial class Module1
 		{
 			ClassTable(ref vtDialog, WndTable(), &RcDialog);
 			vtDialog[VtGetMessageMap] = (delegate*<void*, AFX_MSGMAP*>)&DialogGetMessageMap;
-			vtDialog[VtOnInitDialog] = (delegate*<void*, int>)&DialogOnInitDialog;
+			vtDialog[VtOnInitDialog] = (delegate*<void*, int>)&DialogOnInitDialogSlot;
 			vtDialog[VtPreTranslateMessage] = (delegate*<void*, tagMSG*, int>)&DialogPreTranslate;
 		}
 		return vtDialog;
@@ -591,7 +591,7 @@ internal unsafe partial class Module1
 			}
 			else
 			{
-				ege(dlg);
+				DialogOnInitDialog(dlg);
 			}
 			for (uint count = 0; (*flags & WF_CONTINUEMODAL) != 0 && count < MaxPumpedMessages && PumpMessage(); count++)
 			{
@@ -602,7 +602,7 @@ internal unsafe partial class Module1
 				AfxCallWndProc(wnd, 273u, 2u, 0, &result);
 				if ((*flags & WF_CONTINUEMODAL) != 0)
 				{
-					egd(dlg, 2);
+					DialogEndDialog(dlg, 2);
 				}
 			}
 		}
@@ -615,7 +615,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>EndDialog: stores the result, ends the modal loop and destroys the window.</summary>
-	internal static void egd(CDialog* dlg, int nResult)
+	internal static void DialogEndDialog(CDialog* dlg, int nResult)
 	{
 		*(int*)((nint)dlg + 60) = nResult;
 		*(uint*)((nint)dlg + 52) &= ~WF_CONTINUEMODAL;
@@ -627,15 +627,15 @@ internal unsafe partial class Module1
 	{
 		if (WndUpdateData((CWnd*)dlg, 1) != 0)
 		{
-			egd(dlg, 1);
+			DialogEndDialog(dlg, 1);
 		}
 	}
 
 	/// <summary>CDialog::OnCancel: EndDialog(IDCANCEL).</summary>
-	internal static void DialogOnCancel(CDialog* dlg) => egd(dlg, 2);
+	internal static void DialogOnCancel(CDialog* dlg) => DialogEndDialog(dlg, 2);
 
 	/// <summary>CDialog::OnInitDialog: UpdateData(FALSE); 1 (focus to the first control).</summary>
-	internal static int ege(CDialog* dlg)
+	internal static int DialogOnInitDialog(CDialog* dlg)
 	{
 		WndUpdateData((CWnd*)dlg, 0);
 		return 1;
@@ -645,8 +645,8 @@ internal unsafe partial class Module1
 	internal static void DestructDialog(CDialog* dlg) => DestroyWnd((CWnd*)dlg);
 
 	/// <summary>CCommonDialog::OnOK / OnCancel.</summary>
-	internal static void emc(CCommonDialog* dlg) => DialogOnOK((CDialog*)dlg);
-	internal static void emd(CCommonDialog* dlg) => DialogOnCancel((CDialog*)dlg);
+	internal static void CommonDialogOnOK(CCommonDialog* dlg) => DialogOnOK((CDialog*)dlg);
+	internal static void CommonDialogOnCancel(CCommonDialog* dlg) => DialogOnCancel((CDialog*)dlg);
 
 	// ---- documents and the template ----
 

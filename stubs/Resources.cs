@@ -108,7 +108,7 @@ internal unsafe partial class Module1
 	internal static HMENU__* GetMenu(HWND__* hWnd) => (HMENU__*)(W32Get(hWnd, W32Kind.Window)?.Menu ?? 0);
 
 	/// <summary>CMenu::CreateMenu / CreatePopupMenu: a new handle attached to the menu, which
-	/// FromHandle (eew) then gives for it.</summary>
+	/// FromHandle (MenuFromHandle) then gives for it.</summary>
 	internal static int MenuCreate(CMenu* menu, int popup)
 	{
 		menu->m_hMenu = popup != 0 ? CreatePopupMenu() : CreateMenu();
@@ -122,7 +122,7 @@ internal unsafe partial class Module1
 		for (int i = 0; i < GetMenuItemCount(hMenu); i++)
 		{
 			HMENU__* popup = GetSubMenu(hMenu, i);
-			CMenu* found = popup != null ? MenuFindPopupFromId(popup, nID) : GetMenuItemID(hMenu, i) == nID ? eew(hMenu) : null;
+			CMenu* found = popup != null ? MenuFindPopupFromId(popup, nID) : GetMenuItemID(hMenu, i) == nID ? MenuFromHandle(hMenu) : null;
 			if (found != null)
 			{
 				return found;

@@ -161,45 +161,45 @@ internal unsafe partial class Module1
 	internal static uint __native_dllmain_reason = uint.MaxValue;
 	internal static uint __native_vcclrit_reason = uint.MaxValue;
 	internal static __enative_startup_state __native_startup_state;
-	internal static int bzo, bzy, caj;
-	internal static e.Progress.State bzr, bzw, cab, cae;
-	internal static bool bzt, cag, cai, cam;
+	internal static int ModuleUninitialized, ModuleInitialized, AllDomainsCount;
+	internal static CrtImplementationDetails.Progress.State InitializedPerAppDomain, InitializedNative, InitializedVtables, InitializedPerProcess;
+	internal static bool IsDefaultDomain, DefaultDomainInitializedPerProcess, DefaultDomainInitializedNative, DefaultDomainInitializedNativeFromCctor;
 
 	/// <summary>Has per-process (managed) initializers.</summary>
-	internal static bool eaf() => ModuleInitializerList.Length != 0;
+	internal static bool DefaultDomain_HasPerProcess() => ModuleInitializerList.Length != 0;
 	/// <summary>Has native initializers: none here.</summary>
-	internal static bool eag() => false;
+	internal static bool DefaultDomain_HasNative() => false;
 	/// <summary>Default-domain initialization: nothing to do in a single domain.</summary>
-	internal static void eai() { }
+	internal static void DefaultDomain_Initialize() { }
 	/// <summary>Default-domain uninitialization.</summary>
-	internal static void eaz() => NativeExitCallback(null);
+	internal static void LanguageSupport_UninitializeDefaultDomain() => NativeExitCallback(null);
 
 	/// <summary>LanguageSupport::_Initialize: the module's initializers, then the unload handler.</summary>
-	internal static void eaw(e.LanguageSupport* support)
+	internal static void LanguageSupport_InitializeCore(CrtImplementationDetails.LanguageSupport* support)
 	{
-		cab = bzw = cae = bzr = e.Progress.State.Started;
+		InitializedVtables = InitializedNative = InitializedPerProcess = InitializedPerAppDomain = CrtImplementationDetails.Progress.State.Started;
 		LanguageSupport_InitializeDefaultAppDomain(support);
-		bzt = AppDomain.CurrentDomain.IsDefaultAppDomain();
-		GcRoot_Assign((iv*)support, "The C++ module failed to load while running its initializers.\n");
+		IsDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
+		GcRoot_Assign((GcRootString*)support, "The C++ module failed to load while running its initializers.\n");
 		foreach (nint init in ModuleInitializerList)
 		{
 			((delegate*<void>)init)();
 		}
-		cab = bzw = cae = bzr = e.Progress.State.Finished;
-		cag = true;
-		bzy = 1;
+		InitializedVtables = InitializedNative = InitializedPerProcess = InitializedPerAppDomain = CrtImplementationDetails.Progress.State.Finished;
+		DefaultDomainInitializedPerProcess = true;
+		ModuleInitialized = 1;
 		LanguageSupport_InitializeUninitializer(support);
 	}
 
 	/// <summary>The message held in the GC root.</summary>
-	internal static string ebi(iv* root) => (string)GCHandle.FromIntPtr((IntPtr)(*(int*)root)).Target;
+	internal static string GcRoot_GetTarget(GcRootString* root) => (string)GCHandle.FromIntPtr((IntPtr)(*(int*)root)).Target;
 
-	internal static void eno(string message, Exception inner) => throw new ModuleLoadException(message, inner);
+	internal static void ThrowModuleLoadException(string message, Exception inner) => throw new ModuleLoadException(message, inner);
 
-	internal static void enq(Exception inner, Exception nested) =>
+	internal static void ThrowModuleLoadExceptionHandlerException(Exception inner, Exception nested) =>
 		throw new ModuleLoadException("A nested exception occurred after the C++ module failed to load.\n", inner) { NestedException = nested };
 
-	internal static void enr(EventHandler handler) => AppDomain.CurrentDomain.DomainUnload += handler;
+	internal static void ModuleUninitializer_AddHandler(EventHandler handler) => AppDomain.CurrentDomain.DomainUnload += handler;
 
 	// MFC module state: a zeroed 64-byte block, the current application at +4.
 	private static void* rtModuleState;
@@ -223,7 +223,7 @@ internal unsafe partial class Module1
 	internal static int Main()
 	{
 		int block = 0;
-		var support = (e.LanguageSupport*)&block;
+		var support = (CrtImplementationDetails.LanguageSupport*)&block;
 		LanguageSupport_Construct(support);
 		LanguageSupport_Initialize(support);
 		int code = AfxWinMain();

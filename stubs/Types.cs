@@ -110,15 +110,15 @@ internal struct tagBITMAPINFOHEADER
 [StructLayout(LayoutKind.Explicit, Size = 20)]
 internal unsafe struct CPtrArray { [FieldOffset(4)] public void** m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal unsafe struct bf { [FieldOffset(4)] public int* m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
+internal unsafe struct IntArray { [FieldOffset(4)] public int* m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal unsafe struct dg { [FieldOffset(4)] public int* m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
+internal unsafe struct ValueArray { [FieldOffset(4)] public int* m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal unsafe struct de { [FieldOffset(4)] public BCMenu** m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
+internal unsafe struct MenuArray { [FieldOffset(4)] public BCMenu** m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal unsafe struct dd { [FieldOffset(4)] public BCMenuData** m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
-internal struct db { }
-internal struct df { }
+internal unsafe struct MenuDataArray { [FieldOffset(4)] public BCMenuData** m_pData; [FieldOffset(8)] public int m_nSize; [FieldOffset(12)] public int m_nMaxSize; }
+internal struct UnknownTypedPtrArray1 { }
+internal struct UnknownTypedPtrArray2 { }
 
 /// <summary>Function pointers are kept as void*: the 32-bit Mono fails on structs with function-pointer fields.
 /// The runtime class: name +0, object size +4, schema +8, create function +12, base-class function +16.</summary>
@@ -146,15 +146,12 @@ namespace ATL
 	internal struct CString { }
 	internal struct CTempBuffer { }
 	internal struct CTime { }
-	internal struct bb { }
-	internal struct bc { }
-	internal struct be { }
 }
 
-internal struct iv { }
+internal struct GcRootString { }
 internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
-namespace e
+namespace CrtImplementationDetails
 {
 	internal struct LanguageSupport { }
 	internal struct Progress

@@ -137,16 +137,16 @@ public unsafe class AppTests
 		foreach (bool twin in new[] { false, true })
 		{
 			nint* t = stackalloc nint[2];
-			if (twin) Module1.TempBufferAllocateHeap((ATL.bc*)t, 64); else Module1.AllocateHeap((ATL.CTempBuffer*)t, 64);
+			if (twin) Module1.TempBufferAllocateHeap((ATL.CTempBuffer*)t, 64); else Module1.AllocateHeap((ATL.CTempBuffer*)t, 64);
 			Assert.NotEqual(0, t[0]);
-			if (twin) Module1.TempBufferRelease((ATL.bc*)t); else Module1.DestructTempBuffer((ATL.CTempBuffer*)t);
+			if (twin) Module1.TempBufferRelease((ATL.CTempBuffer*)t); else Module1.DestructTempBuffer((ATL.CTempBuffer*)t);
 			// Inline storage (right after the pointer) is not freed.
 			t[0] = (nint)(t + 1);
-			if (twin) Module1.TempBufferRelease((ATL.bc*)t); else Module1.DestructTempBuffer((ATL.CTempBuffer*)t);
+			if (twin) Module1.TempBufferRelease((ATL.CTempBuffer*)t); else Module1.DestructTempBuffer((ATL.CTempBuffer*)t);
 			nint p = (nint)t;
 			Assert.Throws<CMemoryException>(() =>
 			{
-				if (twin) Module1.TempBufferAllocateHeap((ATL.bc*)p, uint.MaxValue); else Module1.AllocateHeap((ATL.CTempBuffer*)p, uint.MaxValue);
+				if (twin) Module1.TempBufferAllocateHeap((ATL.CTempBuffer*)p, uint.MaxValue); else Module1.AllocateHeap((ATL.CTempBuffer*)p, uint.MaxValue);
 			});
 			Assert.Equal(p + 4, t[0]);
 		}
@@ -234,7 +234,7 @@ public unsafe class AppTests
 		sbyte* text = stackalloc sbyte[8];
 		Module1.GetWindowTextA(h, text, 8);
 		Assert.Equal("Go", new string(text));
-		Assert.Equal(0, Module1.eku(button, 0u, 11u, 0u)); // BS_OWNERDRAW is already set
+		Assert.Equal(0, Module1.WndModifyStyle(button, 0u, 11u, 0u)); // BS_OWNERDRAW is already set
 		Assert.Equal(1, Module1.SendMessageA(h, 20u, (uint)Module1.CreateCompatibleDC(null), 0));
 	}
 
@@ -242,13 +242,13 @@ public unsafe class AppTests
 	public void ProgressComboAndEditKeepTheirState()
 	{
 		HWND__* dlg = Module1.CreateWindowHandle(null, null);
-		var bar = (CProgressCtrl*)Module1.een(Module1.GetDlgItem(dlg, 1));
+		var bar = (CProgressCtrl*)Module1.WndFromHandle(Module1.GetDlgItem(dlg, 1));
 		Module1.SetRange(bar, -5, 50);
 		Assert.Equal(0, Module1.SetPos(bar, 80));
 		Assert.Equal(50, Module1.SetPos(bar, -9));
 		Assert.Equal(-5, Module1.SendMessageA(bar->m_hWnd, 1032u, 0u, 0));
 
-		var combo = (CComboBox*)Module1.een(Module1.GetDlgItem(dlg, 2));
+		var combo = (CComboBox*)Module1.WndFromHandle(Module1.GetDlgItem(dlg, 2));
 		foreach (string item in new[] { "a", "b", "c" })
 		{
 			Module1.SendMessageA(combo->m_hWnd, 323u, 0u, S(item));
@@ -259,7 +259,7 @@ public unsafe class AppTests
 		Assert.Equal(-1, Module1.ComboSetCurSel(combo, 7));
 		Assert.Equal(-1, Module1.GetCurSel(combo));
 
-		var edit = (CEdit*)Module1.een(Module1.GetDlgItem(dlg, 3));
+		var edit = (CEdit*)Module1.WndFromHandle(Module1.GetDlgItem(dlg, 3));
 		Module1.SetWindowTextA(edit->m_hWnd, S("one\ntwo"));
 		Assert.Equal(2, Module1.EditGetLineCount(edit));
 		Module1.SendMessageA(edit->m_hWnd, 177u, 3u, -1);

@@ -23,9 +23,9 @@ public unsafe class ArchiveTests
 	public void MenuArraysRoundTripThroughAnArchive()
 	{
 		var menu = (nint)Module1.CreateOwnerDrawMenu();
-		var ids = (bf*)(menu + 48);
-		var subs = (de*)(menu + 28);
-		var values = (dg*)Module1.@new(20u);
+		var ids = (IntArray*)(menu + 48);
+		var subs = (MenuArray*)(menu + 28);
+		var values = (ValueArray*)Module1.@new(20u);
 		Module1.IntArraySetSize(ids, 3, -1);
 		Module1.MenuArraySetSize(subs, 2, -1);
 		Module1.ValueArraySetSize(values, 2, -1);
@@ -43,9 +43,9 @@ public unsafe class ArchiveTests
 		stream.Position = 0;
 		ar = Open(stream, 1u);
 		var copy = (nint)Module1.CreateOwnerDrawMenu();
-		var ids2 = (bf*)(copy + 48);
-		var subs2 = (de*)(copy + 28);
-		var values2 = (dg*)Module1.@new(20u);
+		var ids2 = (IntArray*)(copy + 48);
+		var subs2 = (MenuArray*)(copy + 28);
+		var values2 = (ValueArray*)Module1.@new(20u);
 		Module1.SerializeIntArray(ids2, ar);
 		Module1.SerializeMenuArray(subs2, ar);
 		Module1.SerializeValueArray(values2, ar);
@@ -59,8 +59,8 @@ public unsafe class ArchiveTests
 	{
 		var menu = (nint)Module1.CreateOwnerDrawMenu();
 		// A count of 3 (or 2) with one element short.
-		Assert.Equal(3, Cause(() => Module1.SerializeIntArray((bf*)(menu + 48), Reader(3, 0, 1, 0, 0, 0, 2, 0, 0, 0))));
-		Assert.Equal(3, Cause(() => Module1.SerializeMenuArray((de*)(menu + 28), Reader(2, 0, 1, 0, 0, 0))));
+		Assert.Equal(3, Cause(() => Module1.SerializeIntArray((IntArray*)(menu + 48), Reader(3, 0, 1, 0, 0, 0, 2, 0, 0, 0))));
+		Assert.Equal(3, Cause(() => Module1.SerializeMenuArray((MenuArray*)(menu + 28), Reader(2, 0, 1, 0, 0, 0))));
 		Assert.Equal(3, Cause(() => Module1.ReadFromArchive(Reader(1, 0, 0, 0, 2, 0, 0), (tagSIZE*)Module1.@new(8u))));
 		Assert.Equal(3, Cause(() => Module1.ReadFromArchive(Reader(new byte[15]), (tagRECT*)Module1.@new(16u))));
 		Assert.Throws<CInvalidArgException>(() => Module1.SerializeIntElements(Reader(), null, 2));
@@ -95,7 +95,7 @@ public unsafe class ArchiveTests
 	[Fact]
 	public void RemoveElementsAtShiftsTheRestOrRejects()
 	{
-		var a = (dg*)Module1.@new(20u);
+		var a = (ValueArray*)Module1.@new(20u);
 		Module1.ValueArraySetSize(a, 10, -1);
 		for (int i = 0; i < 10; i++)
 		{
@@ -118,10 +118,10 @@ public unsafe class ArchiveTests
 	public void ElementAccessIsBoundsChecked()
 	{
 		var menu = (nint)Module1.CreateOwnerDrawMenu();
-		var items = (dd*)(menu + 8);
-		var subs = (de*)(menu + 28);
-		var ids = (bf*)(menu + 48);
-		Module1.IntArraySetSize((bf*)items, 1, -1);
+		var items = (MenuDataArray*)(menu + 8);
+		var subs = (MenuArray*)(menu + 28);
+		var ids = (IntArray*)(menu + 48);
+		Module1.IntArraySetSize((IntArray*)items, 1, -1);
 		Module1.MenuArraySetSize(subs, 1, -1);
 		Module1.IntArraySetSize(ids, 2, -1);
 		Assert.True(Module1.GetIntAt(ids, 1) == ids->m_pData + 1);

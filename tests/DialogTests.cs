@@ -257,6 +257,6 @@ public unsafe class DialogTests
 		}
 		var other = (CWnd*)Window(Module1.ConstructWnd((CWnd*)Module1.@new(84u)));
 		Module1.FaderWndOnSetFocus(null, target);
-		Assert.True(Module1.eju(other) == target);
+		Assert.True(Module1.WndSetFocus(other) == target);
 	}
 }

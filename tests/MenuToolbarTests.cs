@@ -88,17 +88,17 @@ public unsafe class MenuToolbarTests : IDisposable
 	{
 		// Main's start and message loop, without the exit that releases the menus.
 		int block = 0;
-		Module1.LanguageSupport_Construct((e.LanguageSupport*)&block);
-		Module1.LanguageSupport_Initialize((e.LanguageSupport*)&block);
+		Module1.LanguageSupport_Construct((CrtImplementationDetails.LanguageSupport*)&block);
+		Module1.LanguageSupport_Initialize((CrtImplementationDetails.LanguageSupport*)&block);
 		Assert.Equal(0, Module1.AfxWinMain());
 		var frame = *(CWnd**)(*(nint*)((nint)Module1.AfxGetModuleState() + 4) + 28);
 		HWND__* h = frame->m_hWnd;
 		HMENU__* bar = Module1.GetMenu(h), popup = Module1.GetSubMenu(bar, 0);
-		var menu = (BCMenu*)Module1.eew(popup);
-		Assert.Equal(1, Module1.IsOwnerDrawMenu(Module1.eew(bar)));
-		Assert.True(Module1.GetSubMenuAt((BCMenu*)Module1.eew(bar), 0) == menu);
+		var menu = (BCMenu*)Module1.MenuFromHandle(popup);
+		Assert.Equal(1, Module1.IsOwnerDrawMenu(Module1.MenuFromHandle(bar)));
+		Assert.True(Module1.GetSubMenuAt((BCMenu*)Module1.MenuFromHandle(bar), 0) == menu);
 		Assert.Equal(new[] { 32772u, 32773u, 0u, 32771u }, new[] { 0, 1, 2, 3 }.Select(i => Module1.GetMenuItemID(popup, i)));
-		var items = (dd*)((nint)menu + 8);
+		var items = (MenuDataArray*)((nint)menu + 8);
 		BCMenuData* stop = items->m_pData[3];
 		Assert.Equal("S&top", new string(*(char**)stop));
 
@@ -173,9 +173,9 @@ public unsafe class MenuToolbarTests : IDisposable
 		var menu = (BCMenu*)Module1.CreateOwnerDrawMenu();
 		const int hMenu = 0x4D454E55;
 		*(int*)((nint)menu + 4) = hMenu;
-		Module1.IntArraySetSize((bf*)((nint)menu + 8), 1, -1);
+		Module1.IntArraySetSize((IntArray*)((nint)menu + 8), 1, -1);
 		BCMenuData* item = Item("&Edit");
-		((dd*)((nint)menu + 8))->m_pData[0] = item;
+		((MenuDataArray*)((nint)menu + 8))->m_pData[0] = item;
 		tagMSG msg;
 		// The system menu (bSysMenu 1) is left alone; the frame marks its own popup's items owner-drawn.
 		foreach (int sys in new[] { 1, 0 })
@@ -280,16 +280,16 @@ public unsafe class MenuToolbarTests : IDisposable
 		var ui = (CCoolCmdUI*)Module1.@new(32u);
 		*(int*)((nint)ui + 8) = 2;
 		*(int*)((nint)ui + 20) = (int)bar;
-		Module1.eld((CToolBar*)bar, 2, 0x60008u);
+		Module1.ToolBarSetButtonStyle((CToolBar*)bar, 2, 0x60008u);
 		var styles = new List<uint>();
 		Module1.CoolCmdUIEnable(ui, 1);
-		styles.Add(Module1.elc((CToolBar*)bar, 2));
+		styles.Add(Module1.ToolBarGetButtonStyle((CToolBar*)bar, 2));
 		Module1.CoolCmdUIEnable(ui, 0);
-		styles.Add(Module1.elc((CToolBar*)bar, 2));
+		styles.Add(Module1.ToolBarGetButtonStyle((CToolBar*)bar, 2));
 		foreach (int check in new[] { 1, 2, 3 })
 		{
 			Module1.CoolCmdUISetCheck(ui, check);
-			styles.Add(Module1.elc((CToolBar*)bar, 2));
+			styles.Add(Module1.ToolBarGetButtonStyle((CToolBar*)bar, 2));
 		}
 		// Enabled drops the disabled bit; disabled drops pressed; checks 1 and 2 press or gray it.
 		Assert.Equal(new uint[] { 0x20008, 0x40008, 0x60008, 0x140008, 0x40008 }, styles);
