@@ -35,9 +35,9 @@ internal unsafe partial class Module1
 		if (dspAppVtable == null)
 		{
 			dspAppVtable = NewVtable(VtableOf(app));
-			dspAppVtable[VtGetMessageMap] = (void*)(delegate*<CDspApp*, AFX_MSGMAP*>)&GetMessageMap;
-			dspAppVtable[VtInitInstance] = (void*)(delegate*<CDspApp*, int>)&InitInstance;
-			dspAppVtable[VtPreTranslateMessage] = (void*)(delegate*<CDspApp*, tagMSG*, int>)&PreTranslateMessage;
+			dspAppVtable[VtGetMessageMap] = (delegate*<CDspApp*, AFX_MSGMAP*>)&GetMessageMap;
+			dspAppVtable[VtInitInstance] = (delegate*<CDspApp*, int>)&InitInstance;
+			dspAppVtable[VtPreTranslateMessage] = (delegate*<CDspApp*, tagMSG*, int>)&PreTranslateMessage;
 		}
 		*(void***)app = dspAppVtable;
 		*(int*)((nint)app + 388) = 0;
@@ -180,7 +180,7 @@ internal unsafe partial class Module1
 			return null;
 		}
 		ConstructWnd((CWnd*)splash);
-		*(void***)splash = DerivedTable(ref splashVtable, splash, null, (void*)(delegate*<CSplashWnd*, AFX_MSGMAP*>)&SplashWnd_GetMessageMap);
+		*(void***)splash = DerivedTable(ref splashVtable, splash, null, (delegate*<CSplashWnd*, AFX_MSGMAP*>)&SplashWnd_GetMessageMap);
 		HWND__* hwnd = CreateWindowHandle((CWnd*)splash, parent == null ? null : parent->m_hWnd);
 		((CWnd*)splash)->m_hWnd = hwnd;
 		SplashWndCurrent = splash;
@@ -231,8 +231,8 @@ internal unsafe partial class Module1
 	internal static AFX_MSGMAP* SplashWndGetThisMessageMap()
 	{
 		return splashMap != null ? splashMap : (splashMap = NewMessageMap(null,
-			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CSplashWnd*, tagCREATESTRUCTA*, int>)&SplashWnd_OnCreate),
-			MapEntry(275u, 0u, AfxSig.vi, (void*)(delegate*<CSplashWnd*, int, void>)&SplashWndOnTimer)));
+			MapEntry(1u, 0u, AfxSig.ip, (delegate*<CSplashWnd*, tagCREATESTRUCTA*, int>)&SplashWnd_OnCreate),
+			MapEntry(275u, 0u, AfxSig.vi, (delegate*<CSplashWnd*, int, void>)&SplashWndOnTimer)));
 	}
 
 	/// <summary>WM_TIMER: the timer SplashWnd_OnCreate set hides the splash.</summary>
@@ -245,22 +245,22 @@ internal unsafe partial class Module1
 	internal static CMainFrame* ConstructMainFrame(CMainFrame* frame)
 	{
 		ConstructMDIFrameWnd((CMDIFrameWnd*)frame);
-		*(void***)frame = DerivedTable(ref mainFrameVtable, frame, null, (void*)(delegate*<CMainFrame*, AFX_MSGMAP*>)&MainFrameGetMessageMap);
+		*(void***)frame = DerivedTable(ref mainFrameVtable, frame, null, (delegate*<CMainFrame*, AFX_MSGMAP*>)&MainFrameGetMessageMap);
 		return frame;
 	}
 
 	internal static AFX_MSGMAP* MainFrameGetThisMessageMap()
 	{
 		return mainFrameMap != null ? mainFrameMap : (mainFrameMap = NewMessageMap(null,
-			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&MainFrameOnCreate),
-			MapEntry(36u, 0u, AfxSig.vp, (void*)(delegate*<CMainFrame*, tagMINMAXINFO*, void>)&MainFrameOnGetMinMaxInfo),
-			MapEntry(5u, 0u, AfxSig.vuii, (void*)(delegate*<CMainFrame*, uint, int, int, void>)&MainFrameOnSize),
-			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CMainFrame*, int, int, void>)&MainFrameOnMove),
-			MapEntry(20u, 0u, AfxSig.ip, (void*)(delegate*<CMainFrame*, CDC*, int>)&MainFrameOnEraseBkgnd),
-			MapEntry(279u, 0u, AfxSig.vpui, (void*)(delegate*<CMainFrame*, CMenu*, uint, int, void>)&MainFrameOnInitMenuPopup),
-			MapEntry(288u, 0u, AfxSig.iuup, (void*)(delegate*<CMainFrame*, uint, uint, CMenu*, int>)&MainFrameOnMenuChar),
+			MapEntry(1u, 0u, AfxSig.ip, (delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&MainFrameOnCreate),
+			MapEntry(36u, 0u, AfxSig.vp, (delegate*<CMainFrame*, tagMINMAXINFO*, void>)&MainFrameOnGetMinMaxInfo),
+			MapEntry(5u, 0u, AfxSig.vuii, (delegate*<CMainFrame*, uint, int, int, void>)&MainFrameOnSize),
+			MapEntry(3u, 0u, AfxSig.vii, (delegate*<CMainFrame*, int, int, void>)&MainFrameOnMove),
+			MapEntry(20u, 0u, AfxSig.ip, (delegate*<CMainFrame*, CDC*, int>)&MainFrameOnEraseBkgnd),
+			MapEntry(279u, 0u, AfxSig.vpui, (delegate*<CMainFrame*, CMenu*, uint, int, void>)&MainFrameOnInitMenuPopup),
+			MapEntry(288u, 0u, AfxSig.iuup, (delegate*<CMainFrame*, uint, uint, CMenu*, int>)&MainFrameOnMenuChar),
 			// Update-command UI of ID_VIEW_TOOLBAR (0xE800): MainFrameOnUpdateControlBarMenu ends in CFrameWnd::OnUpdateControlBarMenu.
-			MapEntry(273u, 59392u, AfxSig.vp, (void*)(delegate*<CMainFrame*, CCmdUI*, void>)&MainFrameOnUpdateControlBarMenu)));
+			MapEntry(273u, 59392u, AfxSig.vp, (delegate*<CMainFrame*, CCmdUI*, void>)&MainFrameOnUpdateControlBarMenu)));
 	}
 
 	/// <summary>WM_CREATE: the three control bars are made in place as the frame's child windows, and
@@ -281,18 +281,18 @@ internal unsafe partial class Module1
 	internal static CSplitter* ConstructSplitter(CSplitter* splitter)
 	{
 		ConstructMDIChildWnd((CMDIChildWnd*)splitter);
-		*(void***)splitter = DerivedTable(ref splitterVtable, splitter, null, (void*)(delegate*<CSplitter*, AFX_MSGMAP*>)&Splitter_GetMessageMap);
+		*(void***)splitter = DerivedTable(ref splitterVtable, splitter, null, (delegate*<CSplitter*, AFX_MSGMAP*>)&Splitter_GetMessageMap);
 		return splitter;
 	}
 
 	internal static AFX_MSGMAP* SplitterGetThisMessageMap()
 	{
 		return splitterMap != null ? splitterMap : (splitterMap = NewMessageMap(null,
-			MapEntry(279u, 0u, AfxSig.vpui, (void*)(delegate*<CSplitter*, CMenu*, uint, int, void>)&Splitter_OnInitMenuPopup),
-			MapEntry(287u, 0u, AfxSig.vuup, (void*)(delegate*<CSplitter*, uint, uint, HMENU__*, void>)&Splitter_OnMenuSelect),
+			MapEntry(279u, 0u, AfxSig.vpui, (delegate*<CSplitter*, CMenu*, uint, int, void>)&Splitter_OnInitMenuPopup),
+			MapEntry(287u, 0u, AfxSig.vuup, (delegate*<CSplitter*, uint, uint, HMENU__*, void>)&Splitter_OnMenuSelect),
 			// WM_CLOSE ends in CFrameWnd::OnClose, WM_DESTROY (2) in CMDIChildWnd::OnDestroy.
-			MapEntry(16u, 0u, AfxSig.vv, (void*)(delegate*<CSplitter*, void>)&Splitter_FadeOutFrame),
-			MapEntry(2u, 0u, AfxSig.vv, (void*)(delegate*<CSplitter*, void>)&Splitter_FadeOutChildFrame)));
+			MapEntry(16u, 0u, AfxSig.vv, (delegate*<CSplitter*, void>)&Splitter_FadeOutFrame),
+			MapEntry(2u, 0u, AfxSig.vv, (delegate*<CSplitter*, void>)&Splitter_FadeOutChildFrame)));
 	}
 
 	// CSystemPrintPreview (668 bytes: CPreviewView base; four CPrintPreviewButton of 84 bytes at
@@ -304,17 +304,17 @@ internal unsafe partial class Module1
 		{
 			ConstructButton((CButton*)((nint)preview + offset));
 		}
-		*(void***)preview = DerivedTable(ref previewVtable, preview, null, (void*)(delegate*<CSystemPrintPreview*, AFX_MSGMAP*>)&SystemPrintPreview_GetMessageMap);
+		*(void***)preview = DerivedTable(ref previewVtable, preview, null, (delegate*<CSystemPrintPreview*, AFX_MSGMAP*>)&SystemPrintPreview_GetMessageMap);
 		return preview;
 	}
 
 	internal static AFX_MSGMAP* SystemPrintPreviewGetThisMessageMap()
 	{
 		return previewMap != null ? previewMap : (previewMap = NewMessageMap(null,
-			MapEntry(1u, 0u, AfxSig.ip, (void*)(delegate*<CSystemPrintPreview*, tagCREATESTRUCTA*, int>)&SystemPrintPreview_OnCreate),
+			MapEntry(1u, 0u, AfxSig.ip, (delegate*<CSystemPrintPreview*, tagCREATESTRUCTA*, int>)&SystemPrintPreview_OnCreate),
 			// AFX_ID_PREVIEW_CLOSE (0xE300) ends in CPreviewView::OnPreviewClose; WM_CLOSE in the default.
-			MapEntry(273u, 58112u, AfxSig.vv, (void*)(delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutView),
-			MapEntry(16u, 0u, AfxSig.vv, (void*)(delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutWindow)));
+			MapEntry(273u, 58112u, AfxSig.vv, (delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutView),
+			MapEntry(16u, 0u, AfxSig.vv, (delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutWindow)));
 	}
 
 	/// <summary>CSystemStatusBar holds no handlers of its own.</summary>

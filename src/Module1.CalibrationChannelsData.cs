@@ -74,7 +74,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
             }
         }
         return (CObject*)calibration;
@@ -116,7 +116,7 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe CArchive* WriteString(CArchive* cthis, ATL.CString* str) {
         AfxWriteStringLength(cthis, (uint)GetLength((ATL.CSimpleString*)str), 0);
-        ArchiveWrite(cthis, (void*)GetString((ATL.CSimpleString*)str), (uint)GetLength((ATL.CSimpleString*)str));
+        ArchiveWrite(cthis, GetString((ATL.CSimpleString*)str), (uint)GetLength((ATL.CSimpleString*)str));
         return cthis;
     }
 
@@ -156,7 +156,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)fader);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             }
         }
         DialogOnOK((CDialog*)cthis);
@@ -179,7 +179,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)fader);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             }
         }
         DialogOnCancel((CDialog*)cthis);
@@ -196,7 +196,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe int CreateRectRegion(CRgn* cthis, tagRECT* lpRect) {
-        return GdiObjectAttach((CGdiObject*)cthis, (void*)CreateRectRgnIndirect(lpRect));
+        return GdiObjectAttach((CGdiObject*)cthis, CreateRectRgnIndirect(lpRect));
     }
 
     internal static unsafe CObject* CreateChannel() {
@@ -210,7 +210,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
             }
         }
         return (CObject*)channel;
@@ -310,7 +310,7 @@ internal partial class Module1 {
                 constructed = true;
             } finally {
                 if (!constructed) {
-                    ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+                    ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
                 }
             }
             if (channel == null) {
@@ -467,7 +467,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
             }
         }
         return (CObject*)view;
@@ -551,7 +551,7 @@ internal partial class Module1 {
             constructed = true;
         } finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)fader);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), fader);
             }
         }
         DialogOnOK((CDialog*)cthis);

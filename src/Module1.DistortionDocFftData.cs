@@ -374,7 +374,7 @@ internal partial class Module1
         }
         finally {
             if (!constructed) {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
             }
         }
         return (CObject*)result;
@@ -462,7 +462,7 @@ internal partial class Module1
         finally {
             if (!constructed) {
                 // Same unwind rule as CreateDspDocObject, here for the 72-byte block.
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
             }
         }
         return (CObject*)result;

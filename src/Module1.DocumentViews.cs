@@ -58,7 +58,7 @@ internal unsafe partial class Module1
 	internal static CDspDoc* ConstructDspDoc(CDspDoc* d)
 	{
 		ConstructDocument((CDocument*)d);
-		*(void***)d = DerivedTable(ref s_dspDocVt, d, &DspDocClassOf, (void*)(delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap);
+		*(void***)d = DerivedTable(ref s_dspDocVt, d, &DspDocClassOf, (delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap);
 		*(int*)((nint)d + 152) = 1;
 		*(int*)((nint)d + 156) = 4096;
 		*(double*)((nint)d + 160) = 96000.0;
@@ -73,9 +73,9 @@ internal unsafe partial class Module1
 	internal static AFX_MSGMAP* DspDocGetThisMessageMap()
 	{
 		return s_dspDocMap != null ? s_dspDocMap : (s_dspDocMap = NewMessageMap(null,
-			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocStop),
-			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocActionPrimary),
-			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (void*)(delegate*<CDspDoc*, void>)&OnDspDocActionSecondary)));
+			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocStop),
+			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocActionPrimary),
+			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocActionSecondary)));
 	}
 
 	/// <summary>One pass: Prepare, Process, Finish of each view in list order; false at the first
@@ -149,15 +149,15 @@ internal unsafe partial class Module1
 		if (s_dspViewVt == null)
 		{
 			void** t = NewVtable(VtableOf(view));
-			t[VtGetRuntimeClass] = (void*)(delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
-			t[VtGetMessageMap] = (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap;
-			t[VtOnInitialUpdate] = (void*)(delegate*<CDspView*, void>)&DspViewOnInitialUpdate;
-			t[VtOnUpdate] = (void*)(delegate*<CDspView*, CView*, int, CObject*, void>)&DspViewOnUpdate;
-			t[VtIsValid] = (void*)(delegate*<CDspView*, bool>)&DspViewIsValid;
-			t[VtPrepare] = (void*)(delegate*<CDspView*, int>)&DspViewPrepare;
-			t[VtProcess] = (void*)(delegate*<CDspView*, int>)&DspViewProcess;
-			t[VtFinish] = (void*)(delegate*<CDspView*, int>)&DspViewFinish;
-			t[VtClose] = (void*)(delegate*<CDspView*, int>)&DspViewClose;
+			t[VtGetRuntimeClass] = (delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
+			t[VtGetMessageMap] = (delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap;
+			t[VtOnInitialUpdate] = (delegate*<CDspView*, void>)&DspViewOnInitialUpdate;
+			t[VtOnUpdate] = (delegate*<CDspView*, CView*, int, CObject*, void>)&DspViewOnUpdate;
+			t[VtIsValid] = (delegate*<CDspView*, bool>)&DspViewIsValid;
+			t[VtPrepare] = (delegate*<CDspView*, int>)&DspViewPrepare;
+			t[VtProcess] = (delegate*<CDspView*, int>)&DspViewProcess;
+			t[VtFinish] = (delegate*<CDspView*, int>)&DspViewFinish;
+			t[VtClose] = (delegate*<CDspView*, int>)&DspViewClose;
 			s_dspViewVt = t;
 		}
 		*(void***)view = s_dspViewVt;
@@ -171,9 +171,9 @@ internal unsafe partial class Module1
 	{
 		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (DspViewOnMove calls Default).
 		return s_dspViewMap != null ? s_dspViewMap : (s_dspViewMap = NewMessageMap(null,
-			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
-			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
-			MapEntry(3u, 0u, AfxSig.vii, (void*)(delegate*<CDspView*, int, int, void>)&DspViewOnMove)));
+			MapEntry(25u, 0u, AfxSig.hctl, (delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
+			MapEntry(43u, 0u, AfxSig.vip, (delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
+			MapEntry(3u, 0u, AfxSig.vii, (delegate*<CDspView*, int, int, void>)&DspViewOnMove)));
 	}
 
 	/// <summary>OnInitialUpdate: the two data lists and the channel list, sized from the document,
@@ -227,10 +227,10 @@ internal unsafe partial class Module1
 	internal static CArbFilterView* ConstructArbFilterView(CArbFilterView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		void** t = DerivedTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (void*)(delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
-			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterPrepare, (void*)(delegate*<CArbFilterView*, int>)&ArbFilterProcess,
-			(void*)(delegate*<CArbFilterView*, int>)&ArbFilterFinish);
-		t[VtOnInitialUpdate] = (void*)(delegate*<CArbFilterView*, void>)&ArbFilterViewOnInitialUpdate;
+		void** t = DerivedTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
+			(delegate*<CArbFilterView*, int>)&ArbFilterPrepare, (delegate*<CArbFilterView*, int>)&ArbFilterProcess,
+			(delegate*<CArbFilterView*, int>)&ArbFilterFinish);
+		t[VtOnInitialUpdate] = (delegate*<CArbFilterView*, void>)&ArbFilterViewOnInitialUpdate;
 		*(void***)view = t;
 		*(int*)((nint)view + 1644) = 0;
 		*(int*)((nint)view + 1660) = 0;
@@ -283,8 +283,8 @@ internal unsafe partial class Module1
 	internal static COscView* ConstructOscView(COscView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_oscVt, view, &OscClassOf, (void*)(delegate*<COscView*, AFX_MSGMAP*>)&OscViewGetMessageMap,
-			(void*)(delegate*<COscView*, int>)&OscViewPrepare, (void*)(delegate*<COscView*, int>)&OscViewProcess);
+		*(void***)view = DerivedTable(ref s_oscVt, view, &OscClassOf, (delegate*<COscView*, AFX_MSGMAP*>)&OscViewGetMessageMap,
+			(delegate*<COscView*, int>)&OscViewPrepare, (delegate*<COscView*, int>)&OscViewProcess);
 		return view;
 	}
 
@@ -297,7 +297,7 @@ internal unsafe partial class Module1
 	internal static CSoundIOView* ConstructSoundIOView(CSoundIOView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_soundIoVt, view, &SoundIoClassOf, (void*)(delegate*<CSoundIOView*, AFX_MSGMAP*>)&SoundIOView_GetMessageMap);
+		*(void***)view = DerivedTable(ref s_soundIoVt, view, &SoundIoClassOf, (delegate*<CSoundIOView*, AFX_MSGMAP*>)&SoundIOView_GetMessageMap);
 		*(ushort*)((nint)view + 1332) = 16;
 		*(ushort*)((nint)view + 1340) = 2;
 		return view;
@@ -312,8 +312,8 @@ internal unsafe partial class Module1
 	internal static CSpecView* ConstructSpecView(CSpecView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_specVt, view, &SpecClassOf, (void*)(delegate*<CSpecView*, AFX_MSGMAP*>)&SpecView_GetMessageMap,
-			close: (void*)(delegate*<CSpecView*, int>)&SpecView_Close);
+		*(void***)view = DerivedTable(ref s_specVt, view, &SpecClassOf, (delegate*<CSpecView*, AFX_MSGMAP*>)&SpecView_GetMessageMap,
+			close: (delegate*<CSpecView*, int>)&SpecView_Close);
 		return view;
 	}
 
@@ -326,8 +326,8 @@ internal unsafe partial class Module1
 	internal static CWaveFileInView* ConstructWaveFileInView(CWaveFileInView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_waveInVt, view, &WaveInClassOf, (void*)(delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
-			close: (void*)(delegate*<CWaveFileInView*, int>)&WaveFileInView_Close);
+		*(void***)view = DerivedTable(ref s_waveInVt, view, &WaveInClassOf, (delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
+			close: (delegate*<CWaveFileInView*, int>)&WaveFileInView_Close);
 		*(nint*)((nint)view + 1128 + 20) = 0;
 		return view;
 	}
@@ -341,8 +341,8 @@ internal unsafe partial class Module1
 	internal static CWavSaveView* ConstructWavSaveView(CWavSaveView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_wavSaveVt, view, &WavSaveClassOf, (void*)(delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
-			close: (void*)(delegate*<CWavSaveView*, int>)&WavSaveView_Close);
+		*(void***)view = DerivedTable(ref s_wavSaveVt, view, &WavSaveClassOf, (delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
+			close: (delegate*<CWavSaveView*, int>)&WavSaveView_Close);
 		*(nint*)((nint)view + 1124) = 0;
 		*(nint*)((nint)view + 1132 + 20) = 0;
 		*(nint*)((nint)view + 1212) = 0;
@@ -358,7 +358,7 @@ internal unsafe partial class Module1
 	internal static CDataLoggerView* ConstructDataLoggerView(CDataLoggerView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		*(void***)view = DerivedTable(ref s_dataLoggerVt, view, &DataLoggerClassOf, (void*)(delegate*<CDataLoggerView*, AFX_MSGMAP*>)&GetMessageMap);
+		*(void***)view = DerivedTable(ref s_dataLoggerVt, view, &DataLoggerClassOf, (delegate*<CDataLoggerView*, AFX_MSGMAP*>)&GetMessageMap);
 		return view;
 	}
 
@@ -373,9 +373,9 @@ internal unsafe partial class Module1
 	internal static CSigGenView* ConstructSigGenView(CSigGenView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (void*)(delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap);
-		t[VtIsValid] = (void*)(delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
-		t[VtOnInitialUpdate] = (void*)(delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
+		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap);
+		t[VtIsValid] = (delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
+		t[VtOnInitialUpdate] = (delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
 		*(void***)view = t;
 		*(int*)((nint)view + 1112) = 0;
 		*(nint*)((nint)view + 1124) = 0;
@@ -417,7 +417,7 @@ internal unsafe partial class Module1
 	internal static CSigGenChanDlgBar* ConstructSigGenChanDlgBar(CSigGenChanDlgBar* bar)
 	{
 		ConstructDialogBar((CControlBar*)bar);
-		*(void***)bar = DerivedTable(ref s_sigGenBarVt, bar, &SigGenBarClassOf, (void*)(delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap);
+		*(void***)bar = DerivedTable(ref s_sigGenBarVt, bar, &SigGenBarClassOf, (delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap);
 		nint p = (nint)bar;
 		*(int*)(p + 184) = 0;
 		*(double*)(p + 216) = 0.0;
@@ -439,8 +439,8 @@ internal unsafe partial class Module1
 	internal static AFX_MSGMAP* SigGenChanDlgBarGetThisMessageMap()
 	{
 		return s_sigGenBarMap != null ? s_sigGenBarMap : (s_sigGenBarMap = NewMessageMap(null,
-			MapEntry(25u, 0u, AfxSig.hctl, (void*)(delegate*<CSigGenChanDlgBar*, CDC*, CWnd*, uint, HBRUSH__*>)&SigGenChanDlgBarOnCtlColor),
-			MapEntry(43u, 0u, AfxSig.vip, (void*)(delegate*<CSigGenChanDlgBar*, int, tagDRAWITEMSTRUCT*, void>)&SigGenChanDlgBarOnDrawItem)));
+			MapEntry(25u, 0u, AfxSig.hctl, (delegate*<CSigGenChanDlgBar*, CDC*, CWnd*, uint, HBRUSH__*>)&SigGenChanDlgBarOnCtlColor),
+			MapEntry(43u, 0u, AfxSig.vip, (delegate*<CSigGenChanDlgBar*, int, tagDRAWITEMSTRUCT*, void>)&SigGenChanDlgBarOnDrawItem)));
 	}
 
 	// ---- CRiffFile ----

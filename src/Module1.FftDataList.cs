@@ -42,7 +42,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
 			}
 		}
 		return item;
@@ -211,8 +211,8 @@ internal partial class Module1
 		// The loop above fills only the first length - 1 samples, so the final one copies its
 		// neighbour.
 		data[dataLength - 1] = data[dataLength - 2];
-		FreeBlock((void*)work);
-		FreeBlock((void*)temp);
+		FreeBlock(work);
+		FreeBlock(temp);
 		return true;
 	}
 
@@ -306,7 +306,7 @@ internal partial class Module1
 					}
 					output[sample] = sum;
 				}
-				FreeBlock((void*)history);
+				FreeBlock(history);
 				return true;
 			}
 		}
@@ -353,8 +353,8 @@ internal partial class Module1
 				other[shift] = first;
 			}
 			*output = sum / (FFTDataLength(a) - 1d);
-			FreeBlock((void*)own);
-			FreeBlock((void*)other);
+			FreeBlock(own);
+			FreeBlock(other);
 			return true;
 		}
 		return false;
@@ -409,7 +409,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), (void*)memory);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), memory);
 			}
 		}
 		return (CObject*)list;

@@ -49,7 +49,7 @@ internal partial class Module1
 				{
 					FreeBlock(buffer);
 				}
-				delete((void*)*slot);
+				delete(*slot);
 				*slot = null;
 			}
 			*(void**)((byte*)a + 16 + index * 4) = null;

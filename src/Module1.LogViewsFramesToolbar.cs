@@ -727,21 +727,21 @@ internal partial class Module1
 	internal static unsafe void MainFrameOnInitMenuPopup(CMainFrame* pThis, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
 	{
 		FrameWndOnInitMenuPopup((CFrameWnd*)pThis, pPopupMenu, nIndex, bSysMenu);
-		if (bSysMenu == 0 && (IsOwnerDrawMenu((CMenu*)pPopupMenu) != 0 || IsOwnerDrawMenu((CMenu*)pPopupMenu) != 0))
+		if (bSysMenu == 0 && (IsOwnerDrawMenu(pPopupMenu) != 0 || IsOwnerDrawMenu(pPopupMenu) != 0))
 		{
-			UpdatePopupMenu((CMenu*)pPopupMenu);
+			UpdatePopupMenu(pPopupMenu);
 		}
 	}
 
 	internal static unsafe int MainFrameOnMenuChar(CMainFrame* pThis, uint nChar, uint nFlags, CMenu* pMenu)
 	{
-		if (IsOwnerDrawMenu((CMenu*)pMenu) == 0 && IsOwnerDrawMenu((CMenu*)pMenu) == 0)
+		if (IsOwnerDrawMenu(pMenu) == 0 && IsOwnerDrawMenu(pMenu) == 0)
 		{
 			return MDIFrameWndOnMenuChar((CMDIFrameWnd*)pThis, nChar, nFlags, pMenu);
 		}
 		else
 		{
-			return FindKeyboardShortcut(nChar, nFlags, (CMenu*)pMenu);
+			return FindKeyboardShortcut(nChar, nFlags, pMenu);
 		}
 	}
 
@@ -941,7 +941,7 @@ internal partial class Module1
 	internal static unsafe void OOExToolBarSetShowIconText(COOExToolBar* pThis, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _bShowIconText)
 	{
 		*(bool*)((nint)pThis + 192) = _bShowIconText;
-		OOExToolBarApplyIconTextLayout((COOExToolBar*)pThis);
+		OOExToolBarApplyIconTextLayout(pThis);
 	}
 
 	internal static unsafe void OOExToolBarApplyImageLists(COOExToolBar* pThis)
@@ -1100,7 +1100,7 @@ internal partial class Module1
 		}
 		// Bit 1 requests stretching and bit 2 horizontal layout, with a length of -1. pSize is
 		// filled in and returned.
-		OOExToolBarCalcLayout((COOExToolBar*)pThis, (CSize*)pSize, (uint)(iHorz | iStretch), -1);
+		OOExToolBarCalcLayout(pThis, pSize, (uint)(iHorz | iStretch), -1);
 		return pSize;
 	}
 

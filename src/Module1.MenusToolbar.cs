@@ -453,7 +453,7 @@ internal unsafe partial class Module1
 	{
 		if (BcmMeasureDc == null)
 		{
-			BcmMeasureDc = (HDC__*)CreateCompatibleDC(null);
+			BcmMeasureDc = CreateCompatibleDC(null);
 		}
 		CDC dc = default;
 		dc.m_hDC = dc.m_hAttribDC = BcmMeasureDc;
@@ -554,7 +554,7 @@ internal unsafe partial class Module1
 			return;
 		}
 		int hWnd = *(int*)((nint)bar + 32);
-		int count = (int)SendMessageA(hWnd, 1048u, 0u, 0);
+		int count = SendMessageA(hWnd, 1048u, 0u, 0);
 		byte* button = stackalloc byte[20];
 		sbyte* text = stackalloc sbyte[260];
 		int textWidth = 0;
@@ -567,7 +567,7 @@ internal unsafe partial class Module1
 			SendMessageA(hWnd, 1047u, (uint)i, (int)(nint)button);
 			text[0] = 0;
 			// TB_GETBUTTONTEXTA by command id; separators (TBSTYLE_SEP) have none.
-			if ((button[9] & 1) != 0 || (int)SendMessageA(hWnd, 1069u, *(uint*)(button + 4), (int)(nint)text) <= 0)
+			if ((button[9] & 1) != 0 || SendMessageA(hWnd, 1069u, *(uint*)(button + 4), (int)(nint)text) <= 0)
 			{
 				continue;
 			}
@@ -597,7 +597,7 @@ internal unsafe partial class Module1
 	internal static void OOExToolBarCalcLayout(COOExToolBar* bar, CSize* size, uint mode, int length)
 	{
 		int hWnd = *(int*)((nint)bar + 32);
-		int count = (int)SendMessageA(hWnd, 1048u, 0u, 0);
+		int count = SendMessageA(hWnd, 1048u, 0u, 0);
 		int cx, cy;
 		TbButtonSize(bar, &cx, &cy);
 		bool horizontal = (mode & 2u) != 0;

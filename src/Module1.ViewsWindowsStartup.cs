@@ -196,7 +196,7 @@ internal partial class Module1
             int count = *(int*)((IntPtr)pRecHdr + 8);
             for (int i = 1; i <= count; i++)
             {
-                double sample = (iChan != 0) ? 0.0 : (double)(*data);
+                double sample = (iChan != 0) ? 0.0 : *data;
                 if ((threshold > 128.0 && sample > threshold) || (threshold < 128.0 && sample < threshold) || threshold == 128.0)
                 {
                     return data;
@@ -213,7 +213,7 @@ internal partial class Module1
             int count = (int)((uint)(*(int*)((IntPtr)pRecHdr + 8)) >> 1);
             for (int j = 1; j <= count; j++)
             {
-                double sample = (iChan != 0) ? 0.0 : (double)(*data);
+                double sample = (iChan != 0) ? 0.0 : *data;
                 if ((threshold > 0.0 && sample > threshold) || (threshold < 0.0 && sample < threshold) || threshold == 0.0)
                 {
                     return data;
@@ -231,11 +231,11 @@ internal partial class Module1
                 double sample;
                 if (iChan == 0)
                 {
-                    sample = (double)(*data);
+                    sample = *data;
                 }
                 else if (iChan == 1)
                 {
-                    sample = (double)(*(byte*)((IntPtr)data + 1));
+                    sample = *(byte*)((IntPtr)data + 1);
                 }
                 else
                 {
@@ -258,11 +258,11 @@ internal partial class Module1
                 double sample;
                 if (iChan == 0)
                 {
-                    sample = (double)(*data);
+                    sample = *data;
                 }
                 else if (iChan == 1)
                 {
-                    sample = (double)(*(short*)((IntPtr)data + 2));
+                    sample = *(short*)((IntPtr)data + 2);
                 }
                 else
                 {
@@ -344,7 +344,7 @@ internal partial class Module1
             uint bytesRecorded = (uint)(*(int*)((IntPtr)pRecHdr + 8));
             while (index <= (int)(bytesRecorded >> 2))
             {
-                level = ((iChan != 0) ? ((iChan != 1) ? 0.0 : ((double)(*(short*)((IntPtr)data + 2)) / 32767.0 * 100.0)) : ((double)(*data) / 32767.0 * 100.0));
+                level = ((iChan != 0) ? ((iChan != 1) ? 0.0 : (*(short*)((IntPtr)data + 2) / 32767.0 * 100.0)) : (*data / 32767.0 * 100.0));
                 if (Math.Abs(level) > Math.Abs(peak))
                 {
                     peak = level;
@@ -1013,7 +1013,7 @@ internal partial class Module1
             {
                 LanguageSupport_Cleanup(support, null);
             }
-            ThrowModuleLoadException(GcRoot_GetTarget((GcRootString*)support), (Exception)null);
+            ThrowModuleLoadException(GcRoot_GetTarget((GcRootString*)support), null);
         }
     }
 

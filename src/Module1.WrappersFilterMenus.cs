@@ -229,7 +229,7 @@ internal unsafe partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(delegate* managed<void*, void>)(&OperatorDelete), (void*)value);
+				___CxxCallUnwindDelDtor((delegate* managed<void*, void>)(&OperatorDelete), value);
 			}
 		}
 		return (CObject*)result;
@@ -488,12 +488,12 @@ internal unsafe partial class Module1
 
 	internal static int PenCreate(CPen* a, int nPenStyle, int nWidth, uint crColor)
 	{
-		return GdiObjectAttach((CGdiObject*)a, (void*)CreatePen(nPenStyle, nWidth, crColor));
+		return GdiObjectAttach((CGdiObject*)a, CreatePen(nPenStyle, nWidth, crColor));
 	}
 
 	internal static int BrushCreateSolid(CBrush* a, uint crColor)
 	{
-		return GdiObjectAttach((CGdiObject*)a, (void*)CreateSolidBrush(crColor));
+		return GdiObjectAttach((CGdiObject*)a, CreateSolidBrush(crColor));
 	}
 
 	internal static HBITMAP__* GetSafeBitmapHandle(CBitmap* a)
@@ -513,7 +513,7 @@ internal unsafe partial class Module1
 	internal static int BitmapLoad(CBitmap* a, uint nIDResource)
 	{
 		ushort num = (ushort)nIDResource;
-		return GdiObjectAttach((CGdiObject*)a, (void*)LoadBitmapA(AfxFindResourceHandle((sbyte*)(nuint)num, 2u), (sbyte*)(nuint)num));
+		return GdiObjectAttach((CGdiObject*)a, LoadBitmapA(AfxFindResourceHandle((sbyte*)(nuint)num, 2u), (sbyte*)(nuint)num));
 	}
 
 	internal static int DcCreateCompatible(CDC* a, CDC* pDC)
@@ -621,7 +621,7 @@ internal unsafe partial class Module1
 	internal static void RegisterExitHandler()
 	{
 		// ReleaseMenuList is registered to run when the process exits.
-		_atexit_m((delegate*<void>)(delegate* managed<void>)(&ReleaseMenuList));
+		_atexit_m((delegate* managed<void>)(&ReleaseMenuList));
 	}
 
 	internal static void InitShellType()
@@ -773,7 +773,7 @@ internal unsafe partial class Module1
 			byte value = (byte)col;
 			byte value2 = (byte)(col >> 8);
 			byte value3 = (byte)(col >> 16);
-			col = (((uint)(value3 - (double)value3 * factor) & 0xFF) << 8 | (uint)(value2 - (double)value2 * factor) & 0xFF) << 8 | (uint)(value - (double)value * factor) & 0xFF;
+			col = (((uint)(value3 - value3 * factor) & 0xFF) << 8 | (uint)(value2 - value2 * factor) & 0xFF) << 8 | (uint)(value - value * factor) & 0xFF;
 		}
 		return col;
 	}
@@ -982,7 +982,7 @@ internal unsafe partial class Module1
 					uint num2 = ((num >= 536870911) ? 536870911u : num);
 					ArchiveWrite(ar, ptr, num2 * 4u);
 					num -= num2;
-					ptr = (int*)((nuint)(num2 * 4u) + (nuint)ptr);
+					ptr = (int*)(num2 * 4u + (nuint)ptr);
 				}
 				while (num > 0);
 			}
@@ -1004,7 +1004,7 @@ internal unsafe partial class Module1
 					break;
 				}
 				num3 -= num4;
-				ptr2 = (int*)((nuint)(num4 * 4u) + (nuint)ptr2);
+				ptr2 = (int*)(num4 * 4u + (nuint)ptr2);
 			}
 			while (num3 > 0);
 		}
@@ -1028,7 +1028,7 @@ internal unsafe partial class Module1
 					// Each element is written as 4 raw bytes.
 					ArchiveWrite(ar, ptr, num2 * 4u);
 					num -= num2;
-					ptr = (BCMenu**)((nuint)(num2 * 4u) + (nuint)ptr);
+					ptr = (BCMenu**)(num2 * 4u + (nuint)ptr);
 				}
 				while (num > 0);
 			}
@@ -1048,7 +1048,7 @@ internal unsafe partial class Module1
 					break;
 				}
 				num3 -= num4;
-				ptr2 = (BCMenu**)((nuint)(num4 * 4u) + (nuint)ptr2);
+				ptr2 = (BCMenu**)(num4 * 4u + (nuint)ptr2);
 			}
 			while (num3 > 0);
 		}

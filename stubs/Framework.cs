@@ -96,7 +96,7 @@ internal unsafe partial class Module1
 			list[index] = entries[index];
 		}
 		list[entries.Length] = default;
-		map->pfnGetBaseMap = (void*)baseMap;
+		map->pfnGetBaseMap = baseMap;
 		map->lpEntries = list;
 		return map;
 	}
@@ -113,8 +113,8 @@ internal unsafe partial class Module1
 		rc->m_lpszClassName = (sbyte*)Marshal.StringToHGlobalAnsi(name);
 		rc->m_nObjectSize = size;
 		rc->m_wSchema = 0xFFFF;
-		rc->m_pfnCreateObject = (void*)create;
-		rc->m_pfnGetBaseClass = (void*)baseClass;
+		rc->m_pfnCreateObject = create;
+		rc->m_pfnGetBaseClass = baseClass;
 		return rc;
 	}
 }

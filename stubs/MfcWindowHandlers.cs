@@ -190,8 +190,8 @@ internal unsafe partial class Module1
 	/// <summary>CWnd::GetParentFrame: the first frame among the parents, else the main frame.</summary>
 	internal static CFrameWnd* WndGetParentFrame(CWnd* wnd)
 	{
-		HWND__* h = wnd != null && wnd->m_hWnd != null ? (HWND__*)GetParent(wnd->m_hWnd) : null;
-		for (int depth = 0; h != null && depth < 64; depth++, h = (HWND__*)GetParent(h))
+		HWND__* h = wnd != null && wnd->m_hWnd != null ? GetParent(wnd->m_hWnd) : null;
+		for (int depth = 0; h != null && depth < 64; depth++, h = GetParent(h))
 		{
 			CWnd* parent = WindowFromHandle(h);
 			if (IsKindOf(parent, FrameWndClass()))

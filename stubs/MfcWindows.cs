@@ -126,7 +126,7 @@ internal unsafe partial class Module1
 				return 0;
 			case AfxSig.ip:
 				// WM_ERASEBKGND carries an HDC in wParam (else the CDC* in lParam).
-				return ((delegate*<void*, void*, int>)f)(obj, msg == 20u && wParam != 0 ? (void*)DcFromHandle((int)wParam) : (void*)lParam);
+				return ((delegate*<void*, void*, int>)f)(obj, msg == 20u && wParam != 0 ? DcFromHandle((int)wParam) : (void*)lParam);
 			case AfxSig.vip:
 				((delegate*<void*, int, void*, void>)f)(obj, (int)wParam, (void*)lParam);
 				return 0;
@@ -137,7 +137,7 @@ internal unsafe partial class Module1
 					real ? WndFromHandle(lParam) : (CWnd*)lParam, real ? msg - 0x132u : 0u);
 			case AfxSig.vp:
 				// WM_SETFOCUS/WM_KILLFOCUS carry the other window's handle in wParam.
-				((delegate*<void*, void*, void>)f)(obj, (msg == 7u || msg == 8u) && lParam == 0 ? (void*)WndFromHandle((int)wParam) : (void*)lParam);
+				((delegate*<void*, void*, void>)f)(obj, (msg == 7u || msg == 8u) && lParam == 0 ? WndFromHandle((int)wParam) : (void*)lParam);
 				return 0;
 			case AfxSig.vuii:
 				((delegate*<void*, uint, int, int, void>)f)(obj, wParam, lLo, lHi);
@@ -147,11 +147,11 @@ internal unsafe partial class Module1
 				return 0;
 			case AfxSig.vpui:
 				// WM_INITMENUPOPUP: the HMENU in wParam becomes a CMenu*.
-				((delegate*<void*, void*, uint, int, void>)f)(obj, msg == 279u ? (void*)MenuFromHandle((int)wParam) : (void*)wParam, (uint)lLo, lHi);
+				((delegate*<void*, void*, uint, int, void>)f)(obj, msg == 279u ? MenuFromHandle((int)wParam) : (void*)wParam, (uint)lLo, lHi);
 				return 0;
 			case AfxSig.iuup:
 				// WM_MENUCHAR: the HMENU in lParam becomes a CMenu*.
-				return ((delegate*<void*, uint, uint, void*, int>)f)(obj, lo, hi, msg == 288u ? (void*)MenuFromHandle(lParam) : (void*)lParam);
+				return ((delegate*<void*, uint, uint, void*, int>)f)(obj, lo, hi, msg == 288u ? MenuFromHandle(lParam) : (void*)lParam);
 			case AfxSig.vuup:
 				((delegate*<void*, uint, uint, void*, void>)f)(obj, lo, hi, (void*)lParam);
 				return 0;
@@ -263,7 +263,7 @@ internal unsafe partial class Module1
 	internal static int WinThreadPreTranslateMessage(CWinThread* thread, tagMSG* pMsg)
 	{
 		HWND__* h = pMsg != null ? pMsg->hwnd : null;
-		for (int depth = 0; h != null && depth < 64; depth++, h = (HWND__*)GetParent(h))
+		for (int depth = 0; h != null && depth < 64; depth++, h = GetParent(h))
 		{
 			CWnd* wnd = WindowFromHandle(h);
 			void** vt = VtableOf(wnd);

@@ -307,7 +307,7 @@ internal unsafe partial class Module1
 			int count = w.Items.Count;
 			for (int n = 1; n <= count; n++)
 			{
-				int index = (int)((wParam == uint.MaxValue ? -1 : (int)wParam) + n + count) % count;
+				int index = ((wParam == uint.MaxValue ? -1 : (int)wParam) + n + count) % count;
 				if (w.Items[index].StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
 				{
 					w.CurSel = index;
