@@ -260,7 +260,7 @@ internal unsafe partial class Module1
 			MapEntry(279u, 0u, AfxSig.vpui, (delegate*<CMainFrame*, CMenu*, uint, int, void>)&MainFrameOnInitMenuPopup),
 			MapEntry(288u, 0u, AfxSig.iuup, (delegate*<CMainFrame*, uint, uint, CMenu*, int>)&MainFrameOnMenuChar),
 			// Update-command UI of ID_VIEW_TOOLBAR (0xE800): MainFrameOnUpdateControlBarMenu ends in CFrameWnd::OnUpdateControlBarMenu.
-			MapEntry(273u, 59392u, AfxSig.vp, (delegate*<CMainFrame*, CCmdUI*, void>)&MainFrameOnUpdateControlBarMenu)));
+			MapEntry(WM_COMMAND, 59392u, AfxSig.vp, (delegate*<CMainFrame*, CCmdUI*, void>)&MainFrameOnUpdateControlBarMenu)));
 	}
 
 	/// <summary>WM_CREATE: the three control bars are made in place as the frame's child windows, and
@@ -291,7 +291,7 @@ internal unsafe partial class Module1
 			MapEntry(279u, 0u, AfxSig.vpui, (delegate*<CSplitter*, CMenu*, uint, int, void>)&Splitter_OnInitMenuPopup),
 			MapEntry(287u, 0u, AfxSig.vuup, (delegate*<CSplitter*, uint, uint, HMENU__*, void>)&Splitter_OnMenuSelect),
 			// WM_CLOSE ends in CFrameWnd::OnClose, WM_DESTROY (2) in CMDIChildWnd::OnDestroy.
-			MapEntry(16u, 0u, AfxSig.vv, (delegate*<CSplitter*, void>)&Splitter_FadeOutFrame),
+			MapEntry(WM_CLOSE, 0u, AfxSig.vv, (delegate*<CSplitter*, void>)&Splitter_FadeOutFrame),
 			MapEntry(2u, 0u, AfxSig.vv, (delegate*<CSplitter*, void>)&Splitter_FadeOutChildFrame)));
 	}
 
@@ -313,8 +313,8 @@ internal unsafe partial class Module1
 		return previewMap != null ? previewMap : (previewMap = NewMessageMap(null,
 			MapEntry(1u, 0u, AfxSig.ip, (delegate*<CSystemPrintPreview*, tagCREATESTRUCTA*, int>)&SystemPrintPreview_OnCreate),
 			// AFX_ID_PREVIEW_CLOSE (0xE300) ends in CPreviewView::OnPreviewClose; WM_CLOSE in the default.
-			MapEntry(273u, 58112u, AfxSig.vv, (delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutView),
-			MapEntry(16u, 0u, AfxSig.vv, (delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutWindow)));
+			MapEntry(WM_COMMAND, 58112u, AfxSig.vv, (delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutView),
+			MapEntry(WM_CLOSE, 0u, AfxSig.vv, (delegate*<CSystemPrintPreview*, void>)&SystemPrintPreview_FadeOutWindow)));
 	}
 
 	/// <summary>CSystemStatusBar holds no handlers of its own.</summary>
