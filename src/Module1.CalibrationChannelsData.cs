@@ -16,12 +16,12 @@ internal partial class Module1 {
 
     internal static unsafe void SetRange(CProgressCtrl* cthis, short nLower, short nUpper) {
         // PBM_SETRANGE. The bounds are packed into lParam as 16-bit halves, lower in the low word.
-        SendMessageA(*(HWND__**)((nint)cthis + 32), 1025u, 0u, (ushort)nUpper << 16 | (ushort)nLower);
+        SendMessageA(*(HWND__**)((nint)cthis + WndHandleOffset), 1025u, 0u, (ushort)nUpper << 16 | (ushort)nLower);
     }
 
     internal static unsafe int SetPos(CProgressCtrl* cthis, int nPos) {
         // PBM_SETPOS returns the previous position.
-        return SendMessageA(*(HWND__**)((nint)cthis + 32), 1026u, (uint)nPos, 0);
+        return SendMessageA(*(HWND__**)((nint)cthis + WndHandleOffset), 1026u, (uint)nPos, 0);
     }
 
     internal static unsafe double GetDspDocDouble(CDspDoc* cthis) {
@@ -29,7 +29,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe int GetDspDocInt(CDspDoc* cthis) {
-        return *(int*)((nint)cthis + 168);
+        return *(int*)((nint)cthis + DocChannelCountOffset);
     }
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CCalDlg* cthis) {
@@ -41,18 +41,18 @@ internal partial class Module1 {
     }
 
     internal static unsafe HBRUSH__* OnCtlColor(CCalDlg* cthis, CDC* pDC, CWnd* pWnd, uint nCtlColor) {
-        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void OnDrawItem(CCalDlg* cthis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct) {
         // The theme paints first. The default drawing runs only when the theme declines the item.
-        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct)) {
+        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), nIDCtl, lpDrawItemStruct)) {
             WndOnDrawItem((CWnd*)cthis, nIDCtl, lpDrawItemStruct);
         }
     }
 
-    internal static unsafe CArchive* ReadInt(CArchive* cthis, int* i) {
-        return ReadLong(cthis, i);
+    internal static unsafe CArchive* ReadInt(CArchive* cthis, int* value) {
+        return ReadLong(cthis, value);
     }
 
     internal static unsafe ATL.CString* GetTitle(CDocument* cthis) {
@@ -145,9 +145,9 @@ internal partial class Module1 {
         try {
             if (fader != null) {
                 uint fadeTime;
-                CWinApp* app = *(CWinApp**)((nint)AfxGetModuleState() + 4);
-                if (*(int*)((nint)app + 392) != 0) {
-                    fadeTime = (uint)(*(int*)((nint)app + 396));
+                CWinApp* app = *(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset);
+                if (*(int*)((nint)app + AppFadeEnabledOffset) != 0) {
+                    fadeTime = (uint)(*(int*)((nint)app + AppFadeTimeOffset));
                 } else {
                     fadeTime = 0u;
                 }
@@ -168,9 +168,9 @@ internal partial class Module1 {
         try {
             if (fader != null) {
                 uint fadeTime;
-                CWinApp* app = *(CWinApp**)((nint)AfxGetModuleState() + 4);
-                if (*(int*)((nint)app + 392) != 0) {
-                    fadeTime = (uint)(*(int*)((nint)app + 396));
+                CWinApp* app = *(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset);
+                if (*(int*)((nint)app + AppFadeEnabledOffset) != 0) {
+                    fadeTime = (uint)(*(int*)((nint)app + AppFadeTimeOffset));
                 } else {
                     fadeTime = 0u;
                 }
@@ -186,11 +186,11 @@ internal partial class Module1 {
     }
 
     internal static unsafe HBRUSH__* OnCtlColor(CCalibrationLevelInput* cthis, CDC* pDC, CWnd* pWnd, uint nCtlColor) {
-        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void OnDrawItem(CCalibrationLevelInput* cthis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct) {
-        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct)) {
+        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), nIDCtl, lpDrawItemStruct)) {
             WndOnDrawItem((CWnd*)cthis, nIDCtl, lpDrawItemStruct);
         }
     }
@@ -231,9 +231,10 @@ internal partial class Module1 {
 
     /// <summary>
     /// Hue is on a 0 to 240 scale, and only one period is subtracted above 240. The value ramps
-    /// from n1 to n2 over 0 to 40, holds n2 up to 120, and falls back over 120 to 160.
+    /// from lowerBound to upperBound over 0 to 40, holds upperBound up to 120, and falls back over
+    /// 120 to 160.
     /// </summary>
-    internal static unsafe ushort HueToRGB(CChannel* cthis, ushort n1, ushort n2, ushort hue)
+    internal static unsafe ushort HueToRGB(CChannel* cthis, ushort lowerBound, ushort upperBound, ushort hue)
     {
         if (hue > 240)
         {
@@ -242,26 +243,27 @@ internal partial class Module1 {
 
         if (hue < 40)
         {
-            // The +20 rounds the division by 40. With n1 = 0, n2 = 240 and hue 20, this gives 120.
-            return (ushort)(((n2 - n1) * hue + 20) / 40 + n1);
+            // The +20 rounds the division by 40. With lowerBound = 0, upperBound = 240 and hue 20,
+            // this gives 120.
+            return (ushort)(((upperBound - lowerBound) * hue + 20) / 40 + lowerBound);
         }
         else if (hue < 120)
         {
-            return n2;
+            return upperBound;
         }
         else if (hue < 160)
         {
-            return (ushort)(((n2 - n1) * (160 - hue) + 20) / 40 + n1);
+            return (ushort)(((upperBound - lowerBound) * (160 - hue) + 20) / 40 + lowerBound);
         }
         else
         {
-            return n1;
+            return lowerBound;
         }
     }
 
     internal static unsafe uint RgbHls(CChannel* cthis, ushort hue, ushort lum, ushort sat)
     {
-        ushort redVal, greenVal, blueVal, v;
+        ushort redVal, greenVal, blueVal, lowerBound;
 
         if (sat == 0)
         {
@@ -273,16 +275,16 @@ internal partial class Module1 {
         }
         else
         {
-            // v2 is the upper bound and v the lower bound (2 * lum - v2). With lum 120 and sat
-            // 240, v2 is 240 and v is 0.
-            ushort v2 = lum <= 120
+            // lowerBound is 2 * lum - upperBound. With lum 120 and sat 240, upperBound is 240 and
+            // lowerBound is 0.
+            ushort upperBound = lum <= 120
                 ? (ushort)(((sat + 240) * lum + 120) / 240)
                 : (ushort)(lum - (lum * sat + 120) / 240 + sat);
 
-            v = (ushort)((lum << 1) - v2);
-            redVal = (ushort)((HueToRGB(cthis, v, v2, (ushort)(hue + 80)) * 255 + 120) / 240);
-            blueVal = (ushort)((HueToRGB(cthis, v, v2, hue) * 255 + 120) / 240);
-            greenVal = (ushort)((HueToRGB(cthis, v, v2, (ushort)(hue - 80)) * 255 + 120) / 240);
+            lowerBound = (ushort)((lum << 1) - upperBound);
+            redVal = (ushort)((HueToRGB(cthis, lowerBound, upperBound, (ushort)(hue + 80)) * 255 + 120) / 240);
+            blueVal = (ushort)((HueToRGB(cthis, lowerBound, upperBound, hue) * 255 + 120) / 240);
+            greenVal = (ushort)((HueToRGB(cthis, lowerBound, upperBound, (ushort)(hue - 80)) * 255 + 120) / 240);
         }
 
         // redVal (hue + 80) goes in the low byte, blueVal (hue) in the middle byte and greenVal
@@ -334,17 +336,17 @@ internal partial class Module1 {
         return ObjectGetThisClass();
     }
 
-    internal static unsafe CComplex* ConstructCComplex(CComplex* cthis, CComplex* r) {
-        *(double*)((nint)cthis + 8) = *(double*)((nint)r + 8);
-        *(double*)((nint)cthis + 16) = *(double*)((nint)r + 16);
+    internal static unsafe CComplex* ConstructCComplex(CComplex* cthis, CComplex* source) {
+        *(double*)((nint)cthis + 8) = *(double*)((nint)source + 8);
+        *(double*)((nint)cthis + 16) = *(double*)((nint)source + 16);
         return cthis;
     }
 
     /// <summary>
     /// A real value becomes a complex number with zero imaginary part.
     /// </summary>
-    internal static unsafe CComplex* ConstructCComplex(CComplex* cthis, double* r) {
-        *(double*)((nint)cthis + 8) = *r;
+    internal static unsafe CComplex* ConstructCComplex(CComplex* cthis, double* realValue) {
+        *(double*)((nint)cthis + 8) = *realValue;
         *(double*)((nint)cthis + 16) = 0d;
         return cthis;
     }
@@ -374,11 +376,11 @@ internal partial class Module1 {
 
     internal static unsafe HBRUSH__* OnCtlColor(CControlBars* cthis, CDC* pDC, CWnd* pWnd, uint nCtlColor) {
         AfxGetModuleState();
-        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void OnDrawItem(CControlBars* cthis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct) {
-        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct)) {
+        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), nIDCtl, lpDrawItemStruct)) {
             WndOnDrawItem((CWnd*)cthis, nIDCtl, lpDrawItemStruct);
         }
     }
@@ -411,12 +413,12 @@ internal partial class Module1 {
     internal static unsafe void OnSetFocus(BXCoolBtn* cthis, CWnd* pOldWnd) {
         WndOnSetFocus((CWnd*)cthis, pOldWnd);
         // Repaints the whole button so the focus state is drawn.
-        InvalidateRect(*(HWND__**)((nint)cthis + 32), null, 1);
+        InvalidateRect(*(HWND__**)((nint)cthis + WndHandleOffset), null, 1);
     }
 
     internal static unsafe void OnMouseLeave(BXCoolBtn* cthis) {
         WndOnMouseLeave((CWnd*)cthis);
-        InvalidateRect(*(HWND__**)((nint)cthis + 32), null, 1);
+        InvalidateRect(*(HWND__**)((nint)cthis + WndHandleOffset), null, 1);
     }
 
     internal static unsafe int OnEraseBkgnd(BXCoolBtn* cthis, CDC* pDC) {
@@ -453,7 +455,7 @@ internal partial class Module1 {
 
     internal static unsafe int GetCurSel(CComboBox* cthis) {
         // CB_GETCURSEL returns CB_ERR (-1) when nothing is selected.
-        return SendMessageA(*(HWND__**)((nint)cthis + 32), 327u, 0u, 0);
+        return SendMessageA(*(HWND__**)((nint)cthis + WndHandleOffset), 327u, 0u, 0);
     }
 
     internal static unsafe CObject* CreateDataLoggerView() {
@@ -517,11 +519,11 @@ internal partial class Module1 {
     }
 
     internal static unsafe HBRUSH__* OnCtlColor(CAboutDlg* cthis, CDC* pDC, CWnd* pWnd, uint nCtlColor) {
-        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void OnDrawItem(CAboutDlg* cthis, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct) {
-        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct)) {
+        if (!ThemeDrawItem(*(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset), nIDCtl, lpDrawItemStruct)) {
             WndOnDrawItem((CWnd*)cthis, nIDCtl, lpDrawItemStruct);
         }
     }
@@ -540,9 +542,9 @@ internal partial class Module1 {
         try {
             if (fader != null) {
                 uint fadeTime;
-                CWinApp* app = *(CWinApp**)((nint)AfxGetModuleState() + 4);
-                if (*(int*)((nint)app + 392) != 0) {
-                    fadeTime = (uint)(*(int*)((nint)app + 396));
+                CWinApp* app = *(CWinApp**)((nint)AfxGetModuleState() + ModuleStateAppOffset);
+                if (*(int*)((nint)app + AppFadeEnabledOffset) != 0) {
+                    fadeTime = (uint)(*(int*)((nint)app + AppFadeTimeOffset));
                 } else {
                     fadeTime = 0u;
                 }
