@@ -98,16 +98,16 @@ internal partial class Module1
         isProduct[FundFreqIndex(data, freq2)] = false;
         double* spectrum = *(double**)((IntPtr)data + 24);
         double sum = 0.0;
-        int index2 = 0;
+        int spectrumBin = 0;
         double halfLength = *(int*)((IntPtr)data + 8) * 0.5;
         if (0.0 < halfLength) {
             do {
-                if (isProduct[index2]) {
-                    sum = PowInt(spectrum[index2], 2) + sum;
+                if (isProduct[spectrumBin]) {
+                    sum = PowInt(spectrum[spectrumBin], 2) + sum;
                 }
-                index2++;
+                spectrumBin++;
             }
-            while (index2 < halfLength);
+            while (spectrumBin < halfLength);
         }
         if (isProduct != null) {
             // The mask is released before the tone reads below, which use only the spectrum.
@@ -166,16 +166,16 @@ internal partial class Module1
         isProduct[FundFreqIndex(data, freq2)] = false;
         double* spectrum = *(double**)((IntPtr)data + 24);
         double sum = 0.0;
-        int index2 = 0;
+        int spectrumBin = 0;
         double halfLength = *(int*)((IntPtr)data + 8) * 0.5;
         if (0.0 < halfLength) {
             do {
-                if (isProduct[index2]) {
-                    sum = PowInt(spectrum[index2], 2) + sum;
+                if (isProduct[spectrumBin]) {
+                    sum = PowInt(spectrum[spectrumBin], 2) + sum;
                 }
-                index2++;
+                spectrumBin++;
             }
-            while (index2 < halfLength);
+            while (spectrumBin < halfLength);
         }
         if (isProduct != null) {
             FreeBlock(isProduct);
@@ -235,16 +235,16 @@ internal partial class Module1
         isProduct[FundFreqIndex(data, freq2)] = false;
         double* spectrum = *(double**)((IntPtr)data + 24);
         double sum = 0.0;
-        int index2 = 0;
+        int spectrumBin = 0;
         double halfLength = *(int*)((IntPtr)data + 8) * 0.5;
         if (0.0 < halfLength) {
             do {
-                if (isProduct[index2]) {
-                    sum = PowInt(spectrum[index2], 2) + sum;
+                if (isProduct[spectrumBin]) {
+                    sum = PowInt(spectrum[spectrumBin], 2) + sum;
                 }
-                index2++;
+                spectrumBin++;
             }
-            while (index2 < halfLength);
+            while (spectrumBin < halfLength);
         }
         if (isProduct != null) {
             FreeBlock(isProduct);
@@ -254,29 +254,29 @@ internal partial class Module1
         return Math.Sqrt(sum) / Math.Sqrt(tone2Power + tone1Power) * 100.0;
     }
 
-    internal static double PowInt(double _X, int _Y)
+    internal static double PowInt(double baseValue, int exponent)
     {
         // Negating int.MinValue overflows back to int.MinValue, but the uint cast reads it as
         // 2147483648, which is the correct magnitude.
-        uint remaining = (uint)((_Y >= 0) ? _Y : (-_Y));
+        uint remaining = (uint)((exponent >= 0) ? exponent : (-exponent));
         double product = 1.0;
         // This is square-and-multiply over the exponent bits. For 5 (binary 101), the product
         // collects x and x^4.
         while (true) {
             if ((remaining & 1u) != 0u) {
-                product *= _X;
+                product *= baseValue;
             }
             remaining >>= 1;
             // Breaking before the squaring skips one square that would never be used.
             if (remaining == 0) {
                 break;
             }
-            _X *= _X;
+            baseValue *= baseValue;
         }
         double result;
         // An exponent of 0 yields 1, and 0 raised to a negative power yields infinity from the
         // division.
-        if (_Y < 0) {
+        if (exponent < 0) {
             result = 1.0 / product;
         }
         else {
