@@ -36,12 +36,12 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>A new CDSPFFTDataList shaped like the document's data.</summary>
-	static CDSPFFTDataList* NewDocSizedList(CDspDoc* d)
+	static CDSPFFTDataList* NewDocSizedList(CDspDoc* doc)
 	{
 		var list = (CDSPFFTDataList*)CreateFFTDataList();
 		if (list != null)
 		{
-			CreateChannels(list, *(int*)((nint)d + 168), *(int*)((nint)d + 152), *(int*)((nint)d + 156), *(double*)((nint)d + 160));
+			CreateChannels(list, *(int*)((nint)doc + DocChannelCountOffset), *(int*)((nint)doc + 152), *(int*)((nint)doc + 156), *(double*)((nint)doc + 160));
 		}
 		return list;
 	}
@@ -55,42 +55,42 @@ internal unsafe partial class Module1
 
 	static CRuntimeClass* DspDocClassOf(void* obj) => DspDocGetThisClass();
 
-	internal static CDspDoc* ConstructDspDoc(CDspDoc* d)
+	internal static CDspDoc* ConstructDspDoc(CDspDoc* doc)
 	{
-		ConstructDocument((CDocument*)d);
-		*(void***)d = DerivedTable(ref s_dspDocVt, d, &DspDocClassOf, (delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap);
-		*(int*)((nint)d + 152) = 1;
-		*(int*)((nint)d + 156) = 4096;
-		*(double*)((nint)d + 160) = 96000.0;
-		*(int*)((nint)d + 168) = 2;
-		*(int*)((nint)d + 172) = 0;
-		*(int*)((nint)d + 176) = 0;
-		*(int*)((nint)d + 180) = 0;
-		*(CDSPFFTDataList**)((nint)d + 196) = NewDocSizedList(d);
-		return d;
+		ConstructDocument((CDocument*)doc);
+		*(void***)doc = DerivedTable(ref s_dspDocVt, doc, &DspDocClassOf, (delegate*<CDspDoc*, AFX_MSGMAP*>)&GetDspDocMessageMap);
+		*(int*)((nint)doc + 152) = 1;
+		*(int*)((nint)doc + 156) = 4096;
+		*(double*)((nint)doc + 160) = 96000.0;
+		*(int*)((nint)doc + DocChannelCountOffset) = 2;
+		*(int*)((nint)doc + 172) = 0;
+		*(int*)((nint)doc + 176) = 0;
+		*(int*)((nint)doc + 180) = 0;
+		*(CDSPFFTDataList**)((nint)doc + 196) = NewDocSizedList(doc);
+		return doc;
 	}
 
 	internal static AFX_MSGMAP* DspDocGetThisMessageMap()
 	{
 		return s_dspDocMap != null ? s_dspDocMap : (s_dspDocMap = NewMessageMap(null,
-			MapEntry(273u, DspDocCmdStop, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocStop),
-			MapEntry(273u, DspDocCmdActionPrimary, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocActionPrimary),
-			MapEntry(273u, DspDocCmdActionSecondary, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocActionSecondary)));
+			MapEntry(WM_COMMAND, DspDocCmdStop, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocStop),
+			MapEntry(WM_COMMAND, DspDocCmdActionPrimary, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocActionPrimary),
+			MapEntry(WM_COMMAND, DspDocCmdActionSecondary, AfxSig.vv, (delegate*<CDspDoc*, void>)&OnDspDocActionSecondary)));
 	}
 
 	/// <summary>One pass: Prepare, Process, Finish of each view in list order; false at the first
 	/// stage that returns 0.</summary>
-	internal static bool DspDocProcessOnePass(CDspDoc* d)
+	internal static bool DspDocProcessOnePass(CDspDoc* doc)
 	{
-		nint node = *(nint*)((nint)d + 48);
+		nint node = *(nint*)((nint)doc + 48);
 		while (node != 0)
 		{
 			void* view = *(void**)(node + 8);
 			node = *(nint*)node;
-			void** vt = VtableOf(view);
-			for (int slot = VtPrepare; vt != null && slot <= VtFinish; slot++)
+			void** vtable = VtableOf(view);
+			for (int slot = VtPrepare; vtable != null && slot <= VtFinish; slot++)
 			{
-				if (vt[slot] != null && ((delegate*<void*, int>)vt[slot])(view) == 0)
+				if (vtable[slot] != null && ((delegate*<void*, int>)vtable[slot])(view) == 0)
 				{
 					return false;
 				}
@@ -101,21 +101,21 @@ internal unsafe partial class Module1
 
 	/// <summary>Passes until a stop request (+176) or a failing stage; waiting messages are handled
 	/// between passes. True when stopped by request, false on failure or when already running.</summary>
-	internal static bool DspDocProcessUntilStopped(CDspDoc* d)
+	internal static bool DspDocProcessUntilStopped(CDspDoc* doc)
 	{
-		if (*(int*)((nint)d + 172) != 0)
+		if (*(int*)((nint)doc + 172) != 0)
 		{
 			return false;
 		}
 		bool ok = true;
-		*(int*)((nint)d + 176) = 0;
-		*(int*)((nint)d + 172) = 1;
-		*(int*)((nint)d + 180) = 1;
+		*(int*)((nint)doc + 176) = 0;
+		*(int*)((nint)doc + 172) = 1;
+		*(int*)((nint)doc + 180) = 1;
 		try
 		{
-			while (*(int*)((nint)d + 176) == 0)
+			while (*(int*)((nint)doc + 176) == 0)
 			{
-				if (!DspDocProcessOnePass(d))
+				if (!DspDocProcessOnePass(doc))
 				{
 					ok = false;
 					break;
@@ -125,9 +125,9 @@ internal unsafe partial class Module1
 		}
 		finally
 		{
-			*(int*)((nint)d + 172) = 0;
-			*(int*)((nint)d + 176) = 0;
-			*(int*)((nint)d + 180) = 0;
+			*(int*)((nint)doc + 172) = 0;
+			*(int*)((nint)doc + 176) = 0;
+			*(int*)((nint)doc + 180) = 0;
 		}
 		return ok;
 	}
@@ -148,17 +148,17 @@ internal unsafe partial class Module1
 		ConstructView((CView*)view);
 		if (s_dspViewVt == null)
 		{
-			void** t = NewVtable(VtableOf(view));
-			t[VtGetRuntimeClass] = (delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
-			t[VtGetMessageMap] = (delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap;
-			t[VtOnInitialUpdate] = (delegate*<CDspView*, void>)&DspViewOnInitialUpdate;
-			t[VtOnUpdate] = (delegate*<CDspView*, CView*, int, CObject*, void>)&DspViewOnUpdate;
-			t[VtIsValid] = (delegate*<CDspView*, bool>)&DspViewIsValid;
-			t[VtPrepare] = (delegate*<CDspView*, int>)&DspViewPrepare;
-			t[VtProcess] = (delegate*<CDspView*, int>)&DspViewProcess;
-			t[VtFinish] = (delegate*<CDspView*, int>)&DspViewFinish;
-			t[VtClose] = (delegate*<CDspView*, int>)&DspViewClose;
-			s_dspViewVt = t;
+			void** table = NewVtable(VtableOf(view));
+			table[VtGetRuntimeClass] = (delegate*<void*, CRuntimeClass*>)&DspViewClassOf;
+			table[VtGetMessageMap] = (delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap;
+			table[VtOnInitialUpdate] = (delegate*<CDspView*, void>)&DspViewOnInitialUpdate;
+			table[VtOnUpdate] = (delegate*<CDspView*, CView*, int, CObject*, void>)&DspViewOnUpdate;
+			table[VtIsValid] = (delegate*<CDspView*, bool>)&DspViewIsValid;
+			table[VtPrepare] = (delegate*<CDspView*, int>)&DspViewPrepare;
+			table[VtProcess] = (delegate*<CDspView*, int>)&DspViewProcess;
+			table[VtFinish] = (delegate*<CDspView*, int>)&DspViewFinish;
+			table[VtClose] = (delegate*<CDspView*, int>)&DspViewClose;
+			s_dspViewVt = table;
 		}
 		*(void***)view = s_dspViewVt;
 		*(nint*)((nint)view + 672) = 0;
@@ -171,8 +171,8 @@ internal unsafe partial class Module1
 	{
 		// WM_CTLCOLOR 25, WM_DRAWITEM 43, WM_MOVE 3 (DspViewOnMove calls Default).
 		return s_dspViewMap != null ? s_dspViewMap : (s_dspViewMap = NewMessageMap(null,
-			MapEntry(25u, 0u, AfxSig.hctl, (delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
-			MapEntry(43u, 0u, AfxSig.vip, (delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
+			MapEntry(WM_CTLCOLOR, 0u, AfxSig.hctl, (delegate*<CDspView*, CDC*, CWnd*, uint, HBRUSH__*>)&DspViewOnCtlColor),
+			MapEntry(WM_DRAWITEM, 0u, AfxSig.vip, (delegate*<CDspView*, int, tagDRAWITEMSTRUCT*, void>)&DspViewOnDrawItem),
 			MapEntry(3u, 0u, AfxSig.vii, (delegate*<CDspView*, int, int, void>)&DspViewOnMove)));
 	}
 
@@ -180,21 +180,21 @@ internal unsafe partial class Module1
 	/// where still null; then CView's (OnUpdate).</summary>
 	internal static void DspViewOnInitialUpdate(CDspView* view)
 	{
-		CDspDoc* d = GetViewDocument(view);
-		for (int offset = 672; d != null && offset <= 676; offset += 4)
+		CDspDoc* doc = GetViewDocument(view);
+		for (int offset = 672; doc != null && offset <= 676; offset += 4)
 		{
 			if (*(nint*)((nint)view + offset) == 0)
 			{
-				*(CDSPFFTDataList**)((nint)view + offset) = NewDocSizedList(d);
+				*(CDSPFFTDataList**)((nint)view + offset) = NewDocSizedList(doc);
 			}
 		}
-		if (d != null && *(nint*)((nint)view + 1100) == 0)
+		if (doc != null && *(nint*)((nint)view + 1100) == 0)
 		{
 			var channels = (CChannelList*)@new(32u);
 			if (channels != null)
 			{
 				ConstructObList((CObList*)((nint)channels + 4), 10);
-				AllocNewChannels(channels, *(int*)((nint)d + 168));
+				AllocNewChannels(channels, *(int*)((nint)doc + DocChannelCountOffset));
 			}
 			*(CChannelList**)((nint)view + 1100) = channels;
 		}
@@ -208,14 +208,14 @@ internal unsafe partial class Module1
 	{
 		if (cache == null)
 		{
-			void** t = NewVtable(VtableOf(obj));
-			if (classOf != null) t[VtGetRuntimeClass] = classOf;
-			t[VtGetMessageMap] = map;
-			if (prepare != null) t[VtPrepare] = prepare;
-			if (process != null) t[VtProcess] = process;
-			if (finish != null) t[VtFinish] = finish;
-			if (close != null) t[VtClose] = close;
-			cache = t;
+			void** table = NewVtable(VtableOf(obj));
+			if (classOf != null) table[VtGetRuntimeClass] = classOf;
+			table[VtGetMessageMap] = map;
+			if (prepare != null) table[VtPrepare] = prepare;
+			if (process != null) table[VtProcess] = process;
+			if (finish != null) table[VtFinish] = finish;
+			if (close != null) table[VtClose] = close;
+			cache = table;
 		}
 		return cache;
 	}
@@ -227,11 +227,11 @@ internal unsafe partial class Module1
 	internal static CArbFilterView* ConstructArbFilterView(CArbFilterView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		void** t = DerivedTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
+		void** table = DerivedTable(ref s_arbFilterVt, view, &ArbFilterClassOf, (delegate*<CArbFilterView*, AFX_MSGMAP*>)&GetArbFilterViewMessageMap,
 			(delegate*<CArbFilterView*, int>)&ArbFilterPrepare, (delegate*<CArbFilterView*, int>)&ArbFilterProcess,
 			(delegate*<CArbFilterView*, int>)&ArbFilterFinish);
-		t[VtOnInitialUpdate] = (delegate*<CArbFilterView*, void>)&ArbFilterViewOnInitialUpdate;
-		*(void***)view = t;
+		table[VtOnInitialUpdate] = (delegate*<CArbFilterView*, void>)&ArbFilterViewOnInitialUpdate;
+		*(void***)view = table;
 		*(int*)((nint)view + 1644) = 0;
 		*(int*)((nint)view + 1660) = 0;
 		*(int*)((nint)view + 1664) = 1;
@@ -245,29 +245,29 @@ internal unsafe partial class Module1
 	internal static void ArbFilterViewOnInitialUpdate(CArbFilterView* view)
 	{
 		DspViewOnInitialUpdate((CDspView*)view);
-		CDspDoc* d = GetViewDocument((CDspView*)view);
-		if (d == null || *(nint*)((nint)view + 1752) != 0)
+		CDspDoc* doc = GetViewDocument((CDspView*)view);
+		if (doc == null || *(nint*)((nint)view + 1752) != 0)
 		{
 			return;
 		}
-		CDSPFFTDataList* filter = NewDocSizedList(d);
+		CDSPFFTDataList* filter = NewDocSizedList(doc);
 		*(CDSPFFTDataList**)((nint)view + 1752) = filter;
 		if (filter == null)
 		{
 			return;
 		}
-		int channels = *(int*)((nint)d + 168);
-		for (int ch = 0; ch < channels; ch++)
+		int channels = *(int*)((nint)doc + DocChannelCountOffset);
+		for (int channelIndex = 0; channelIndex < channels; channelIndex++)
 		{
-			CDSPFFTData* item = GetChannel(filter, ch);
+			CDSPFFTData* item = GetChannel(filter, channelIndex);
 			for (int part = 4; item != null && part <= 12; part += 4)
 			{
 				CDSPData* data = *(CDSPData**)((nint)item + part);
 				double* samples = data == null ? null : *(double**)((nint)data + 24);
 				int count = samples == null ? 0 : *(int*)((nint)data + 8);
-				for (int i = 0; i < count; i++)
+				for (int sampleIndex = 0; sampleIndex < count; sampleIndex++)
 				{
-					samples[i] = part == 8 || (part == 4 && i == 0) ? 1.0 : 0.0;
+					samples[sampleIndex] = part == 8 || (part == 4 && sampleIndex == 0) ? 1.0 : 0.0;
 				}
 			}
 		}
@@ -328,7 +328,7 @@ internal unsafe partial class Module1
 		ConstructDspView((CDspView*)view);
 		*(void***)view = DerivedTable(ref s_waveInVt, view, &WaveInClassOf, (delegate*<CWaveFileInView*, AFX_MSGMAP*>)&WaveFileInView_GetMessageMap,
 			close: (delegate*<CWaveFileInView*, int>)&WaveFileInView_Close);
-		*(nint*)((nint)view + 1128 + 20) = 0;
+		*(nint*)((nint)view + 1128 + RiffHandleOffset) = 0;
 		return view;
 	}
 
@@ -344,7 +344,7 @@ internal unsafe partial class Module1
 		*(void***)view = DerivedTable(ref s_wavSaveVt, view, &WavSaveClassOf, (delegate*<CWavSaveView*, AFX_MSGMAP*>)&WavSaveView_GetMessageMap,
 			close: (delegate*<CWavSaveView*, int>)&WavSaveView_Close);
 		*(nint*)((nint)view + 1124) = 0;
-		*(nint*)((nint)view + 1132 + 20) = 0;
+		*(nint*)((nint)view + 1132 + RiffHandleOffset) = 0;
 		*(nint*)((nint)view + 1212) = 0;
 		return view;
 	}
@@ -373,13 +373,13 @@ internal unsafe partial class Module1
 	internal static CSigGenView* ConstructSigGenView(CSigGenView* view)
 	{
 		ConstructDspView((CDspView*)view);
-		void** t = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap);
-		t[VtIsValid] = (delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
-		t[VtOnInitialUpdate] = (delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
-		*(void***)view = t;
-		*(int*)((nint)view + 1112) = 0;
-		*(nint*)((nint)view + 1124) = 0;
-		*(nint*)((nint)view + 1128) = 0;
+		void** table = DerivedTable(ref s_sigGenVt, view, &SigGenClassOf, (delegate*<CDspView*, AFX_MSGMAP*>)&DspViewGetMessageMap);
+		table[VtIsValid] = (delegate*<CSigGenView*, bool>)&SigGenViewIsValidSlot;
+		table[VtOnInitialUpdate] = (delegate*<CSigGenView*, void>)&SigGenViewOnInitialUpdate;
+		*(void***)view = table;
+		*(int*)((nint)view + ViewCurrentChannelOffset) = 0;
+		*(nint*)((nint)view + ViewChannelListOffset) = 0;
+		*(nint*)((nint)view + ViewFftDataListOffset) = 0;
 		return view;
 	}
 
@@ -418,29 +418,29 @@ internal unsafe partial class Module1
 	{
 		ConstructDialogBar((CControlBar*)bar);
 		*(void***)bar = DerivedTable(ref s_sigGenBarVt, bar, &SigGenBarClassOf, (delegate*<CSigGenChanDlgBar*, AFX_MSGMAP*>)&GetSigGenChanDlgBarMessageMap);
-		nint p = (nint)bar;
-		*(int*)(p + 184) = 0;
-		*(double*)(p + 216) = 0.0;
-		*(double*)(p + 224) = 0.5;
-		*(double*)(p + 232) = 1.0;
-		*(double*)(p + 248) = 0.0;
-		*(int*)(p + 256) = 65535;
-		*(double*)(p + 280) = 0.0;
-		*(double*)(p + 288) = 1.0;
-		*(short*)(p + 296) = 1;
-		*(int*)(p + 300) = 15;
-		*(int*)(p + 304) = 0;
-		*(int*)(p + 308) = 1;
-		*(int*)(p + 312) = 0xB400;
-		*(int*)(p + 408) = 1;
+		nint barAddress = (nint)bar;
+		*(int*)(barAddress + ChanModeOffset) = 0;
+		*(double*)(barAddress + ChanPulseStartOffset) = 0.0;
+		*(double*)(barAddress + ChanPulseEndOffset) = 0.5;
+		*(double*)(barAddress + ChanPulsePeriodOffset) = 1.0;
+		*(double*)(barAddress + ChanPhaseOffset) = 0.0;
+		*(int*)(barAddress + ChanSampleCountOffset) = 65535;
+		*(double*)(barAddress + 280) = 0.0;
+		*(double*)(barAddress + 288) = 1.0;
+		*(short*)(barAddress + ChanOutputEnabledOffset) = 1;
+		*(int*)(barAddress + ChanRegisterLengthOffset) = 15;
+		*(int*)(barAddress + ChanTapIndexOffset) = 0;
+		*(int*)(barAddress + ChanShiftRegisterOffset) = 1;
+		*(int*)(barAddress + ChanTapTableOffset) = 0xB400;
+		*(int*)(barAddress + ChanOutputMaskOffset) = 1;
 		return bar;
 	}
 
 	internal static AFX_MSGMAP* SigGenChanDlgBarGetThisMessageMap()
 	{
 		return s_sigGenBarMap != null ? s_sigGenBarMap : (s_sigGenBarMap = NewMessageMap(null,
-			MapEntry(25u, 0u, AfxSig.hctl, (delegate*<CSigGenChanDlgBar*, CDC*, CWnd*, uint, HBRUSH__*>)&SigGenChanDlgBarOnCtlColor),
-			MapEntry(43u, 0u, AfxSig.vip, (delegate*<CSigGenChanDlgBar*, int, tagDRAWITEMSTRUCT*, void>)&SigGenChanDlgBarOnDrawItem)));
+			MapEntry(WM_CTLCOLOR, 0u, AfxSig.hctl, (delegate*<CSigGenChanDlgBar*, CDC*, CWnd*, uint, HBRUSH__*>)&SigGenChanDlgBarOnCtlColor),
+			MapEntry(WM_DRAWITEM, 0u, AfxSig.vip, (delegate*<CSigGenChanDlgBar*, int, tagDRAWITEMSTRUCT*, void>)&SigGenChanDlgBarOnDrawItem)));
 	}
 
 	// ---- CRiffFile ----
@@ -449,25 +449,25 @@ internal unsafe partial class Module1
 	/// are written.</summary>
 	internal static void RiffFinish(CRiffFile* file)
 	{
-		var handle = *(HMMIO__**)((nint)file + 20);
+		var handle = *(HMMIO__**)((nint)file + RiffHandleOffset);
 		if (handle != null)
 		{
 			// +44 is ascended only when a chunk was created or found there (its data offset set).
-			if (((_MMCKINFO*)((nint)file + 44))->dwDataOffset != 0)
+			if (((_MMCKINFO*)((nint)file + RiffChunkOffset))->dwDataOffset != 0)
 			{
-				mmioAscend(handle, (_MMCKINFO*)((nint)file + 44), 0u);
+				mmioAscend(handle, (_MMCKINFO*)((nint)file + RiffChunkOffset), 0u);
 			}
-			mmioAscend(handle, (_MMCKINFO*)((nint)file + 24), 0u);
+			mmioAscend(handle, (_MMCKINFO*)((nint)file + RiffParentChunkOffset), 0u);
 		}
 	}
 
 	internal static void RiffClose(CRiffFile* file)
 	{
-		var handle = *(HMMIO__**)((nint)file + 20);
+		var handle = *(HMMIO__**)((nint)file + RiffHandleOffset);
 		if (handle != null)
 		{
 			mmioClose(handle, 0u);
-			*(HMMIO__**)((nint)file + 20) = null;
+			*(HMMIO__**)((nint)file + RiffHandleOffset) = null;
 		}
 	}
 
