@@ -69,9 +69,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool GenerateMlsTables(CDSPFFTData* a, int* pInTable, int* pOutTable, CDSPFFTData* pSrcCDSPFFTData)
+	internal static unsafe bool GenerateMlsTables(CDSPFFTData* fftData, int* pInTable, int* pOutTable, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		for (int index = 0; index < GetFftDataSize(a); index++)
+		for (int index = 0; index < GetFftDataSize(fftData); index++)
 		{
 			pInTable[index] = 0;
 			pOutTable[index] = 0;
@@ -80,7 +80,7 @@ internal partial class Module1
 		int length = 262144;
 		int order = 18;
 		int mask = 1;
-		int size = GetFftDataSize(a);
+		int size = GetFftDataSize(fftData);
 		// Picks the largest power of two not above the size, starting from 2^18. For example, size
 		// 1024 gives order 10 and size 1000 gives order 9.
 		while (length > size)
@@ -94,14 +94,14 @@ internal partial class Module1
 		// integer. Bit `shift` is set when the sample `shift` places back is zero or negative.
 		for (int shift = 0; shift < order; shift++)
 		{
-			for (int index = 0; index < GetFftDataSize(a); index++)
+			for (int index = 0; index < GetFftDataSize(fftData); index++)
 			{
 				int source = index - shift;
 				if (source < 0)
 				{
-					// Negative indices wrap by GetFftDataSize(a) - 1, so the last slot is never used as a
+					// Negative indices wrap by GetFftDataSize(fftData) - 1, so the last slot is never used as a
 					// source.
-					source = source + GetFftDataSize(a) - 1;
+					source = source + GetFftDataSize(fftData) - 1;
 				}
 				if (sequence[source] <= 0d)
 				{
@@ -119,7 +119,7 @@ internal partial class Module1
 			int found = 0;
 			// The search starts at 1 so that `found == 0` can mean "not found". A bit with no
 			// match adds nothing to the out-table.
-			for (int position = 1; position <= GetFftDataSize(a) - 1; position++)
+			for (int position = 1; position <= GetFftDataSize(fftData) - 1; position++)
 			{
 				if (pInTable[position - 1] == bitValue)
 				{
@@ -129,12 +129,12 @@ internal partial class Module1
 			}
 			if (found != 0)
 			{
-				for (int index = 0; index < GetFftDataSize(a) - 1; index++)
+				for (int index = 0; index < GetFftDataSize(fftData) - 1; index++)
 				{
 					int source = found - 1 - index;
 					if (source < 0)
 					{
-						source = source + GetFftDataSize(a) - 1;
+						source = source + GetFftDataSize(fftData) - 1;
 					}
 					if (sequence[source] <= 0d)
 					{
@@ -147,20 +147,20 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool MlsTransform(CDSPFFTData* a, int* pInTable, int* pOutTable)
+	internal static unsafe bool MlsTransform(CDSPFFTData* fftData, int* pInTable, int* pOutTable)
 	{
 		int length = 262144;
 		int order = 18;
-		int size = GetFftDataSize(a);
+		int size = GetFftDataSize(fftData);
 		while (length > size)
 		{
 			length = length / 2;
 			order = order - 1;
 		}
 
-		double* data = FFTDataSamples(a, 16);
-		double* work = AllocDoubles(FFTDataLength(a));
-		for (int index = 0; index < GetFftDataSize(a) - 1; index++)
+		double* data = FFTDataSamples(fftData, 16);
+		double* work = AllocDoubles(FFTDataLength(fftData));
+		for (int index = 0; index < GetFftDataSize(fftData) - 1; index++)
 		{
 			// The samples are scattered by the in-table, so work is indexed by packed state rather
 			// than by time.
@@ -169,56 +169,56 @@ internal partial class Module1
 		// Slot 0 is cleared so that whatever landed there does not feed the butterflies.
 		work[0] = 0d;
 
-		double* temp = AllocDoubles(FFTDataLength(a));
-		int half = FFTDataLength(a) / 2;
+		double* stageOutput = AllocDoubles(FFTDataLength(fftData));
+		int half = FFTDataLength(fftData) / 2;
 		// Each stage writes pair sums to the lower half and pair differences to the upper half.
 		// Repeated `order` times, this is a Walsh–Hadamard transform.
 		for (int stage = order; stage >= 1; stage--)
 		{
-			for (int index = 0; index < GetFftDataSize(a); index++)
+			for (int index = 0; index < GetFftDataSize(fftData); index++)
 			{
 				if (index < half)
 				{
-					temp[index] = work[2 * index + 1] + work[2 * index];
+					stageOutput[index] = work[2 * index + 1] + work[2 * index];
 				}
 				else
 				{
 					int pair = index - half;
-					temp[index] = work[2 * pair] - work[2 * pair + 1];
+					stageOutput[index] = work[2 * pair] - work[2 * pair + 1];
 				}
 			}
-			for (int index = 0; index < GetFftDataSize(a); index++)
+			for (int index = 0; index < GetFftDataSize(fftData); index++)
 			{
-				work[index] = temp[index];
+				work[index] = stageOutput[index];
 			}
 		}
 
 		// Drops element 0 by shifting everything down one place, which is why the out-table index
 		// below is reduced by one.
-		for (int index = 0; index < GetFftDataSize(a) - 1; index++)
+		for (int index = 0; index < GetFftDataSize(fftData) - 1; index++)
 		{
 			work[index] = work[index + 1];
 		}
 
 		// This divides by one less than the length, for example 1/1023 for 1024 samples.
-		double scale = 1d / (FFTDataLength(a) - 1d);
-		for (int index = 0; index < GetFftDataSize(a) - 1; index++)
+		double scale = 1d / (FFTDataLength(fftData) - 1d);
+		for (int index = 0; index < GetFftDataSize(fftData) - 1; index++)
 		{
 			data[index] = work[pOutTable[index] - 1] * scale;
 		}
 
-		int dataLength = FFTDataLength(a);
+		int dataLength = FFTDataLength(fftData);
 		// The loop above fills only the first length - 1 samples, so the final one copies its
 		// neighbour.
 		data[dataLength - 1] = data[dataLength - 2];
 		FreeBlock(work);
-		FreeBlock(temp);
+		FreeBlock(stageOutput);
 		return true;
 	}
 
-	internal static unsafe double WindowCoefficient(CDSPFFTData* a, CDSPFFTData.WINDOW_TYPE iType, int lSample)
+	internal static unsafe double WindowCoefficient(CDSPFFTData* fftData, CDSPFFTData.WINDOW_TYPE iType, int lSample)
 	{
-		int size = FFTDataLength(a);
+		int size = FFTDataLength(fftData);
 		// Indices outside the buffer give 0. An unrecognised window type gives 1, which leaves the
 		// sample unchanged.
 		if (lSample >= 0 && lSample < size)
@@ -272,34 +272,34 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool Convolve(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
+	internal static unsafe bool Convolve(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		// Both buffers are indexed up to GetFftDataSize(a), so the compatibility check must pass first.
-		if (FftDataSizesMatch(a, pSrcCDSPFFTData))
+		// Both buffers are indexed up to GetFftDataSize(fftData), so the compatibility check must pass first.
+		if (FftDataSizesMatch(fftData, pSrcCDSPFFTData))
 		{
-			double* output = FFTDataSamples(a, 16);
+			double* output = FFTDataSamples(fftData, 16);
 			// This works in place: input[sample] is read before output[sample] is written, and
 			// later samples have not been touched yet.
 			double* input = output;
-			double* history = AllocDoubles(FFTDataLength(a));
+			double* history = AllocDoubles(FFTDataLength(fftData));
 			if (history != null)
 			{
-				for (int index = 0; index < GetFftDataSize(a); index++)
+				for (int index = 0; index < GetFftDataSize(fftData); index++)
 				{
 					history[index] = 0d;
 				}
-				for (int sample = 0; sample < GetFftDataSize(a); sample++)
+				for (int sample = 0; sample < GetFftDataSize(fftData); sample++)
 				{
 					// Shifts the history so the newest sample sits at index 0, which gives a
 					// direct-form FIR whose cost grows with the square of the length.
-					for (int index = GetFftDataSize(a) - 1; index >= 1; index--)
+					for (int index = GetFftDataSize(fftData) - 1; index >= 1; index--)
 					{
 						history[index] = history[index - 1];
 					}
 					history[0] = input[sample];
 					double sum = 0d;
 					double* kernel = FFTDataSamples(pSrcCDSPFFTData, 16);
-					int count = GetFftDataSize(a);
+					int count = GetFftDataSize(fftData);
 					for (int index = 0; index < count; index++)
 					{
 						sum = kernel[index] * history[index] + sum;
@@ -314,45 +314,45 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CrossCorrelate(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
+	internal static unsafe bool CrossCorrelate(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		if (FftDataSizesMatch(a, pSrcCDSPFFTData))
+		if (FftDataSizesMatch(fftData, pSrcCDSPFFTData))
 		{
-			// Both series are copied because the results overwrite a's own samples.
-			double* own = AllocDoubles(FFTDataLength(a));
-			double* ownSource = FFTDataSamples(a, 16);
-			double* other = AllocDoubles(FFTDataLength(a));
+			// Both series are copied because the results overwrite fftData's own samples.
+			double* own = AllocDoubles(FFTDataLength(fftData));
+			double* ownSource = FFTDataSamples(fftData, 16);
+			double* other = AllocDoubles(FFTDataLength(fftData));
 			double* otherSource = FFTDataSamples(pSrcCDSPFFTData, 16);
-			for (int index = 0; index < GetFftDataSize(a); index++)
+			for (int index = 0; index < GetFftDataSize(fftData); index++)
 			{
 				own[index] = ownSource[index];
 				other[index] = otherSource[index];
 			}
 
 			double sum = 0d;
-			double* output = FFTDataSamples(a, 16);
-			for (int lag = 0; lag < GetFftDataSize(a) - 1; lag++)
+			double* output = FFTDataSamples(fftData, 16);
+			for (int lag = 0; lag < GetFftDataSize(fftData) - 1; lag++)
 			{
 				sum = 0d;
-				int count = GetFftDataSize(a) - 1;
+				int count = GetFftDataSize(fftData) - 1;
 				for (int index = 0; index < count; index++)
 				{
 					sum = other[index] * own[index] + sum;
 				}
-				*output = sum / (GetFftDataSize(a) - 1d);
+				*output = sum / (GetFftDataSize(fftData) - 1d);
 				output++;
 
-				// Rotates `other` left by one within its first GetFftDataSize(a) - 1 entries, so each pass
+				// Rotates `other` left by one within its first GetFftDataSize(fftData) - 1 entries, so each pass
 				// gives the next lag.
 				double first = other[0];
 				int shift = 0;
-				for (; shift < GetFftDataSize(a) - 2; shift++)
+				for (; shift < GetFftDataSize(fftData) - 2; shift++)
 				{
 					other[shift] = other[shift + 1];
 				}
 				other[shift] = first;
 			}
-			*output = sum / (FFTDataLength(a) - 1d);
+			*output = sum / (FFTDataLength(fftData) - 1d);
 			FreeBlock(own);
 			FreeBlock(other);
 			return true;
@@ -361,19 +361,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool NormalizeToReference(CDSPFFTData* a, CDSPFFTData* pSrcData, double dRef)
+	internal static unsafe bool NormalizeToReference(CDSPFFTData* fftData, CDSPFFTData* pSrcData, double dRef)
 	{
-		double* magnitude = FFTDataSamples(a, 20);
-		double* phase = FFTDataSamples(a, 24);
+		double* magnitude = FFTDataSamples(fftData, 20);
+		double* phase = FFTDataSamples(fftData, 24);
 		double* referenceMagnitude = FFTDataSamples(pSrcData, 20);
 		double* referencePhase = FFTDataSamples(pSrcData, 24);
-		CDSPData* info = *(CDSPData**)((byte*)a + 4);
+		CDSPData* info = *(CDSPData**)((byte*)fftData + 4);
 		double sampleRate = info != null ? *(double*)((byte*)info + 16) : 0d;
-		int size = FFTDataLength(a);
+		int size = FFTDataLength(fftData);
 		// The bin index is the frequency divided by the bin width and truncated. For example, at
 		// 48000 Hz and size 1024 the width is 46.875 Hz, so dRef 1000 picks bin 21.
 		double referenceLevel = referenceMagnitude[(int)(dRef / (sampleRate / size))];
-		for (int index = 0; index < GetFftDataSize(a); index++)
+		for (int index = 0; index < GetFftDataSize(fftData); index++)
 		{
 			// A dRef of 0 divides by the reference alone. A zero reference magnitude yields
 			// infinity or NaN rather than an exception.
@@ -420,7 +420,7 @@ internal partial class Module1
 		return ObjectGetThisClass();
 	}
 
-	internal static unsafe int CreateChannels(CDSPFFTDataList* a, int lChans, int lSize, int iType)
+	internal static unsafe int CreateChannels(CDSPFFTDataList* list, int lChans, int lSize, int iType)
 	{
 		int total = 0;
 		for (int channel = 0; channel < lChans; channel++)
@@ -429,17 +429,17 @@ internal partial class Module1
 			if (item != null)
 			{
 				total = AllocFftData(item, lSize, iType) + total;
-				ObListAddTail(ChannelList(a), (CObject*)item);
+				ObListAddTail(ChannelList(list), (CObject*)item);
 			}
 		}
-		*(int*)((byte*)a + 12) = iType;
-		*(int*)((byte*)a + 16) = lSize;
-		*(int*)((byte*)a + 8) = lChans;
+		*(int*)((byte*)list + 12) = iType;
+		*(int*)((byte*)list + 16) = lSize;
+		*(int*)((byte*)list + 8) = lChans;
 		return total;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CreateChannels(CDSPFFTDataList* a, int iChans, int iType, int lSize, double dSampRate)
+	internal static unsafe bool CreateChannels(CDSPFFTDataList* list, int iChans, int iType, int lSize, double dSampRate)
 	{
 		for (int channel = 0; channel < iChans; channel++)
 		{
@@ -447,18 +447,18 @@ internal partial class Module1
 			if (item != null)
 			{
 				AllocFftData(item, iType, lSize, dSampRate);
-				ObListAddTail(ChannelList(a), (CObject*)item);
+				ObListAddTail(ChannelList(list), (CObject*)item);
 			}
 		}
-		*(int*)((byte*)a + 12) = iType;
-		*(int*)((byte*)a + 16) = lSize;
-		*(double*)((byte*)a + 24) = dSampRate;
-		*(int*)((byte*)a + 8) = iChans;
+		*(int*)((byte*)list + 12) = iType;
+		*(int*)((byte*)list + 16) = lSize;
+		*(double*)((byte*)list + 24) = dSampRate;
+		*(int*)((byte*)list + 8) = iChans;
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CopyFrom(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	internal static unsafe bool CopyFrom(CDSPFFTDataList* list, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
 		// The source count is read again on every pass. Each edn lookup walks the list by index.
 		for (int index = 0; index < *(int*)((byte*)pSrcCDSPFFTDataList + 44); index++)
@@ -470,20 +470,20 @@ internal partial class Module1
 				// A missing source position passes null to CopyFftData.
 				CDSPFFTData* source = position != null ? NodeData(position) : null;
 				CopyFftData(item, source);
-				ObListAddTail(ChannelList(a), (CObject*)item);
+				ObListAddTail(ChannelList(list), (CObject*)item);
 			}
 		}
-		*(int*)((byte*)a + 12) = *(int*)((byte*)pSrcCDSPFFTDataList + 12);
-		*(int*)((byte*)a + 16) = *(int*)((byte*)pSrcCDSPFFTDataList + 16);
-		*(double*)((byte*)a + 24) = *(double*)((byte*)pSrcCDSPFFTDataList + 24);
-		*(int*)((byte*)a + 8) = *(int*)((byte*)pSrcCDSPFFTDataList + 8);
+		*(int*)((byte*)list + 12) = *(int*)((byte*)pSrcCDSPFFTDataList + 12);
+		*(int*)((byte*)list + 16) = *(int*)((byte*)pSrcCDSPFFTDataList + 16);
+		*(double*)((byte*)list + 24) = *(double*)((byte*)pSrcCDSPFFTDataList + 24);
+		*(int*)((byte*)list + 8) = *(int*)((byte*)pSrcCDSPFFTDataList + 8);
 		return true;
 	}
 
-	internal static unsafe int TransformFrom(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	internal static unsafe int TransformFrom(CDSPFFTDataList* list, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
 		__POSITION* sourcePosition = FirstPosition(pSrcCDSPFFTDataList);
-		__POSITION* targetPosition = FirstPosition(a);
+		__POSITION* targetPosition = FirstPosition(list);
 		int total = 0;
 		// This walks both lists in step and stops at the end of the shorter one.
 		while (sourcePosition != null && targetPosition != null)
@@ -506,14 +506,14 @@ internal partial class Module1
 		return total;
 	}
 
-	internal static unsafe int IsEmpty(CDSPFFTDataList* a)
+	internal static unsafe int IsEmpty(CDSPFFTDataList* list)
 	{
-		return *(int*)((byte*)a + 44) == 0 ? 1 : 0;
+		return *(int*)((byte*)list + 44) == 0 ? 1 : 0;
 	}
 
-	internal static unsafe int IsCompatible(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	internal static unsafe int IsCompatible(CDSPFFTDataList* list, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
-		__POSITION* own = FirstPosition(a);
+		__POSITION* own = FirstPosition(list);
 		__POSITION* other = FirstPosition(pSrcCDSPFFTDataList);
 		// Only the shared prefix is compared; extra channels in the longer list are not checked.
 		// Two empty lists count as compatible.
@@ -532,9 +532,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsCompatibleRate(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	internal static unsafe bool IsCompatibleRate(CDSPFFTDataList* list, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
-		__POSITION* own = FirstPosition(a);
+		__POSITION* own = FirstPosition(list);
 		__POSITION* other = FirstPosition(pSrcCDSPFFTDataList);
 		while (own != null && other != null)
 		{
@@ -548,7 +548,7 @@ internal partial class Module1
 			}
 		}
 		// Beyond the per-channel checks, the list-level rates must match exactly.
-		if (*(double*)((byte*)a + 24) != *(double*)((byte*)pSrcCDSPFFTDataList + 24))
+		if (*(double*)((byte*)list + 24) != *(double*)((byte*)pSrcCDSPFFTDataList + 24))
 		{
 			return false;
 		}
@@ -556,9 +556,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsEqualFormat(CDSPFFTDataList* a, CDSPFFTDataList* pSrcCDSPFFTDataList)
+	internal static unsafe bool IsEqualFormat(CDSPFFTDataList* list, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
-		__POSITION* own = FirstPosition(a);
+		__POSITION* own = FirstPosition(list);
 		__POSITION* other = FirstPosition(pSrcCDSPFFTDataList);
 		while (own != null && other != null)
 		{
@@ -571,13 +571,13 @@ internal partial class Module1
 				return false;
 			}
 		}
-		return *(int*)((byte*)a + 8) == *(int*)((byte*)pSrcCDSPFFTDataList + 8)
-			&& *(int*)((byte*)a + 12) == *(int*)((byte*)pSrcCDSPFFTDataList + 12)
-			&& *(int*)((byte*)a + 16) == *(int*)((byte*)pSrcCDSPFFTDataList + 16)
-			&& *(double*)((byte*)a + 24) == *(double*)((byte*)pSrcCDSPFFTDataList + 24);
+		return *(int*)((byte*)list + 8) == *(int*)((byte*)pSrcCDSPFFTDataList + 8)
+			&& *(int*)((byte*)list + 12) == *(int*)((byte*)pSrcCDSPFFTDataList + 12)
+			&& *(int*)((byte*)list + 16) == *(int*)((byte*)pSrcCDSPFFTDataList + 16)
+			&& *(double*)((byte*)list + 24) == *(double*)((byte*)pSrcCDSPFFTDataList + 24);
 	}
 
-	internal static unsafe int RoundToInt(CDSPFFTDataList* a, double dNumber)
+	internal static unsafe int RoundToInt(CDSPFFTDataList* list, double dNumber)
 	{
 		double lower = Math.Floor(dNumber);
 		// Ties round up: 2.5 gives 3 and -2.5 gives -2.
@@ -588,9 +588,9 @@ internal partial class Module1
 		return (int)lower;
 	}
 
-	internal static unsafe int ApplyWindow(CDSPFFTDataList* a, int iIndex, int iWndType)
+	internal static unsafe int ApplyWindow(CDSPFFTDataList* list, int iIndex, int iWndType)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return WindowedForwardFft(NodeData(position), iWndType) ? 1 : 0;
@@ -598,9 +598,9 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe int UpdateChannel(CDSPFFTDataList* a, int iIndex)
+	internal static unsafe int UpdateChannel(CDSPFFTDataList* list, int iIndex)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return InverseFft(NodeData(position)) ? 1 : 0;
@@ -608,9 +608,9 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe CDSPFFTData* GetChannel(CDSPFFTDataList* a, int iIndex)
+	internal static unsafe CDSPFFTData* GetChannel(CDSPFFTDataList* list, int iIndex)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return NodeData(position);
@@ -618,9 +618,9 @@ internal partial class Module1
 		return null;
 	}
 
-	internal static unsafe int WriteChannelPlot(CDSPFFTDataList* a, int iChan, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
+	internal static unsafe int WriteChannelPlot(CDSPFFTDataList* list, int iChan, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iChan);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iChan);
 		if (position != null)
 		{
 			return WriteLevelPlot(NodeData(position), pFile, pszPlotTitle, dRefLevel);
@@ -628,10 +628,10 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe int WriteAll(CDSPFFTDataList* a, CStdioFile* pFile)
+	internal static unsafe int WriteAll(CDSPFFTDataList* list, CStdioFile* pFile)
 	{
 		int total = 0;
-		__POSITION* position = FirstPosition(a);
+		__POSITION* position = FirstPosition(list);
 		while (position != null)
 		{
 			CDSPFFTData* item = NodeData(position);
@@ -641,7 +641,7 @@ internal partial class Module1
 		return total;
 	}
 
-	internal static unsafe double SetGain(CDSPFFTDataList* a, int iIndex, double dGain)
+	internal static unsafe double SetGain(CDSPFFTDataList* list, int iIndex, double dGain)
 	{
 		CDSPFFTData* item = null;
 		__POSITION* position;
@@ -649,7 +649,7 @@ internal partial class Module1
 		// channel, or is 0 for an empty list.
 		if (iIndex == -1)
 		{
-			position = FirstPosition(a);
+			position = FirstPosition(list);
 			while (position != null)
 			{
 				item = NodeData(position);
@@ -658,7 +658,7 @@ internal partial class Module1
 			}
 			return item != null ? *(double*)((byte*)item + 48) : 0d;
 		}
-		position = ObListFindIndex(ChannelList(a), iIndex);
+		position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			item = NodeData(position);
@@ -669,14 +669,14 @@ internal partial class Module1
 		return 0d;
 	}
 
-	internal static unsafe double SetDelay(CDSPFFTDataList* a, int iIndex, double dDelay)
+	internal static unsafe double SetDelay(CDSPFFTDataList* list, int iIndex, double dDelay)
 	{
 		CDSPFFTData* item = null;
 		__POSITION* position;
 		// Index -1 applies the delay to every channel, with the same return rules as SetGain.
 		if (iIndex == -1)
 		{
-			position = FirstPosition(a);
+			position = FirstPosition(list);
 			while (position != null)
 			{
 				item = NodeData(position);
@@ -685,7 +685,7 @@ internal partial class Module1
 			}
 			return item != null ? *(double*)((byte*)item + 56) : 0d;
 		}
-		position = ObListFindIndex(ChannelList(a), iIndex);
+		position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			item = NodeData(position);
@@ -695,9 +695,9 @@ internal partial class Module1
 		return 0d;
 	}
 
-	internal static unsafe int GetChannelSize(CDSPFFTDataList* a, int iIndex)
+	internal static unsafe int GetChannelSize(CDSPFFTDataList* list, int iIndex)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return GetFftDataSize(NodeData(position));
@@ -705,9 +705,9 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe int GetChannelType(CDSPFFTDataList* a, int iIndex)
+	internal static unsafe int GetChannelType(CDSPFFTDataList* list, int iIndex)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return GetFftDataType(NodeData(position));
@@ -715,9 +715,9 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe int GetChannelUsed(CDSPFFTDataList* a, int iIndex)
+	internal static unsafe int GetChannelUsed(CDSPFFTDataList* list, int iIndex)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return GetFftDataUsed(NodeData(position));
@@ -725,9 +725,9 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe void SetUsed(CDSPFFTDataList* a, int lUsed)
+	internal static unsafe void SetUsed(CDSPFFTDataList* list, int lUsed)
 	{
-		__POSITION* position = FirstPosition(a);
+		__POSITION* position = FirstPosition(list);
 		while (position != null)
 		{
 			CDSPFFTData* item = NodeData(position);
@@ -736,18 +736,18 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void SetUsed(CDSPFFTDataList* a, int iIndex, int lUsed)
+	internal static unsafe void SetUsed(CDSPFFTDataList* list, int iIndex, int lUsed)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			SetFftDataUsed(NodeData(position), lUsed);
 		}
 	}
 
-	internal static unsafe double GetChannelSampleRate(CDSPFFTDataList* a, int iIndex)
+	internal static unsafe double GetChannelSampleRate(CDSPFFTDataList* list, int iIndex)
 	{
-		__POSITION* position = ObListFindIndex(ChannelList(a), iIndex);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iIndex);
 		if (position != null)
 		{
 			return GetFftSampleRate(NodeData(position));
@@ -755,16 +755,16 @@ internal partial class Module1
 		return 0d;
 	}
 
-	internal static unsafe double SetSampleRate(CDSPFFTDataList* a, double dSampRate)
+	internal static unsafe double SetSampleRate(CDSPFFTDataList* list, double dSampRate)
 	{
-		__POSITION* position = FirstPosition(a);
+		__POSITION* position = FirstPosition(list);
 		while (position != null)
 		{
 			CDSPFFTData* item = NodeData(position);
 			position = NextPosition(position);
 			SetFftSampleRate(item, dSampRate);
 		}
-		*(double*)((byte*)a + 24) = dSampRate;
+		*(double*)((byte*)list + 24) = dSampRate;
 		return dSampRate;
 	}
 }
