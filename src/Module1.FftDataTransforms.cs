@@ -6,20 +6,20 @@ internal partial class Module1
 {
 	// CDSPFFTData (72 bytes): +4 time, +8 magnitude, +12 phase CDSPData* parts; +16/+20/+24 their
 	// buffers; +28, +32 ints; +40 rate copy; +48 gain; +56 delay.
-	internal static unsafe CDSPFFTData* ConstructFftData(CDSPFFTData* a)
+	internal static unsafe CDSPFFTData* ConstructFftData(CDSPFFTData* fftData)
 	{
 		// CObject base: no vtable is needed, so +0 stays null.
 		for (int offset = 0; offset < 72; offset += 4)
 		{
-			*(int*)((byte*)a + offset) = 0;
+			*(int*)((byte*)fftData + offset) = 0;
 		}
-		*(double*)((byte*)a + 48) = 1d;
-		return a;
+		*(double*)((byte*)fftData + 48) = 1d;
+		return fftData;
 	}
 
-	private static unsafe CDSPData* FftPart(CDSPFFTData* a, int index)
+	private static unsafe CDSPData* FftPart(CDSPFFTData* fftData, int index)
 	{
-		CDSPData** slot = (CDSPData**)((byte*)a + 4 + index * 4);
+		CDSPData** slot = (CDSPData**)((byte*)fftData + 4 + index * 4);
 		if (*slot == null)
 		{
 			// CDSPData is 32 bytes: type +4, size +8, used +12, rate +16, buffer +24.
@@ -28,20 +28,20 @@ internal partial class Module1
 		return *slot;
 	}
 
-	private static unsafe void FftMirrorBuffers(CDSPFFTData* a)
+	private static unsafe void FftMirrorBuffers(CDSPFFTData* fftData)
 	{
 		for (int index = 0; index < 3; index++)
 		{
-			CDSPData* part = *(CDSPData**)((byte*)a + 4 + index * 4);
-			*(void**)((byte*)a + 16 + index * 4) = part != null ? *(void**)((byte*)part + 24) : null;
+			CDSPData* part = *(CDSPData**)((byte*)fftData + 4 + index * 4);
+			*(void**)((byte*)fftData + 16 + index * 4) = part != null ? *(void**)((byte*)part + 24) : null;
 		}
 	}
 
-	private static unsafe void FftReleaseParts(CDSPFFTData* a)
+	private static unsafe void FftReleaseParts(CDSPFFTData* fftData)
 	{
 		for (int index = 0; index < 3; index++)
 		{
-			CDSPData** slot = (CDSPData**)((byte*)a + 4 + index * 4);
+			CDSPData** slot = (CDSPData**)((byte*)fftData + 4 + index * 4);
 			if (*slot != null)
 			{
 				void* buffer = *(void**)((byte*)*slot + 24);
@@ -52,7 +52,7 @@ internal partial class Module1
 				delete(*slot);
 				*slot = null;
 			}
-			*(void**)((byte*)a + 16 + index * 4) = null;
+			*(void**)((byte*)fftData + 16 + index * 4) = null;
 		}
 	}
 
@@ -60,23 +60,23 @@ internal partial class Module1
 	/// Allocates the three parts with AllocData (rate 96000). Returns the time part's element
 	/// count, 0 when nothing was allocated.
 	/// </summary>
-	internal static unsafe int AllocFftData(CDSPFFTData* a, int lSize, int iType)
+	internal static unsafe int AllocFftData(CDSPFFTData* fftData, int lSize, int iType)
 	{
-		int allocated = AllocData(FftPart(a, 0), lSize, iType);
-		AllocData(FftPart(a, 1), lSize, iType);
-		AllocData(FftPart(a, 2), lSize, iType);
-		FftMirrorBuffers(a);
-		*(double*)((byte*)a + 40) = 96000d;
+		int allocated = AllocData(FftPart(fftData, 0), lSize, iType);
+		AllocData(FftPart(fftData, 1), lSize, iType);
+		AllocData(FftPart(fftData, 2), lSize, iType);
+		FftMirrorBuffers(fftData);
+		*(double*)((byte*)fftData + 40) = 96000d;
 		return allocated;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AllocFftData(CDSPFFTData* a, int iType, int lSize, double dSampRate)
+	internal static unsafe bool AllocFftData(CDSPFFTData* fftData, int iType, int lSize, double dSampRate)
 	{
 		bool ok = true;
 		for (int index = 0; index < 3; index++)
 		{
-			CDSPData* part = FftPart(a, index);
+			CDSPData* part = FftPart(fftData, index);
 			// AllocNewData does not release an earlier buffer, so it is freed here.
 			void* old = *(void**)((byte*)part + 24);
 			if (old != null)
@@ -86,19 +86,19 @@ internal partial class Module1
 			}
 			ok = AllocNewData(part, iType, lSize, dSampRate) && ok;
 		}
-		FftMirrorBuffers(a);
-		*(double*)((byte*)a + 40) = dSampRate;
+		FftMirrorBuffers(fftData);
+		*(double*)((byte*)fftData + 40) = dSampRate;
 		return ok;
 	}
 
 	/// <summary>
-	/// Makes a a copy of the source: the parts' shape and samples and the fields +28..+56. A null
-	/// source leaves a empty (no parts).
+	/// Makes fftData a copy of the source: the parts' shape and samples and the fields +28..+56. A null
+	/// source leaves fftData empty (no parts).
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CopyFftData(CDSPFFTData* a, CDSPFFTData* pSrcCDSPFFTData)
+	internal static unsafe bool CopyFftData(CDSPFFTData* fftData, CDSPFFTData* pSrcCDSPFFTData)
 	{
-		FftReleaseParts(a);
+		FftReleaseParts(fftData);
 		if (pSrcCDSPFFTData == null)
 		{
 			return false;
@@ -111,7 +111,7 @@ internal partial class Module1
 			{
 				continue;
 			}
-			CDSPData* part = FftPart(a, index);
+			CDSPData* part = FftPart(fftData, index);
 			if (CopyDataIn(part, source))
 			{
 				ok = Dup(part, source) && ok;
@@ -123,12 +123,12 @@ internal partial class Module1
 				*(double*)((byte*)part + 16) = *(double*)((byte*)source + 16);
 			}
 		}
-		FftMirrorBuffers(a);
-		*(int*)((byte*)a + 28) = *(int*)((byte*)pSrcCDSPFFTData + 28);
-		*(int*)((byte*)a + 32) = *(int*)((byte*)pSrcCDSPFFTData + 32);
-		*(double*)((byte*)a + 40) = *(double*)((byte*)pSrcCDSPFFTData + 40);
-		*(double*)((byte*)a + 48) = *(double*)((byte*)pSrcCDSPFFTData + 48);
-		*(double*)((byte*)a + 56) = *(double*)((byte*)pSrcCDSPFFTData + 56);
+		FftMirrorBuffers(fftData);
+		*(int*)((byte*)fftData + 28) = *(int*)((byte*)pSrcCDSPFFTData + 28);
+		*(int*)((byte*)fftData + 32) = *(int*)((byte*)pSrcCDSPFFTData + 32);
+		*(double*)((byte*)fftData + 40) = *(double*)((byte*)pSrcCDSPFFTData + 40);
+		*(double*)((byte*)fftData + 48) = *(double*)((byte*)pSrcCDSPFFTData + 48);
+		*(double*)((byte*)fftData + 56) = *(double*)((byte*)pSrcCDSPFFTData + 56);
 		return ok;
 	}
 
@@ -138,13 +138,13 @@ internal partial class Module1
 	/// </summary>
 	private static void FftComplex(double[] re, double[] im, bool inverse)
 	{
-		int n = re.Length;
+		int length = re.Length;
 		double sign = inverse ? 1d : -1d;
-		if ((n & (n - 1)) == 0)
+		if ((length & (length - 1)) == 0)
 		{
-			for (int i = 1, j = 0; i < n; i++)
+			for (int i = 1, j = 0; i < length; i++)
 			{
-				int bit = n >> 1;
+				int bit = length >> 1;
 				for (; (j & bit) != 0; bit >>= 1)
 				{
 					j ^= bit;
@@ -152,66 +152,66 @@ internal partial class Module1
 				j |= bit;
 				if (i < j)
 				{
-					double t = re[i]; re[i] = re[j]; re[j] = t;
-					t = im[i]; im[i] = im[j]; im[j] = t;
+					double swap = re[i]; re[i] = re[j]; re[j] = swap;
+					swap = im[i]; im[i] = im[j]; im[j] = swap;
 				}
 			}
-			for (int len = 2; len <= n; len <<= 1)
+			for (int blockLength = 2; blockLength <= length; blockLength <<= 1)
 			{
-				int half = len >> 1;
+				int half = blockLength >> 1;
 				for (int k = 0; k < half; k++)
 				{
-					double wr = Math.Cos(2d * Math.PI * k / len);
-					double wi = sign * Math.Sin(2d * Math.PI * k / len);
-					for (int start = 0; start < n; start += len)
+					double twiddleRe = Math.Cos(2d * Math.PI * k / blockLength);
+					double twiddleIm = sign * Math.Sin(2d * Math.PI * k / blockLength);
+					for (int start = 0; start < length; start += blockLength)
 					{
-						int p = start + k;
-						int q = p + half;
-						double xr = re[q] * wr - im[q] * wi;
-						double xi = re[q] * wi + im[q] * wr;
-						re[q] = re[p] - xr;
-						im[q] = im[p] - xi;
-						re[p] += xr;
-						im[p] += xi;
+						int top = start + k;
+						int bottom = top + half;
+						double productRe = re[bottom] * twiddleRe - im[bottom] * twiddleIm;
+						double productIm = re[bottom] * twiddleIm + im[bottom] * twiddleRe;
+						re[bottom] = re[top] - productRe;
+						im[bottom] = im[top] - productIm;
+						re[top] += productRe;
+						im[top] += productIm;
 					}
 				}
 			}
 			return;
 		}
-		double[] cos = new double[n];
-		double[] sin = new double[n];
-		for (int i = 0; i < n; i++)
+		double[] cos = new double[length];
+		double[] sin = new double[length];
+		for (int i = 0; i < length; i++)
 		{
-			cos[i] = Math.Cos(2d * Math.PI * i / n);
-			sin[i] = sign * Math.Sin(2d * Math.PI * i / n);
+			cos[i] = Math.Cos(2d * Math.PI * i / length);
+			sin[i] = sign * Math.Sin(2d * Math.PI * i / length);
 		}
-		double[] outRe = new double[n];
-		double[] outIm = new double[n];
-		for (int k = 0; k < n; k++)
+		double[] outRe = new double[length];
+		double[] outIm = new double[length];
+		for (int k = 0; k < length; k++)
 		{
-			double sr = 0d;
-			double si = 0d;
-			for (int i = 0; i < n; i++)
+			double sumRe = 0d;
+			double sumIm = 0d;
+			for (int i = 0; i < length; i++)
 			{
-				int w = (int)((long)k * i % n);
-				sr += re[i] * cos[w] - im[i] * sin[w];
-				si += re[i] * sin[w] + im[i] * cos[w];
+				int twiddleIndex = (int)((long)k * i % length);
+				sumRe += re[i] * cos[twiddleIndex] - im[i] * sin[twiddleIndex];
+				sumIm += re[i] * sin[twiddleIndex] + im[i] * cos[twiddleIndex];
 			}
-			outRe[k] = sr;
-			outIm[k] = si;
+			outRe[k] = sumRe;
+			outIm[k] = sumIm;
 		}
-		Array.Copy(outRe, re, n);
-		Array.Copy(outIm, im, n);
+		Array.Copy(outRe, re, length);
+		Array.Copy(outIm, im, length);
 	}
 
 	// Convention of WindowedForwardFft/InverseFft: magnitudes are the unscaled |X[k]| for all N bins and the inverse
 	// divides by N (type 1, real samples, reads bins 0..N/2 only, as the spectrum functions keep), so a unit impulse has magnitude 1 everywhere and multiplying the spectra of
 	// ArbFilterProcess filters by the filter's impulse response; phases are in degrees (atan2 *
 	// 180/π), as DspFftDataLogListSpliceAtCrossover adds gain*step*360 and ArbFilterProcess adds phases.
-	private static unsafe bool FftReady(CDSPFFTData* a, out int n)
+	private static unsafe bool FftReady(CDSPFFTData* fftData, out int length)
 	{
-		n = FFTDataLength(a);
-		return n > 0 && FFTDataSamples(a, 16) != null && FFTDataSamples(a, 20) != null && FFTDataSamples(a, 24) != null;
+		length = FFTDataLength(fftData);
+		return length > 0 && FFTDataSamples(fftData, 16) != null && FFTDataSamples(fftData, 20) != null && FFTDataSamples(fftData, 24) != null;
 	}
 
 	/// <summary>
@@ -219,24 +219,24 @@ internal partial class Module1
 	/// Window type 0 (or any unknown type) leaves the samples unchanged.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool WindowedForwardFft(CDSPFFTData* a, int iWndType)
+	internal static unsafe bool WindowedForwardFft(CDSPFFTData* fftData, int iWndType)
 	{
-		if (!FftReady(a, out int n))
+		if (!FftReady(fftData, out int length))
 		{
 			return false;
 		}
-		double* time = FFTDataSamples(a, 16);
-		double[] re = new double[n];
-		double[] im = new double[n];
-		for (int i = 0; i < n; i++)
+		double* time = FFTDataSamples(fftData, 16);
+		double[] re = new double[length];
+		double[] im = new double[length];
+		for (int i = 0; i < length; i++)
 		{
-			time[i] *= WindowCoefficient(a, (CDSPFFTData.WINDOW_TYPE)iWndType, i);
+			time[i] *= WindowCoefficient(fftData, (CDSPFFTData.WINDOW_TYPE)iWndType, i);
 			re[i] = time[i];
 		}
 		FftComplex(re, im, false);
-		double* magnitude = FFTDataSamples(a, 20);
-		double* phase = FFTDataSamples(a, 24);
-		for (int k = 0; k < n; k++)
+		double* magnitude = FFTDataSamples(fftData, 20);
+		double* phase = FFTDataSamples(fftData, 24);
+		for (int k = 0; k < length; k++)
 		{
 			magnitude[k] = Math.Sqrt(re[k] * re[k] + im[k] * im[k]);
 			phase[k] = Math.Atan2(im[k], re[k]) * (180d / Math.PI);
@@ -249,28 +249,28 @@ internal partial class Module1
 	/// reads bins 0..N/2, the upper bins being their mirror (conjugate); other types all N bins.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool InverseFft(CDSPFFTData* a)
+	internal static unsafe bool InverseFft(CDSPFFTData* fftData)
 	{
-		if (!FftReady(a, out int n))
+		if (!FftReady(fftData, out int length))
 		{
 			return false;
 		}
-		double* magnitude = FFTDataSamples(a, 20);
-		double* phase = FFTDataSamples(a, 24);
-		double[] re = new double[n];
-		double[] im = new double[n];
-		bool real = GetFftDataType(a) == 1;
-		for (int k = 0; k < n; k++)
+		double* magnitude = FFTDataSamples(fftData, 20);
+		double* phase = FFTDataSamples(fftData, 24);
+		double[] re = new double[length];
+		double[] im = new double[length];
+		bool real = GetFftDataType(fftData) == 1;
+		for (int k = 0; k < length; k++)
 		{
-			int bin = real && k > n / 2 ? n - k : k;
-			double amplitude = magnitude[bin] / n;
+			int bin = real && k > length / 2 ? length - k : k;
+			double amplitude = magnitude[bin] / length;
 			double angle = phase[bin] * (Math.PI / 180d) * (bin != k ? -1 : 1);
 			re[k] = amplitude * Math.Cos(angle);
 			im[k] = amplitude * Math.Sin(angle);
 		}
 		FftComplex(re, im, true);
-		double* time = FFTDataSamples(a, 16);
-		for (int i = 0; i < n; i++)
+		double* time = FFTDataSamples(fftData, 16);
+		for (int i = 0; i < length; i++)
 		{
 			time[i] = re[i];
 		}
@@ -293,19 +293,19 @@ internal partial class Module1
 	/// <summary>
 	/// Writes every time sample, one per line. Returns the lines written.
 	/// </summary>
-	internal static unsafe int WriteTimeSamples(CDSPFFTData* a, CStdioFile* pFile)
+	internal static unsafe int WriteTimeSamples(CDSPFFTData* fftData, CStdioFile* pFile)
 	{
-		double* time = FFTDataSamples(a, 16);
+		double* time = FFTDataSamples(fftData, 16);
 		if (pFile == null || time == null)
 		{
 			return 0;
 		}
-		int n = FFTDataLength(a);
-		for (int i = 0; i < n; i++)
+		int length = FFTDataLength(fftData);
+		for (int i = 0; i < length; i++)
 		{
 			FftWriteLine(pFile, time[i].ToString("R", CultureInfo.InvariantCulture));
 		}
-		return n;
+		return length;
 	}
 
 	/// <summary>
@@ -313,9 +313,9 @@ internal partial class Module1
 	/// half, the level in dB: 20*log10(magnitude/dRefLevel). A reference of 0 or less counts as 1;
 	/// a zero magnitude is written as -999. Returns the lines written.
 	/// </summary>
-	internal static unsafe int WriteLevelPlot(CDSPFFTData* a, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
+	internal static unsafe int WriteLevelPlot(CDSPFFTData* fftData, CStdioFile* pFile, sbyte* pszPlotTitle, double dRefLevel)
 	{
-		double* magnitude = FFTDataSamples(a, 20);
+		double* magnitude = FFTDataSamples(fftData, 20);
 		if (pFile == null || magnitude == null)
 		{
 			return 0;
@@ -326,10 +326,10 @@ internal partial class Module1
 			FftWriteLine(pFile, new string(pszPlotTitle));
 			lines++;
 		}
-		int n = FFTDataLength(a);
+		int length = FFTDataLength(fftData);
 		double reference = dRefLevel > 0d ? dRefLevel : 1d;
-		double binWidth = GetFftSampleRate(a) / n;
-		for (int k = 0; k < n / 2; k++)
+		double binWidth = GetFftSampleRate(fftData) / length;
+		for (int k = 0; k < length / 2; k++)
 		{
 			double level = magnitude[k] > 0d ? 20d * Math.Log10(magnitude[k] / reference) : -999d;
 			FftWriteLine(pFile, (k * binWidth).ToString("0.######", CultureInfo.InvariantCulture) + "\t" + level.ToString("0.######", CultureInfo.InvariantCulture));
@@ -339,66 +339,66 @@ internal partial class Module1
 	}
 
 	// CDSPFFTDataList (72 bytes): +8 chans, +12 type, +16 size, +24 rate, CObList at +32.
-	internal static unsafe CDSPFFTDataList* ConstructFFTDataList(CDSPFFTDataList* a)
+	internal static unsafe CDSPFFTDataList* ConstructFFTDataList(CDSPFFTDataList* list)
 	{
 		for (int offset = 0; offset < 32; offset += 4)
 		{
-			*(int*)((byte*)a + offset) = 0;
+			*(int*)((byte*)list + offset) = 0;
 		}
-		ConstructObList((CObList*)((nint)a + 32), 10);
-		return a;
+		ConstructObList((CObList*)((nint)list + 32), 10);
+		return list;
 	}
 
-	private static unsafe double* FftListBuffer(CDSPFFTDataList* a, int iChan, int offset)
+	private static unsafe double* FftListBuffer(CDSPFFTDataList* list, int iChan, int offset)
 	{
-		if (a == null)
+		if (list == null)
 		{
 			return null;
 		}
-		__POSITION* position = ObListFindIndex(ChannelList(a), iChan);
+		__POSITION* position = ObListFindIndex(ChannelList(list), iChan);
 		return position != null ? FFTDataSamples(NodeData(position), offset) : null;
 	}
 
-	internal static unsafe void* GetChannelTimeData(CDSPFFTDataList* a, int iChan)
+	internal static unsafe void* GetChannelTimeData(CDSPFFTDataList* list, int iChan)
 	{
-		return FftListBuffer(a, iChan, 16);
+		return FftListBuffer(list, iChan, 16);
 	}
 
-	internal static unsafe void* GetChannelTimeData(int a, int iChan) => GetChannelTimeData((CDSPFFTDataList*)a, iChan);
+	internal static unsafe void* GetChannelTimeData(int listAddress, int iChan) => GetChannelTimeData((CDSPFFTDataList*)listAddress, iChan);
 
-	internal static unsafe CDSPData* GetChannelFreqDataObject(CDSPFFTDataList* a, int iChan)
+	internal static unsafe CDSPData* GetChannelFreqDataObject(CDSPFFTDataList* list, int iChan)
 	{
-		__POSITION* position = a != null ? ObListFindIndex(ChannelList(a), iChan) : null;
+		__POSITION* position = list != null ? ObListFindIndex(ChannelList(list), iChan) : null;
 		return position != null ? *(CDSPData**)((byte*)NodeData(position) + 8) : null;
 	}
 
-	internal static unsafe void* GetChannelMagnitudeData(CDSPFFTDataList* a, int iChan)
+	internal static unsafe void* GetChannelMagnitudeData(CDSPFFTDataList* list, int iChan)
 	{
-		return FftListBuffer(a, iChan, 20);
+		return FftListBuffer(list, iChan, 20);
 	}
 
-	internal static unsafe void* GetChannelPhaseData(CDSPFFTDataList* a, int iChan)
+	internal static unsafe void* GetChannelPhaseData(CDSPFFTDataList* list, int iChan)
 	{
-		return FftListBuffer(a, iChan, 24);
+		return FftListBuffer(list, iChan, 24);
 	}
 
-	internal static unsafe double GetGain(CDSPFFTDataList* a, int iChan)
+	internal static unsafe double GetGain(CDSPFFTDataList* list, int iChan)
 	{
-		__POSITION* position = a != null ? ObListFindIndex(ChannelList(a), iChan) : null;
+		__POSITION* position = list != null ? ObListFindIndex(ChannelList(list), iChan) : null;
 		return position != null ? *(double*)((byte*)NodeData(position) + 48) : 0d;
 	}
 
-	internal static unsafe double GetDelay(CDSPFFTDataList* a, int iChan)
+	internal static unsafe double GetDelay(CDSPFFTDataList* list, int iChan)
 	{
-		__POSITION* position = a != null ? ObListFindIndex(ChannelList(a), iChan) : null;
+		__POSITION* position = list != null ? ObListFindIndex(ChannelList(list), iChan) : null;
 		return position != null ? *(double*)((byte*)NodeData(position) + 56) : 0d;
 	}
 
 	// CDSPFFTDataLogList (72 bytes): CObList at +4, so its count is at +16.
-	internal static unsafe CDSPFFTDataLogList* ConstructFFTDataLogList(CDSPFFTDataLogList* a)
+	internal static unsafe CDSPFFTDataLogList* ConstructFFTDataLogList(CDSPFFTDataLogList* logList)
 	{
-		*(int*)a = 0;
-		ConstructObList((CObList*)((nint)a + 4), 10);
-		return a;
+		*(int*)logList = 0;
+		ConstructObList((CObList*)((nint)logList + 4), 10);
+		return logList;
 	}
 }
