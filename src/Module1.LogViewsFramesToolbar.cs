@@ -4,32 +4,32 @@ using ATL;
 internal partial class Module1
 {
 	/// <summary>
-	/// If the constructor throws, flag is still false and the finally block frees the raw 72-byte
+	/// If the constructor throws, constructed is still false and the finally block frees the raw 72-byte
 	/// block through cbd. A null result from new just returns null.
 	/// </summary>
 	internal static unsafe CObject* CreateDspFftDataLogList()
 	{
-		CDSPFFTDataLogList* p = (CDSPFFTDataLogList*)@new(72u);
-		bool flag = false;
+		CDSPFFTDataLogList* pMemory = (CDSPFFTDataLogList*)@new(72u);
+		bool constructed = false;
 		CObject* result;
 		try
 		{
-			if (p != null)
+			if (pMemory != null)
 			{
-				result = (CObject*)ConstructFFTDataLogList(p);
-				flag = true;
+				result = (CObject*)ConstructFFTDataLogList(pMemory);
+				constructed = true;
 			}
 			else
 			{
 				result = null;
-				flag = true;
+				constructed = true;
 			}
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pMemory);
 			}
 		}
 		return result;
@@ -95,27 +95,27 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int DspFftDataLogListAppendCopy(CDSPFFTDataLogList* pThis, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
-		CDSPFFTDataList* p = (CDSPFFTDataList*)@new(72u);
-		bool flag = false;
+		CDSPFFTDataList* pMemory = (CDSPFFTDataList*)@new(72u);
+		bool constructed = false;
 		CDSPFFTDataList* pCopy;
 		try
 		{
-			if (p != null)
+			if (pMemory != null)
 			{
-				pCopy = ConstructFFTDataList(p);
-				flag = true;
+				pCopy = ConstructFFTDataList(pMemory);
+				constructed = true;
 			}
 			else
 			{
 				pCopy = null;
-				flag = true;
+				constructed = true;
 			}
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pMemory);
 			}
 		}
 		int result;
@@ -216,27 +216,27 @@ internal partial class Module1
 			return null;
 		}
 		CDSPFFTDataList* pUpper = (CDSPFFTDataList*)(*(int*)((nint)pos + 8));
-		CDSPFFTDataList* p = (CDSPFFTDataList*)@new(72u);
-		bool flag = false;
+		CDSPFFTDataList* pMemory = (CDSPFFTDataList*)@new(72u);
+		bool constructed = false;
 		CDSPFFTDataList* pResult;
 		try
 		{
-			if (p != null)
+			if (pMemory != null)
 			{
-				pResult = ConstructFFTDataList(p);
-				flag = true;
+				pResult = ConstructFFTDataList(pMemory);
+				constructed = true;
 			}
 			else
 			{
 				pResult = null;
-				flag = true;
+				constructed = true;
 			}
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pMemory);
 			}
 		}
 		if (pResult == null)
@@ -416,27 +416,27 @@ internal partial class Module1
 
 	internal static unsafe CObject* CreateDspView()
 	{
-		CDspView* p = (CDspView*)@new(1120u);
-		bool flag = false;
+		CDspView* pMemory = (CDspView*)@new(1120u);
+		bool constructed = false;
 		CObject* result;
 		try
 		{
-			if (p != null)
+			if (pMemory != null)
 			{
-				result = (CObject*)ConstructDspView(p);
-				flag = true;
+				result = (CObject*)ConstructDspView(pMemory);
+				constructed = true;
 			}
 			else
 			{
 				result = null;
-				flag = true;
+				constructed = true;
 			}
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pMemory);
 			}
 		}
 		return result;
@@ -632,11 +632,11 @@ internal partial class Module1
 
 	internal static unsafe void FFTOptsDlgOnCancel(CFFTOptsDlg* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				// The fade delay comes from the application only when its flag at 392 is set, and
 				// is 0 otherwise. The fader is started at full opacity (255).
@@ -650,15 +650,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		// The fader is set up from the dialog window before this close call, so the window still
@@ -668,11 +668,11 @@ internal partial class Module1
 
 	internal static unsafe void FFTOptsDlgOnOK(CFFTOptsDlg* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -684,15 +684,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		DialogOnOK((CDialog*)pThis);
@@ -801,11 +801,11 @@ internal partial class Module1
 
 	internal static unsafe void MessageBoxOnClose(CMessageBox* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -817,15 +817,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		DialogOnCancel((CDialog*)pThis);
@@ -833,11 +833,11 @@ internal partial class Module1
 
 	internal static unsafe void MessageBoxOnYes(CMessageBox* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -849,15 +849,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		// The Win32 value passed is IDYES (6). MessageBoxOnNo passes IDNO (7) and MessageBoxOnCancel passes IDCANCEL (2).
@@ -866,11 +866,11 @@ internal partial class Module1
 
 	internal static unsafe void MessageBoxOnNo(CMessageBox* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -882,15 +882,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		DialogEndDialog((CDialog*)pThis, 7);
@@ -898,11 +898,11 @@ internal partial class Module1
 
 	internal static unsafe void MessageBoxOnCancel(CMessageBox* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -914,15 +914,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		DialogEndDialog((CDialog*)pThis, 2);
@@ -1144,11 +1144,11 @@ internal partial class Module1
 
 	internal static unsafe void OptionsThemesDlgOnCancel(COptionsThemesDlg* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -1160,15 +1160,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		DialogOnCancel((CDialog*)pThis);
@@ -1176,11 +1176,11 @@ internal partial class Module1
 
 	internal static unsafe void OptionsThemesDlgOnOK(COptionsThemesDlg* pThis)
 	{
-		CFaderWnd* p = (CFaderWnd*)@new(104u);
-		bool flag = false;
+		CFaderWnd* pFader = (CFaderWnd*)@new(104u);
+		bool constructed = false;
 		try
 		{
-			if (p != null)
+			if (pFader != null)
 			{
 				CWinApp* pApp = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
 				uint nDelay;
@@ -1192,15 +1192,15 @@ internal partial class Module1
 				{
 					nDelay = 0u;
 				}
-				ConstructFaderWnd(p, (CWnd*)pThis, nDelay, 255);
+				ConstructFaderWnd(pFader, (CWnd*)pThis, nDelay, 255);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pFader);
 			}
 		}
 		DialogOnOK((CDialog*)pThis);
@@ -1208,27 +1208,27 @@ internal partial class Module1
 
 	internal static unsafe CObject* CreateOscView()
 	{
-		COscView* p = (COscView*)@new(1520u);
-		bool flag = false;
+		COscView* pMemory = (COscView*)@new(1520u);
+		bool constructed = false;
 		CObject* result;
 		try
 		{
-			if (p != null)
+			if (pMemory != null)
 			{
-				result = (CObject*)ConstructOscView(p);
-				flag = true;
+				result = (CObject*)ConstructOscView(pMemory);
+				constructed = true;
 			}
 			else
 			{
 				result = null;
-				flag = true;
+				constructed = true;
 			}
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), p);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&OperatorDelete), pMemory);
 			}
 		}
 		return result;
@@ -1254,30 +1254,30 @@ internal partial class Module1
 		*(int*)((nint)pThis + 1424) = (int)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		*(int*)((nint)pThis + 1424 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		*(double*)((nint)pThis + 1424 + 8) = 1.0 / GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
-		double* pFirst = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
-		double* pSecond = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 0);
+		double* pFirstChan0 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
+		double* pSecondChan0 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 0);
 		double dCount = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 0);
 		// The list at 676 must hold at least as many points as channel 0 of the list at 672,
 		// because it is written with the same count.
 		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)
 		{
-			*pFirst = 0.0;
-			pFirst++;
-			*pSecond = 0.0;
-			pSecond++;
+			*pFirstChan0 = 0.0;
+			pFirstChan0++;
+			*pSecondChan0 = 0.0;
+			pSecondChan0++;
 		}
 		*(int*)((nint)pThis + 1188) = 1;
 		*(int*)((nint)pThis + 1472) = (int)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
 		*(int*)((nint)pThis + 1472 + 4) = GetChannelSize((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
 		*(double*)((nint)pThis + 1472 + 8) = 1.0 / GetChannelSampleRate((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
-		double* pFirst2 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
-		double* pSecond2 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 1);
+		double* pFirstChan1 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 672)), 1);
+		double* pSecondChan1 = (double*)GetChannelTimeData((CDSPFFTDataList*)(*(int*)((nint)pThis + 676)), 1);
 		for (double dPoint = 0.0; dPoint < dCount; dPoint += 1.0)
 		{
-			*pFirst2 = 0.0;
-			pFirst2++;
-			*pSecond2 = 0.0;
-			pSecond2++;
+			*pFirstChan1 = 0.0;
+			pFirstChan1++;
+			*pSecondChan1 = 0.0;
+			pSecondChan1++;
 		}
 		*(int*)((nint)pThis + 1260) = 1;
 		return 1;
