@@ -34,29 +34,29 @@ internal unsafe partial class Module1
 	// The stand-in has no system colours: the Windows defaults of the classic and XP schemes.
 	const uint ClassicMenuColor = 0xC0C0C0, ClassicHighlight = 0x800000, XpFace = 0xC8D0D4, XpHighlight = 0x6A240A;
 
-	internal static COwnerDrawMenu* ConstructOwnerDrawMenu(COwnerDrawMenu* p)
+	internal static COwnerDrawMenu* ConstructOwnerDrawMenu(COwnerDrawMenu* menu)
 	{
-		ConstructMenu((CMenu*)p);
+		ConstructMenu((CMenu*)menu);
 		if (BcmVtable == null)
 		{
-			BcmVtable = NewVtable(VtableOf(p));
+			BcmVtable = NewVtable(VtableOf(menu));
 			BcmVtable[VtGetRuntimeClass] = (delegate*<void*, CRuntimeClass*>)&BcmGetRuntimeClass;
 			BcmVtable[VtMeasureItem] = (delegate*<COwnerDrawMenu*, tagMEASUREITEMSTRUCT*, void>)&OwnerDrawMenuMeasureItem;
 			BcmVtable[VtDrawItem] = (delegate*<BCMenu*, tagDRAWITEMSTRUCT*, void>)&DrawMenuItem;
 		}
-		*(void***)p = BcmVtable;
+		*(void***)menu = BcmVtable;
 		for (int offset = 8; offset < 120; offset += 4)
 		{
-			*(int*)((nint)p + offset) = 0;
+			*(int*)((nint)menu + offset) = 0;
 		}
-		*(int*)((nint)p + 88) = 16;
-		*(int*)((nint)p + 92) = 15;
+		*(int*)((nint)menu + 88) = 16;
+		*(int*)((nint)menu + 92) = 15;
 		if (BcmAllMenus == null)
 		{
 			BcmAllMenus = (MenuArray*)@new(20u);
 		}
-		BcmAppend(BcmAllMenus, p);
-		return p;
+		BcmAppend(BcmAllMenus, menu);
+		return menu;
 	}
 
 	static CRuntimeClass* BcmGetRuntimeClass(void* obj)
@@ -117,10 +117,10 @@ internal unsafe partial class Module1
 
 	// ---- arrays: CArray::SetSize for 4-byte elements (vtable +0, data +4, size +8, max +12, grow-by +16) ----
 
-	static void BcmArraySetSize(void* a, int nNewSize, int nGrowBy)
+	static void BcmArraySetSize(void* array, int nNewSize, int nGrowBy)
 	{
-		int** data = (int**)((nint)a + 4);
-		int* size = (int*)((nint)a + 8), max = (int*)((nint)a + 12), grow = (int*)((nint)a + 16);
+		int** data = (int**)((nint)array + 4);
+		int* size = (int*)((nint)array + 8), max = (int*)((nint)array + 12), grow = (int*)((nint)array + 16);
 		if (nGrowBy >= 0)
 		{
 			*grow = nGrowBy;
@@ -139,9 +139,9 @@ internal unsafe partial class Module1
 		}
 		if (*data != null && nNewSize <= *max)
 		{
-			for (int i = *size; i < nNewSize; i++)
+			for (int index = *size; index < nNewSize; index++)
 			{
-				(*data)[i] = 0;
+				(*data)[index] = 0;
 			}
 			*size = nNewSize;
 			return;
@@ -158,9 +158,9 @@ internal unsafe partial class Module1
 			AfxThrowMemoryException();
 		}
 		int keep = *data == null ? 0 : *size;
-		for (int i = 0; i < newMax; i++)
+		for (int index = 0; index < newMax; index++)
 		{
-			block[i] = i < keep ? (*data)[i] : 0;
+			block[index] = index < keep ? (*data)[index] : 0;
 		}
 		FreeBlock(*data);
 		*data = block;
@@ -168,26 +168,26 @@ internal unsafe partial class Module1
 		*max = newMax;
 	}
 
-	static void BcmAppend(void* a, void* item)
+	static void BcmAppend(void* array, void* item)
 	{
-		int n = *(int*)((nint)a + 8);
-		BcmArraySetSize(a, n + 1, -1);
-		(*(void***)((nint)a + 4))[n] = item;
+		int count = *(int*)((nint)array + 8);
+		BcmArraySetSize(array, count + 1, -1);
+		(*(void***)((nint)array + 4))[count] = item;
 	}
 
-	internal static void IntArraySetSize(IntArray* a, int nNewSize, int nGrowBy)
+	internal static void IntArraySetSize(IntArray* array, int nNewSize, int nGrowBy)
 	{
-		BcmArraySetSize(a, nNewSize, nGrowBy);
+		BcmArraySetSize(array, nNewSize, nGrowBy);
 	}
 
-	internal static void MenuArraySetSize(MenuArray* a, int nNewSize, int nGrowBy)
+	internal static void MenuArraySetSize(MenuArray* array, int nNewSize, int nGrowBy)
 	{
-		BcmArraySetSize(a, nNewSize, nGrowBy);
+		BcmArraySetSize(array, nNewSize, nGrowBy);
 	}
 
-	internal static void ValueArraySetSize(ValueArray* a, int nNewSize, int nGrowBy)
+	internal static void ValueArraySetSize(ValueArray* array, int nNewSize, int nGrowBy)
 	{
-		BcmArraySetSize(a, nNewSize, nGrowBy);
+		BcmArraySetSize(array, nNewSize, nGrowBy);
 	}
 
 	// ---- lookup, popup update, keyboard ----
@@ -199,9 +199,9 @@ internal unsafe partial class Module1
 		{
 			return null;
 		}
-		for (int i = 0; i < BcmAllMenus->m_nSize; i++)
+		for (int index = 0; index < BcmAllMenus->m_nSize; index++)
 		{
-			BCMenu* menu = BcmAllMenus->m_pData[i];
+			BCMenu* menu = BcmAllMenus->m_pData[index];
 			if (menu == (BCMenu*)pMenu || (pMenu->m_hMenu != null && ((CMenu*)menu)->m_hMenu == pMenu->m_hMenu))
 			{
 				return menu;
@@ -223,11 +223,11 @@ internal unsafe partial class Module1
 			return;
 		}
 		MenuDataArray* items = (MenuDataArray*)((nint)menu + 8);
-		for (int i = 0; i < items->m_nSize; i++)
+		for (int itemIndex = 0; itemIndex < items->m_nSize; itemIndex++)
 		{
-			if (items->m_pData[i] != null)
+			if (items->m_pData[itemIndex] != null)
 			{
-				*(uint*)((nint)items->m_pData[i] + 4) |= MF_OWNERDRAW;
+				*(uint*)((nint)items->m_pData[itemIndex] + 4) |= MF_OWNERDRAW;
 			}
 		}
 	}
@@ -242,20 +242,20 @@ internal unsafe partial class Module1
 		}
 		char key = char.ToLowerInvariant((char)nChar);
 		MenuDataArray* items = (MenuDataArray*)((nint)menu + 8);
-		for (int i = 0; i < items->m_nSize; i++)
+		for (int itemIndex = 0; itemIndex < items->m_nSize; itemIndex++)
 		{
-			char* text = items->m_pData[i] == null ? null : *(char**)items->m_pData[i];
-			for (char* c = text; c != null && *c != 0; c++)
+			char* text = items->m_pData[itemIndex] == null ? null : *(char**)items->m_pData[itemIndex];
+			for (char* cursor = text; cursor != null && *cursor != 0; cursor++)
 			{
-				if (*c == '&' && c[1] == '&')
+				if (*cursor == '&' && cursor[1] == '&')
 				{
-					c++;
+					cursor++;
 				}
-				else if (*c == '&')
+				else if (*cursor == '&')
 				{
-					if (char.ToLowerInvariant(c[1]) == key)
+					if (char.ToLowerInvariant(cursor[1]) == key)
 					{
-						return (2 << 16) | i;
+						return (2 << 16) | itemIndex;
 					}
 					break;
 				}
@@ -270,41 +270,41 @@ internal unsafe partial class Module1
 	{
 		sbyte* name = (sbyte*)(nuint)nID;
 		HINSTANCE__* module = AfxFindResourceHandle(name, 4u);
-		HRSRC__* res = FindResourceA(module, name, (sbyte*)4);
-		if (res == null)
+		HRSRC__* resource = FindResourceA(module, name, (sbyte*)4);
+		if (resource == null)
 		{
 			return 0;
 		}
-		void* hRes = LoadResource(module, res);
-		ushort* p = hRes == null ? null : (ushort*)LockResource(hRes);
-		if (p == null)
+		void* hRes = LoadResource(module, resource);
+		ushort* position = hRes == null ? null : (ushort*)LockResource(hRes);
+		if (position == null)
 		{
 			return 0;
 		}
 		// MENUITEMTEMPLATEHEADER: version, offset of the items.
-		p = (ushort*)((byte*)p + 4 + p[1]);
+		position = (ushort*)((byte*)position + 4 + position[1]);
 		MenuCreate((CMenu*)menu, 0);
-		BcmLoadItems(menu, &p);
+		BcmLoadItems(menu, &position);
 		FreeResource(hRes);
 		return 1;
 	}
 
 	/// <summary>One level of a MENUITEMTEMPLATE list (ends at the item flagged MF_END); popups recurse.
 	/// Each item is also appended owner-drawn to the menu's handle, a popup as its sub-menu's handle.</summary>
-	static void BcmLoadItems(BCMenu* menu, ushort** pp)
+	static void BcmLoadItems(BCMenu* menu, ushort** cursor)
 	{
 		uint flags;
 		do
 		{
-			ushort* p = *pp;
-			flags = *p++;
-			ushort id = (flags & MF_POPUP) == 0 ? *p++ : (ushort)0;
-			char* text = (char*)p;
-			while (*p != 0)
+			ushort* position = *cursor;
+			flags = *position++;
+			ushort id = (flags & MF_POPUP) == 0 ? *position++ : (ushort)0;
+			char* text = (char*)position;
+			while (*position != 0)
 			{
-				p++;
+				position++;
 			}
-			*pp = p + 1;
+			*cursor = position + 1;
 			var data = (BCMenuData*)@new(16u);
 			SetMenuDataWideString(data, text);
 			bool separator = (flags & MF_POPUP) == 0 && id == 0 && *text == 0;
@@ -315,21 +315,21 @@ internal unsafe partial class Module1
 			uint item = id;
 			if ((flags & MF_POPUP) != 0)
 			{
-				var sub = (BCMenu*)ConstructOwnerDrawMenu((COwnerDrawMenu*)@new(120u));
-				MenuCreate((CMenu*)sub, 1);
-				BcmLoadItems(sub, pp);
+				var submenu = (BCMenu*)ConstructOwnerDrawMenu((COwnerDrawMenu*)@new(120u));
+				MenuCreate((CMenu*)submenu, 1);
+				BcmLoadItems(submenu, cursor);
 				*(int*)((nint)data + 8) = ((MenuArray*)((nint)menu + 28))->m_nSize;
-				BcmAppend((nint)menu + 28, sub);
-				item = (uint)((CMenu*)sub)->m_hMenu;
+				BcmAppend((nint)menu + 28, submenu);
+				item = (uint)((CMenu*)submenu)->m_hMenu;
 			}
 			AppendMenuA(((CMenu*)menu)->m_hMenu, *(uint*)((nint)data + 4), item, (sbyte*)data);
 		}
 		while ((flags & MF_END) == 0);
 	}
 
-	static void BcmAppend(nint a, void* item)
+	static void BcmAppend(nint arrayAddress, void* item)
 	{
-		BcmAppend((void*)a, item);
+		BcmAppend((void*)arrayAddress, item);
 	}
 
 	// ---- drawing and measuring ----
@@ -350,80 +350,80 @@ internal unsafe partial class Module1
 		return ShellType == Win32Type.WinXP && IsMenuXpLookOff() == 0 ? MenuDrawModeOnXp == 1 : MenuDrawModeOnOtherShells == 1;
 	}
 
-	static void BcmDrawString(CDC* dc, string s, tagRECT* r, uint format)
+	static void BcmDrawString(CDC* dc, string text, tagRECT* rect, uint format)
 	{
-		nint ansi = Marshal.StringToHGlobalAnsi(s);
-		DcDrawText(dc, (sbyte*)ansi, -1, r, format);
+		nint ansi = Marshal.StringToHGlobalAnsi(text);
+		DcDrawText(dc, (sbyte*)ansi, -1, rect, format);
 		Marshal.FreeHGlobal(ansi);
 	}
 
 	/// <summary>The item text left-aligned; an accelerator after a tab right-aligned.</summary>
-	static void BcmDrawItemText(CDC* dc, BCMenuData* data, tagRECT r)
+	static void BcmDrawItemText(CDC* dc, BCMenuData* data, tagRECT rect)
 	{
 		char* text = *(char**)data;
 		if (text == null)
 		{
 			return;
 		}
-		string s = new string(text);
-		int tab = s.IndexOf('\t');
+		string itemText = new string(text);
+		int tab = itemText.IndexOf('\t');
 		// DT_SINGLELINE | DT_VCENTER (| DT_RIGHT)
-		BcmDrawString(dc, tab < 0 ? s : s.Substring(0, tab), &r, 0x24u);
+		BcmDrawString(dc, tab < 0 ? itemText : itemText.Substring(0, tab), &rect, 0x24u);
 		if (tab >= 0)
 		{
-			r.right -= 12;
-			BcmDrawString(dc, s.Substring(tab + 1), &r, 0x26u);
+			rect.right -= 12;
+			BcmDrawString(dc, itemText.Substring(tab + 1), &rect, 0x26u);
 		}
 	}
 
 	/// <summary>Classic look.</summary>
-	internal static void DrawMenuItemClassic(BCMenu* menu, tagDRAWITEMSTRUCT* dis)
+	internal static void DrawMenuItemClassic(BCMenu* menu, tagDRAWITEMSTRUCT* drawItem)
 	{
-		var data = (BCMenuData*)dis->itemData;
+		var data = (BCMenuData*)drawItem->itemData;
 		if (data == null)
 		{
 			return;
 		}
-		CDC* dc = DcFromHandle(dis->hDC);
-		tagRECT r = dis->rcItem;
+		CDC* dc = DcFromHandle(drawItem->hDC);
+		tagRECT rect = drawItem->rcItem;
 		if ((*(uint*)((nint)data + 4) & MF_SEPARATOR) != 0)
 		{
 			// EDGE_ETCHED along the top of the lower half.
-			r.top += (r.bottom - r.top) / 2;
-			DcDrawEdge(dc, &r, 6u, 2u);
+			rect.top += (rect.bottom - rect.top) / 2;
+			DcDrawEdge(dc, &rect, 6u, 2u);
 			return;
 		}
-		DcFillRect(dc, &r, BcmBrush((dis->itemState & 1) != 0 ? ClassicHighlight : ClassicMenuColor));
+		DcFillRect(dc, &rect, BcmBrush((drawItem->itemState & 1) != 0 ? ClassicHighlight : ClassicMenuColor));
 		int iconWidth = *(int*)((nint)menu + 88) + 4;
-		if ((dis->itemState & 8) != 0)
+		if ((drawItem->itemState & 8) != 0)
 		{
 			// Checked: a sunken square where the icon goes (BDR_SUNKENOUTER, BF_RECT).
-			tagRECT check = new tagRECT { left = r.left + 1, top = r.top + 1, right = r.left + iconWidth, bottom = r.bottom - 1 };
+			tagRECT check = new tagRECT { left = rect.left + 1, top = rect.top + 1, right = rect.left + iconWidth, bottom = rect.bottom - 1 };
 			DcDrawEdge(dc, &check, 2u, 15u);
 		}
-		r.left += iconWidth + 6;
-		BcmDrawItemText(dc, data, r);
+		rect.left += iconWidth + 6;
+		BcmDrawItemText(dc, data, rect);
 	}
 
 	/// <summary>XP look: a face-coloured icon strip, a light body, a framed highlight.</summary>
-	internal static void DrawMenuItemXp(BCMenu* menu, tagDRAWITEMSTRUCT* dis)
+	internal static void DrawMenuItemXp(BCMenu* menu, tagDRAWITEMSTRUCT* drawItem)
 	{
-		var data = (BCMenuData*)dis->itemData;
+		var data = (BCMenuData*)drawItem->itemData;
 		if (data == null)
 		{
 			return;
 		}
-		CDC* dc = DcFromHandle(dis->hDC);
-		tagRECT r = dis->rcItem;
+		CDC* dc = DcFromHandle(drawItem->hDC);
+		tagRECT rect = drawItem->rcItem;
 		int stripWidth = *(int*)((nint)menu + 88) + 8;
-		tagRECT strip = new tagRECT { left = r.left, top = r.top, right = r.left + stripWidth, bottom = r.bottom };
-		tagRECT body = new tagRECT { left = strip.right, top = r.top, right = r.right, bottom = r.bottom };
+		tagRECT strip = new tagRECT { left = rect.left, top = rect.top, right = rect.left + stripWidth, bottom = rect.bottom };
+		tagRECT body = new tagRECT { left = strip.right, top = rect.top, right = rect.right, bottom = rect.bottom };
 		uint bodyColor = LightenColor(XpFace, 0.75);
-		bool selected = (dis->itemState & 1) != 0;
+		bool selected = (drawItem->itemState & 1) != 0;
 		if (selected && (*(uint*)((nint)data + 4) & MF_SEPARATOR) == 0)
 		{
-			DcFillRect(dc, &r, BcmBrush((dis->itemState & 6) != 0 ? bodyColor : LightenColor(XpHighlight, 0.7)));
-			FrameRect(dc, &r, BcmBrush(XpHighlight));
+			DcFillRect(dc, &rect, BcmBrush((drawItem->itemState & 6) != 0 ? bodyColor : LightenColor(XpHighlight, 0.7)));
+			FrameRect(dc, &rect, BcmBrush(XpHighlight));
 		}
 		else
 		{
@@ -432,14 +432,14 @@ internal unsafe partial class Module1
 		}
 		if ((*(uint*)((nint)data + 4) & MF_SEPARATOR) != 0)
 		{
-			int middle = (r.top + r.bottom) / 2;
-			tagRECT line = new tagRECT { left = body.left + 4, top = middle, right = r.right, bottom = middle + 1 };
+			int middle = (rect.top + rect.bottom) / 2;
+			tagRECT line = new tagRECT { left = body.left + 4, top = middle, right = rect.right, bottom = middle + 1 };
 			DcFillRect(dc, &line, BcmBrush(DarkenColor(XpFace, 0.2)));
 			return;
 		}
-		if ((dis->itemState & 8) != 0)
+		if ((drawItem->itemState & 8) != 0)
 		{
-			tagRECT check = new tagRECT { left = r.left + 1, top = r.top + 1, right = strip.right - 1, bottom = r.bottom - 1 };
+			tagRECT check = new tagRECT { left = rect.left + 1, top = rect.top + 1, right = strip.right - 1, bottom = rect.bottom - 1 };
 			DcFillRect(dc, &check, BcmBrush(LightenColor(XpHighlight, 0.85)));
 			FrameRect(dc, &check, BcmBrush(XpHighlight));
 		}
@@ -449,7 +449,7 @@ internal unsafe partial class Module1
 
 	/// <summary>Text size from DrawText DT_CALCRECT, else from the text metrics (the menu font's 7×16 when
 	/// the DC gives neither).</summary>
-	static void BcmMeasureText(string s, int* cx, int* cy)
+	static void BcmMeasureText(string text, int* cx, int* cy)
 	{
 		if (BcmMeasureDc == null)
 		{
@@ -457,23 +457,23 @@ internal unsafe partial class Module1
 		}
 		CDC dc = default;
 		dc.m_hDC = dc.m_hAttribDC = BcmMeasureDc;
-		tagRECT r = default;
+		tagRECT rect = default;
 		// DT_CALCRECT | DT_SINGLELINE
-		BcmDrawString(&dc, s, &r, 0x420u);
-		byte* tm = stackalloc byte[56];
-		for (int i = 0; i < 56; i++)
+		BcmDrawString(&dc, text, &rect, 0x420u);
+		byte* textMetrics = stackalloc byte[56];
+		for (int index = 0; index < 56; index++)
 		{
-			tm[i] = 0;
+			textMetrics[index] = 0;
 		}
-		DcGetTextMetrics(&dc, (tagTEXTMETRICA*)tm);
-		int height = *(int*)tm + *(int*)(tm + 16), average = *(int*)(tm + 20);
-		*cx = r.right - r.left > 0 ? r.right - r.left : s.Replace("&", "").Length * (average > 0 ? average : 7);
-		*cy = Math.Max(r.bottom - r.top, height > 0 ? height : 16);
+		DcGetTextMetrics(&dc, (tagTEXTMETRICA*)textMetrics);
+		int height = *(int*)textMetrics + *(int*)(textMetrics + 16), average = *(int*)(textMetrics + 20);
+		*cx = rect.right - rect.left > 0 ? rect.right - rect.left : text.Replace("&", "").Length * (average > 0 ? average : 7);
+		*cy = Math.Max(rect.bottom - rect.top, height > 0 ? height : 16);
 	}
 
-	internal static void MeasureMenuItem(BCMenu* menu, tagMEASUREITEMSTRUCT* mis)
+	internal static void MeasureMenuItem(BCMenu* menu, tagMEASUREITEMSTRUCT* measureItem)
 	{
-		var data = (BCMenuData*)mis->itemData;
+		var data = (BCMenuData*)measureItem->itemData;
 		if (data == null)
 		{
 			return;
@@ -481,23 +481,23 @@ internal unsafe partial class Module1
 		bool xp = BcmXpLook();
 		if ((*(uint*)((nint)data + 4) & MF_SEPARATOR) != 0)
 		{
-			mis->itemWidth = 0;
-			mis->itemHeight = xp ? 3u : 8u;
+			measureItem->itemWidth = 0;
+			measureItem->itemHeight = xp ? 3u : 8u;
 			return;
 		}
 		char* text = *(char**)data;
-		string s = text == null ? "" : new string(text);
-		int tab = s.IndexOf('\t');
+		string itemText = text == null ? "" : new string(text);
+		int tab = itemText.IndexOf('\t');
 		int width, height, accelWidth = 0, accelHeight;
-		BcmMeasureText(tab < 0 ? s : s.Substring(0, tab), &width, &height);
+		BcmMeasureText(tab < 0 ? itemText : itemText.Substring(0, tab), &width, &height);
 		if (tab >= 0)
 		{
-			BcmMeasureText(s.Substring(tab + 1), &accelWidth, &accelHeight);
+			BcmMeasureText(itemText.Substring(tab + 1), &accelWidth, &accelHeight);
 			accelWidth += 12;
 		}
 		int iconWidth = *(int*)((nint)menu + 88) + (xp ? 8 : 4);
-		mis->itemWidth = (uint)(iconWidth + 6 + width + accelWidth + 12);
-		mis->itemHeight = (uint)(Math.Max(height, *(int*)((nint)menu + 92)) + (xp ? 6 : 4));
+		measureItem->itemWidth = (uint)(iconWidth + 6 + width + accelWidth + 12);
+		measureItem->itemHeight = (uint)(Math.Max(height, *(int*)((nint)menu + 92)) + (xp ? 6 : 4));
 	}
 
 	// ---- toolbar, control bars, cool button, status bar ----
@@ -558,22 +558,22 @@ internal unsafe partial class Module1
 		byte* button = stackalloc byte[20];
 		sbyte* text = stackalloc sbyte[260];
 		int textWidth = 0;
-		for (int i = 0; i < count; i++)
+		for (int buttonIndex = 0; buttonIndex < count; buttonIndex++)
 		{
-			for (int b = 0; b < 20; b++)
+			for (int byteIndex = 0; byteIndex < 20; byteIndex++)
 			{
-				button[b] = 0;
+				button[byteIndex] = 0;
 			}
-			SendMessageA(hWnd, 1047u, (uint)i, (int)(nint)button);
+			SendMessageA(hWnd, 1047u, (uint)buttonIndex, (int)(nint)button);
 			text[0] = 0;
 			// TB_GETBUTTONTEXTA by command id; separators (TBSTYLE_SEP) have none.
 			if ((button[9] & 1) != 0 || SendMessageA(hWnd, 1069u, *(uint*)(button + 4), (int)(nint)text) <= 0)
 			{
 				continue;
 			}
-			int w, h;
-			BcmMeasureText(new string(text), &w, &h);
-			textWidth = Math.Max(textWidth, w);
+			int buttonTextWidth, buttonTextHeight;
+			BcmMeasureText(new string(text), &buttonTextWidth, &buttonTextHeight);
+			textWidth = Math.Max(textWidth, buttonTextWidth);
 		}
 		*cx += textWidth;
 	}
@@ -603,10 +603,10 @@ internal unsafe partial class Module1
 		bool horizontal = (mode & 2u) != 0;
 		byte* button = stackalloc byte[20];
 		int along = 0;
-		for (int i = 0; i < count; i++)
+		for (int buttonIndex = 0; buttonIndex < count; buttonIndex++)
 		{
 			button[9] = 0;
-			SendMessageA(hWnd, 1047u, (uint)i, (int)(nint)button);
+			SendMessageA(hWnd, 1047u, (uint)buttonIndex, (int)(nint)button);
 			along += (button[9] & 1) != 0 ? 8 : horizontal ? cx : cy;
 		}
 		int across = horizontal ? cy : cx;
@@ -624,8 +624,8 @@ internal unsafe partial class Module1
 		if (ControlBarsMap == null)
 		{
 			ControlBarsMap = NewMessageMap(null,
-				MapEntry(25u, 0u, AfxSig.hctl, (delegate*<CControlBars*, CDC*, CWnd*, uint, HBRUSH__*>)&OnCtlColor),
-				MapEntry(43u, 0u, AfxSig.vip, (delegate*<CControlBars*, int, tagDRAWITEMSTRUCT*, void>)&OnDrawItem));
+				MapEntry(WM_CTLCOLOR, 0u, AfxSig.hctl, (delegate*<CControlBars*, CDC*, CWnd*, uint, HBRUSH__*>)&OnCtlColor),
+				MapEntry(WM_DRAWITEM, 0u, AfxSig.vip, (delegate*<CControlBars*, int, tagDRAWITEMSTRUCT*, void>)&OnDrawItem));
 		}
 		return ControlBarsMap;
 	}
@@ -635,7 +635,7 @@ internal unsafe partial class Module1
 		if (CoolBtnMap == null)
 		{
 			CoolBtnMap = NewMessageMap(null,
-				MapEntry(7u, 0u, AfxSig.vp, (delegate*<BXCoolBtn*, CWnd*, void>)&OnSetFocus),
+				MapEntry(WM_SETFOCUS, 0u, AfxSig.vp, (delegate*<BXCoolBtn*, CWnd*, void>)&OnSetFocus),
 				MapEntry(0x2A3u, 0u, AfxSig.vv, (delegate*<BXCoolBtn*, void>)&OnMouseLeave),
 				MapEntry(20u, 0u, AfxSig.ip, (delegate*<BXCoolBtn*, CDC*, int>)&OnEraseBkgnd));
 		}
