@@ -13,18 +13,18 @@ internal partial class Module1
         // at +308, and the tap masks at +312 are indexed by the value at +304. The result is 0.0
         // or 1.0, never negative. Samples at or beyond (value at +256) - 1 always return 0.0, and
         // the register is left unchanged.
-        if (lSample < *(int*)((IntPtr)pSigGenChanCtrl + 256) - 1)
+        if (lSample < *(int*)((IntPtr)pSigGenChanCtrl + ChanSampleCountOffset) - 1)
         {
-            uint shiftRegister = (uint)(*(int*)((IntPtr)pSigGenChanCtrl + 308));
+            uint shiftRegister = (uint)(*(int*)((IntPtr)pSigGenChanCtrl + ChanShiftRegisterOffset));
             // Only register bits that fall under the selected tap mask count toward the feedback
             // parity.
-            uint tappedBits = (uint)(*(int*)((IntPtr)pSigGenChanCtrl + 312 + *(int*)((IntPtr)pSigGenChanCtrl + 304) * 4)) & shiftRegister;
+            uint tappedBits = (uint)(*(int*)((IntPtr)pSigGenChanCtrl + ChanTapTableOffset + *(int*)((IntPtr)pSigGenChanCtrl + ChanTapIndexOffset) * 4)) & shiftRegister;
             uint bit = 1u;
             uint setBits = 0u;
             // Checks bits 0 through the value at +300 inclusive, which is that value plus one
             // bits. The do/while always runs at least once. After 32 steps the bit variable
             // overflows to 0, so positions past bit 31 add nothing.
-            uint remaining = (uint)(*(int*)((IntPtr)pSigGenChanCtrl + 300) + 1);
+            uint remaining = (uint)(*(int*)((IntPtr)pSigGenChanCtrl + ChanRegisterLengthOffset) + 1);
             do
             {
                 if ((bit & tappedBits) != 0u)
@@ -39,18 +39,18 @@ internal partial class Module1
             // bits. Example: register 0b1011 with taps 0b1001 gives 2 set bits, which is even, so
             // the new register is 0b10110.
             uint shifted = shiftRegister * 2u;
-            *(int*)((IntPtr)pSigGenChanCtrl + 308) = (int)shifted;
+            *(int*)((IntPtr)pSigGenChanCtrl + ChanShiftRegisterOffset) = (int)shifted;
             if ((setBits & 1u) == 0u)
             {
-                *(int*)((IntPtr)pSigGenChanCtrl + 308) = (int)shifted & -2;
+                *(int*)((IntPtr)pSigGenChanCtrl + ChanShiftRegisterOffset) = (int)shifted & -2;
             }
             else
             {
-                *(int*)((IntPtr)pSigGenChanCtrl + 308) = (int)shifted | 1;
+                *(int*)((IntPtr)pSigGenChanCtrl + ChanShiftRegisterOffset) = (int)shifted | 1;
             }
             // The output is taken from the bits selected by the mask at +408 after the shift, not
             // before it.
-            if ((*(int*)((IntPtr)pSigGenChanCtrl + 408) & *(int*)((IntPtr)pSigGenChanCtrl + 308)) != 0)
+            if ((*(int*)((IntPtr)pSigGenChanCtrl + ChanOutputMaskOffset) & *(int*)((IntPtr)pSigGenChanCtrl + ChanShiftRegisterOffset)) != 0)
             {
                 return 1.0;
             }
@@ -70,7 +70,7 @@ internal partial class Module1
         unsafe
         {
             double result = default(double);
-            switch (*(int*)((IntPtr)pSigGenChanCtrl + 184))
+            switch (*(int*)((IntPtr)pSigGenChanCtrl + ChanModeOffset))
             {
                 case 0:
                     result = 0.0;
@@ -120,7 +120,7 @@ internal partial class Module1
     internal static unsafe void Button_SetCheck(CButton* button, int nCheck)
     {
         // 241 is BM_SETCHECK. The window handle is the int at +32.
-        SendMessageA(*(int*)((IntPtr)button + 32), 241u, (uint)nCheck, 0);
+        SendMessageA(*(int*)((IntPtr)button + WndHandleOffset), 241u, (uint)nCheck, 0);
     }
 
     internal static unsafe CObject* SoundIOView_CreateObject()
@@ -194,7 +194,7 @@ internal partial class Module1
             double threshold = 127.0 / (1.0 / dLevel) + 127.0;
             // The +8 field is the count of bytes recorded, so an unfilled tail is not scanned.
             int count = *(int*)((IntPtr)pRecHdr + 8);
-            for (int i = 1; i <= count; i++)
+            for (int frame = 1; frame <= count; frame++)
             {
                 double sample = (iChan != 0) ? 0.0 : *data;
                 if ((threshold > 128.0 && sample > threshold) || (threshold < 128.0 && sample < threshold) || threshold == 128.0)
@@ -211,7 +211,7 @@ internal partial class Module1
             double threshold = 32767.0 / (1.0 / dLevel);
             // Bytes / 2 gives 16-bit mono frames, and bytes / 4 below gives 16-bit stereo frames.
             int count = (int)((uint)(*(int*)((IntPtr)pRecHdr + 8)) >> 1);
-            for (int j = 1; j <= count; j++)
+            for (int frame = 1; frame <= count; frame++)
             {
                 double sample = (iChan != 0) ? 0.0 : *data;
                 if ((threshold > 0.0 && sample > threshold) || (threshold < 0.0 && sample < threshold) || threshold == 0.0)
@@ -226,7 +226,7 @@ internal partial class Module1
             byte* data = (byte*)new IntPtr(*(int*)pRecHdr).ToPointer();
             double threshold = 127.0 / (1.0 / dLevel) + 127.0;
             int count = (int)((uint)(*(int*)((IntPtr)pRecHdr + 8)) >> 1);
-            for (int k = 1; k <= count; k++)
+            for (int frame = 1; frame <= count; frame++)
             {
                 double sample;
                 if (iChan == 0)
@@ -253,7 +253,7 @@ internal partial class Module1
             short* data = (short*)new IntPtr(*(int*)pRecHdr).ToPointer();
             double threshold = 32767.0 / (1.0 / dLevel);
             int count = (int)((uint)(*(int*)((IntPtr)pRecHdr + 8)) >> 2);
-            for (int l = 1; l <= count; l++)
+            for (int frame = 1; frame <= count; frame++)
             {
                 double sample;
                 if (iChan == 0)
@@ -292,7 +292,7 @@ internal partial class Module1
             byte* data = (byte*)new IntPtr(*(int*)pRecHdr).ToPointer();
             uint bytesRecorded = (uint)(*(int*)((IntPtr)pRecHdr + 8));
             // The +8 field is the count of bytes recorded, so an unfilled tail is not scanned.
-            for (int i = 1; i <= (int)bytesRecorded; i++)
+            for (int frame = 1; frame <= (int)bytesRecorded; frame++)
             {
                 // Example: byte 255 gives 100, and byte 0 gives -100.79, which the int cast makes
                 // -100.
@@ -403,7 +403,7 @@ internal partial class Module1
         }
         WndCenterWindow(((CWnd*)splash), 0);
         // Timer ID 2 fires after 1750 ms.
-        SetTimer(*(int*)((IntPtr)splash + 32), 2u, 1750u, 0);
+        SetTimer(*(int*)((IntPtr)splash + WndHandleOffset), 2u, 1750u, 0);
         return 0;
     }
 
@@ -442,7 +442,7 @@ internal partial class Module1
         HMENU__* hMenu = pPopupMenu == null ? null : (HMENU__*)(*(int*)((IntPtr)pPopupMenu + 4));
         // 279 is WM_INITMENUPOPUP, with the menu handle in wParam and index | (bSysMenu << 16) in
         // lParam. It is posted, so the target handles it after this returns.
-        PostMessageA(*(int*)((IntPtr)WndGetParentFrame(((CWnd*)splitter)) + 32), 279u, hMenu, ((ushort)bSysMenu << 16) | (ushort)nIndex);
+        PostMessageA(*(int*)((IntPtr)WndGetParentFrame(((CWnd*)splitter)) + WndHandleOffset), 279u, hMenu, ((ushort)bSysMenu << 16) | (ushort)nIndex);
     }
 
     internal static unsafe void Splitter_OnMenuSelect(CSplitter* splitter, uint nItemID, uint nFlags, HMENU__* hSysMenu)
@@ -454,7 +454,7 @@ internal partial class Module1
         if (SplitterMenuOpen != 0 || hSysMenu != null)
         {
             // wParam packs the item ID in the low word and the flags in the high word.
-            PostMessageA(*(int*)((IntPtr)WndGetParentFrame(((CWnd*)splitter)) + 32), 287u, ((uint)(ushort)nFlags << 16) | (ushort)nItemID, hSysMenu);
+            PostMessageA(*(int*)((IntPtr)WndGetParentFrame(((CWnd*)splitter)) + WndHandleOffset), 287u, ((uint)(ushort)nFlags << 16) | (ushort)nItemID, hSysMenu);
             if (hSysMenu != null)
             {
                 SplitterMenuOpen = 1;
@@ -477,11 +477,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)splitter), fadeTime, 255);
             }
@@ -502,11 +502,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)splitter), fadeTime, 255);
             }
@@ -531,7 +531,7 @@ internal partial class Module1
 
     internal static unsafe void PrintPreviewButton_DrawItem(CPrintPreviewButton* button, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), 0, lpDrawItemStruct))
+        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset), 0, lpDrawItemStruct))
         {
             ButtonDrawItem(((CButton*)button), lpDrawItemStruct);
         }
@@ -584,11 +584,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)preview), fadeTime, 255);
             }
@@ -608,11 +608,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)preview), fadeTime, 255);
             }
@@ -646,12 +646,12 @@ internal partial class Module1
 
     internal static unsafe HBRUSH__* TechnicalSupportDlg_OnCtlColor(CTechnicalSupportDlg* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ThemeCtlColor(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void TechnicalSupportDlg_OnDrawItem(CTechnicalSupportDlg* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset), nIDCtl, lpDrawItemStruct))
         {
             WndOnDrawItem(((CWnd*)dialog), nIDCtl, lpDrawItemStruct);
         }
@@ -664,11 +664,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)dialog), fadeTime, 255);
             }
@@ -698,11 +698,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)dialog), fadeTime, 255);
             }
@@ -722,11 +722,11 @@ internal partial class Module1
         {
             if (fader != null)
             {
-                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + 4));
+                IntPtr app = new IntPtr(*(int*)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset));
                 uint fadeTime = 0u;
-                if (*(int*)((IntPtr)app + 392) != 0)
+                if (*(int*)((IntPtr)app + AppFadeEnabledOffset) != 0)
                 {
-                    fadeTime = (uint)(*(int*)((IntPtr)app + 396));
+                    fadeTime = (uint)(*(int*)((IntPtr)app + AppFadeTimeOffset));
                 }
                 ConstructFaderWnd(fader, ((CWnd*)dialog), fadeTime, 255);
             }
@@ -741,12 +741,12 @@ internal partial class Module1
 
     internal static unsafe HBRUSH__* TitleOpt_OnCtlColor(CTitleOpt* dialog, CDC* pDC, CWnd* pWnd, uint nCtlColor)
     {
-        return ThemeCtlColor(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), pDC, pWnd, nCtlColor);
+        return ThemeCtlColor(*(CWinApp**)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset), pDC, pWnd, nCtlColor);
     }
 
     internal static unsafe void TitleOpt_OnDrawItem(CTitleOpt* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + 4), nIDCtl, lpDrawItemStruct))
+        if (!ThemeDrawItem(*(CWinApp**)((IntPtr)AfxGetModuleState() + ModuleStateAppOffset), nIDCtl, lpDrawItemStruct))
         {
             WndOnDrawItem(((CWnd*)dialog), nIDCtl, lpDrawItemStruct);
         }
@@ -938,9 +938,9 @@ internal partial class Module1
         // reach zero also runs LanguageSupport_UninitializeDefaultDomain.
         if (ModuleInitialized != 0 && Interlocked.Exchange(ref ModuleUninitialized, 1) == 0)
         {
-            bool flag = Interlocked.Decrement(ref AllDomainsCount) == 0;
+            bool isLastDomain = Interlocked.Decrement(ref AllDomainsCount) == 0;
             _app_exit_callback();
-            if (flag)
+            if (isLastDomain)
             {
                 LanguageSupport_UninitializeDefaultDomain();
             }
@@ -955,9 +955,9 @@ internal partial class Module1
         {
             // The decrement comes before the callback so the "last one" decision is fixed even if
             // the callback throws.
-            bool flag = Interlocked.Decrement(ref AllDomainsCount) == 0;
+            bool isLastDomain = Interlocked.Decrement(ref AllDomainsCount) == 0;
             InvokeAppExitCallback();
-            if (flag)
+            if (isLastDomain)
             {
                 LanguageSupport_UninitializeDefaultDomain();
             }
@@ -978,7 +978,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe void LanguageSupport_Initialize(CrtImplementationDetails.LanguageSupport* support)
     {
-        bool flag = false;
+        bool domainCountIncremented = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
@@ -995,13 +995,13 @@ internal partial class Module1
             finally
             {
                 Interlocked.Increment(ref AllDomainsCount);
-                flag = true;
+                domainCountIncremented = true;
             }
             LanguageSupport_InitializeCore(support);
         }
         catch (Exception ex)
         {
-            if (flag)
+            if (domainCountIncremented)
             {
                 LanguageSupport_Cleanup(support, ex);
             }
@@ -1009,7 +1009,7 @@ internal partial class Module1
         }
         catch
         {
-            if (flag)
+            if (domainCountIncremented)
             {
                 LanguageSupport_Cleanup(support, null);
             }
@@ -1049,11 +1049,11 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe GcRootString* GcRoot_Assign(GcRootString* gcRoot, string t)
+    internal static unsafe GcRootString* GcRoot_Assign(GcRootString* gcRoot, string target)
     {
         IntPtr handleValue = new IntPtr((*(int*)gcRoot));
         GCHandle handle = (GCHandle)handleValue;
-        handle.Target = t;
+        handle.Target = target;
         return gcRoot;
     }
 }
