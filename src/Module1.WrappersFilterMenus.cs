@@ -17,38 +17,38 @@ internal unsafe partial class Module1
 	/// The rectangle is laid out as left, top, right and bottom ints at byte offsets 0, 4, 8 and
 	/// 12. RectSet, RectCopy and RectAsTagRect rely on this layout matching tagRECT.
 	/// </summary>
-	internal static CRect* InitRect(CRect* a, int l, int t, int r, int b)
+	internal static CRect* InitRect(CRect* rect, int l, int t, int r, int b)
 	{
-		*(int*)a = l;
-		*(int*)((nint)a + 4) = t;
-		*(int*)((nint)a + 8) = r;
-		*(int*)((nint)a + 12) = b;
-		return a;
+		*(int*)rect = l;
+		*(int*)((nint)rect + 4) = t;
+		*(int*)((nint)rect + 8) = r;
+		*(int*)((nint)rect + 12) = b;
+		return rect;
 	}
 
-	internal static int RectWidth(CRect* a)
+	internal static int RectWidth(CRect* rect)
 	{
 		// This is right minus left, so it is negative when the rectangle is not normalized.
-		return *(int*)((nint)a + 8) - *(int*)a;
+		return *(int*)((nint)rect + 8) - *(int*)rect;
 	}
 
-	internal static int RectHeight(CRect* a)
+	internal static int RectHeight(CRect* rect)
 	{
-		return *(int*)((nint)a + 12) - *(int*)((nint)a + 4);
+		return *(int*)((nint)rect + 12) - *(int*)((nint)rect + 4);
 	}
 
-	internal static tagRECT* RectAsTagRect(CRect* a)
+	internal static tagRECT* RectAsTagRect(CRect* rect)
 	{
-		return (tagRECT*)a;
+		return (tagRECT*)rect;
 	}
 
-	internal static void ObjectSerialize(CObject* a, CArchive* ar)
+	internal static void ObjectSerialize(CObject* obj, CArchive* ar)
 	{
 	}
 
-	internal static void OperatorDelete(void* p)
+	internal static void OperatorDelete(void* block)
 	{
-		delete(p);
+		delete(block);
 	}
 
 	internal static void* OperatorNew(uint nSize)
@@ -56,38 +56,38 @@ internal unsafe partial class Module1
 		return @new(nSize);
 	}
 
-	internal static void ObjectAssertValid(CObject* a)
+	internal static void ObjectAssertValid(CObject* obj)
 	{
 	}
 
-	internal static void ObjectDump(CObject* a, CDumpContext* dc)
+	internal static void ObjectDump(CObject* obj, CDumpContext* dc)
 	{
 	}
 
 	internal static CWinApp* AfxGetApp()
 	{
-		return *(CWinApp**)((byte*)AfxGetModuleState() + 4);
+		return *(CWinApp**)((byte*)AfxGetModuleState() + ModuleStateAppOffset);
 	}
 
 	/// <summary>
 	/// A null wrapper yields a null handle instead of dereferencing it. The other Get/Select
 	/// helpers here follow the same rule.
 	/// </summary>
-	internal static void* GetSafeGdiHandle(CGdiObject* a)
+	internal static void* GetSafeGdiHandle(CGdiObject* gdiObject)
 	{
 		HGDIOBJ__* result;
-		if (a == null)
+		if (gdiObject == null)
 		{
 			result = null;
 		}
 		else
 		{
-			result = a->m_hObject;
+			result = gdiObject->m_hObject;
 		}
 		return result;
 	}
 
-	internal static void DcFillRect(CDC* a, tagRECT* lpRect, CBrush* pBrush)
+	internal static void DcFillRect(CDC* dc, tagRECT* lpRect, CBrush* pBrush)
 	{
 		void* result;
 		if (pBrush == null)
@@ -98,138 +98,138 @@ internal unsafe partial class Module1
 		{
 			result = pBrush->m_hObject;
 		}
-		FillRect(a->m_hDC, lpRect, (HBRUSH__*)result);
+		FillRect(dc->m_hDC, lpRect, (HBRUSH__*)result);
 	}
 
 	/// <summary>
 	/// Queries go to the attribute DC while drawing calls use m_hDC, so both handles must be valid.
 	/// </summary>
-	internal static int DcGetTextMetrics(CDC* a, tagTEXTMETRICA* lpMetrics)
+	internal static int DcGetTextMetrics(CDC* dc, tagTEXTMETRICA* lpMetrics)
 	{
-		return GetTextMetricsA(a->m_hAttribDC, lpMetrics);
+		return GetTextMetricsA(dc->m_hAttribDC, lpMetrics);
 	}
 
-	internal static void WndInvalidateRect(CWnd* a, tagRECT* lpRect, int bErase)
+	internal static void WndInvalidateRect(CWnd* wnd, tagRECT* lpRect, int bErase)
 	{
-		InvalidateRect(a->m_hWnd, lpRect, bErase);
+		InvalidateRect(wnd->m_hWnd, lpRect, bErase);
 	}
 
-	internal static void WndDoDataExchange(CWnd* a, CDataExchange* pDX)
+	internal static void WndDoDataExchange(CWnd* wnd, CDataExchange* pDX)
 	{
 	}
 
-	internal static void WndDisable(CWnd* a)
+	internal static void WndDisable(CWnd* wnd)
 	{
-		EnableWindow(a->m_hWnd, 0);
+		EnableWindow(wnd->m_hWnd, 0);
 	}
 
-	internal static void WndEnable(CWnd* a)
+	internal static void WndEnable(CWnd* wnd)
 	{
-		EnableWindow(a->m_hWnd, 1);
+		EnableWindow(wnd->m_hWnd, 1);
 	}
 
-	internal static int ComboSetCurSel(CComboBox* a, int nSelect)
+	internal static int ComboSetCurSel(CComboBox* comboBox, int nSelect)
 	{
-		return SendMessageA(a->m_hWnd, 334u, (uint)nSelect, 0);
+		return SendMessageA(comboBox->m_hWnd, 334u, (uint)nSelect, 0);
 	}
 
-	internal static int EditGetLineCount(CEdit* a)
+	internal static int EditGetLineCount(CEdit* edit)
 	{
-		return SendMessageA(a->m_hWnd, 186u, 0u, 0);
+		return SendMessageA(edit->m_hWnd, 186u, 0u, 0);
 	}
 
-	internal static void EditReplaceSel(CEdit* a, sbyte* lpszNewText, int bCanUndo)
+	internal static void EditReplaceSel(CEdit* edit, sbyte* lpszNewText, int bCanUndo)
 	{
-		SendMessageA(a->m_hWnd, 194u, (uint)bCanUndo, lpszNewText);
+		SendMessageA(edit->m_hWnd, 194u, (uint)bCanUndo, lpszNewText);
 	}
 
-	internal static void EditClear(CEdit* a)
+	internal static void EditClear(CEdit* edit)
 	{
-		SendMessageA(a->m_hWnd, 771u, 0u, 0);
+		SendMessageA(edit->m_hWnd, 771u, 0u, 0);
 	}
 
-	internal static CWaitCursor* InitWaitCursor(CWaitCursor* a)
+	internal static CWaitCursor* InitWaitCursor(CWaitCursor* waitCursor)
 	{
 		WinAppBeginWaitCursor(AfxGetApp());
-		return a;
+		return waitCursor;
 	}
 
-	internal static bool IsAppOptionSet(CDspApp* a)
+	internal static bool IsAppOptionSet(CDspApp* app)
 	{
-		return *(int*)((byte*)a + 388) != 0;
+		return *(int*)((byte*)app + 388) != 0;
 	}
 
-	internal static void* GetDataStore(CDSPData* a)
+	internal static void* GetDataStore(CDSPData* data)
 	{
-		return *(void**)((byte*)a + 24);
+		return *(void**)((byte*)data + 24);
 	}
 
-	internal static int GetListSize(CDSPFFTDataList* a)
+	internal static int GetListSize(CDSPFFTDataList* dataList)
 	{
-		return *(int*)((byte*)a + 16);
+		return *(int*)((byte*)dataList + 16);
 	}
 
-	internal static double GetListStep(CDSPFFTDataList* a)
+	internal static double GetListStep(CDSPFFTDataList* dataList)
 	{
-		return *(double*)((byte*)a + 24);
+		return *(double*)((byte*)dataList + 24);
 	}
 
-	internal static int GetDocValue(CDspDoc* a)
+	internal static int GetDocValue(CDspDoc* doc)
 	{
-		return *(int*)((byte*)a + 156);
+		return *(int*)((byte*)doc + 156);
 	}
 
-	internal static CDspDoc* GetViewDocument(CDspView* a)
+	internal static CDspDoc* GetViewDocument(CDspView* view)
 	{
-		return *(CDspDoc**)((byte*)a + 84);
+		return *(CDspDoc**)((byte*)view + ViewDocumentOffset);
 	}
 
-	internal static void* GetArbFilterParam1(CArbFilterView* a)
+	internal static void* GetArbFilterParam1(CArbFilterView* view)
 	{
-		return *(void**)((byte*)a + 1720);
+		return *(void**)((byte*)view + 1720);
 	}
 
-	internal static void* GetArbFilterParam2(CArbFilterView* a)
+	internal static void* GetArbFilterParam2(CArbFilterView* view)
 	{
-		return *(void**)((byte*)a + 1728);
+		return *(void**)((byte*)view + 1728);
 	}
 
-	internal static void* GetArbFilterParam3(CArbFilterView* a)
+	internal static void* GetArbFilterParam3(CArbFilterView* view)
 	{
-		return *(void**)((byte*)a + 1736);
+		return *(void**)((byte*)view + 1736);
 	}
 
-	internal static void* GetArbFilterParam4(CArbFilterView* a)
+	internal static void* GetArbFilterParam4(CArbFilterView* view)
 	{
-		return *(void**)((byte*)a + 1744);
+		return *(void**)((byte*)view + 1744);
 	}
 
 	/// <summary>
-	/// The flag becomes true only after the constructor returns. If ConstructArbFilterView throws, the finally block
+	/// constructed becomes true only after the constructor returns. If ConstructArbFilterView throws, the finally block
 	/// releases the raw 1952-byte block through OperatorDelete.
 	/// </summary>
 	internal static CObject* CreateArbFilterView()
 	{
-		CArbFilterView* value = (CArbFilterView*)@new(1952u);
-		bool flag = false;
+		CArbFilterView* memory = (CArbFilterView*)@new(1952u);
+		bool constructed = false;
 		CArbFilterView* result;
 		try
 		{
-			if (value != null)
+			if (memory != null)
 			{
-				result = ConstructArbFilterView(value);
+				result = ConstructArbFilterView(memory);
 			}
 			else
 			{
 				result = null;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate* managed<void*, void>)(&OperatorDelete), value);
+				___CxxCallUnwindDelDtor((delegate* managed<void*, void>)(&OperatorDelete), memory);
 			}
 		}
 		return (CObject*)result;
@@ -240,7 +240,7 @@ internal unsafe partial class Module1
 		return DspViewGetThisClass();
 	}
 
-	internal static AFX_MSGMAP* GetArbFilterViewMessageMap(CArbFilterView* a)
+	internal static AFX_MSGMAP* GetArbFilterViewMessageMap(CArbFilterView* view)
 	{
 		return ArbFilterViewGetThisMessageMap();
 	}
@@ -249,20 +249,20 @@ internal unsafe partial class Module1
 	/// Only rule kind 1 prepares the filter channels. It calls czw once on each of the first count
 	/// entries, where count is read at 1644, and it always reports success.
 	/// </summary>
-	internal static int ArbFilterPrepare(CArbFilterView* a)
+	internal static int ArbFilterPrepare(CArbFilterView* view)
 	{
-		if (*(int*)((byte*)a + 1668) == 1)
+		if (*(int*)((byte*)view + 1668) == 1)
 		{
-			int num = 0;
-			if (0 < *(int*)((byte*)a + 1644))
+			int channelIndex = 0;
+			if (0 < *(int*)((byte*)view + 1644))
 			{
-				CDSPFFTDataList** ptr = (CDSPFFTDataList**)((byte*)a + 1752);
+				CDSPFFTDataList** filterDataField = (CDSPFFTDataList**)((byte*)view + 1752);
 				do
 				{
-					UpdateChannel(*ptr, num);
-					num++;
+					UpdateChannel(*filterDataField, channelIndex);
+					channelIndex++;
 				}
-				while (num < *(int*)((byte*)a + 1644));
+				while (channelIndex < *(int*)((byte*)view + 1644));
 			}
 		}
 		return 1;
@@ -273,84 +273,84 @@ internal unsafe partial class Module1
 	/// document's working pointer is replaced by the output object. After this, the document and
 	/// the view hold the same object.
 	/// </summary>
-	internal static int ArbFilterProcess(CArbFilterView* a)
+	internal static int ArbFilterProcess(CArbFilterView* view)
 	{
-		CDspDoc* m_pDocument = *(CDspDoc**)((byte*)a + 84);
+		CDspDoc* m_pDocument = *(CDspDoc**)((byte*)view + ViewDocumentOffset);
 		CDSPFFTDataList* workData = *(CDSPFFTDataList**)((byte*)m_pDocument + 196);
-		CDSPFFTDataList* outData = *(CDSPFFTDataList**)((byte*)a + 672);
-		CDSPFFTDataList* filterData = *(CDSPFFTDataList**)((byte*)a + 1752);
-		int nCh1 = *(int*)((byte*)a + 1660);
-		int nCh2 = *(int*)((byte*)a + 1664);
+		CDSPFFTDataList* outData = *(CDSPFFTDataList**)((byte*)view + 672);
+		CDSPFFTDataList* filterData = *(CDSPFFTDataList**)((byte*)view + 1752);
+		int nCh1 = *(int*)((byte*)view + 1660);
+		int nCh2 = *(int*)((byte*)view + 1664);
 		// The sample count of working channel 0 bounds the copy of both channels. With a count of
 		// zero or less, nothing is copied.
-		int num = GetChannelSize(workData, 0);
-		double* ptr = (double*)GetChannelTimeData(workData, 0);
-		double* ptr2 = (double*)GetChannelTimeData(workData, 1);
-		double* ptr3 = (double*)GetChannelTimeData(outData, 0);
-		double* ptr4 = (double*)GetChannelTimeData(outData, 1);
-		if (0 < num)
+		int sampleCount = GetChannelSize(workData, 0);
+		double* workTime1 = (double*)GetChannelTimeData(workData, 0);
+		double* workTime2 = (double*)GetChannelTimeData(workData, 1);
+		double* outTime1 = (double*)GetChannelTimeData(outData, 0);
+		double* outTime2 = (double*)GetChannelTimeData(outData, 1);
+		if (0 < sampleCount)
 		{
-			uint num2 = (uint)num;
+			uint remaining = (uint)sampleCount;
 			do
 			{
-				*ptr3 = *ptr;
-				ptr3++;
-				ptr++;
-				*ptr4 = *ptr2;
-				ptr4++;
-				ptr2++;
-				num2--;
+				*outTime1 = *workTime1;
+				outTime1++;
+				workTime1++;
+				*outTime2 = *workTime2;
+				outTime2++;
+				workTime2++;
+				remaining--;
 			}
-			while (num2 > 0);
+			while (remaining > 0);
 		}
 		// Rule kind 0 multiplies the output's first arrays by filter channel nCh1 or nCh2, element
 		// by element, and adds the second arrays, the way a gain and a phase combine. Any kind
 		// other than 0 or 1 leaves the copied data unfiltered.
-		int m_rule_kind = *(int*)((byte*)a + 1668);
+		int m_rule_kind = *(int*)((byte*)view + 1668);
 		if (m_rule_kind == 0)
 		{
 			ApplyWindow(outData, 0, 0);
-			double* ptr5 = (double*)GetChannelMagnitudeData(outData, 0);
-			double* ptr6 = (double*)GetChannelPhaseData(outData, 0);
-			double* ptr7 = (double*)GetChannelMagnitudeData(filterData, nCh1);
-			double* ptr8 = (double*)GetChannelPhaseData(filterData, nCh1);
-			int num3 = 0;
+			double* outMagnitude1 = (double*)GetChannelMagnitudeData(outData, 0);
+			double* outPhase1 = (double*)GetChannelPhaseData(outData, 0);
+			double* filterMagnitude1 = (double*)GetChannelMagnitudeData(filterData, nCh1);
+			double* filterPhase1 = (double*)GetChannelPhaseData(filterData, nCh1);
+			int index1 = 0;
 			// The bound is re-read through cck on every pass. The filter channel must hold at
 			// least that many elements.
 			if (0 < GetChannelSize(outData, 0))
 			{
 				do
 				{
-					*ptr5 = *ptr7 * *ptr5;
-					ptr7++;
-					ptr5++;
-					*ptr6 = *ptr8 + *ptr6;
-					ptr8++;
-					ptr6++;
-					num3++;
+					*outMagnitude1 = *filterMagnitude1 * *outMagnitude1;
+					filterMagnitude1++;
+					outMagnitude1++;
+					*outPhase1 = *filterPhase1 + *outPhase1;
+					filterPhase1++;
+					outPhase1++;
+					index1++;
 				}
-				while (num3 < GetChannelSize(outData, 0));
+				while (index1 < GetChannelSize(outData, 0));
 			}
 			UpdateChannel(outData, 0);
 			ApplyWindow(outData, 1, 0);
-			double* ptr9 = (double*)GetChannelMagnitudeData(outData, 1);
-			double* ptr10 = (double*)GetChannelPhaseData(outData, 1);
-			double* ptr11 = (double*)GetChannelMagnitudeData(filterData, nCh2);
-			double* ptr12 = (double*)GetChannelPhaseData(filterData, nCh2);
-			int num4 = 0;
+			double* outMagnitude2 = (double*)GetChannelMagnitudeData(outData, 1);
+			double* outPhase2 = (double*)GetChannelPhaseData(outData, 1);
+			double* filterMagnitude2 = (double*)GetChannelMagnitudeData(filterData, nCh2);
+			double* filterPhase2 = (double*)GetChannelPhaseData(filterData, nCh2);
+			int index2 = 0;
 			if (0 < GetChannelSize(outData, 1))
 			{
 				do
 				{
-					*ptr9 = *ptr11 * *ptr9;
-					ptr11++;
-					ptr9++;
-					*ptr10 = *ptr12 + *ptr10;
-					ptr12++;
-					ptr10++;
-					num4++;
+					*outMagnitude2 = *filterMagnitude2 * *outMagnitude2;
+					filterMagnitude2++;
+					outMagnitude2++;
+					*outPhase2 = *filterPhase2 + *outPhase2;
+					filterPhase2++;
+					outPhase2++;
+					index2++;
 				}
-				while (num4 < GetChannelSize(outData, 1));
+				while (index2 < GetChannelSize(outData, 1));
 			}
 			UpdateChannel(outData, 1);
 		}
@@ -363,22 +363,22 @@ internal unsafe partial class Module1
 			CDSPFFTData* filterCh2 = GetChannel(filterData, nCh2);
 			Convolve(outCh2, filterCh2);
 		}
-		*(CDSPFFTDataList**)((byte*)m_pDocument + 196) = *(CDSPFFTDataList**)((byte*)a + 672);
+		*(CDSPFFTDataList**)((byte*)m_pDocument + 196) = *(CDSPFFTDataList**)((byte*)view + 672);
 		return 1;
 	}
 
-	internal static int ArbFilterFinish(CArbFilterView* a)
+	internal static int ArbFilterFinish(CArbFilterView* view)
 	{
 		return 1;
 	}
 
-	internal static void TempBufferRelease(ATL.CTempBuffer* a)
+	internal static void TempBufferRelease(ATL.CTempBuffer* buffer)
 	{
 		// The first field points either at the inline storage right after it or at a malloc block.
 		// Only the second case is freed.
-		if (*(byte**)a != (byte*)a + 4)
+		if (*(byte**)buffer != (byte*)buffer + 4)
 		{
-			TempBufferFreeHeap(a);
+			TempBufferFreeHeap(buffer);
 		}
 	}
 
@@ -387,21 +387,21 @@ internal unsafe partial class Module1
 		return Compare(str1, psz2) != 0;
 	}
 
-	internal static void TempBufferFreeHeap(ATL.CTempBuffer* a)
+	internal static void TempBufferFreeHeap(ATL.CTempBuffer* buffer)
 	{
-		free((void*)(*(nuint*)a));
+		free((void*)(*(nuint*)buffer));
 	}
 
-	internal static void TempBufferAllocateHeap(ATL.CTempBuffer* a, uint nBytes)
+	internal static void TempBufferAllocateHeap(ATL.CTempBuffer* buffer, uint nBytes)
 	{
 		// A failed malloc throws a memory exception through ThrowHResult, so the pointer is never
 		// stored as null.
-		sbyte* ptr = (sbyte*)malloc(nBytes);
-		if (ptr == null)
+		sbyte* allocation = (sbyte*)malloc(nBytes);
+		if (allocation == null)
 		{
 			ThrowHResult(-2147024882);
 		}
-		*(nuint*)a = (nuint)ptr;
+		*(nuint*)buffer = (nuint)allocation;
 	}
 
 	internal static void CheckedMemCopy(void* _S1, uint _S1max, void* _S2, uint _N)
@@ -438,85 +438,84 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static CPoint* InitPoint(CPoint* a, int initX, int initY)
+	internal static CPoint* InitPoint(CPoint* point, int initX, int initY)
 	{
-		*(int*)a = initX;
-		*(int*)((nint)a + 4) = initY;
-		return a;
+		*(int*)point = initX;
+		*(int*)((nint)point + 4) = initY;
+		return point;
 	}
 
-	internal static CRect* InitRect(CRect* a)
+	internal static CRect* InitRect(CRect* rect)
 	{
-		return a;
+		return rect;
 	}
 
-	internal static void RectSet(CRect* a, int x1, int y1, int x2, int y2)
+	internal static void RectSet(CRect* rect, int x1, int y1, int x2, int y2)
 	{
-		SetRect((tagRECT*)a, x1, y1, x2, y2);
+		SetRect((tagRECT*)rect, x1, y1, x2, y2);
 	}
 
-	internal static void RectCopy(CRect* a, tagRECT* lpSrcRect)
+	internal static void RectCopy(CRect* rect, tagRECT* lpSrcRect)
 	{
-		CopyRect((tagRECT*)a, lpSrcRect);
+		CopyRect((tagRECT*)rect, lpSrcRect);
 	}
 
-	internal static HINSTANCE__* GetWrappedModule(CDllIsolationWrapperBase* a)
+	internal static HINSTANCE__* GetWrappedModule(CDllIsolationWrapperBase* wrapper)
 	{
 		// The handle is cached at offset 4. An already-loaded module is used first. Only a
 		// successful LoadLibraryA sets the byte at offset 8 to 1, and a failed load leaves the
 		// cache null so the next call tries again.
-		if (*(HINSTANCE__**)((byte*)a + 4) == null)
+		if (*(HINSTANCE__**)((byte*)wrapper + 4) == null)
 		{
-			ATL.CSimpleString* moduleName = (ATL.CSimpleString*)((byte*)a + 12);
-			HINSTANCE__* ptr = GetModuleHandleA(GetString(moduleName));
-			*(HINSTANCE__**)((byte*)a + 4) = ptr;
-			if (ptr == null)
+			ATL.CSimpleString* moduleName = (ATL.CSimpleString*)((byte*)wrapper + 12);
+			HINSTANCE__* module = GetModuleHandleA(GetString(moduleName));
+			*(HINSTANCE__**)((byte*)wrapper + 4) = module;
+			if (module == null)
 			{
-				HINSTANCE__* ptr2 = LoadLibraryA(GetString(moduleName));
-				*(HINSTANCE__**)((byte*)a + 4) = ptr2;
-				int num = 0;
-				if ((nint)ptr2 != 0)
+				HINSTANCE__* loadedModule = LoadLibraryA(GetString(moduleName));
+				*(HINSTANCE__**)((byte*)wrapper + 4) = loadedModule;
+				int loaded = 0;
+				if ((nint)loadedModule != 0)
 				{
-					num = 1;
+					loaded = 1;
 				}
-				int num2 = num;
-				((byte*)a)[8] = (byte)num2;
+				((byte*)wrapper)[8] = (byte)loaded;
 			}
 		}
-		return *(HINSTANCE__**)((byte*)a + 4);
+		return *(HINSTANCE__**)((byte*)wrapper + 4);
 	}
 
-	internal static int PenCreate(CPen* a, int nPenStyle, int nWidth, uint crColor)
+	internal static int PenCreate(CPen* pen, int nPenStyle, int nWidth, uint crColor)
 	{
-		return GdiObjectAttach((CGdiObject*)a, CreatePen(nPenStyle, nWidth, crColor));
+		return GdiObjectAttach((CGdiObject*)pen, CreatePen(nPenStyle, nWidth, crColor));
 	}
 
-	internal static int BrushCreateSolid(CBrush* a, uint crColor)
+	internal static int BrushCreateSolid(CBrush* brush, uint crColor)
 	{
-		return GdiObjectAttach((CGdiObject*)a, CreateSolidBrush(crColor));
+		return GdiObjectAttach((CGdiObject*)brush, CreateSolidBrush(crColor));
 	}
 
-	internal static HBITMAP__* GetSafeBitmapHandle(CBitmap* a)
+	internal static HBITMAP__* GetSafeBitmapHandle(CBitmap* bitmap)
 	{
 		HGDIOBJ__* result;
-		if (a == null)
+		if (bitmap == null)
 		{
 			result = null;
 		}
 		else
 		{
-			result = a->m_hObject;
+			result = bitmap->m_hObject;
 		}
 		return (HBITMAP__*)result;
 	}
 
-	internal static int BitmapLoad(CBitmap* a, uint nIDResource)
+	internal static int BitmapLoad(CBitmap* bitmap, uint nIDResource)
 	{
-		ushort num = (ushort)nIDResource;
-		return GdiObjectAttach((CGdiObject*)a, LoadBitmapA(AfxFindResourceHandle((sbyte*)(nuint)num, 2u), (sbyte*)(nuint)num));
+		ushort resourceId = (ushort)nIDResource;
+		return GdiObjectAttach((CGdiObject*)bitmap, LoadBitmapA(AfxFindResourceHandle((sbyte*)(nuint)resourceId, 2u), (sbyte*)(nuint)resourceId));
 	}
 
-	internal static int DcCreateCompatible(CDC* a, CDC* pDC)
+	internal static int DcCreateCompatible(CDC* dc, CDC* pDC)
 	{
 		HDC__* result;
 		if (pDC == null)
@@ -527,15 +526,15 @@ internal unsafe partial class Module1
 		{
 			result = pDC->m_hDC;
 		}
-		return DcAttach(a, CreateCompatibleDC(result));
+		return DcAttach(dc, CreateCompatibleDC(result));
 	}
 
-	internal static int DcGetDeviceCaps(CDC* a, int nIndex)
+	internal static int DcGetDeviceCaps(CDC* dc, int nIndex)
 	{
-		return GetDeviceCaps(a->m_hAttribDC, nIndex);
+		return GetDeviceCaps(dc->m_hAttribDC, nIndex);
 	}
 
-	internal static CBitmap* DcSelectBitmap(CDC* a, CBitmap* pBitmap)
+	internal static CBitmap* DcSelectBitmap(CDC* dc, CBitmap* pBitmap)
 	{
 		void* result;
 		if (pBitmap == null)
@@ -546,30 +545,30 @@ internal unsafe partial class Module1
 		{
 			result = pBitmap->m_hObject;
 		}
-		return (CBitmap*)DcSelectGdiObject(a->m_hDC, result);
+		return (CBitmap*)DcSelectGdiObject(dc->m_hDC, result);
 	}
 
-	internal static int DcGetBkMode(CDC* a)
+	internal static int DcGetBkMode(CDC* dc)
 	{
-		return GetBkMode(a->m_hAttribDC);
+		return GetBkMode(dc->m_hAttribDC);
 	}
 
-	internal static int DcPtVisible(CDC* a, int x, int y)
+	internal static int DcPtVisible(CDC* dc, int x, int y)
 	{
-		return PtVisible(a->m_hDC, x, y);
+		return PtVisible(dc->m_hDC, x, y);
 	}
 
-	internal static int DcRectVisible(CDC* a, tagRECT* lpRect)
+	internal static int DcRectVisible(CDC* dc, tagRECT* lpRect)
 	{
-		return RectVisible(a->m_hDC, lpRect);
+		return RectVisible(dc->m_hDC, lpRect);
 	}
 
-	internal static int DcDrawEdge(CDC* a, tagRECT* lpRect, uint nEdge, uint nFlags)
+	internal static int DcDrawEdge(CDC* dc, tagRECT* lpRect, uint nEdge, uint nFlags)
 	{
-		return DrawEdge(a->m_hDC, lpRect, nEdge, nFlags);
+		return DrawEdge(dc->m_hDC, lpRect, nEdge, nFlags);
 	}
 
-	internal static int DcBitBlt(CDC* a, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop)
+	internal static int DcBitBlt(CDC* dc, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop)
 	{
 		HDC__* result;
 		if (pSrcDC == null)
@@ -580,42 +579,42 @@ internal unsafe partial class Module1
 		{
 			result = pSrcDC->m_hDC;
 		}
-		return BitBlt(a->m_hDC, x, y, nWidth, nHeight, result, xSrc, ySrc, dwRop);
+		return BitBlt(dc->m_hDC, x, y, nWidth, nHeight, result, xSrc, ySrc, dwRop);
 	}
 
-	internal static int DcTextOut(CDC* a, int x, int y, sbyte* lpszString, int nCount)
+	internal static int DcTextOut(CDC* dc, int x, int y, sbyte* lpszString, int nCount)
 	{
-		return TextOutA(a->m_hDC, x, y, lpszString, nCount);
+		return TextOutA(dc->m_hDC, x, y, lpszString, nCount);
 	}
 
-	internal static int DcExtTextOut(CDC* a, int x, int y, uint nOptions, tagRECT* lpRect, sbyte* lpszString, uint nCount, int* lpDxWidths)
+	internal static int DcExtTextOut(CDC* dc, int x, int y, uint nOptions, tagRECT* lpRect, sbyte* lpszString, uint nCount, int* lpDxWidths)
 	{
-		return ExtTextOutA(a->m_hDC, x, y, nOptions, lpRect, lpszString, nCount, lpDxWidths);
+		return ExtTextOutA(dc->m_hDC, x, y, nOptions, lpRect, lpszString, nCount, lpDxWidths);
 	}
 
-	internal static CSize* DcTabbedTextOut(CDC* a, CSize* b, int x, int y, sbyte* lpszString, int nCount, int nTabPositions, int* lpnTabStopPositions, int nTabOrigin)
+	internal static CSize* DcTabbedTextOut(CDC* dc, CSize* extent, int x, int y, sbyte* lpszString, int nCount, int nTabPositions, int* lpnTabStopPositions, int nTabOrigin)
 	{
 		// The return value packs the width in the low word and the height in the high word, each
 		// sign-extended. For example, 0x00140050 gives cx 80 and cy 20.
-		uint num = (uint)TabbedTextOutA(a->m_hDC, x, y, lpszString, nCount, nTabPositions, lpnTabStopPositions, nTabOrigin);
-		*(int*)b = (short)num;
-		*(int*)((nint)b + 4) = (short)(num >> 16);
-		return b;
+		uint packedExtent = (uint)TabbedTextOutA(dc->m_hDC, x, y, lpszString, nCount, nTabPositions, lpnTabStopPositions, nTabOrigin);
+		*(int*)extent = (short)packedExtent;
+		*(int*)((nint)extent + 4) = (short)(packedExtent >> 16);
+		return extent;
 	}
 
-	internal static int DcDrawText(CDC* a, sbyte* lpszString, int nCount, tagRECT* lpRect, uint nFormat)
+	internal static int DcDrawText(CDC* dc, sbyte* lpszString, int nCount, tagRECT* lpRect, uint nFormat)
 	{
-		return DrawTextA(a->m_hDC, lpszString, nCount, lpRect, nFormat);
+		return DrawTextA(dc->m_hDC, lpszString, nCount, lpRect, nFormat);
 	}
 
-	internal static int DcDrawTextEx(CDC* a, sbyte* lpszString, int nCount, tagRECT* lpRect, uint nFormat, tagDRAWTEXTPARAMS* lpDTParams)
+	internal static int DcDrawTextEx(CDC* dc, sbyte* lpszString, int nCount, tagRECT* lpRect, uint nFormat, tagDRAWTEXTPARAMS* lpDTParams)
 	{
-		return DrawTextExA(a->m_hDC, lpszString, nCount, lpRect, nFormat, lpDTParams);
+		return DrawTextExA(dc->m_hDC, lpszString, nCount, lpRect, nFormat, lpDTParams);
 	}
 
-	internal static int DcEscape(CDC* a, int nEscape, int nCount, sbyte* lpszInData, void* lpOutData)
+	internal static int DcEscape(CDC* dc, int nEscape, int nCount, sbyte* lpszInData, void* lpOutData)
 	{
-		return Escape(a->m_hDC, nEscape, nCount, lpszInData, lpOutData);
+		return Escape(dc->m_hDC, nEscape, nCount, lpszInData, lpOutData);
 	}
 
 	internal static void RegisterExitHandler()
@@ -629,9 +628,9 @@ internal unsafe partial class Module1
 		ShellType = IsShellType();
 	}
 
-	internal static void DestroyArray(UnknownTypedPtrArray1* a)
+	internal static void DestroyArray(UnknownTypedPtrArray1* array)
 	{
-		DestructPtrArray((CPtrArray*)a);
+		DestructPtrArray((CPtrArray*)array);
 	}
 
 	internal static CRuntimeClass* GetArrayRuntimeClass()
@@ -639,9 +638,9 @@ internal unsafe partial class Module1
 		return PtrArrayGetThisClass();
 	}
 
-	internal static void DestroyArray(MenuDataArray* a)
+	internal static void DestroyArray(MenuDataArray* array)
 	{
-		DestructPtrArray((CPtrArray*)a);
+		DestructPtrArray((CPtrArray*)array);
 	}
 
 	internal static int IsModernShell()
@@ -661,7 +660,7 @@ internal unsafe partial class Module1
 
 	internal static int IsXpStyleShell()
 	{
-		if (ShellType == (Win32Type)7)
+		if (ShellType == Win32Type.WinXP)
 		{
 			int result;
 			if (IsMenuXpLookOff() != 0)
@@ -677,76 +676,75 @@ internal unsafe partial class Module1
 		return 0;
 	}
 
-	internal static void SetMenuDataWideString(BCMenuData* a, char* szWideString)
+	internal static void SetMenuDataWideString(BCMenuData* menuData, char* szWideString)
 	{
 		// The previous string is released first. A null argument leaves the field null.
-		FreeBlock(*(void**)a);
+		FreeBlock(*(void**)menuData);
 		if (szWideString != null)
 		{
-			char* ptr = szWideString;
+			char* position = szWideString;
 			if (*(ushort*)szWideString != 0)
 			{
 				do
 				{
-					ptr++;
+					position++;
 				}
-				while (*(ushort*)ptr != 0);
+				while (*(ushort*)position != 0);
 			}
-			uint count = (uint)((ptr - szWideString) * 2 + 2);
+			uint count = (uint)((position - szWideString) * 2 + 2);
 			// The byte count saturates at uint.MaxValue instead of wrapping. A failed allocation
 			// leaves the field null and skips the copy.
-			uint value = count <= 2147483647u ? count << 1 : uint.MaxValue;
-			void* ptr2 = AllocateBlock(value);
-			*(nuint*)a = (nuint)ptr2;
-			if (ptr2 != null)
+			uint byteCount = count <= 2147483647u ? count << 1 : uint.MaxValue;
+			void* copy = AllocateBlock(byteCount);
+			*(nuint*)menuData = (nuint)copy;
+			if (copy != null)
 			{
-				ptr = szWideString;
-				void* ptr3 = ptr2;
-				ushort num;
+				position = szWideString;
+				void* destination = copy;
+				ushort character;
 				// The terminating zero is copied as well.
 				do
 				{
-					num = *(ushort*)ptr;
-					*(ushort*)ptr3 = num;
-					ptr++;
-					ptr3 = (void*)((nint)ptr3 + 2);
+					character = *(ushort*)position;
+					*(ushort*)destination = character;
+					position++;
+					destination = (void*)((nint)destination + 2);
 				}
-				while (num != 0);
+				while (character != 0);
 			}
 		}
 		else
 		{
-			*(nuint*)a = 0u;
+			*(nuint*)menuData = 0u;
 		}
 	}
 
-	internal static void DrawMenuItem(BCMenu* a, tagDRAWITEMSTRUCT* b)
+	internal static void DrawMenuItem(BCMenu* menu, tagDRAWITEMSTRUCT* drawItem)
 	{
 		// When the device capability bit is set, DrawMenuItemClassic is used whatever the shell type. Otherwise MenuDrawModeOnXp
 		// or MenuDrawModeOnOtherShells chooses between DrawMenuItemXp and DrawMenuItemClassic.
-		HDC__* m_hAttribDC = DcFromHandle(b->hDC)->m_hAttribDC;
-		if ((GetDeviceCaps(m_hAttribDC, 38) & 256) != 0)
+		if ((GetDeviceCaps(DcFromHandle(drawItem->hDC)->m_hAttribDC, 38) & 256) != 0)
 		{
-			DrawMenuItemClassic(a, b);
+			DrawMenuItemClassic(menu, drawItem);
 		}
-		else if (ShellType == (Win32Type)7 && IsMenuXpLookOff() == 0)
+		else if (ShellType == Win32Type.WinXP && IsMenuXpLookOff() == 0)
 		{
 			if (MenuDrawModeOnXp == 1)
 			{
-				DrawMenuItemXp(a, b);
+				DrawMenuItemXp(menu, drawItem);
 			}
 			else
 			{
-				DrawMenuItemClassic(a, b);
+				DrawMenuItemClassic(menu, drawItem);
 			}
 		}
 		else if (MenuDrawModeOnOtherShells == 1)
 		{
-			DrawMenuItemXp(a, b);
+			DrawMenuItemXp(menu, drawItem);
 		}
 		else
 		{
-			DrawMenuItemClassic(a, b);
+			DrawMenuItemClassic(menu, drawItem);
 		}
 	}
 
@@ -756,10 +754,10 @@ internal unsafe partial class Module1
 		// 100 with 0.5 becomes 177, and the top byte of the result is always zero.
 		if (factor > 0.0 && factor <= 1.0)
 		{
-			byte value = (byte)col;
-			byte value2 = (byte)(col >> 8);
-			byte value3 = (byte)(col >> 16);
-			col = (((uint)((255 - value3) * factor + value3) & 0xFF) << 8 | (uint)((255 - value2) * factor + value2) & 0xFF) << 8 | (uint)((255 - value) * factor + value) & 0xFF;
+			byte red = (byte)col;
+			byte green = (byte)(col >> 8);
+			byte blue = (byte)(col >> 16);
+			col = (((uint)((255 - blue) * factor + blue) & 0xFF) << 8 | (uint)((255 - green) * factor + green) & 0xFF) << 8 | (uint)((255 - red) * factor + red) & 0xFF;
 		}
 		return col;
 	}
@@ -770,22 +768,22 @@ internal unsafe partial class Module1
 		// col unchanged.
 		if (factor > 0.0 && factor <= 1.0)
 		{
-			byte value = (byte)col;
-			byte value2 = (byte)(col >> 8);
-			byte value3 = (byte)(col >> 16);
-			col = (((uint)(value3 - value3 * factor) & 0xFF) << 8 | (uint)(value2 - value2 * factor) & 0xFF) << 8 | (uint)(value - value * factor) & 0xFF;
+			byte red = (byte)col;
+			byte green = (byte)(col >> 8);
+			byte blue = (byte)(col >> 16);
+			col = (((uint)(blue - blue * factor) & 0xFF) << 8 | (uint)(green - green * factor) & 0xFF) << 8 | (uint)(red - red * factor) & 0xFF;
 		}
 		return col;
 	}
 
-	internal static int LoadMenuById(BCMenu* a, int nResource)
+	internal static int LoadMenuById(BCMenu* menu, int nResource)
 	{
-		return LoadMenuResource(a, (ushort)nResource);
+		return LoadMenuResource(menu, (ushort)nResource);
 	}
 
-	internal static void DestroyArray(UnknownTypedPtrArray2* a)
+	internal static void DestroyArray(UnknownTypedPtrArray2* array)
 	{
-		DestructPtrArray((CPtrArray*)a);
+		DestructPtrArray((CPtrArray*)array);
 	}
 
 	internal static ushort DibNumColors(tagBITMAPINFOHEADER* lpBitmap)
@@ -817,44 +815,44 @@ internal unsafe partial class Module1
 
 	internal static HBITMAP__* LoadSixteenColorBitmap(int nResourceId)
 	{
-		ushort num = (ushort)nResourceId;
-		HINSTANCE__* ptr = AfxFindResourceHandle((sbyte*)(nuint)num, 2u);
-		HRSRC__* ptr2 = FindResourceA(ptr, (sbyte*)(nuint)num, (sbyte*)2uL);
+		ushort resourceId = (ushort)nResourceId;
+		HINSTANCE__* instance = AfxFindResourceHandle((sbyte*)(nuint)resourceId, 2u);
+		HRSRC__* resourceInfo = FindResourceA(instance, (sbyte*)(nuint)resourceId, (sbyte*)2uL);
 		// If the resource handle lacks the bitmap, the search falls back to the executable module.
 		// That module handle is then used to load it.
-		if (ptr2 == null)
+		if (resourceInfo == null)
 		{
-			ptr = null;
-			ptr2 = FindResourceA(null, (sbyte*)(nuint)num, (sbyte*)2uL);
-			if (ptr2 == null)
+			instance = null;
+			resourceInfo = FindResourceA(null, (sbyte*)(nuint)resourceId, (sbyte*)2uL);
+			if (resourceInfo == null)
 			{
 				return null;
 			}
 		}
-		void* ptr3 = LoadResource(ptr, ptr2);
-		if (ptr3 == null)
+		void* resourceData = LoadResource(instance, resourceInfo);
+		if (resourceData == null)
 		{
 			return null;
 		}
-		tagBITMAPINFOHEADER* ptr4 = (tagBITMAPINFOHEADER*)LockResource(ptr3);
-		if (ptr4 == null)
+		tagBITMAPINFOHEADER* header = (tagBITMAPINFOHEADER*)LockResource(resourceData);
+		if (header == null)
 		{
 			return null;
 		}
-		ushort num2 = DibNumColors(ptr4);
+		ushort colorCount = DibNumColors(header);
 		// The header is no longer used once its colour count is read. Only 16-colour bitmaps are
 		// loaded, and anything else returns null.
-		FreeResource(ptr3);
-		if (num2 != 16)
+		FreeResource(resourceData);
+		if (colorCount != 16)
 		{
 			return null;
 		}
-		return AfxLoadSysColorBitmap(ptr, ptr2, 0);
+		return AfxLoadSysColorBitmap(instance, resourceInfo, 0);
 	}
 
-	internal static CMenu* GetSubMenuAt(BCMenu* a, int nPos)
+	internal static CMenu* GetSubMenuAt(BCMenu* menu, int nPos)
 	{
-		return MenuFromHandle(GetSubMenu(((CMenu*)a)->m_hMenu, nPos));
+		return MenuFromHandle(GetSubMenu(((CMenu*)menu)->m_hMenu, nPos));
 	}
 
 	internal static bool StringEquals(ATL.CString* str1, sbyte* psz2)
@@ -862,104 +860,101 @@ internal unsafe partial class Module1
 		return Compare(str1, psz2) == 0;
 	}
 
-	internal static BCMenuData** GetMenuDataAt(MenuDataArray* a, int nIndex)
+	internal static BCMenuData** GetMenuDataAt(MenuDataArray* array, int nIndex)
 	{
 		// Indexes outside [0, m_nSize) throw instead of returning a pointer.
-		if (nIndex >= 0 && nIndex < a->m_nSize)
+		if (nIndex >= 0 && nIndex < array->m_nSize)
 		{
-			return a->m_pData + (nuint)nIndex;
+			return array->m_pData + (nuint)nIndex;
 		}
 		AfxThrowInvalidArgException();
 		return null;
 	}
 
-	internal static int* GetIntAt(IntArray* a, int nIndex)
+	internal static int* GetIntAt(IntArray* array, int nIndex)
 	{
-		if (nIndex >= 0 && nIndex < a->m_nSize)
+		if (nIndex >= 0 && nIndex < array->m_nSize)
 		{
-			return a->m_pData + (nuint)nIndex;
+			return array->m_pData + (nuint)nIndex;
 		}
 		AfxThrowInvalidArgException();
 		return null;
 	}
 
-	internal static void SerializeIntArray(IntArray* a, CArchive* b)
+	internal static void SerializeIntArray(IntArray* array, CArchive* ar)
 	{
 		// A clear mode bit 1 means storing the count. Otherwise the count is read and the array is
 		// resized with a grow-by of -1 before its elements are read.
-		if ((b->m_nMode & 1) == 0)
+		if ((ar->m_nMode & 1) == 0)
 		{
-			ArchiveWriteCount(b, (uint)a->m_nSize);
+			ArchiveWriteCount(ar, (uint)array->m_nSize);
 		}
 		else
 		{
-			uint nNewSize = ArchiveReadCount(b);
-			IntArraySetSize(a, (int)nNewSize, -1);
+			IntArraySetSize(array, (int)ArchiveReadCount(ar), -1);
 		}
-		SerializeIntElements(b, a->m_pData, a->m_nSize);
+		SerializeIntElements(ar, array->m_pData, array->m_nSize);
 	}
 
-	internal static BCMenu** GetMenuAt(MenuArray* a, int nIndex)
+	internal static BCMenu** GetMenuAt(MenuArray* array, int nIndex)
 	{
-		if (nIndex >= 0 && nIndex < a->m_nSize)
+		if (nIndex >= 0 && nIndex < array->m_nSize)
 		{
-			return a->m_pData + (nuint)nIndex;
+			return array->m_pData + (nuint)nIndex;
 		}
 		AfxThrowInvalidArgException();
 		return null;
 	}
 
-	internal static void SerializeMenuArray(MenuArray* a, CArchive* b)
+	internal static void SerializeMenuArray(MenuArray* array, CArchive* ar)
 	{
-		if ((b->m_nMode & 1) == 0)
+		if ((ar->m_nMode & 1) == 0)
 		{
-			ArchiveWriteCount(b, (uint)a->m_nSize);
+			ArchiveWriteCount(ar, (uint)array->m_nSize);
 		}
 		else
 		{
-			uint nNewSize = ArchiveReadCount(b);
-			MenuArraySetSize(a, (int)nNewSize, -1);
+			MenuArraySetSize(array, (int)ArchiveReadCount(ar), -1);
 		}
-		SerializeMenuElements(b, a->m_pData, a->m_nSize);
+		SerializeMenuElements(ar, array->m_pData, array->m_nSize);
 	}
 
-	internal static void RemoveElementsAt(ValueArray* a, int nIndex, int nCount)
+	internal static void RemoveElementsAt(ValueArray* array, int nIndex, int nCount)
 	{
-		// The checks num >= nIndex and num >= nCount catch int overflow in the sum. For example,
+		// The checks endIndex >= nIndex and endIndex >= nCount catch int overflow in the sum. For example,
 		// with size 10, removing 2 at index 3 moves 5 ints from index 5 down to 3 and leaves size
 		// 8.
-		int num = nIndex + nCount;
+		int endIndex = nIndex + nCount;
 		if (nIndex >= 0 && nCount >= 0)
 		{
-			int m_nSize = a->m_nSize;
-			if (num <= m_nSize && num >= nIndex && num >= nCount)
+			int m_nSize = array->m_nSize;
+			if (endIndex <= m_nSize && endIndex >= nIndex && endIndex >= nCount)
 			{
-				int num2 = a->m_nSize - num;
-				if (num2 != 0)
+				int moveCount = array->m_nSize - endIndex;
+				if (moveCount != 0)
 				{
-					uint num3 = (uint)(num2 * 4);
-					int* m_pData = a->m_pData;
-					CheckedMemMove(m_pData + nIndex, num3, m_pData + num, num3);
+					uint moveBytes = (uint)(moveCount * 4);
+					int* m_pData = array->m_pData;
+					CheckedMemMove(m_pData + nIndex, moveBytes, m_pData + endIndex, moveBytes);
 				}
-				a->m_nSize -= nCount;
+				array->m_nSize -= nCount;
 				return;
 			}
 		}
 		AfxThrowInvalidArgException();
 	}
 
-	internal static void SerializeValueArray(ValueArray* a, CArchive* b)
+	internal static void SerializeValueArray(ValueArray* array, CArchive* ar)
 	{
-		if ((b->m_nMode & 1) == 0)
+		if ((ar->m_nMode & 1) == 0)
 		{
-			ArchiveWriteCount(b, (uint)a->m_nSize);
+			ArchiveWriteCount(ar, (uint)array->m_nSize);
 		}
 		else
 		{
-			uint nNewSize = ArchiveReadCount(b);
-			ValueArraySetSize(a, (int)nNewSize, -1);
+			ValueArraySetSize(array, (int)ArchiveReadCount(ar), -1);
 		}
-		SerializeIntElements(b, a->m_pData, a->m_nSize);
+		SerializeIntElements(ar, array->m_pData, array->m_nSize);
 	}
 
 	internal static void SerializeIntElements(CArchive* ar, int* pElements, int nCount)
@@ -971,42 +966,42 @@ internal unsafe partial class Module1
 		}
 		if ((ar->m_nMode & 1) == 0)
 		{
-			uint num = (uint)nCount;
-			int* ptr = pElements;
+			uint remainingToWrite = (uint)nCount;
+			int* writePosition = pElements;
 			if ((uint)nCount > 0)
 			{
 				do
 				{
 					// Each chunk is capped at 536870911 elements, so its byte count of at most
 					// 2147483644 fits in a uint.
-					uint num2 = ((num >= 536870911) ? 536870911u : num);
-					ArchiveWrite(ar, ptr, num2 * 4u);
-					num -= num2;
-					ptr = (int*)(num2 * 4u + (nuint)ptr);
+					uint chunkToWrite = ((remainingToWrite >= 536870911) ? 536870911u : remainingToWrite);
+					ArchiveWrite(ar, writePosition, chunkToWrite * 4u);
+					remainingToWrite -= chunkToWrite;
+					writePosition = (int*)(chunkToWrite * 4u + (nuint)writePosition);
 				}
-				while (num > 0);
+				while (remainingToWrite > 0);
 			}
 			return;
 		}
-		uint num3 = (uint)nCount;
-		int* ptr2 = pElements;
+		uint remainingToRead = (uint)nCount;
+		int* readPosition = pElements;
 		if ((uint)nCount > 0)
 		{
 			do
 			{
-				uint num4 = ((num3 >= 536870911) ? 536870911u : num3);
-				uint num5 = num4 * 4u;
+				uint chunkToRead = ((remainingToRead >= 536870911) ? 536870911u : remainingToRead);
+				uint chunkBytes = chunkToRead * 4u;
 				// A short read throws an archive exception rather than leaving part of the buffer
 				// stale.
-				if (ArchiveRead(ar, ptr2, num5) != num5)
+				if (ArchiveRead(ar, readPosition, chunkBytes) != chunkBytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
 				}
-				num3 -= num4;
-				ptr2 = (int*)(num4 * 4u + (nuint)ptr2);
+				remainingToRead -= chunkToRead;
+				readPosition = (int*)(chunkToRead * 4u + (nuint)readPosition);
 			}
-			while (num3 > 0);
+			while (remainingToRead > 0);
 		}
 	}
 
@@ -1018,45 +1013,45 @@ internal unsafe partial class Module1
 		}
 		if ((ar->m_nMode & 1) == 0)
 		{
-			uint num = (uint)nCount;
-			BCMenu** ptr = pElements;
+			uint remainingToWrite = (uint)nCount;
+			BCMenu** writePosition = pElements;
 			if ((uint)nCount > 0)
 			{
 				do
 				{
-					uint num2 = ((num >= 536870911) ? 536870911u : num);
+					uint chunkToWrite = ((remainingToWrite >= 536870911) ? 536870911u : remainingToWrite);
 					// Each element is written as 4 raw bytes.
-					ArchiveWrite(ar, ptr, num2 * 4u);
-					num -= num2;
-					ptr = (BCMenu**)(num2 * 4u + (nuint)ptr);
+					ArchiveWrite(ar, writePosition, chunkToWrite * 4u);
+					remainingToWrite -= chunkToWrite;
+					writePosition = (BCMenu**)(chunkToWrite * 4u + (nuint)writePosition);
 				}
-				while (num > 0);
+				while (remainingToWrite > 0);
 			}
 			return;
 		}
-		uint num3 = (uint)nCount;
-		BCMenu** ptr2 = pElements;
+		uint remainingToRead = (uint)nCount;
+		BCMenu** readPosition = pElements;
 		if ((uint)nCount > 0)
 		{
 			do
 			{
-				uint num4 = ((num3 >= 536870911) ? 536870911u : num3);
-				uint num5 = num4 * 4u;
-				if (ArchiveRead(ar, ptr2, num5) != num5)
+				uint chunkToRead = ((remainingToRead >= 536870911) ? 536870911u : remainingToRead);
+				uint chunkBytes = chunkToRead * 4u;
+				if (ArchiveRead(ar, readPosition, chunkBytes) != chunkBytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
 				}
-				num3 -= num4;
-				ptr2 = (BCMenu**)(num4 * 4u + (nuint)ptr2);
+				remainingToRead -= chunkToRead;
+				readPosition = (BCMenu**)(chunkToRead * 4u + (nuint)readPosition);
 			}
-			while (num3 > 0);
+			while (remainingToRead > 0);
 		}
 	}
 
-	internal static ATL.CTime* InitCurrentTime(ATL.CTime* a)
+	internal static ATL.CTime* InitCurrentTime(ATL.CTime* time)
 	{
-		*(long*)a = _time64(null);
-		return a;
+		*(long*)time = _time64(null);
+		return time;
 	}
 }
