@@ -150,7 +150,7 @@ internal unsafe partial class Module1
 
     internal static void PrintSystemDialogOnDrawItem(CPrintSystemDialog* dialog, int nIDCtl, tagDRAWITEMSTRUCT* lpDrawItemStruct)
     {
-        // egb runs only when the app-wide handler returns false.
+        // WndOnDrawItem runs only when the app-wide handler returns false.
         if (!ThemeDrawItem(CurrentApp(), nIDCtl, lpDrawItemStruct))
         {
             WndOnDrawItem((CWnd*)dialog, nIDCtl, lpDrawItemStruct);

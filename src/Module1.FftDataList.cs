@@ -460,7 +460,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool CopyFrom(CDSPFFTDataList* list, CDSPFFTDataList* pSrcCDSPFFTDataList)
 	{
-		// The source count is read again on every pass. Each edn lookup walks the list by index.
+		// The source count is read again on every pass. Each ObListFindIndex lookup walks the list by index.
 		for (int index = 0; index < *(int*)((byte*)pSrcCDSPFFTDataList + 44); index++)
 		{
 			CDSPFFTData* item = NewFFTData();

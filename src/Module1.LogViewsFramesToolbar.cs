@@ -5,7 +5,7 @@ internal partial class Module1
 {
 	/// <summary>
 	/// If the constructor throws, constructed is still false and the finally block frees the raw 72-byte
-	/// block through cbd. A null result from new just returns null.
+	/// block through OperatorDelete. A null result from new just returns null.
 	/// </summary>
 	internal static unsafe CObject* CreateDspFftDataLogList()
 	{
@@ -90,7 +90,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Appends a copy of the source list. It returns czk's count only when both the copy and the
+	/// Appends a copy of the source list. It returns TransformFrom's count only when both the copy and the
 	/// append succeed, and 0 otherwise.
 	/// </summary>
 	internal static unsafe int DspFftDataLogListAppendCopy(CDSPFFTDataLogList* pThis, CDSPFFTDataList* pSrcCDSPFFTDataList)
@@ -124,7 +124,7 @@ internal partial class Module1
 			if (CopyFrom(pCopy, pSrcCDSPFFTDataList))
 			{
 				int iCount = TransformFrom(pCopy, pSrcCDSPFFTDataList);
-				// egs returning null means the append failed, and then the count is discarded.
+				// ObListAddTail returning null means the append failed, and then the count is discarded.
 				result = (ObListAddTail((CObList*)((nint)pThis + 4), (CObject*)pCopy) != null) ? iCount : 0;
 			}
 			else
@@ -367,7 +367,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The setter's result is passed through from dac, and 0.0 means the index was missing.
+	/// The setter's result is passed through from SetGain, and 0.0 means the index was missing.
 	/// </summary>
 	internal static unsafe double DspFftDataLogListSetGain(CDSPFFTDataLogList* pThis, int iIndex, int iChan, double dGain)
 	{
@@ -662,7 +662,7 @@ internal partial class Module1
 			}
 		}
 		// The fader is set up from the dialog window before this close call, so the window still
-		// exists when dez receives it.
+		// exists when ConstructFaderWnd receives it.
 		DialogOnCancel((CDialog*)pThis);
 	}
 

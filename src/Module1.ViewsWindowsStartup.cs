@@ -808,7 +808,7 @@ internal partial class Module1
 
     internal static unsafe int WavSaveView_Close(CWavSaveView* view)
     {
-        // The RIFF file at +1132 is finished only when the string at +1124 passes StringIsEmpty and dnx
+        // The RIFF file at +1132 is finished only when the string at +1124 is not empty and RiffIsOpen
         // reports nonzero.
         if (!StringIsEmpty(((ATL.CSimpleString*)((IntPtr)view + 1124))))
         {

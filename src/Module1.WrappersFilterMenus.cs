@@ -246,7 +246,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Only rule kind 1 prepares the filter channels. It calls czw once on each of the first count
+	/// Only rule kind 1 prepares the filter channels. It calls UpdateChannel once on each of the first count
 	/// entries, where count is read at 1644, and it always reports success.
 	/// </summary>
 	internal static int ArbFilterPrepare(CArbFilterView* view)
@@ -315,7 +315,7 @@ internal unsafe partial class Module1
 			double* filterMagnitude1 = (double*)GetChannelMagnitudeData(filterData, nCh1);
 			double* filterPhase1 = (double*)GetChannelPhaseData(filterData, nCh1);
 			int index1 = 0;
-			// The bound is re-read through cck on every pass. The filter channel must hold at
+			// The bound is re-read through GetChannelSize on every pass. The filter channel must hold at
 			// least that many elements.
 			if (0 < GetChannelSize(outData, 0))
 			{
